@@ -1,0 +1,9 @@
+namespace ActiveDirectoryLogin 
+{
+    /// <summary>
+    /// Bundle Configurations.
+    /// </summary>
+    public class BundleConfig
+    {
+    }
+}

@@ -1,0 +1,11 @@
+namespace Torrinor.WebView.WebApp.MVC.Responses
+{
+    /// <summary>
+    /// Pairs an HTTP status code with a message for the response body.
+    /// </summary>
+    public interface IHttpResponse
+    {
+        int StatusCode { get; }
+        string Message { get; }
+    }
+}
