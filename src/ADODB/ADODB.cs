@@ -7,6 +7,14 @@ using System.Security.Permissions;
 #pragma warning disable 0108
 namespace ADODB {
 
+    [ComImport, Guid("00000534-0000-0010-8000-00AA006D2EA4"), TypeIdentifier]
+    public interface _ADO {
+    }
+
+    [ComImport, Guid("0000054D-0000-0010-8000-00AA006D2EA4"), TypeIdentifier]
+    public interface Fields20 {
+    }
+
     /// <summary>
     /// Embedded COM interop type; the GUID and DispIds must match the ADO type library, so members
     /// cannot be renamed or reordered freely.
@@ -265,7 +273,7 @@ namespace ADODB {
             [MarshalAs(UnmanagedType.Struct), In, Optional] object ActiveConnection,
             [In] CursorTypeEnum CursorType = CursorTypeEnum.adOpenUnspecified,
             [In] LockTypeEnum LockType = LockTypeEnum.adLockUnspecified,
-            [In, Optional, DefaultParameterValue(-1)] int Options);
+            [In] int Options = -1);
 
         [DispId(1054)]
         int State {

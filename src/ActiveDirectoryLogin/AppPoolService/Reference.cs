@@ -2,7 +2,6 @@ namespace ActiveDirectoryLogin.AppPoolService {
     
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
-    [System.ComponentModel.DesignerCategoryAttribute("code")]
     [System.ServiceModel.ServiceContractAttribute(ConfigurationName="AppPoolService.IAppPoolService")]
     public interface IAppPoolService {
         

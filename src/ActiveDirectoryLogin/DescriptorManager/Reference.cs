@@ -2,7 +2,6 @@ namespace ActiveDirectoryLogin.DescriptorManager {
     
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
-    [System.ComponentModel.DesignerCategoryAttribute("code")]
     [System.ServiceModel.ServiceContractAttribute(ConfigurationName="DescriptorManager.IDescriptorManager")]
     public interface IDescriptorManager {
         

@@ -5,7 +5,7 @@ using Torrinor.BusinessDomains.NavigationTrees.TreeBuildingService;
 using Torrinor.CrossCuttingServices.Json;
 using Torrinor.MvcInfrastructure;
 using Torrinor.WebApp.AuditLogging;
-using Torrinor.WebView.WebApp.MVC.Responses;
+using Torrinor.WebView.WebApp.Response;
 using System;
 using System.Collections.Generic;
 using System.Linq;

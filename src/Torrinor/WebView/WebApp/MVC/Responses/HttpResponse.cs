@@ -1,4 +1,4 @@
-namespace Torrinor.WebView.WebApp.MVC.Responses
+namespace Torrinor.WebView.WebApp.Response
 {
     using System.Web.Mvc;
     using Newtonsoft.Json;

@@ -1,4 +1,4 @@
-namespace Torrinor.WebView.WebApp.MVC.Responses
+namespace Torrinor.WebView.WebApp.Response
 {
     /// <summary>
     /// Pairs an HTTP status code with a message for the response body.
