@@ -1,0 +1,135 @@
+namespace RCWebViewDBLibrary.Database_Accessors
+{
+    using System;
+    using System.Linq;
+    using RCWebViewDBLibrary.Models;
+
+    /// <summary>
+    /// Reads and writes of the main database that many parts of the application share.
+    /// </summary>
+    public static class GeneralDBAccessor
+    {
+        /// <summary>
+        /// Writes the exception to the exception log. Logging never throws: a failure to log is
+        /// written to the trace instead.
+        /// </summary>
+        public static void InsertException(Exception exception)
+        {
+            InsertException(exception, null);
+        }
+
+        /// <summary>
+        /// Writes the exception to the exception log with JSON that the caller adds.
+        /// </summary>
+        public static void InsertException(Exception exception, string additionalInfo)
+        {
+            try
+            {
+                using (IDatabaseAccessor db = new DatabaseAccessProvider().Get())
+                {
+                    db.GetTable<ExceptionLog>().InsertOnSubmit(new ExceptionLog
+                    {
+                        Time = DateTime.Now,
+                        ExceptionType = exception?.GetType().FullName,
+                        Message = exception?.Message,
+                        StackTrace = exception?.ToString(),
+                        AdditionalInfo = additionalInfo
+                    });
+                    db.SubmitChanges();
+                }
+            }
+            catch (Exception loggingFailure)
+            {
+                System.Diagnostics.Trace.TraceError("Exception not logged: {0}\n{1}", exception, loggingFailure);
+            }
+        }
+
+        /// <summary>
+        /// The site with the path (compared as the database collates), or null.
+        /// </summary>
+        public static Site GetSiteByPath(string sitePath)
+        {
+            using (IDatabaseAccessor db = new DatabaseAccessProvider().Get())
+            {
+                return db.GetTable<Site>().FirstOrDefault(site => site.Path == sitePath);
+            }
+        }
+
+        /// <summary>
+        /// The id of the site with the path, or null.
+        /// </summary>
+        public static int? GetSiteIdByPath(string sitePath)
+        {
+            return GetSiteByPath(sitePath)?.Id;
+        }
+
+        /// <summary>
+        /// The theme of the site; empty for the Admin site (id 0) and sites with none.
+        /// </summary>
+        public static string GetDefaultTheme(int siteId)
+        {
+            using (IDatabaseAccessor db = new DatabaseAccessProvider().Get())
+            {
+                return db.GetTable<Site>().Where(site => site.Id == siteId).Select(site => site.DefaultTheme).FirstOrDefault() ?? string.Empty;
+            }
+        }
+
+        /// <summary>
+        /// Whether the cross-site request forgery check is turned off.
+        /// </summary>
+        public static bool GetCSRFDisabled()
+        {
+            return GetDefaultPreference()?.CSRFDisabled ?? false;
+        }
+
+        /// <summary>
+        /// Whether the application is reached through a proxy that sets the X-Forwarded headers.
+        /// </summary>
+        public static bool GetProxyEnabled()
+        {
+            return GetDefaultPreference()?.ProxyEnabled ?? false;
+        }
+
+        /// <summary>
+        /// The user with the login name on the site; site id 0 is the Admin site, whose users
+        /// have no site.
+        /// </summary>
+        public static Users GetUser(int siteId, string userName)
+        {
+            using (IDatabaseAccessor db = new DatabaseAccessProvider().Get())
+            {
+                return db.GetTable<Users>().FirstOrDefault(user => user.UserID == userName && (user.SiteId ?? 0) == siteId);
+            }
+        }
+
+        /// <summary>
+        /// The user's settings on the site, or null.
+        /// </summary>
+        public static UserSettings GetUserSettingsInfo(int? siteId, int userId)
+        {
+            using (IDatabaseAccessor db = new DatabaseAccessProvider().Get())
+            {
+                return db.GetTable<UserSettings>().FirstOrDefault(settings => settings.UserId == userId && settings.SiteId == siteId);
+            }
+        }
+
+        /// <summary>
+        /// The name of the system, or null.
+        /// </summary>
+        public static string GetSystemName(int systemId)
+        {
+            using (IDatabaseAccessor db = new DatabaseAccessProvider().Get())
+            {
+                return db.GetTable<Systems>().Where(system => system.Id == systemId).Select(system => system.SystemName).FirstOrDefault();
+            }
+        }
+
+        private static DefaultPreference GetDefaultPreference()
+        {
+            using (IDatabaseAccessor db = new DatabaseAccessProvider().Get())
+            {
+                return db.GetTable<DefaultPreference>().FirstOrDefault();
+            }
+        }
+    }
+}

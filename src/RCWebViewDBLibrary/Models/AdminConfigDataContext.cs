@@ -1,0 +1,36 @@
+namespace RCWebViewDBLibrary.Models
+{
+    using System.Data;
+    using System.Data.Linq;
+    using System.Data.Linq.Mapping;
+    using RCWebViewDBLibrary.Database_Accessors;
+
+    /// <summary>
+    /// LINQ to SQL data context of the main database.
+    /// </summary>
+    public partial class AdminConfigDataContext : DataContext
+    {
+        private static readonly MappingSource MappingSource = new AttributeMappingSource();
+
+        /// <summary>
+        /// A data context over the given connection.
+        /// </summary>
+        public AdminConfigDataContext(IDbConnection connection)
+            : base(connection, MappingSource)
+        {
+        }
+
+        /// <summary>
+        /// A data context over a new connection with the given connection string, made by the
+        /// configured provider of the main database.
+        /// </summary>
+        public AdminConfigDataContext(string connection)
+            : base(DatabaseConnection.CreateConnection(connection), MappingSource)
+        {
+        }
+
+        public Table<Site> Sites => this.GetTable<Site>();
+
+        public Table<Role> Roles => this.GetTable<Role>();
+    }
+}

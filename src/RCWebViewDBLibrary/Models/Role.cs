@@ -1,0 +1,33 @@
+namespace RCWebViewDBLibrary.Models
+{
+    using System;
+    using System.Data.Linq.Mapping;
+
+    /// <summary>
+    /// A role of a site; its two masks hold the 64 permission bits.
+    /// </summary>
+    [Table(Name = "Role")]
+    public partial class Role
+    {
+        [Column(IsPrimaryKey = true, IsDbGenerated = true)]
+        public int Id { get; set; }
+
+        [Column]
+        public int SiteId { get; set; }
+
+        [Column(CanBeNull = false)]
+        public string Name { get; set; }
+
+        /// <summary>
+        /// Permission bits 0 to 31.
+        /// </summary>
+        [Column]
+        public int RoleMask { get; set; }
+
+        /// <summary>
+        /// Permission bits 32 to 63.
+        /// </summary>
+        [Column]
+        public int RoleMask2 { get; set; }
+    }
+}

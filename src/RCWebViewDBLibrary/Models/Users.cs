@@ -1,0 +1,42 @@
+namespace RCWebViewDBLibrary.Models
+{
+    using System;
+    using System.Data.Linq.Mapping;
+
+    /// <summary>
+    /// A user account; users of the Admin site have no site id.
+    /// </summary>
+    [Table(Name = "Users")]
+    public partial class Users
+    {
+        [Column(IsPrimaryKey = true, IsDbGenerated = true)]
+        public int Id { get; set; }
+
+        /// <summary>
+        /// The login name.
+        /// </summary>
+        [Column(CanBeNull = false)]
+        public string UserID { get; set; }
+
+        [Column]
+        public int? SiteId { get; set; }
+
+        [Column]
+        public bool IsAdmin { get; set; }
+
+        [Column]
+        public bool IsLocalUserAccount { get; set; }
+
+        [Column]
+        public bool? SAMLUser { get; set; }
+
+        [Column]
+        public int FailedLoginAttempts { get; set; }
+
+        [Column]
+        public DateTime? LockedOutTime { get; set; }
+
+        [Column]
+        public string ApprovalPasswordHash { get; set; }
+    }
+}
