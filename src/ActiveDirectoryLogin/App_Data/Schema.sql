@@ -84,6 +84,23 @@ CREATE TABLE ExceptionLog (
     AdditionalInfo NTEXT
 );
 
+CREATE TABLE JobData (
+    Id INT NOT NULL,
+    DataType INT NOT NULL,
+    Data NTEXT,
+    UpdateTime DATETIME NOT NULL,
+    PRIMARY KEY (Id, DataType)
+);
+
+CREATE TABLE AsyncStatus (
+    TaskId INTEGER PRIMARY KEY AUTOINCREMENT,
+    ProcessId NVARCHAR(64) NOT NULL,
+    Data NTEXT,
+    Result NTEXT,
+    Aborted BIT NOT NULL DEFAULT 0,
+    Reason NVARCHAR(4000)
+);
+
 -- What a first start needs: the preferences and the first administrator of the Admin site.
 INSERT INTO DefaultPreference (Id, CSRFDisabled, ProxyEnabled, SessionValidationRequired) VALUES (1, 0, 0, 1);
 INSERT INTO Users (UserID, SiteId, IsAdmin, IsLocalUserAccount) VALUES ('admin', NULL, 1, 1);
