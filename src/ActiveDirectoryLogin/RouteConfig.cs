@@ -1,5 +1,5 @@
-using SymeRioDBLibrary.Components;
-using SymeRioDBLibrary.Database_Accessors;
+using RCWebViewDBLibrary.Components;
+using RCWebViewDBLibrary.Database_Accessors;
 using System;
 using System.Web.Mvc;
 using System.Web.Routing;

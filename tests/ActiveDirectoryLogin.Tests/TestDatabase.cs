@@ -12,6 +12,7 @@ namespace ActiveDirectoryLogin.Tests
     {
         public static string Create()
         {
+            TestHttpContext.Prepare();
             string directory = Path.Combine(Path.GetTempPath(), "rcwebview-tests", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(directory);
             AppDomain.CurrentDomain.SetData("DataDirectory", directory);
@@ -22,7 +23,7 @@ namespace ActiveDirectoryLogin.Tests
                 connection.Open();
                 using (var command = connection.CreateCommand())
                 {
-                    command.CommandText = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Schema.sql"));
+                    command.CommandText = File.ReadAllText(Path.Combine(TestHttpContext.Folder, "Schema.sql"));
                     command.ExecuteNonQuery();
                 }
             }

@@ -92,7 +92,7 @@ namespace ActiveDirectoryLogin.Action_Invokers
         private string GetLocaleFromBrowserDefaults(string[] browsersDefaultLocales)
         {
             string locale = null;
-            foreach (var browserDefaultLocale in browsersDefaultLocales)
+            foreach (var browserDefaultLocale in browsersDefaultLocales ?? new string[0])
             {
                 var localeAndLanguageSeparated = browserDefaultLocale.Split('-');
                 var potentialLocale = localeAndLanguageSeparated[0];

@@ -8,7 +8,8 @@ CREATE TABLE Site (
     Path NVARCHAR(256) NOT NULL UNIQUE COLLATE NOCASE,
     DefaultTheme NVARCHAR(256) COLLATE NOCASE,
     IdentityProvider NVARCHAR(256) COLLATE NOCASE,
-    CertificateThumbprint NVARCHAR(256) COLLATE NOCASE
+    CertificateThumbprint NVARCHAR(256) COLLATE NOCASE,
+    BaseUrl NVARCHAR(512) COLLATE NOCASE
 );
 
 CREATE TABLE Systems (
@@ -30,7 +31,9 @@ CREATE TABLE Users (
     SAMLUser BIT,
     FailedLoginAttempts INT NOT NULL DEFAULT 0,
     LockedOutTime DATETIME,
-    ApprovalPasswordHash NVARCHAR(256)
+    ApprovalPasswordHash NVARCHAR(256),
+    UserType INT NOT NULL DEFAULT 0,
+    AfterHoursReportTemplateId INT
 );
 
 CREATE TABLE Role (
@@ -38,7 +41,9 @@ CREATE TABLE Role (
     SiteId INT NOT NULL REFERENCES Site (Id),
     Name NVARCHAR(256) NOT NULL COLLATE NOCASE,
     RoleMask INT NOT NULL DEFAULT 0,
-    RoleMask2 INT NOT NULL DEFAULT 0
+    RoleMask2 INT NOT NULL DEFAULT 0,
+    AccessLevel INT,
+    AutoLogoffTime INT
 );
 
 CREATE TABLE UserRole (
@@ -99,6 +104,80 @@ CREATE TABLE AsyncStatus (
     Result NTEXT,
     Aborted BIT NOT NULL DEFAULT 0,
     Reason NVARCHAR(4000)
+);
+
+CREATE TABLE UserSystemAccess (
+    UserId INT NOT NULL REFERENCES Users (Id),
+    SystemId INT NOT NULL REFERENCES Systems (Id),
+    SiteId INT NOT NULL REFERENCES Site (Id),
+    PRIMARY KEY (UserId, SystemId)
+);
+
+-- The change approval of a user (RCWebViewDBLibrary.Models.ApprovalSession): at most one per user.
+-- DataHash is the ApprovalHasher hash of the approved request; ApprovalUserId the user whose approval
+-- password approved it (the user himself, or a second user); the approval holds until ExpirationTime.
+CREATE TABLE ApprovalSession (
+    UserId INT PRIMARY KEY REFERENCES Users (Id),
+    SessionId NVARCHAR(256) COLLATE NOCASE,
+    ApprovalToken NVARCHAR(256) COLLATE NOCASE,
+    DataHash NVARCHAR(64) COLLATE NOCASE,
+    ValidationType INT NOT NULL DEFAULT 0,
+    ApprovalUserId INT REFERENCES Users (Id),
+    ExpirationTime DATETIME
+);
+
+-- Audit log (helper AUDIT). Each event has one detail row and refers to the mnemonic row of its
+-- object (site 0 = Admin site); systems and users are copied into AuditLogSystem/AuditLogUser so
+-- entries keep their names after the system or account is deleted.
+CREATE TABLE AuditLogSystem (
+    SystemId INT PRIMARY KEY,
+    SystemName NVARCHAR(256) COLLATE NOCASE
+);
+
+CREATE TABLE AuditLogUser (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    UserId INT,
+    UserName NVARCHAR(256) NOT NULL COLLATE NOCASE,
+    SiteId INT
+);
+
+CREATE TABLE AuditLogMnemonic (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    Mnemonic NVARCHAR(256) NOT NULL DEFAULT '' COLLATE NOCASE,
+    Name NVARCHAR(256) NOT NULL DEFAULT '' COLLATE NOCASE,
+    Panel NVARCHAR(256) NOT NULL DEFAULT '' COLLATE NOCASE,
+    SiteId INT NOT NULL,
+    SystemId INT REFERENCES AuditLogSystem (SystemId),
+    Type TINYINT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE AuditLogDetail (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    DefinedReference INT NOT NULL DEFAULT -1,
+    Message NVARCHAR(4000) COLLATE NOCASE
+);
+
+CREATE TABLE AuditLogEvent (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    TimeStamp DATETIME NOT NULL,
+    IPAddress NVARCHAR(64) COLLATE NOCASE,
+    UserId INT REFERENCES AuditLogUser (Id),
+    ApprovalUser INT REFERENCES AuditLogUser (Id),
+    Reason NVARCHAR(4000) COLLATE NOCASE,
+    ActionReference INT NOT NULL,
+    MnemonicId INT NOT NULL REFERENCES AuditLogMnemonic (Id),
+    DetailsId INT NOT NULL REFERENCES AuditLogDetail (Id)
+);
+
+-- Written by the signing logger ([09 audit]); the SignatureInfo member that
+-- AuditLogViewingController.Verify projects is left to that issue.
+CREATE TABLE AuditLogSignature (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    AuditLogEventId INT NOT NULL REFERENCES AuditLogEvent (Id),
+    Signature VARBINARY(1024) NOT NULL,
+    HashingAlgorithm NVARCHAR(64) COLLATE NOCASE,
+    SecurityCertificatePublicKey NTEXT,
+    SecurityCertificateThumbprint NVARCHAR(256) COLLATE NOCASE
 );
 
 -- What a first start needs: the preferences and the first administrator of the Admin site.

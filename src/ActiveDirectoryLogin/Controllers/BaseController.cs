@@ -1,23 +1,20 @@
 using ActiveDirectoryLogin.Components.Request_Validation;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using SymeRioDBLibrary.Components;
-using SymeRioDBLibrary.Components.Change_Approval;
-using SymeRioDBLibrary.Components.Logger;
-using SymeRioDBLibrary.Database_Accessors;
-using SymeRioDBLibrary.Database_Accessors.__AbstractAccessors;
-using SymeRioDBLibrary.Database_Accessors.Change_Approval;
-using SymeRioDBLibrary.Database_Accessors.SiteSecurityOptions;
-using SymeRioDBLibrary.Models;
-using SymeRioDBLibrary.Security;
-using SymeRioDBLibrary.Utilities.RefactorAttributes;
+using RCWebViewDBLibrary.Components;
+using RCWebViewDBLibrary.Components.Change_Approval;
+using RCWebViewDBLibrary.Components.Logger;
+using RCWebViewDBLibrary.Database_Accessors;
+using RCWebViewDBLibrary.Database_Accessors.Change_Approval;
+using RCWebViewDBLibrary.Database_Accessors.SiteSecurityOptions;
+using RCWebViewDBLibrary.Models;
+using RCWebViewDBLibrary.Utilities.RefactorAttributes;
 using Torrinor.BusinessDomains.Users;
 using Torrinor.BusinessDomains.Users.Permissions;
 using Torrinor.BusinessDomains.Users.Permissions.Legacy;
 using Torrinor.CrossCuttingUtilities.Extensions;
 using Torrinor.MvcInfrastructure;
 using Torrinor.WebApp.MVCInfrastructure;
-using Torrinor.WebView.WebApp.Persistence;
 using Torrinor.WebView.WebApp.Response;
 using System;
 using System.Collections.Generic;
@@ -238,7 +235,7 @@ namespace ActiveDirectoryLogin.Controllers
                     Expires = DateTime.Now.AddYears(-1)
                 };
                 Response.Cookies.Add(cookie);
-                HttpCookie sessionCookie = new HttpCookie("ASP.NET_SymeRio_SessionId", string.Empty)
+                HttpCookie sessionCookie = new HttpCookie("ASP.NET_RCWebView_SessionId", string.Empty)
                 {
                     Expires = DateTime.Now.AddYears(-1)
                 };
@@ -304,7 +301,7 @@ namespace ActiveDirectoryLogin.Controllers
             AppUrl appUrl = new AppUrl(HttpContext.Request);
             if (!string.IsNullOrEmpty(appUrl.SitePath))
             {
-                siteId = GeneralDBAccessor.GetSiteIdByPath(appUrl.SitePath);
+                siteId = GeneralDBAccessor.GetSiteIdByPath(appUrl.SitePath) ?? 0;
             }
             else
             {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq.Expressions;
 using System.Reflection;
 using System.Text.RegularExpressions;
-using SymeRioDBLibrary.Models;
+using RCWebViewDBLibrary.Models;
 using Torrinor.WebView.Core.Legacy;
 using Torrinor.CrossCuttingUtilities.Extensions;
 

@@ -1,4 +1,4 @@
-using SymeRioDBLibrary.Models;
+using RCWebViewDBLibrary.Models;
 using System.Collections.Generic;
 
 namespace ActiveDirectoryLogin.Models

@@ -27,16 +27,32 @@ namespace RCWebViewDBLibrary.Database_Accessors
             {
                 using (IDatabaseAccessor db = new DatabaseAccessProvider().Get())
                 {
-                    db.GetTable<ExceptionLog>().InsertOnSubmit(new ExceptionLog
-                    {
-                        Time = DateTime.Now,
-                        ExceptionType = exception?.GetType().FullName,
-                        Message = exception?.Message,
-                        StackTrace = exception?.ToString(),
-                        AdditionalInfo = additionalInfo
-                    });
-                    db.SubmitChanges();
+                    InsertException(db, exception, additionalInfo);
                 }
+            }
+            catch (Exception loggingFailure)
+            {
+                System.Diagnostics.Trace.TraceError("Exception not logged: {0}\n{1}", exception, loggingFailure);
+            }
+        }
+
+        /// <summary>
+        /// Writes the exception to the exception log through the accessor, with JSON that the
+        /// caller adds. Logging never throws: a failure to log is written to the trace instead.
+        /// </summary>
+        public static void InsertException(IDatabaseAccessor db, Exception exception, string additionalInfo)
+        {
+            try
+            {
+                db.GetTable<ExceptionLog>().InsertOnSubmit(new ExceptionLog
+                {
+                    Time = DateTime.Now,
+                    ExceptionType = exception?.GetType().FullName,
+                    Message = exception?.Message,
+                    StackTrace = exception?.ToString(),
+                    AdditionalInfo = additionalInfo
+                });
+                db.SubmitChanges();
             }
             catch (Exception loggingFailure)
             {
@@ -124,7 +140,10 @@ namespace RCWebViewDBLibrary.Database_Accessors
             }
         }
 
-        private static DefaultPreference GetDefaultPreference()
+        /// <summary>
+        /// The application-wide preferences, or null when the row is missing.
+        /// </summary>
+        internal static DefaultPreference GetDefaultPreference()
         {
             using (IDatabaseAccessor db = new DatabaseAccessProvider().Get())
             {

@@ -29,5 +29,17 @@ namespace RCWebViewDBLibrary.Models
         /// </summary>
         [Column]
         public int RoleMask2 { get; set; }
+
+        /// <summary>
+        /// The access level the role gives its users, if any.
+        /// </summary>
+        [Column]
+        public int? AccessLevel { get; set; }
+
+        /// <summary>
+        /// The minutes of inactivity after which the role's users are logged off, if set.
+        /// </summary>
+        [Column]
+        public int? AutoLogoffTime { get; set; }
     }
 }

@@ -2,6 +2,7 @@ namespace RCWebViewDBLibrary.Models
 {
     using System;
     using System.Data.Linq.Mapping;
+    using System.Web;
 
     /// <summary>
     /// A web site of the application: its path in the URL and its settings.
@@ -29,5 +30,23 @@ namespace RCWebViewDBLibrary.Models
 
         [Column]
         public string CertificateThumbprint { get; set; }
+
+        /// <summary>
+        /// The start of the site's URLs up to its path, such as "https://host/app/", URL-encoded;
+        /// null or empty when the site is reached at the requested host.
+        /// </summary>
+        [Column]
+        public string BaseUrl { get; set; }
+
+        /// <summary>
+        /// The base URL as written in links.
+        /// </summary>
+        public string BaseUrlDecoded
+        {
+            get
+            {
+                return HttpUtility.UrlDecode(this.BaseUrl);
+            }
+        }
     }
 }

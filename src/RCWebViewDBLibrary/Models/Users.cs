@@ -38,5 +38,18 @@ namespace RCWebViewDBLibrary.Models
 
         [Column]
         public string ApprovalPasswordHash { get; set; }
+
+        /// <summary>
+        /// How the user signs in: 0 with a local password, 1 through LDAP, 2 through an Active
+        /// Directory group.
+        /// </summary>
+        [Column]
+        public int UserType { get; set; }
+
+        /// <summary>
+        /// The user's default after-hours report template, if any.
+        /// </summary>
+        [Column]
+        public int? AfterHoursReportTemplateId { get; set; }
     }
 }

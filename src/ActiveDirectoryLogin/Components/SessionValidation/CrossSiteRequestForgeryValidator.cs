@@ -54,7 +54,7 @@ namespace ActiveDirectoryLogin.Components.SessionValidation
                 else
                 {
                     warningMessage = messageBuilder.BuildMessage(reason: CrossSiteRequestForgeryFailureReasons.TOKEN_MATCH);
-                    var responseWithSessionFailure = new CrossSiteRequestForgeryResponse(isValid: false, statusCode: 403, clientDisplayMessage: warningMessage);
+                    var responseWithSessionFailure = new CrossSiteRequestForgeryResponse(isSameOrigin: false, statusCode: 403, description: warningMessage);
                     return responseWithSessionFailure;
                 }
             }
@@ -62,7 +62,7 @@ namespace ActiveDirectoryLogin.Components.SessionValidation
             if (String.IsNullOrEmpty(validatedValue))
             {
                 warningMessage = messageBuilder.BuildMessage(reason: CrossSiteRequestForgeryFailureReasons.INVALID_ORIGIN);    
-                return new CrossSiteRequestForgeryResponse(isValid: false, statusCode: 403, clientDisplayMessage: "No Origin or Referer headers found, cannot verify same-origin", logMessage: warningMessage);
+                return new CrossSiteRequestForgeryResponse(isSameOrigin: false, statusCode: 403, description: "No Origin or Referer headers found, cannot verify same-origin", exceptionMessage: warningMessage);
             }
 
             Uri originUri;
@@ -73,7 +73,7 @@ namespace ActiveDirectoryLogin.Components.SessionValidation
             catch (UriFormatException)
             {
                 warningMessage = messageBuilder.BuildMessage(reason: CrossSiteRequestForgeryFailureReasons.INVALID_ORIGIN, source: validatedValue);
-                return new CrossSiteRequestForgeryResponse(isValid: false, statusCode: 403, clientDisplayMessage: "Invalid URL in Origin/Referer header, cannot verify same-origin", logMessage: warningMessage);
+                return new CrossSiteRequestForgeryResponse(isSameOrigin: false, statusCode: 403, description: "Invalid URL in Origin/Referer header, cannot verify same-origin", exceptionMessage: warningMessage);
             }
 
             Uri targetUri = null;
@@ -113,7 +113,7 @@ namespace ActiveDirectoryLogin.Components.SessionValidation
 
                 }
                 
-                return new CrossSiteRequestForgeryResponse(isValid: false, statusCode: 403, clientDisplayMessage: "Cross-origin request", logMessage: warningMessage);
+                return new CrossSiteRequestForgeryResponse(isSameOrigin: false, statusCode: 403, description: "Cross-origin request", exceptionMessage: warningMessage);
             }
 
             return response;

@@ -2,11 +2,8 @@ namespace RCWebViewDBLibrary.Components.Object_Selection
 {
     using System.Collections.Generic;
     using System.Linq;
-    using Household.Proxies.Navigation_Service;
     using Newtonsoft.Json;
-    using RCWebView.Core;
     using RCWebViewDBLibrary.Components.Object_Selection.User_Home_Groups;
-    using Torrinor.BusinessDomains.Descriptors;
     using Torrinor.BusinessDomains.Descriptors.SimpleDescriptors;
 
     /// <summary>

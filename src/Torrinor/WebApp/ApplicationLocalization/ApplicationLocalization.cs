@@ -36,7 +36,7 @@ namespace Torrinor.WebApp.ApplicationLocalization
             }
             else
             {
-                selectedLocale = SupportedLocale.GetSupportedLocale(locale);
+                selectedLocale = SupportedLocale.GetSupportedLocale(locale) ?? SupportedLocale.English;
             }
 
             userLocale = selectedLocale;

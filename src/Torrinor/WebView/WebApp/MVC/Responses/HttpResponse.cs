@@ -3,6 +3,7 @@ namespace Torrinor.WebView.WebApp.Response
     using System.Web.Mvc;
     using Newtonsoft.Json;
     using ActiveDirectoryLogin.Properties;
+    using Torrinor.MvcInfrastructure;
 
     /// <summary>
     /// The default implementation of response from Service logic.
@@ -28,6 +29,31 @@ namespace Torrinor.WebView.WebApp.Response
         {
             this.StatusCode = statusCode;
             this.Message = message;
+        }
+
+        /// <summary>
+        /// Status 200 with the success message.
+        /// </summary>
+        public static HttpResponse GetSuccessResponse()
+        {
+            return new HttpResponse();
+        }
+
+        /// <summary>
+        /// Status 403: access forbidden or the user logged out.
+        /// </summary>
+        public static HttpResponse GetForbiddenResponse()
+        {
+            return new ForbiddenResponse();
+        }
+
+        /// <summary>
+        /// Status 506, the code of insufficient privileges: the user has none of the
+        /// administration permissions an admin page needs.
+        /// </summary>
+        public static HttpResponse GetInsufficientAdministrationPrivilegesResponse()
+        {
+            return new HttpResponse(506, "User does not have administration privileges.");
         }
 
         [JsonProperty(PropertyName = "errMSG")]

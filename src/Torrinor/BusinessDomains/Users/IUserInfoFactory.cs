@@ -1,0 +1,32 @@
+namespace Torrinor.BusinessDomains.Users
+{
+    using Torrinor.BusinessDomains.Users.Permissions;
+
+    /// <summary>
+    /// Builds what the application knows about a user from the stored users and roles.
+    /// </summary>
+    public interface IUserInfoFactory
+    {
+        /// <summary>
+        /// The permissions of the user.
+        /// </summary>
+        /// <param name="userIdentity">
+        /// The user; may be null.
+        /// </param>
+        /// <returns>
+        /// The permissions, or null when there is no identity or no such user.
+        /// </returns>
+        IUserPermissions GetPermissions(IUserIdentity userIdentity);
+
+        /// <summary>
+        /// The permissions of the user with the id.
+        /// </summary>
+        /// <param name="userId">
+        /// The id of the user's row.
+        /// </param>
+        /// <returns>
+        /// The permissions, or null when there is no such user.
+        /// </returns>
+        IUserPermissions GetPermissions(int userId);
+    }
+}

@@ -1,0 +1,13 @@
+namespace Torrinor.CrossCuttingServices.ApplicationLocalization
+{
+    /// <summary>
+    /// The locale the current user's texts are given in.
+    /// </summary>
+    public interface IApplicationLocalization
+    {
+        /// <summary>
+        /// The supported locale the user prefers.
+        /// </summary>
+        SupportedLocale GetPreferredLocale();
+    }
+}

@@ -1,0 +1,61 @@
+namespace Torrinor.WebApp.BootStrapper.Users
+{
+    using RCWebViewDBLibrary.Database_Accessors;
+    using RCWebViewDBLibrary.Models;
+    using Torrinor.BusinessDomains.Users;
+    using Torrinor.BusinessDomains.Users.Permissions;
+    using Torrinor.DataPersistence.Users.Roles;
+
+    /// <summary>
+    /// Builds users' permissions from the main database.
+    /// </summary>
+    public class UserInfoFactory : IUserInfoFactory
+    {
+        private readonly IDatabaseAccessorProvider databaseAccessorProvider;
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="UserInfoFactory"/> class.
+        /// </summary>
+        /// <param name="databaseAccessorProvider">
+        /// Gives an accessor of the main database for each build.
+        /// </param>
+        public UserInfoFactory(IDatabaseAccessorProvider databaseAccessorProvider)
+        {
+            this.databaseAccessorProvider = databaseAccessorProvider;
+        }
+
+        /// <summary>
+        /// The permissions of the user, or null when there is no identity or no such user.
+        /// </summary>
+        /// <param name="userIdentity">
+        /// The user; may be null.
+        /// </param>
+        /// <returns>
+        /// The permissions or null.
+        /// </returns>
+        public IUserPermissions GetPermissions(IUserIdentity userIdentity)
+        {
+            return userIdentity == null ? null : this.GetPermissions(userIdentity.Id);
+        }
+
+        /// <summary>
+        /// The permissions of the user with the id, or null when there is no such user.
+        /// </summary>
+        /// <param name="userId">
+        /// The id of the user's row.
+        /// </param>
+        /// <returns>
+        /// The permissions or null.
+        /// </returns>
+        public IUserPermissions GetPermissions(int userId)
+        {
+            using (IDatabaseAccessor databaseAccessor = this.databaseAccessorProvider.Get())
+            {
+                var userRolesContext = new UserRolesContext(databaseAccessor);
+                Users user = userRolesContext.GetUser(userId);
+
+                return user == null ? null : new UserPermissions(userRolesContext, user);
+            }
+        }
+    }
+}
