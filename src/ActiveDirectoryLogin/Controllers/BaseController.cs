@@ -34,7 +34,7 @@ namespace ActiveDirectoryLogin.Controllers
         {
             public string ErrorMessage { get; set; }
             public int ErrorStatus { get; set; }
-            public object ResponseData { get; set; }
+            public dynamic ResponseData { get; set; }
         }
         private const int DefaultExtension = 2;
         #region Permissions
