@@ -20,6 +20,15 @@ if [ ! -f "$APP/App_Data/RCWebView.db" ]; then
 fi
 
 mkdir -p "$RUN"
+
+# The AppPool service stand-in (stubs/AppPoolService), at the address Web.config gives its endpoint.
+APPPOOL_URL="$(sed -n 's/.*address="\([^"]*\)".*contract="AppPoolService.IAppPoolService".*/\1/p' "$APP/Web.config")"
+if [ ! -f "$RUN/AppPoolServiceHost.exe" ] || [ -n "$(find "$ROOT/stubs/AppPoolService" -newer "$RUN/AppPoolServiceHost.exe" -name '*.cs' -print -quit)" ]; then
+    mcs -nologo -out:"$RUN/AppPoolServiceHost.exe" -r:System.ServiceModel.dll "$ROOT"/stubs/AppPoolService/*.cs
+fi
+mono "$RUN/AppPoolServiceHost.exe" "$APPPOOL_URL" > "$RUN/apppool.log" 2>&1 &
+APPPOOL_PID=$!
+
 cat > "$RUN/nginx.conf" <<CONF
 daemon off;
 worker_processes 1;
@@ -49,6 +58,6 @@ CONF
 
 fastcgi-mono-server4 --applications=/:"$APP" --socket=tcp:127.0.0.1:$FASTCGI_PORT --logfile="$RUN/fastcgi.log" --loglevels=Standard &
 FASTCGI_PID=$!
-trap 'kill $FASTCGI_PID 2>/dev/null; [ -f "$RUN/nginx.pid" ] && kill "$(cat "$RUN/nginx.pid")" 2>/dev/null; exit 0' INT TERM EXIT
+trap 'kill $FASTCGI_PID $APPPOOL_PID 2>/dev/null; [ -f "$RUN/nginx.pid" ] && kill "$(cat "$RUN/nginx.pid")" 2>/dev/null; exit 0' INT TERM EXIT
 echo "Serving on http://127.0.0.1:$PORT/"
 nginx -c "$RUN/nginx.conf" -p "$RUN"

@@ -1,12 +1,9 @@
 using ActiveDirectoryLogin.AppPoolService;
 using ActiveDirectoryLogin.Components;
 using ActiveDirectoryLogin.Controllers;
-using ActiveDirectoryLogin.Controllers.Api;
 using Autofac;
 using RCWebViewDBLibrary.Database_Accessors;
 using Torrinor.BusinessDomains.EnterpriseSites;
-using Torrinor.CrossCuttingServices.DependencyInjection;
-using Torrinor.CrossCuttingServices.Helpers;
 using Torrinor.CrossCuttingServices.Logging;
 using Torrinor.WebApp.AppStart;
 using Torrinor.WebApp.BootStrapper.EnterpriseSites;
@@ -74,8 +71,9 @@ namespace ActiveDirectoryLogin
             // Admin site routes follow all site routes and precede only the catch-all.
             RouteConfig.RegisterRoutesForAdminSite(routes);
 
-            // Catch-all for any URL nothing above matched.
-            routes.MapRoute("Error", "{*url}", new { controller = "Error", action = "Index", sitePath = UrlParameter.Optional, id = UrlParameter.Optional }
+            // Catch-all for any URL nothing above matched. sitePath has no default here, so the
+            // session check's redirect to Error/Index with a sitePath can be built (as "/?sitePath=...").
+            routes.MapRoute("Error", "{*url}", new { controller = "Error", action = "Index", id = UrlParameter.Optional }
                 );
         }
 

@@ -1332,13 +1332,13 @@ namespace ActiveDirectoryLogin {
         /// "/Site1/Sys/", and ("Site1", null) gives "/Site1/". A null or empty site gives "Admin/"
         /// with no leading slash, so callers get two different shapes.
         /// </summary>
-        public static string RouteFromSiteSystem(string sitePath, string systemname) {
+        public static string RouteFromSiteSystem(string sitePath, string systemId) {
             string site;
             site = String.Empty;
 
             if (!String.IsNullOrEmpty(sitePath))
             {
-                if (String.IsNullOrEmpty(systemname))
+                if (String.IsNullOrEmpty(systemId))
                 {
                     site = String.Format("/{0}/",
                                     sitePath);
@@ -1347,7 +1347,7 @@ namespace ActiveDirectoryLogin {
                 {
                     site = String.Format("/{0}/{1}/",
                                     sitePath,
-                                    systemname);                
+                                    systemId);                
                 }
             }
             else {
@@ -1362,7 +1362,7 @@ namespace ActiveDirectoryLogin {
         /// The alias matches the urlPrefix given to RegisterRoutes. Example: ("Site1", "Sys") gives
         /// "Site1/Sys/". A null or empty site falls back to "Admin/".
         /// </summary>
-        public static string IndexRouteFromSiteSystem(string sitePath, string systemname)
+        public static string IndexRouteFromSiteSystem(string sitePath, string systemId)
         {
             string indexAlias = String.Empty;
 
@@ -1374,7 +1374,7 @@ namespace ActiveDirectoryLogin {
 
             if (!String.IsNullOrEmpty(sitePath))
             {
-                if (String.IsNullOrEmpty(systemname))
+                if (String.IsNullOrEmpty(systemId))
                 {
                     indexAlias = String.Format("{0}/",
                                     sitePath);
@@ -1383,7 +1383,7 @@ namespace ActiveDirectoryLogin {
                 {
                     indexAlias = String.Format("{0}/{1}/",
                                     sitePath,
-                                    systemname);
+                                    systemId);
                 }
             }
             else

@@ -9,7 +9,8 @@ CREATE TABLE Site (
     DefaultTheme NVARCHAR(256) COLLATE NOCASE,
     IdentityProvider NVARCHAR(256) COLLATE NOCASE,
     CertificateThumbprint NVARCHAR(256) COLLATE NOCASE,
-    BaseUrl NVARCHAR(512) COLLATE NOCASE
+    BaseUrl NVARCHAR(512) COLLATE NOCASE,
+    CustomHelpFile NVARCHAR(512) COLLATE NOCASE
 );
 
 CREATE TABLE Systems (
@@ -32,6 +33,9 @@ CREATE TABLE Users (
     FailedLoginAttempts INT NOT NULL DEFAULT 0,
     LockedOutTime DATETIME,
     ApprovalPasswordHash NVARCHAR(256),
+    LoginPasswordHash NVARCHAR(256),
+    ForcePasswordReset BIT NOT NULL DEFAULT 0,
+    ForceApprovalPasswordReset BIT NOT NULL DEFAULT 0,
     UserType INT NOT NULL DEFAULT 0,
     AfterHoursReportTemplateId INT
 );
@@ -123,7 +127,8 @@ CREATE TABLE ApprovalSession (
     DataHash NVARCHAR(64) COLLATE NOCASE,
     ValidationType INT NOT NULL DEFAULT 0,
     ApprovalUserId INT REFERENCES Users (Id),
-    ExpirationTime DATETIME
+    ExpirationTime DATETIME,
+    FailedSecondaryApprovalAttempts INT NOT NULL DEFAULT 0
 );
 
 -- Audit log (helper AUDIT). Each event has one detail row and refers to the mnemonic row of its
@@ -180,6 +185,42 @@ CREATE TABLE AuditLogSignature (
     SecurityCertificateThumbprint NVARCHAR(256) COLLATE NOCASE
 );
 
+-- Navigation groups and their nodes.
+CREATE TABLE NavigationGroup (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    SiteId INT NOT NULL REFERENCES Site (Id)
+);
+
+CREATE TABLE NavigationGroupNode (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    NavigationGroupId INT NOT NULL REFERENCES NavigationGroup (Id)
+);
+
+-- Files uploaded for a site (help files ...), stored under ~/Uploads by their encoded name.
+CREATE TABLE UploadedFile (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    SiteId INT NOT NULL REFERENCES Site (Id),
+    FileName NVARCHAR(256) NOT NULL COLLATE NOCASE,
+    EncodedFileName NVARCHAR(256) NOT NULL COLLATE NOCASE
+);
+
+-- The latest release notes (What's New) version each user has opted out of.
+CREATE TABLE WhatsNewOptOut (
+    UserId INT PRIMARY KEY REFERENCES Users (Id),
+    OptOutVersion NVARCHAR(64) COLLATE NOCASE
+);
+
+-- The attributes a site's identity provider sends, mapped onto fields of the user JSON.
+CREATE TABLE SAMLAttributeMap (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    SiteId INT NOT NULL REFERENCES Site (Id),
+    SAMLAttribute NVARCHAR(256) NOT NULL COLLATE NOCASE,
+    WebViewAttribute NVARCHAR(256) NOT NULL COLLATE NOCASE
+);
+
 -- What a first start needs: the preferences and the first administrator of the Admin site.
 INSERT INTO DefaultPreference (Id, CSRFDisabled, ProxyEnabled, SessionValidationRequired) VALUES (1, 0, 0, 1);
-INSERT INTO Users (UserID, SiteId, IsAdmin, IsLocalUserAccount) VALUES ('admin', NULL, 1, 1);
+-- Passwords are stored as "PBKDF2-SHA256:{iterations}:{salt}:{hash}". The first administrator's
+-- first password is FirstAdmin1; the first login asks to change it.
+INSERT INTO Users (UserID, SiteId, IsAdmin, IsLocalUserAccount, LoginPasswordHash, ForcePasswordReset)
+VALUES ('admin', NULL, 1, 1, 'PBKDF2-SHA256:100000:dFLPnV5N7Ri4wWNv4GEzGw==:1l2EIlJB4jdIYwtjswhFSXm0FNzoD3PYg0BQhzWfPBY=', 1);

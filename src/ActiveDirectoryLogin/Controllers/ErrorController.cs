@@ -6,7 +6,6 @@ using System.Web.Mvc;
 using System.Web.Mvc.Ajax;
 using System.Web.UI;
 using ActiveDirectoryLogin.Components;
-using CrossCuttingServices;
 using RCWebViewDBLibrary;
 using RCWebViewDBLibrary.Components;
 using RCWebViewDBLibrary.Database_Accessors;
@@ -16,7 +15,6 @@ using Torrinor.BusinessDomains.Users;
 using Torrinor.BusinessDomains.Users.Permissions;
 using Torrinor.WebApp.MVCInfrastructure;
 using Torrinor.WebView.Core.Legacy;
-using HttpExtensions = Torrinor.MvcInfrastructure.HttpExtensions;
 
 namespace ActiveDirectoryLogin.Controllers
 {

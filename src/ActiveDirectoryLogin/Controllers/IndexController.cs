@@ -1,4 +1,3 @@
-using ActiveDirectoryLogin.Actions.Users;
 using ActiveDirectoryLogin.Components;
 using Newtonsoft.Json.Linq;
 using RCWebViewDBLibrary.Components;

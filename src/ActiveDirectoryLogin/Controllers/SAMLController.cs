@@ -23,6 +23,7 @@ using System.Web.Mvc;
 
 namespace ActiveDirectoryLogin.Controllers
 {
+    [AllowAnonymous]
     public class SAMLController : Controller
     {
         private readonly ISessionReader sessionReader = null;
@@ -64,7 +65,7 @@ namespace ActiveDirectoryLogin.Controllers
                 AppUrl appUrl = new AppUrl(HttpContext.Request);
                 string identityProvider = LegacyDataAccessor.GetSiteByPath(appUrl.SitePath).IdentityProvider;
 
-                Response.Redirect(identityProvider, true);
+                Response.Redirect(identityProvider, false);
             }
 
             return result;
@@ -95,7 +96,7 @@ namespace ActiveDirectoryLogin.Controllers
                     Response.Cookies["SamlRequestId"].Value = request.Id;
                     string requestAsBase64EncodedString = samlManager.EncodeSAMLMessage(requestXmlString);
 
-                    Response.Redirect(identityProvider + "?SAMLRequest=" + requestAsBase64EncodedString, true);
+                    Response.Redirect(identityProvider + "?SAMLRequest=" + requestAsBase64EncodedString, false);
                 }
                 catch (Exception ex)
                 {
@@ -231,7 +232,7 @@ namespace ActiveDirectoryLogin.Controllers
                 {
                     sw.WriteLine("> Creating session...");
                     // ONLY CREATE SESSION HERE
-                    string userNameToProcess = "public";
+                    string userNameToProcess = userName;
                     Session["user"] = userNameToProcess;
 
                     WebAppSession webAppSession = this.webAppSessionFactory.CreateAppSession(userNameToProcess, SiteId);

@@ -6,11 +6,7 @@ using System.Web.SessionState;
 using Newtonsoft.Json;
 
 using RCWebViewDBLibrary.Database_Accessors;
-using RCWebView.Models;
-using RCWebView.Controllers.Core;
-using RCWebView.Controllers.Core.Legacy;
 using System.Data.Linq;
-using RCWebViewDBLibrary.Controllers;
 using Newtonsoft.Json.Linq;
 
 namespace ActiveDirectoryLogin.Controllers

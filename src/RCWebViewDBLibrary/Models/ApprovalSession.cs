@@ -53,5 +53,12 @@ namespace RCWebViewDBLibrary.Models
         /// </summary>
         [Column]
         public DateTime? ExpirationTime { get; set; }
+
+        /// <summary>
+        /// The failed attempts to have the approval confirmed by a second user since the approval
+        /// was given (see FailedSecondaryApprovalAttemptsAccessor).
+        /// </summary>
+        [Column]
+        public int FailedSecondaryApprovalAttempts { get; set; }
     }
 }

@@ -24,6 +24,10 @@ namespace RCWebViewDBLibrary.Models
         [Column]
         public int LoginAttemptsLimit { get; set; }
 
+        /// <summary>
+        /// How a locked out account is unlocked: after this many minutes, or, when 0, only by an
+        /// administrator (<c>User_Passwords.UserLockout</c>).
+        /// </summary>
         [Column]
         public int LockoutOption { get; set; }
     }

@@ -39,6 +39,13 @@ namespace RCWebViewDBLibrary.Models
         public string BaseUrl { get; set; }
 
         /// <summary>
+        /// The site's own help, shown instead of the built-in help: an http address, or the name
+        /// of a help file uploaded for the site; null or empty for the built-in help.
+        /// </summary>
+        [Column]
+        public string CustomHelpFile { get; set; }
+
+        /// <summary>
         /// The base URL as written in links.
         /// </summary>
         public string BaseUrlDecoded

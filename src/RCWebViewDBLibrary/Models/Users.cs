@@ -40,6 +40,25 @@ namespace RCWebViewDBLibrary.Models
         public string ApprovalPasswordHash { get; set; }
 
         /// <summary>
+        /// The hash of the login password of a local account, with its salt and iteration count
+        /// (<c>User_Passwords.PasswordEncrypter</c>); null when none is set.
+        /// </summary>
+        [Column]
+        public string LoginPasswordHash { get; set; }
+
+        /// <summary>
+        /// Whether the user must change the login password at the next login.
+        /// </summary>
+        [Column]
+        public bool ForcePasswordReset { get; set; }
+
+        /// <summary>
+        /// Whether the user must change the approval password at the next login.
+        /// </summary>
+        [Column]
+        public bool ForceApprovalPasswordReset { get; set; }
+
+        /// <summary>
         /// How the user signs in: 0 with a local password, 1 through LDAP, 2 through an Active
         /// Directory group.
         /// </summary>

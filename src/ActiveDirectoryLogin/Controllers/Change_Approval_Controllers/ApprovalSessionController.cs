@@ -103,7 +103,7 @@ namespace ActiveDirectoryLogin.Controllers.Change_Approval_Controllers
             {
                 var usersAccessor = new UsersAccessor(databaseAccessor, siteId);
                 var approvalAccessor = new SecondaryApprovalUserAccessor(usersAccessor, username);
-                var passwordAccessor = new PasswordAccessor(databaseAccessor, UserPermissions);
+                var passwordAccessor = new PasswordAccessor(databaseAccessor, UserInfoFactory.GetPermissions(approvalAccessor.UserId));
 
                 var lockoutHandler = LockoutHandlerProvider.GetLockoutHandler(UserInfoFactory, databaseAccessor, siteId, approvalAccessor.UserId);
                 var passwordAuthenticator = new ApprovalPasswordAuthenticator(lockoutHandler, passwordAccessor, password);

@@ -1,24 +1,16 @@
 using ActiveDirectoryLogin.Components;
 using Newtonsoft.Json.Linq;
-using RCWebViewDBLibrary.ApplicationConfig;
 using RCWebViewDBLibrary.Components;
 using RCWebViewDBLibrary.Components.Audit_Log.Logging;
 using RCWebViewDBLibrary.Components.User_Passwords;
-using RCWebViewDBLibrary.Components.WebView.Core;
 using RCWebViewDBLibrary.Database_Accessors;
 using RCWebViewDBLibrary.Database_Accessors.Login;
 using RCWebViewDBLibrary.Database_Accessors.Site_Users;
 using RCWebViewDBLibrary.Database_Accessors.SiteSecurityOptions;
-using RCWebViewDBLibrary.Extensions;
 using RCWebViewDBLibrary.Models;
 using Torrinor.BusinessDomains.Users;
 using Torrinor.BusinessDomains.Users.Permissions;
 using Torrinor.CrossCuttingUtilities.Extensions;
-using Torrinor.CrossCuttingUtilities.LogWriters;
-using Torrinor.ExceptionLogging;
-using Torrinor.SystemObjectProperties.LiveSystemData.BACnet;
-using Torrinor.SystemObjectProperties.LiveSystemData.BACnet.Response;
-using Torrinor.WCF.Proxy;
 using Torrinor.WebApp.MVCInfrastructure;
 using Torrinor.WebView.Core.Legacy;
 using System;
@@ -124,7 +116,7 @@ namespace ActiveDirectoryLogin.Controllers.User_Login
                 siteId = LegacyDataAccessor.GetSiteIdByPath(sitePath);
             }
             
-            var appSession = sessionFactory.CreateAppSession(username, siteId, isGroupUser: isGroupUser, signinUser: signinUser);
+            var appSession = sessionFactory.CreateAppSession(username, siteId, isActiveDirectoryUser: isGroupUser, displayName: signinUser);
             Session["ActiveSession"] = appSession;
 
             var _user = GeneralDBAccessor.GetUser(siteId, username);
@@ -311,7 +303,7 @@ namespace ActiveDirectoryLogin.Controllers.User_Login
                     string password = HttpUtility.UrlDecode(user_pass.Substring(cnt));
                     var signinUsername = username;
 
-                    var userPermissions = credentialsValidator.ValidateCredentials(user: ref username, password: password, sitePath: ref siteMappingPath, siteId: ref siteId, responseMessage: ref message, responseCode: ref code) as UserPermissions;
+                    var userPermissions = credentialsValidator.ValidateCredentials(userName: ref username, password: password, workSite: ref siteMappingPath, lockedOutTime: ref siteId, errStr: ref message, errStatus: ref code) as UserPermissions;
 
                     if (userPermissions != null)
                     {

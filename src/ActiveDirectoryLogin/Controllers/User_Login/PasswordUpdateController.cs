@@ -3,17 +3,14 @@ using System.Web;
 using System.Web.Mvc;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
-using RCWebGatewayLib;
 using RCWebViewDBLibrary.Components;
 using RCWebViewDBLibrary.Components.Audit_Log;
 using RCWebViewDBLibrary.Components.Audit_Log.Logging;
 using RCWebViewDBLibrary.Components.User_Passwords;
 using RCWebViewDBLibrary.Database_Accessors;
-using RCWebViewDBLibrary.Models.Database;
 using Torrinor.BusinessDomains.Users.Permissions;
 using Torrinor.WebApp.BootStrapper.Users;
 using Torrinor.WebApp.MVCInfrastructure;
-using SAML2.Config;
 
 
 using System.Runtime.InteropServices;
@@ -42,8 +39,7 @@ namespace ActiveDirectoryLogin.Controllers.User_Login
              
             // The licence object is created through COM from a fixed CLSID; if creation fails, the
             // exception is caught below and the page still renders without licence details.
-            Webview pWeb = (Webview)Activator.CreateInstance(
-                                        Type.GetTypeFromCLSID(new Guid("D8A5AED4-9D62-4640-AD93-AD3804B219D8")));
+            Webview pWeb = new Webview();
 
             if (pWeb != null)
             {
@@ -88,7 +84,7 @@ namespace ActiveDirectoryLogin.Controllers.User_Login
             return controller.CreateSession(
                userName, password,
                appUrl.SitePath, permissions,
-               webAppSessionCreator, isSystemSelect, appUrl
+               webAppSessionCreator, isSystemSelect, appUrl, 0
             );
          }
       }

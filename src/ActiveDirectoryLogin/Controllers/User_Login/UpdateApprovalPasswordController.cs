@@ -1,7 +1,6 @@
 using System.Web;
 using System.Web.Mvc;
 using Newtonsoft.Json.Linq;
-using RCWebGatewayLib;
 using RCWebViewDBLibrary.Components;
 using RCWebViewDBLibrary.Components.Audit_Log.Logging;
 using RCWebViewDBLibrary.Components.User_Passwords;

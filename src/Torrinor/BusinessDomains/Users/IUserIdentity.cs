@@ -11,6 +11,11 @@ namespace Torrinor.BusinessDomains.Users
         int Id { get; }
 
         /// <summary>
+        /// Gets the login name of the account.
+        /// </summary>
+        string UserName { get; }
+
+        /// <summary>
         /// Gets the site the user belongs to (id 0 for users of the Admin site).
         /// </summary>
         ISiteIdentity SiteIdentity { get; }

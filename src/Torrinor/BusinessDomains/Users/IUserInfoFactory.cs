@@ -28,5 +28,27 @@ namespace Torrinor.BusinessDomains.Users
         /// The permissions, or null when there is no such user.
         /// </returns>
         IUserPermissions GetPermissions(int userId);
+
+        /// <summary>
+        /// The permissions of the site's public (anonymous) user, the user named "public".
+        /// </summary>
+        /// <param name="siteId">
+        /// The site id.
+        /// </param>
+        /// <returns>
+        /// The permissions, or null when the site has no public user.
+        /// </returns>
+        IUserPermissions GetPublicUserPermissions(int siteId);
+
+        /// <summary>
+        /// The settings that apply to the user.
+        /// </summary>
+        /// <param name="userIdentity">
+        /// The user; may be null.
+        /// </param>
+        /// <returns>
+        /// The settings, or null when there is no identity.
+        /// </returns>
+        IUserSettings GetUserSettings(IUserIdentity userIdentity);
     }
 }

@@ -82,8 +82,6 @@ using RCWebViewDBLibrary.Components.Audit_Log.Logging;
 using RCWebViewDBLibrary.Components.Logger;
 using RCWebViewDBLibrary.Database_Accessors;
 using RCWebViewDBLibrary.Database_Accessors.Audit_Logging;
-using RCWebViewDBLibrary.Database_Accessors.EntityStore;
-using RCWebViewDBLibrary.ServiceComposers;
 using RCWebviewServiceLib;
 using System.Reflection;
 using System.Web;

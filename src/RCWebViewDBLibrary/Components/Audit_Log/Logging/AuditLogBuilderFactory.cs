@@ -1,10 +1,44 @@
 namespace RCWebViewDBLibrary.Components.Audit_Log.Logging
 {
+    using RCWebViewDBLibrary.Database_Accessors;
+
     /// <summary>
     /// Creates the audit log builder of each kind of action, each over the database accessor
     /// it is given.
     /// </summary>
     public class AuditLogBuilderFactory
     {
+        /// <summary>
+        /// A builder of the audit log entries of users logging in and out.
+        /// </summary>
+        public IUserAuthenticationLogBuilder GetAuthenticationLogBuilder(IDatabaseAccessor databaseAccessor)
+        {
+            return new UserAuthenticationLogBuilder(databaseAccessor);
+        }
+
+        /// <summary>
+        /// A builder of the audit log entries of changes of user accounts.
+        /// </summary>
+        public IUserLogBuilder GetUserLogBuilder(IDatabaseAccessor databaseAccessor)
+        {
+            return new UserLogBuilder(databaseAccessor);
+        }
+
+        /// <summary>
+        /// A builder of the audit log entries of the changes of the configuration of the
+        /// automatic alarm history cleanup.
+        /// </summary>
+        public IAutomaticCleanupLogBuilder GetAutomaticCleanupAlarmHistoryLogBuilder(IDatabaseAccessor databaseAccessor)
+        {
+            return new AutomaticCleanupAlarmHistoryLogBuilder(databaseAccessor);
+        }
+
+        /// <summary>
+        /// A builder of the audit log entries of the manual cleanups of the alarm history.
+        /// </summary>
+        public IManualCleanupLogBuilder GetManualCleanupLogBuilder(IDatabaseAccessor databaseAccessor)
+        {
+            return new ManualCleanupLogBuilder(databaseAccessor);
+        }
     }
 }

@@ -19,6 +19,84 @@ namespace Torrinor.BusinessDomains.Users.Permissions
         bool IsPublicUser { get; }
 
         /// <summary>
+        /// Gets a value indicating whether the user is the super admin: the user named "admin" of
+        /// the Admin site, who may work on every site.
+        /// </summary>
+        bool IsSuperAdminUser { get; }
+
+        /// <summary>
+        /// Gets a value indicating whether the user is enabled: its roles grant it at least one
+        /// permission (admin users hold every permission).
+        /// </summary>
+        bool IsUserEnabled { get; }
+
+        /// <summary>
+        /// The id of the user's site; 0 for users of the Admin site and without a user.
+        /// </summary>
+        /// <returns>
+        /// The site id.
+        /// </returns>
+        int SiteId();
+
+        /// <summary>
+        /// Whether the user may open the administration: it holds at least one of the
+        /// administration permissions (systems, navigation trees, enterprise schedules, navigation
+        /// groups, users, report templates).
+        /// </summary>
+        /// <returns>
+        /// True when permitted.
+        /// </returns>
+        bool AdminPermissions();
+
+        /// <summary>
+        /// Whether the user may administer the navigation trees of its site.
+        /// </summary>
+        /// <returns>
+        /// True when permitted.
+        /// </returns>
+        bool NavTreeAdminPermission();
+
+        /// <summary>
+        /// Whether the user may administer the enterprise schedules of its site.
+        /// </summary>
+        /// <returns>
+        /// True when permitted.
+        /// </returns>
+        bool EntSchedAdminPermission();
+
+        /// <summary>
+        /// Whether the user may administer the navigation groups of its site.
+        /// </summary>
+        /// <returns>
+        /// True when permitted.
+        /// </returns>
+        bool NavGroupAdminPermission();
+
+        /// <summary>
+        /// Whether the user may administer the users and roles of its site.
+        /// </summary>
+        /// <returns>
+        /// True when permitted.
+        /// </returns>
+        bool UsersAdminPermission();
+
+        /// <summary>
+        /// Whether the user may administer the report templates of its site.
+        /// </summary>
+        /// <returns>
+        /// True when permitted.
+        /// </returns>
+        bool ReportsAdminPermission();
+
+        /// <summary>
+        /// Whether the user's site has its own help, shown instead of the built-in help.
+        /// </summary>
+        /// <returns>
+        /// True when the site has custom help.
+        /// </returns>
+        bool HasCustomHelp();
+
+        /// <summary>
         /// Whether the user may open the legacy widget.
         /// </summary>
         /// <param name="widgetType">

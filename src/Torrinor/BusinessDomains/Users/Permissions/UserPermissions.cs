@@ -3,7 +3,9 @@ namespace Torrinor.BusinessDomains.Users.Permissions
     using System;
     using System.Collections.Generic;
     using System.Linq;
+    using RCWebViewDBLibrary.Database_Accessors;
     using RCWebViewDBLibrary.Models;
+    using Torrinor.BusinessDomains.NavigationGroups;
     using Torrinor.BusinessDomains.Users.Permissions.Legacy;
     using Torrinor.DataPersistence.Users.Roles;
 
@@ -19,8 +21,9 @@ namespace Torrinor.BusinessDomains.Users.Permissions
     /// their site, other users the systems singled out for them on their site, or every system of
     /// their site when none is singled out.</item>
     /// </list>
+    /// Without a user (no logged-in user, or no such row) nothing is permitted.
     /// </summary>
-    public class UserPermissions : IUserPermissions
+    public class UserPermissions : IUserPermissions, INavigationGroupPermissions
     {
         private const string PublicUserName = "public";
 
@@ -30,11 +33,31 @@ namespace Torrinor.BusinessDomains.Users.Permissions
 
         /// <summary>
         /// The path of the user's site; null for users of the Admin site, who may work on every
-        /// site.
+        /// site; empty without a user or site, which permits no site.
         /// </summary>
         private readonly string sitePath;
 
         private readonly string userName;
+
+        /// <summary>
+        /// The id of the user's site; 0 for users of the Admin site and without a user.
+        /// </summary>
+        private readonly int siteId;
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="UserPermissions"/> class with the
+        /// permissions of the current request's user.
+        /// </summary>
+        /// <param name="currentUserProvider">
+        /// Gives the user of the current request.
+        /// </param>
+        /// <param name="userRolesContext">
+        /// Reads the user's row, roles, site and systems.
+        /// </param>
+        public UserPermissions(ICurrentUserProvider currentUserProvider, UserRolesContext userRolesContext)
+            : this(userRolesContext, UserPermissions.GetCurrentUser(currentUserProvider, userRolesContext))
+        {
+        }
 
         /// <summary>
         /// Initializes a new instance of the <see cref="UserPermissions"/> class from the user's row,
@@ -44,11 +67,19 @@ namespace Torrinor.BusinessDomains.Users.Permissions
         /// Reads the user's roles, site and systems.
         /// </param>
         /// <param name="user">
-        /// The user's row.
+        /// The user's row; null gives no permissions.
         /// </param>
         public UserPermissions(UserRolesContext userRolesContext, Users user)
         {
+            if (user == null)
+            {
+                this.sitePath = string.Empty;
+                this.permittedSystemIds = new HashSet<int>();
+                return;
+            }
+
             this.UserId = user.Id;
+            this.siteId = user.SiteId ?? 0;
             this.userName = user.UserID;
 
             bool isAdminSiteUser = !user.SiteId.HasValue;
@@ -94,6 +125,19 @@ namespace Torrinor.BusinessDomains.Users.Permissions
         public int UserId { get; }
 
         /// <summary>
+        /// Gets a value indicating whether the user is enabled: its roles grant it at least one
+        /// permission bit (admin users and the super admin hold every bit). A user without roles,
+        /// or without a user, is not.
+        /// </summary>
+        public bool IsUserEnabled
+        {
+            get
+            {
+                return this.permissionMask != 0;
+            }
+        }
+
+        /// <summary>
         /// Gets a value indicating whether the user is the public user of its site (the user
         /// named "public").
         /// </summary>
@@ -102,6 +146,19 @@ namespace Torrinor.BusinessDomains.Users.Permissions
             get
             {
                 return string.Equals(this.userName, UserPermissions.PublicUserName, StringComparison.OrdinalIgnoreCase);
+            }
+        }
+
+        /// <summary>
+        /// Gets a value indicating whether the user is the super admin: the user named "admin"
+        /// (any case) of the Admin site.
+        /// </summary>
+        public bool IsSuperAdminUser
+        {
+            get
+            {
+                return this.sitePath == null
+                    && string.Equals(this.userName, UserIdentity.SuperAdminUserName, StringComparison.OrdinalIgnoreCase);
             }
         }
 
@@ -166,6 +223,19 @@ namespace Torrinor.BusinessDomains.Users.Permissions
         }
 
         /// <summary>
+        /// Whether the user's site has its own help (<c>Site.CustomHelpFile</c>). Users of the
+        /// Admin site have none.
+        /// </summary>
+        /// <returns>
+        /// True when the site has custom help.
+        /// </returns>
+        public bool HasCustomHelp()
+        {
+            return !string.IsNullOrEmpty(this.sitePath)
+                && !string.IsNullOrEmpty(GeneralDBAccessor.GetSiteByPath(this.sitePath)?.CustomHelpFile);
+        }
+
+        /// <summary>
         /// Notification classes are administered with the schedules permission
         /// (<see cref="PermissionConstants.Schedules"/>).
         /// </summary>
@@ -175,6 +245,93 @@ namespace Torrinor.BusinessDomains.Users.Permissions
         public bool NotificationClassesAdminPermission()
         {
             return this.HasBit((int)PermissionConstants.Schedules);
+        }
+
+        /// <summary>
+        /// The id of the user's site; 0 for users of the Admin site and without a user.
+        /// </summary>
+        /// <returns>
+        /// The site id.
+        /// </returns>
+        public int SiteId()
+        {
+            return this.siteId;
+        }
+
+        /// <summary>
+        /// The administration is open to users with any of the administration permissions: of
+        /// systems, navigation trees, enterprise schedules, navigation groups, users or report
+        /// templates.
+        /// </summary>
+        /// <returns>
+        /// True when permitted.
+        /// </returns>
+        public bool AdminPermissions()
+        {
+            return this.SystemsAdminPermission()
+                || this.NavTreeAdminPermission()
+                || this.EntSchedAdminPermission()
+                || this.NavGroupAdminPermission()
+                || this.UsersAdminPermission()
+                || this.ReportsAdminPermission();
+        }
+
+        /// <summary>
+        /// Navigation trees are administered with
+        /// <see cref="AllPermissions.ManageNavigationTrees"/>.
+        /// </summary>
+        /// <returns>
+        /// True when granted.
+        /// </returns>
+        public bool NavTreeAdminPermission()
+        {
+            return this.HasBit((int)AllPermissions.ManageNavigationTrees);
+        }
+
+        /// <summary>
+        /// Enterprise schedules are administered with the schedules permission
+        /// (<see cref="PermissionConstants.Schedules"/>).
+        /// </summary>
+        /// <returns>
+        /// True when granted.
+        /// </returns>
+        public bool EntSchedAdminPermission()
+        {
+            return this.HasBit((int)PermissionConstants.Schedules);
+        }
+
+        /// <summary>
+        /// Navigation groups are administered with <see cref="AllPermissions.ManageNavGroups"/>.
+        /// </summary>
+        /// <returns>
+        /// True when granted.
+        /// </returns>
+        public bool NavGroupAdminPermission()
+        {
+            return this.HasBit((int)AllPermissions.ManageNavGroups);
+        }
+
+        /// <summary>
+        /// Users and roles are administered with <see cref="AllPermissions.ManageUsersRoles"/>.
+        /// </summary>
+        /// <returns>
+        /// True when granted.
+        /// </returns>
+        public bool UsersAdminPermission()
+        {
+            return this.HasBit((int)AllPermissions.ManageUsersRoles);
+        }
+
+        /// <summary>
+        /// Report templates are administered with
+        /// <see cref="AllPermissions.ManageDefaultAHACReportTemplate"/>.
+        /// </summary>
+        /// <returns>
+        /// True when granted.
+        /// </returns>
+        public bool ReportsAdminPermission()
+        {
+            return this.HasBit((int)AllPermissions.ManageDefaultAHACReportTemplate);
         }
 
         /// <summary>
@@ -225,6 +382,13 @@ namespace Torrinor.BusinessDomains.Users.Permissions
         public bool VerifyAtLeastOneOfPermissions(ISet<AllPermissions> requestedPermissions)
         {
             return requestedPermissions.Any(permission => this.HasBit((int)permission));
+        }
+
+        private static Users GetCurrentUser(ICurrentUserProvider currentUserProvider, UserRolesContext userRolesContext)
+        {
+            IUserIdentity userIdentity = currentUserProvider.GetCurrentUser();
+
+            return userIdentity == null ? null : userRolesContext.GetUser(userIdentity.Id);
         }
 
         private bool HasBit(int bit)

@@ -1,5 +1,6 @@
 namespace Torrinor.WebApp.BootStrapper.Users
 {
+    using System.Linq;
     using RCWebViewDBLibrary.Database_Accessors;
     using RCWebViewDBLibrary.Models;
     using Torrinor.BusinessDomains.Users;
@@ -11,6 +12,11 @@ namespace Torrinor.WebApp.BootStrapper.Users
     /// </summary>
     public class UserInfoFactory : IUserInfoFactory
     {
+        /// <summary>
+        /// The name of a site's public (anonymous) user.
+        /// </summary>
+        private const string PublicUserName = "public";
+
         private readonly IDatabaseAccessorProvider databaseAccessorProvider;
 
         /// <summary>
@@ -55,6 +61,57 @@ namespace Torrinor.WebApp.BootStrapper.Users
                 Users user = userRolesContext.GetUser(userId);
 
                 return user == null ? null : new UserPermissions(userRolesContext, user);
+            }
+        }
+
+        /// <summary>
+        /// The permissions of the site's public user (the user named "public"), or null when the
+        /// site has none.
+        /// </summary>
+        /// <param name="siteId">
+        /// The site id.
+        /// </param>
+        /// <returns>
+        /// The permissions or null.
+        /// </returns>
+        public IUserPermissions GetPublicUserPermissions(int siteId)
+        {
+            using (IDatabaseAccessor databaseAccessor = this.databaseAccessorProvider.Get())
+            {
+                var userRolesContext = new UserRolesContext(databaseAccessor);
+                Users user = userRolesContext.GetUser(UserInfoFactory.PublicUserName, siteId);
+
+                return user == null ? null : new UserPermissions(userRolesContext, user);
+            }
+        }
+
+        /// <summary>
+        /// The settings that apply to the user: those of its site (the custom help); null when
+        /// there is no identity.
+        /// </summary>
+        /// <param name="userIdentity">
+        /// The user; may be null.
+        /// </param>
+        /// <returns>
+        /// The settings or null.
+        /// </returns>
+        public IUserSettings GetUserSettings(IUserIdentity userIdentity)
+        {
+            if (userIdentity == null)
+            {
+                return null;
+            }
+
+            int siteId = userIdentity.SiteId();
+
+            using (IDatabaseAccessor databaseAccessor = this.databaseAccessorProvider.Get())
+            {
+                string customHelpFile = databaseAccessor.GetTable<Site>()
+                    .Where(site => site.Id == siteId)
+                    .Select(site => site.CustomHelpFile)
+                    .FirstOrDefault();
+
+                return new SiteUserSettings(customHelpFile);
             }
         }
     }

@@ -1,0 +1,39 @@
+namespace RCWebViewDBLibrary.Components.AuditLogging
+{
+    /// <summary>
+    /// The actions an audit log entry records, stored as AuditLogEvent.ActionReference. Values 70
+    /// to 73 (panel files) and 100 (after-hours requests) are taken by the log filters.
+    /// </summary>
+    public enum ActionReference
+    {
+        /// <summary>
+        /// A user logged in.
+        /// </summary>
+        UserLoggedIn = 1,
+
+        /// <summary>
+        /// A user logged out.
+        /// </summary>
+        UserLoggedOut = 2,
+
+        /// <summary>
+        /// A user account was added.
+        /// </summary>
+        UserAdded = 3,
+
+        /// <summary>
+        /// A user account was changed.
+        /// </summary>
+        UserUpdated = 4,
+
+        /// <summary>
+        /// A user's login password was changed.
+        /// </summary>
+        UserPasswordUpdated = 5,
+
+        /// <summary>
+        /// A user's approval password was changed.
+        /// </summary>
+        UserApprovalPasswordUpdated = 6,
+    }
+}

@@ -1,0 +1,13 @@
+namespace RCWebViewDBLibrary.Models
+{
+    /// <summary>
+    /// Where a user lands on a site: the system of its home group.
+    /// </summary>
+    public class UserHomeGroupDetails
+    {
+        /// <summary>
+        /// Gets or sets the id of the system the user lands on; 0 when none is set.
+        /// </summary>
+        public int SystemId { get; set; }
+    }
+}

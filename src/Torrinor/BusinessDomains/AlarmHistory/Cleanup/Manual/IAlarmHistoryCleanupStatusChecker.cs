@@ -1,0 +1,9 @@
+namespace Torrinor.BusinessDomains.AlarmHistory.Cleanup.Manual
+{
+    /// <summary>
+    /// Reports the progress of the cleanups of the alarm history.
+    /// </summary>
+    public interface IAlarmHistoryCleanupStatusChecker
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Torrinor.BusinessDomains.AlarmHistory.Cleanup.Manual
+{
+    /// <summary>
+    /// Holds the services that a manual cleanup of the alarm history uses.
+    /// </summary>
+    public interface IManualCleanupServiceContainer
+    {
+    }
+}

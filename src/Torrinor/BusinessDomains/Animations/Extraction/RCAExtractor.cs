@@ -1,0 +1,9 @@
+namespace Torrinor.BusinessDomains.Animations.Extraction
+{
+    /// <summary>
+    /// Extracts the files of an RCA animation package.
+    /// </summary>
+    public class RCAExtractor : IRCAExtractor
+    {
+    }
+}

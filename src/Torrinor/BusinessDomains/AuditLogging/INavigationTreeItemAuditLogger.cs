@@ -1,0 +1,9 @@
+namespace Torrinor.BusinessDomains.AuditLogging
+{
+    /// <summary>
+    /// Writes the changes of the items of navigation trees to the audit log.
+    /// </summary>
+    public interface INavigationTreeItemAuditLogger
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Torrinor.BusinessDomains.Descriptors
+{
+    /// <summary>
+    /// Reads the descriptors of system objects.
+    /// </summary>
+    public interface IDescriptorsAccessor
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Torrinor.BusinessDomains.ExceptionLogging
+{
+    /// <summary>
+    /// Stores the exceptions that the services log.
+    /// </summary>
+    public interface IExceptionLogDataAccessor
+    {
+    }
+}

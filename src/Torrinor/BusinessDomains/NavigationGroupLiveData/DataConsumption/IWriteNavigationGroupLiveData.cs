@@ -1,0 +1,9 @@
+namespace Torrinor.BusinessDomains.NavigationGroupLiveData.DataConsumption
+{
+    /// <summary>
+    /// Writes the live data of navigation groups.
+    /// </summary>
+    public interface IWriteNavigationGroupLiveData
+    {
+    }
+}

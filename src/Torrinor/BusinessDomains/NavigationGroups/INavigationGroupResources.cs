@@ -1,0 +1,9 @@
+namespace Torrinor.BusinessDomains.NavigationGroups
+{
+    /// <summary>
+    /// The resources of navigation groups.
+    /// </summary>
+    public interface INavigationGroupResources
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Torrinor.BusinessDomains.NavigationGroups.NodeConfiguration
+{
+    /// <summary>
+    /// Copies the custom files of animations.
+    /// </summary>
+    public class AnimationCustomFileCopier : IAnimationCustomFileCopier
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Torrinor.BusinessDomains.NavigationGroups.NodeConfiguration
+{
+    /// <summary>
+    /// Reads and writes the text nodes of navigation groups.
+    /// </summary>
+    public interface ITextNodeDataAccessor
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Torrinor.BusinessDomains.NavigationGroups.Rendering
+{
+    /// <summary>
+    /// Manages the rendering of navigation groups.
+    /// </summary>
+    public interface IGroupRenderingManager
+    {
+    }
+}

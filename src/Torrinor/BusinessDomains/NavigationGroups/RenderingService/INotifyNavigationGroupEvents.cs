@@ -1,0 +1,9 @@
+namespace Torrinor.BusinessDomains.NavigationGroups.RenderingService
+{
+    /// <summary>
+    /// Notifies the rendering service of the events of navigation groups.
+    /// </summary>
+    public interface INotifyNavigationGroupEvents
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Torrinor.BusinessDomains.NavigationTrees
+{
+    /// <summary>
+    /// Writes navigation tree items to the database.
+    /// </summary>
+    public interface INavigationTreeItemDatabaseWriter
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Torrinor.BusinessDomains.NavigationTrees
+{
+    /// <summary>
+    /// Carries out operations on whole navigation trees.
+    /// </summary>
+    public class NavigationTreeOperationsManager : INavigationTreeOperationsManager
+    {
+    }
+}

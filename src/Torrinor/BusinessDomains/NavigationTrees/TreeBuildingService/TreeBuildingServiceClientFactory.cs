@@ -1,0 +1,9 @@
+namespace Torrinor.BusinessDomains.NavigationTrees.TreeBuildingService
+{
+    /// <summary>
+    /// Gives clients of the tree-building service.
+    /// </summary>
+    public class TreeBuildingServiceClientFactory : ITreeBuildingServiceClientFactory
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Torrinor.BusinessDomains.SystemObjectProperties
+{
+    /// <summary>
+    /// Parses the system objects linked to other objects.
+    /// </summary>
+    public class LinkedObjectParser : ILinkedObjectParser
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Torrinor.BusinessDomains.SystemObjectProperties.MnemonicParsing
+{
+    /// <summary>
+    /// Parses the mnemonics of system objects.
+    /// </summary>
+    public class MnemonicParser : IMnemonicParser
+    {
+    }
+}

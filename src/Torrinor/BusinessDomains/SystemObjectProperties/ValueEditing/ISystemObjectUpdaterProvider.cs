@@ -1,0 +1,9 @@
+namespace Torrinor.BusinessDomains.SystemObjectProperties.ValueEditing
+{
+    /// <summary>
+    /// Provides the updaters that write values to system objects.
+    /// </summary>
+    public interface ISystemObjectUpdaterProvider
+    {
+    }
+}

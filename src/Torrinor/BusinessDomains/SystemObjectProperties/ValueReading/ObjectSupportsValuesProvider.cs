@@ -1,0 +1,9 @@
+namespace Torrinor.BusinessDomains.SystemObjectProperties.ValueReading
+{
+    /// <summary>
+    /// Tells which values a system object supports.
+    /// </summary>
+    public class ObjectSupportsValuesProvider : IObjectSupportsValuesProvider
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Torrinor.Communications.WCF.Proxies.NavigationGroups
+{
+    /// <summary>
+    /// Creates the clients of the navigation-group live-data service.
+    /// </summary>
+    public interface INavigationGroupsLiveDataClientFactory
+    {
+    }
+}

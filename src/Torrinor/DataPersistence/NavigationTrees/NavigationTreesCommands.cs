@@ -1,0 +1,23 @@
+namespace Torrinor.DataPersistence.NavigationTrees
+{
+    using Torrinor.BusinessDomains.NavigationTrees;
+
+    /// <summary>
+    /// Copies navigation trees and resets the trees of sites' clients in the database.
+    /// </summary>
+    public class NavigationTreesCommands : INavigationTreeCopier, IResetClientSiteTree
+    {
+        private readonly INavigationTreesDatabaseContextProvider databaseContextProvider;
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="NavigationTreesCommands"/> class.
+        /// </summary>
+        /// <param name="databaseContextProvider">
+        /// Gives the database context of the navigation trees.
+        /// </param>
+        public NavigationTreesCommands(INavigationTreesDatabaseContextProvider databaseContextProvider)
+        {
+            this.databaseContextProvider = databaseContextProvider;
+        }
+    }
+}

@@ -1,0 +1,46 @@
+// Stand-in for the device service's COM interface IWebview (type library RCWebviewServiceLib,
+// FA63FE67-F21A-4824-A15B-C0B74E8995F1), the default interface of the Webview class; see
+// Webview.cs. It holds the members that the files in the build call.
+
+using System;
+
+namespace RCWebviewServiceLib
+{
+    /// <summary>
+    /// The device service: licence information and the BACnet panels of the systems.
+    /// </summary>
+    public interface IWebview
+    {
+        /// <summary>
+        /// The licence of the installation.
+        /// </summary>
+        /// <param name="customerName">
+        /// The licensed customer; empty when there is no licence.
+        /// </param>
+        /// <param name="numPoints">
+        /// The number of systems the licence allows; 0 when there is no licence.
+        /// </param>
+        /// <param name="expires">
+        /// The day the licence expires.
+        /// </param>
+        void GetLicenseInfo(out string customerName, out int numPoints, out DateTime expires);
+
+        /// <summary>
+        /// Records in the device service's log an alarm event of the user's session on the system:
+        /// an alarm check (1) or the end of the session at logout (0).
+        /// </summary>
+        /// <param name="userName">
+        /// The user's login name.
+        /// </param>
+        /// <param name="systemId">
+        /// The id of the system.
+        /// </param>
+        /// <param name="sessionId">
+        /// The id of the user's session.
+        /// </param>
+        /// <param name="alarmCheck">
+        /// 1 for an alarm check, 0 for the logout.
+        /// </param>
+        void LogAlarmsForUser(string userName, int systemId, string sessionId, int alarmCheck);
+    }
+}

@@ -1,0 +1,76 @@
+// Stand-in for the device service, the COM class Webview of RCWebviewServiceLib (CLSID
+// D8A5AED4-9D62-4640-AD93-AD3804B219D8), which holds the licence of the installation and reaches
+// the BACnet panels of the systems. Mono has no COM, so this plain class takes its place; the code
+// creates it with `new Webview()`. Its members are those that the files in the build call; the
+// panel members join as their callers enter the build and work on simulated systems held in
+// memory, shared by all instances. It reports that there is no licence (DESIGN.md, Licence): no
+// key, setting or date changes that.
+
+using System;
+using System.Collections.Concurrent;
+
+namespace RCWebviewServiceLib
+{
+    /// <summary>
+    /// The device service.
+    /// </summary>
+    public class Webview : IWebview
+    {
+        /// <summary>
+        /// The latest alarm events of user sessions, oldest first, as <see cref="LogAlarmsForUser"/>
+        /// records them.
+        /// </summary>
+        public static readonly ConcurrentQueue<AlarmUserLogEntry> AlarmUserLog = new ConcurrentQueue<AlarmUserLogEntry>();
+
+        /// <summary>
+        /// The number of latest events <see cref="AlarmUserLog"/> keeps.
+        /// </summary>
+        private const int AlarmUserLogSize = 1000;
+
+        /// <summary>
+        /// There is no licence: no customer, no licensed systems, and an expiry day that has long
+        /// passed (<see cref="DateTime.MinValue"/>).
+        /// </summary>
+        /// <param name="customerName">
+        /// Empty.
+        /// </param>
+        /// <param name="numPoints">
+        /// 0.
+        /// </param>
+        /// <param name="expires">
+        /// <see cref="DateTime.MinValue"/>.
+        /// </param>
+        public void GetLicenseInfo(out string customerName, out int numPoints, out DateTime expires)
+        {
+            customerName = string.Empty;
+            numPoints = 0;
+            expires = DateTime.MinValue;
+        }
+
+        /// <summary>
+        /// Records the alarm event of the user's session on the system in the log that all
+        /// instances share (<see cref="AlarmUserLog"/>).
+        /// </summary>
+        /// <param name="userName">
+        /// The user's login name.
+        /// </param>
+        /// <param name="systemId">
+        /// The id of the system.
+        /// </param>
+        /// <param name="sessionId">
+        /// The id of the user's session.
+        /// </param>
+        /// <param name="alarmCheck">
+        /// 1 for an alarm check, 0 for the logout.
+        /// </param>
+        public void LogAlarmsForUser(string userName, int systemId, string sessionId, int alarmCheck)
+        {
+            Webview.AlarmUserLog.Enqueue(new AlarmUserLogEntry(DateTime.UtcNow, userName, systemId, sessionId, alarmCheck));
+
+            // Only the latest events are kept, as alarm polls record one each.
+            while (Webview.AlarmUserLog.Count > Webview.AlarmUserLogSize && Webview.AlarmUserLog.TryDequeue(out _))
+            {
+            }
+        }
+    }
+}

@@ -1,0 +1,154 @@
+namespace ActiveDirectoryLogin.Tests
+{
+    using System;
+    using System.Diagnostics;
+    using System.IO;
+    using System.Net;
+    using System.Net.Http;
+    using System.Threading;
+    using Mono.Data.Sqlite;
+    using Xunit;
+
+    /// <summary>
+    /// The program started as a user starts it (the README's start command) on a free port, over
+    /// a fresh database; the developer's own database file is put back afterwards.
+    /// </summary>
+    public sealed class StartedProgram : IDisposable
+    {
+        private readonly string root;
+        private readonly string database;
+        private readonly string savedDatabase;
+        private readonly string runDirectory;
+        private Process process;
+
+        public StartedProgram()
+        {
+            this.root = FindRoot();
+            this.database = Path.Combine(this.root, "src", "ActiveDirectoryLogin", "App_Data", "RCWebView.db");
+            this.savedDatabase = this.database + ".before-tests";
+            this.runDirectory = Path.Combine(Path.GetTempPath(), "rcwebview-run-" + Guid.NewGuid().ToString("N"));
+            if (File.Exists(this.database))
+            {
+                File.Move(this.database, this.savedDatabase);
+            }
+
+            this.Port = 18000 + new Random().Next(1000);
+            this.Start();
+        }
+
+        public int Port { get; }
+
+        public Uri Address => new Uri("http://127.0.0.1:" + this.Port + "/");
+
+        /// <summary>
+        /// Runs SQL on the program's database, with values as parameters (@p0, @p1, ...).
+        /// </summary>
+        public void Sql(string sql, params object[] values)
+        {
+            using (var connection = new SqliteConnection("Data Source=" + this.database))
+            {
+                connection.Open();
+                using (SqliteCommand command = connection.CreateCommand())
+                {
+                    command.CommandText = sql;
+                    for (int i = 0; i < values.Length; i++)
+                    {
+                        command.Parameters.AddWithValue("@p" + i, values[i]);
+                    }
+
+                    command.ExecuteNonQuery();
+                }
+            }
+        }
+
+        /// <summary>
+        /// A client with its own cookies (its own session) that does not follow redirects.
+        /// </summary>
+        public HttpClient NewClient()
+        {
+            var handler = new HttpClientHandler { AllowAutoRedirect = false, CookieContainer = new CookieContainer() };
+            return new HttpClient(handler) { BaseAddress = this.Address, Timeout = TimeSpan.FromSeconds(60) };
+        }
+
+        public void Restart()
+        {
+            this.Stop();
+            this.Start();
+        }
+
+        public void Dispose()
+        {
+            this.Stop();
+            File.Delete(this.database);
+            if (File.Exists(this.savedDatabase))
+            {
+                File.Move(this.savedDatabase, this.database);
+            }
+        }
+
+        private static string FindRoot()
+        {
+            string folder = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(folder, "start.sh")))
+            {
+                folder = Path.GetDirectoryName(folder.TrimEnd(Path.DirectorySeparatorChar));
+            }
+
+            return folder;
+        }
+
+        private void Start()
+        {
+            var start = new ProcessStartInfo("setsid", "bash start.sh")
+            {
+                WorkingDirectory = this.root,
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true
+            };
+            start.EnvironmentVariables["PORT"] = this.Port.ToString();
+            start.EnvironmentVariables["RUN_DIR"] = this.runDirectory;
+            this.process = Process.Start(start);
+            this.process.OutputDataReceived += (sender, line) => { };
+            this.process.ErrorDataReceived += (sender, line) => { };
+            this.process.BeginOutputReadLine();
+            this.process.BeginErrorReadLine();
+
+            using (HttpClient client = this.NewClient())
+            {
+                DateTime deadline = DateTime.UtcNow.AddMinutes(3);
+                while (true)
+                {
+                    try
+                    {
+                        if ((int)client.GetAsync("Admin/Login").Result.StatusCode == 200)
+                        {
+                            return;
+                        }
+                    }
+                    catch (AggregateException)
+                    {
+                    }
+
+                    Assert.True(DateTime.UtcNow < deadline, "The program did not start.");
+                    Assert.False(this.process.HasExited, "The start command ended.");
+                    Thread.Sleep(500);
+                }
+            }
+        }
+
+        private void Stop()
+        {
+            if (this.process != null && !this.process.HasExited)
+            {
+                Process.Start("kill", "-TERM -- -" + this.process.Id).WaitForExit();
+                this.process.WaitForExit(30000);
+            }
+        }
+    }
+
+    [CollectionDefinition("Started program")]
+    public class StartedProgramCollection : ICollectionFixture<StartedProgram>
+    {
+    }
+}
