@@ -68,7 +68,7 @@ namespace ADODB {
         /// column type.
         /// </summary>
         [DispId(0)]
-        new object Value {
+        new dynamic Value {
             [DispId(0)]
             [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
             [return: MarshalAs(UnmanagedType.Struct)]

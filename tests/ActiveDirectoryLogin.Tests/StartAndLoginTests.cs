@@ -27,6 +27,9 @@ namespace ActiveDirectoryLogin.Tests
                 Assert.Equal(HttpStatusCode.Found, home.StatusCode);
                 Assert.EndsWith("/Admin/Login", home.Headers.Location.ToString());
                 Assert.Equal(HttpStatusCode.Found, browser.Get("no/such/page").StatusCode);
+                var admin = browser.Get("Admin/");
+                Assert.Equal(HttpStatusCode.Found, admin.StatusCode);
+                Assert.Contains("Admin", admin.Headers.Location.ToString());
                 Assert.Equal(HttpStatusCode.OK, browser.Get("Admin/Login").StatusCode);
                 Assert.Equal(241, (int)browser.RequestKey()["code"]);
             }
@@ -67,6 +70,7 @@ namespace ActiveDirectoryLogin.Tests
                 JObject login = browser.LogIn("admin", "Second2nd");
                 Assert.Equal(210, (int)login["code"]);
                 Assert.Equal(HttpStatusCode.OK, browser.Get("Admin/ThirdPartyLicenses").StatusCode);
+                Assert.Equal(HttpStatusCode.OK, browser.Get("Admin/").StatusCode);
                 Assert.Equal(0, (int)browser.Json("Admin/License")["licensedSystems"]);
 
                 Assert.Equal(211, (int)browser.LogOut()["errorStatus"]);

@@ -19,7 +19,10 @@ CREATE TABLE Systems (
     SystemName NVARCHAR(256) NOT NULL COLLATE NOCASE,
     ArchiveEnabled BIT NOT NULL DEFAULT 0,
     ArchiveServerName NVARCHAR(256) COLLATE NOCASE,
-    ArchiveName NVARCHAR(256) COLLATE NOCASE
+    ArchiveName NVARCHAR(256) COLLATE NOCASE,
+    ArchiveUser NVARCHAR(4000),
+    ArchiveUserPwd NVARCHAR(4000),
+    ImagesPath NVARCHAR(1024) COLLATE NOCASE
 );
 
 -- Users of the Admin site have no site (SiteId NULL): the Admin site is no row of Site.
@@ -216,6 +219,14 @@ CREATE TABLE SAMLAttributeMap (
     SiteId INT NOT NULL REFERENCES Site (Id),
     SAMLAttribute NVARCHAR(256) NOT NULL COLLATE NOCASE,
     WebViewAttribute NVARCHAR(256) NOT NULL COLLATE NOCASE
+);
+
+-- The objects (descriptors) of a system's panels.
+CREATE TABLE Descriptor (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    SystemId INT REFERENCES Systems (Id),
+    ControllerName NVARCHAR(256) COLLATE NOCASE,
+    BACnetDeviceNumber INT
 );
 
 -- What a first start needs: the preferences and the first administrator of the Admin site.

@@ -4,6 +4,7 @@ using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading.Tasks;
@@ -16,7 +17,6 @@ using Newtonsoft.Json.Linq;
 using RCWebViewDBLibrary;
 using RCWebViewDBLibrary.Components;
 using RCWebViewDBLibrary.Database_Accessors;
-using RCWebViewDBLibrary.MemberConstants;
 using RCWebViewDBLibrary.Models;
 using RCWebViewDBLibrary.Utilities;
 using Torrinor.BusinessDomains.Systems;
@@ -209,7 +209,7 @@ namespace ActiveDirectoryLogin.Controllers
             errorResponse.ErrorCode = (int)HttpStatusCode.OK;
             errorResponse.ErrorMessage = "Success!";
             uploadResponse = JObject.FromObject(errorResponse);
-            uploadResponse["expiryDate"] = cert.NotAfter.ToString("G", RCArchive.MyCultureInfo.Get()).Trim();
+            uploadResponse["expiryDate"] = cert.NotAfter.ToString("G", Models.RCArchive.MyCultureInfo.Get()).Trim();
             uploadResponse["certThumbprint"] = cert.Thumbprint;
             uploadResponse["certFilename"] = file.FileName;
             return uploadResponse;
@@ -256,7 +256,7 @@ namespace ActiveDirectoryLogin.Controllers
             errorResponse.ErrorCode = (int)HttpStatusCode.OK;
             errorResponse.ErrorMessage = "Success!";
             uploadResponse = JObject.FromObject(errorResponse);
-            uploadResponse["expiryDate"] = cert.NotAfter.ToString("G", RCArchive.MyCultureInfo.Get()).Trim();
+            uploadResponse["expiryDate"] = cert.NotAfter.ToString("G", Models.RCArchive.MyCultureInfo.Get()).Trim();
             uploadResponse["certThumbprint"] = cert.Thumbprint;
             uploadResponse["certFilename"] = cert.FriendlyName;
 
@@ -282,7 +282,7 @@ namespace ActiveDirectoryLogin.Controllers
             return string.IsNullOrEmpty(configuredPassword) || configuredPassword == "<default-archive-password>";
         }
 
-        private TestConnectionResult TestConnection(string body, string processId, int taskId)
+        private TestConnectionResult TestConnection(string body, RSACryptoServiceProvider passwordDecrypter, string processId, int taskId)
         {
             var testResult = new TestConnectionResult
             {
@@ -299,7 +299,7 @@ namespace ActiveDirectoryLogin.Controllers
                 builder.DataSource = (string)jobject["serverName"];
                 builder.InitialCatalog = HttpUtility.UrlDecode((string)jobject["dbName"]);
                 builder.UserID = (string)jobject["username"];
-                builder.Password = pass.Length > 0 ? GetDecryptedPassword(pass) : pass;
+                builder.Password = pass.Length > 0 ? GetDecryptedPassword(passwordDecrypter, pass) : pass;
 
                 var systemId = (int)jobject["systemId"];
                 Systems systemSettings = GeneralDBAccessor.GetSystem(systemId);
@@ -382,7 +382,8 @@ namespace ActiveDirectoryLogin.Controllers
 
         private Task<TestConnectionResult> TestConnectionTask(string body, string processId, int taskId)
         {
-            return Task<TestConnectionResult>.Factory.StartNew(() => TestConnection(body, processId, taskId), System.Threading.CancellationToken.None, TaskCreationOptions.None, TaskScheduler.FromCurrentSynchronizationContext());
+            RSACryptoServiceProvider passwordDecrypter = Session["login hash"] != null ? GetPasswordDecrypter() : null;
+            return Task<TestConnectionResult>.Factory.StartNew(() => TestConnection(body, passwordDecrypter, processId, taskId), System.Threading.CancellationToken.None, TaskCreationOptions.None, TaskScheduler.Default);
         }
     }
 }

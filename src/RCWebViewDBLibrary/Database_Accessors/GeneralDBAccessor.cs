@@ -141,6 +141,53 @@ namespace RCWebViewDBLibrary.Database_Accessors
         }
 
         /// <summary>
+        /// The message of the exception <see cref="ExceptionIfAsyncStatusAborted"/> throws.
+        /// </summary>
+        public const string ProcessAbortedMessage = "Process aborted.";
+
+        /// <summary>
+        /// The system with the id, or null.
+        /// </summary>
+        public static Systems GetSystem(int systemId)
+        {
+            using (IDatabaseAccessor db = new DatabaseAccessProvider().Get())
+            {
+                return db.GetTable<Systems>().FirstOrDefault(system => system.Id == systemId);
+            }
+        }
+
+        /// <summary>
+        /// The name of the device with the BACnet device number in the system, from the
+        /// descriptors of its objects; empty when it has none.
+        /// </summary>
+        public static string GetDeviceName(int systemId, int deviceNumber)
+        {
+            using (IDatabaseAccessor db = new DatabaseAccessProvider().Get())
+            {
+                return db.GetTable<Descriptor>()
+                    .Where(descriptor => descriptor.SystemId == systemId && descriptor.BACnetDeviceNumber == deviceNumber && descriptor.ControllerName != null)
+                    .Select(descriptor => descriptor.ControllerName)
+                    .FirstOrDefault() ?? string.Empty;
+            }
+        }
+
+        /// <summary>
+        /// Throws when the asynchronous operation with the process id has been aborted (see
+        /// <c>LegacyDataAccessor.AbortAsyncStatus</c>); the message contains
+        /// <see cref="ProcessAbortedMessage"/>.
+        /// </summary>
+        public static void ExceptionIfAsyncStatusAborted(string processId)
+        {
+            using (IDatabaseAccessor db = new DatabaseAccessProvider().Get())
+            {
+                if (db.GetTable<AsyncStatus>().Any(status => status.ProcessId == processId && status.Aborted))
+                {
+                    throw new OperationCanceledException(ProcessAbortedMessage);
+                }
+            }
+        }
+
+        /// <summary>
         /// The application-wide preferences, or null when the row is missing.
         /// </summary>
         internal static DefaultPreference GetDefaultPreference()

@@ -2,6 +2,7 @@ namespace RCWebViewDBLibrary.Models
 {
     using System;
     using System.Data.Linq.Mapping;
+    using RCWebViewDBLibrary.Utilities;
 
     /// <summary>
     /// A system (a network of panels reached through the device service) of a site.
@@ -26,5 +27,41 @@ namespace RCWebViewDBLibrary.Models
 
         [Column]
         public string ArchiveName { get; set; }
+
+        /// <summary>
+        /// The login name of the archive database, encrypted (see <see cref="ArchiveCredentials"/>);
+        /// null when none is set.
+        /// </summary>
+        [Column]
+        public string ArchiveUser { get; set; }
+
+        /// <summary>
+        /// The password of the archive database login, encrypted (see
+        /// <see cref="ArchiveCredentials"/>); null when none is set.
+        /// </summary>
+        [Column]
+        public string ArchiveUserPwd { get; set; }
+
+        /// <summary>
+        /// The folder of the system's images, the "pic" folder of its job.
+        /// </summary>
+        [Column]
+        public string ImagesPath { get; set; }
+
+        /// <summary>
+        /// The login name of the archive database in plain text; null when none is set.
+        /// </summary>
+        public string UnencryptedArchiveUser
+        {
+            get { return ArchiveCredentials.Decrypt(this.ArchiveUser); }
+        }
+
+        /// <summary>
+        /// The password of the archive database login in plain text; null when none is set.
+        /// </summary>
+        public string UnencryptedArchiveUserPwd
+        {
+            get { return ArchiveCredentials.Decrypt(this.ArchiveUserPwd); }
+        }
     }
 }

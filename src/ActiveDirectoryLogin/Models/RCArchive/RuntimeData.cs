@@ -1,7 +1,5 @@
 using ADODB;
 using ActiveDirectoryLogin.Models;
-using CrossCuttingServices.CrossCuttingServices.Logging;
-using RCWebView.Core;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -2,8 +2,11 @@ namespace Torrinor.WebView.Core.Legacy
 {
     using System;
     using System.Collections.Generic;
+    using System.Data.Linq;
     using System.Linq;
+    using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;
+    using Torrinor.WebView.Core.Legacy.Async;
     using Torrinor.BusinessDomains.Users;
     using RCWebViewDBLibrary.Components.User_Passwords;
     using RCWebViewDBLibrary.Database_Accessors;
@@ -367,6 +370,134 @@ namespace Torrinor.WebView.Core.Legacy
                 GeneralDBAccessor.InsertException(exception);
                 errMSG = exception.Message;
                 return 500;
+            }
+        }
+
+        /// <summary>
+        /// Creates the status rows of an asynchronous operation, one per task, and gives each task
+        /// the id of its row.
+        /// </summary>
+        /// <param name="tasks">
+        /// The tasks; their TaskId is set.
+        /// </param>
+        /// <param name="processId">
+        /// The id the browser polls the operation by.
+        /// </param>
+        /// <param name="reason">
+        /// The reason given for the operation.
+        /// </param>
+        public static void CreateAsynStatus(ref List<CreateSystemSave> tasks, string processId, string reason = "")
+        {
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                var rows = tasks.Select(task => new AsyncStatus { ProcessId = processId, Data = task.DataToSave, Reason = reason }).ToList();
+                databaseAccessor.GetTable<AsyncStatus>().InsertAllOnSubmit(rows);
+                databaseAccessor.SubmitChanges();
+
+                for (int index = 0; index < rows.Count; index++)
+                {
+                    tasks[index].TaskId = rows[index].TaskId;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Marks the tasks of the operation aborted; a task stops at its next
+        /// <see cref="GeneralDBAccessor.ExceptionIfAsyncStatusAborted"/>.
+        /// </summary>
+        /// <param name="processId">
+        /// The id of the operation.
+        /// </param>
+        public static void AbortAsyncStatus(string processId)
+        {
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                foreach (AsyncStatus status in databaseAccessor.GetTable<AsyncStatus>().Where(status => status.ProcessId == processId))
+                {
+                    status.Aborted = true;
+                }
+
+                databaseAccessor.SubmitChanges();
+            }
+        }
+
+        /// <summary>
+        /// Deletes the status rows of the operation.
+        /// </summary>
+        /// <param name="processId">
+        /// The id of the operation.
+        /// </param>
+        /// <param name="taskId">
+        /// The one task whose row is deleted; null for all tasks of the operation.
+        /// </param>
+        public static void DeleteAsyncStatus(string processId, int? taskId = null)
+        {
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                Table<AsyncStatus> statuses = databaseAccessor.GetTable<AsyncStatus>();
+                IQueryable<AsyncStatus> rows = statuses.Where(status => status.ProcessId == processId);
+                if (taskId != null)
+                {
+                    rows = rows.Where(status => status.TaskId == taskId.Value);
+                }
+
+                statuses.DeleteAllOnSubmit(rows);
+                databaseAccessor.SubmitChanges();
+            }
+        }
+
+        /// <summary>
+        /// The results of the operation's tasks, in the order they were created; a task still
+        /// running has status 510. Null when the operation has no tasks.
+        /// </summary>
+        /// <param name="processId">
+        /// The id of the operation.
+        /// </param>
+        /// <returns>
+        /// The results, or null.
+        /// </returns>
+        public static List<TestConnectionResult> GetTestConnectionTasks(string processId)
+        {
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                List<string> results = databaseAccessor.GetTable<AsyncStatus>()
+                    .Where(status => status.ProcessId == processId)
+                    .OrderBy(status => status.TaskId)
+                    .Select(status => status.Result)
+                    .ToList();
+
+                if (results.Count == 0)
+                {
+                    return null;
+                }
+
+                return results
+                    .Select(result => result == null
+                        ? new TestConnectionResult { Status = 510, Error = "In progress" }
+                        : JsonConvert.DeserializeObject<TestConnectionResult>(result))
+                    .ToList();
+            }
+        }
+
+        /// <summary>
+        /// Writes the result of a task to its status row.
+        /// </summary>
+        /// <param name="taskId">
+        /// The id of the task's row.
+        /// </param>
+        /// <param name="result">
+        /// The result.
+        /// </param>
+        public static void UpdateTestConnection(int taskId, TestConnectionResult result)
+        {
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                AsyncStatus status = databaseAccessor.GetTable<AsyncStatus>().FirstOrDefault(row => row.TaskId == taskId);
+                if (status != null)
+                {
+                    status.Result = JsonConvert.SerializeObject(result);
+                    databaseAccessor.SubmitChanges();
+                }
             }
         }
 

@@ -1,0 +1,29 @@
+namespace RCWebViewDBLibrary.Models
+{
+    using System.Data.Linq.Mapping;
+
+    /// <summary>
+    /// A descriptor of a panel object of a system, as the device service reported it.
+    /// </summary>
+    [Table(Name = "Descriptor")]
+    public partial class Descriptor
+    {
+        [Column(IsPrimaryKey = true, IsDbGenerated = true)]
+        public int Id { get; set; }
+
+        [Column]
+        public int? SystemId { get; set; }
+
+        /// <summary>
+        /// The name of the device (controller) that holds the object.
+        /// </summary>
+        [Column]
+        public string ControllerName { get; set; }
+
+        /// <summary>
+        /// The BACnet device number of the device that holds the object.
+        /// </summary>
+        [Column]
+        public int? BACnetDeviceNumber { get; set; }
+    }
+}

@@ -1,0 +1,36 @@
+namespace RCWebViewDBLibrary.Utilities
+{
+    using System.Security.Cryptography.X509Certificates;
+
+    /// <summary>
+    /// Work with the certificate stores of the machine.
+    /// </summary>
+    public static class CertificateUtilities
+    {
+        /// <summary>
+        /// Adds the certificate to the store; a certificate already there is kept.
+        /// </summary>
+        /// <param name="certificate">
+        /// The certificate.
+        /// </param>
+        /// <param name="storeName">
+        /// The store.
+        /// </param>
+        /// <param name="storeLocation">
+        /// The location of the store (the machine's or the current user's).
+        /// </param>
+        public static void InstallCertificate(X509Certificate2 certificate, StoreName storeName, StoreLocation storeLocation)
+        {
+            X509Store store = new X509Store(storeName, storeLocation);
+            try
+            {
+                store.Open(OpenFlags.ReadWrite);
+                store.Add(certificate);
+            }
+            finally
+            {
+                store.Close();
+            }
+        }
+    }
+}
