@@ -23,21 +23,7 @@ namespace RCWebViewDBLibrary.Components
         /// </summary>
         public static string LoginUrlFromSiteSystem(string sitePath, string systemId)
         {
-            string alias;
-            if (string.IsNullOrEmpty(sitePath))
-            {
-                alias = "Admin/";
-            }
-            else if (string.IsNullOrEmpty(systemId))
-            {
-                alias = sitePath + "/";
-            }
-            else
-            {
-                alias = sitePath + "/" + systemId + "/";
-            }
-
-            return "~/" + GetIndexRouteName("Login", alias);
+            return "~/" + ActiveDirectoryLogin.RouteConfig.LoginRouteFromSiteSystem(sitePath, systemId);
         }
     }
 }

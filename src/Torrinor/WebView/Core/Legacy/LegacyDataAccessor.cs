@@ -94,10 +94,7 @@ namespace Torrinor.WebView.Core.Legacy
         /// </returns>
         public static Systems GetSystem(int systemId)
         {
-            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
-            {
-                return databaseAccessor.GetTable<Systems>().FirstOrDefault(system => system.Id == systemId);
-            }
+            return GeneralDBAccessor.GetSystem(systemId);
         }
 
         /// <summary>
