@@ -2,8 +2,8 @@
 // D8A5AED4-9D62-4640-AD93-AD3804B219D8), which holds the licence of the installation and reaches
 // the BACnet panels of the systems. Mono has no COM, so this plain class takes its place; the code
 // creates it with `new Webview()`. Its members are those that the files in the build call; the
-// panel members join as their callers enter the build and work on simulated systems held in
-// memory, shared by all instances. It reports that there is no licence (DESIGN.md, Licence): no
+// panel members join as their callers enter the build and work on the simulated systems of
+// SimulatedSystems (a data file that Web.config names), shared by all instances. It reports that there is no licence (DESIGN.md, Licence): no
 // key, setting or date changes that.
 
 using System;

@@ -11,13 +11,14 @@ namespace ActiveDirectoryLogin.Tests
 
     /// <summary>
     /// The program started as a user starts it (the README's start command) on a free port, over
-    /// a fresh database; the developer's own database file is put back afterwards.
+    /// a fresh database and no device-service data file; the developer's own files are put back
+    /// afterwards.
     /// </summary>
     public sealed class StartedProgram : IDisposable
     {
         private readonly string root;
         private readonly string database;
-        private readonly string savedDatabase;
+        private readonly string deviceData;
         private readonly string runDirectory;
         private Process process;
 
@@ -25,11 +26,14 @@ namespace ActiveDirectoryLogin.Tests
         {
             this.root = FindRoot();
             this.database = Path.Combine(this.root, "src", "ActiveDirectoryLogin", "App_Data", "RCWebView.db");
-            this.savedDatabase = this.database + ".before-tests";
+            this.deviceData = Path.Combine(this.root, "src", "ActiveDirectoryLogin", "App_Data", "DeviceService.json");
             this.runDirectory = Path.Combine(Path.GetTempPath(), "rcwebview-run-" + Guid.NewGuid().ToString("N"));
-            if (File.Exists(this.database))
+            foreach (string file in new[] { this.database, this.deviceData })
             {
-                File.Move(this.database, this.savedDatabase);
+                if (File.Exists(file))
+                {
+                    File.Move(file, file + ".before-tests");
+                }
             }
 
             this.Port = 18000 + new Random().Next(1000);
@@ -39,6 +43,14 @@ namespace ActiveDirectoryLogin.Tests
         public int Port { get; }
 
         public Uri Address => new Uri("http://127.0.0.1:" + this.Port + "/");
+
+        /// <summary>
+        /// Writes the device-service stand-in's data file (its shape: stubs/RCWebviewServiceLib/SimulatedState.cs).
+        /// </summary>
+        public void WriteDeviceData(string json)
+        {
+            File.WriteAllText(this.deviceData, json);
+        }
 
         /// <summary>
         /// Runs SQL on the program's database, with values as parameters (@p0, @p1, ...).
@@ -79,10 +91,13 @@ namespace ActiveDirectoryLogin.Tests
         public void Dispose()
         {
             this.Stop();
-            File.Delete(this.database);
-            if (File.Exists(this.savedDatabase))
+            foreach (string file in new[] { this.database, this.deviceData })
             {
-                File.Move(this.savedDatabase, this.database);
+                File.Delete(file);
+                if (File.Exists(file + ".before-tests"))
+                {
+                    File.Move(file + ".before-tests", file);
+                }
             }
         }
 
