@@ -38,7 +38,8 @@ namespace ActiveDirectoryLogin.Tests
 
         public TestHttpContext(string path, string httpMethod = "GET", string userName = null, params string[] headers)
         {
-            this.Context = new HttpContext(new WorkerRequest(path, httpMethod, headers));
+            this.Worker = new WorkerRequest(path, httpMethod, headers);
+            this.Context = new HttpContext(this.Worker);
             var session = new HttpSessionStateContainer("test-session", new SessionStateItemCollection(), new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies, SessionStateMode.InProc, false);
             SessionStateUtility.AddHttpSessionStateToContext(this.Context, session);
             this.Context.User = new GenericPrincipal(new GenericIdentity(userName ?? string.Empty, userName == null ? string.Empty : "Forms"), new string[0]);
@@ -51,6 +52,11 @@ namespace ActiveDirectoryLogin.Tests
         public static string Folder { get; } = AppDomain.CurrentDomain.BaseDirectory;
 
         public HttpContext Context { get; }
+
+        /// <summary>
+        /// The request as the server hands it to the application, and the response it receives.
+        /// </summary>
+        public WorkerRequest Worker { get; }
 
         public HttpContextBase Base => new HttpContextWrapper(this.Context);
 
@@ -65,19 +71,48 @@ namespace ActiveDirectoryLogin.Tests
             return new AuthorizationContext(controller.ControllerContext, controllerDescriptor.FindAction(controller.ControllerContext, actionName));
         }
 
-        private sealed class WorkerRequest : SimpleWorkerRequest
+        public sealed class WorkerRequest : SimpleWorkerRequest
         {
             private readonly string path;
             private readonly string httpMethod;
             private readonly string[] headers;
+            private readonly System.Collections.Generic.List<byte> response = new System.Collections.Generic.List<byte>();
 
             public WorkerRequest(string path, string httpMethod, string[] headers)
-                : base("/", TestHttpContext.Folder, string.Empty, string.Empty, new StringWriter())
+                : base("/", TestHttpContext.Folder, string.Empty, path.Contains("?") ? path.Substring(path.IndexOf('?') + 1) : string.Empty, new StringWriter())
             {
-                this.path = path;
+                this.path = path.Contains("?") ? path.Substring(0, path.IndexOf('?')) : path;
                 this.httpMethod = httpMethod;
                 this.headers = headers;
             }
+
+            /// <summary>
+            /// The body of the request, or null.
+            /// </summary>
+            public byte[] Body { get; set; }
+
+            public int Status { get; private set; } = 200;
+
+            /// <summary>
+            /// The body of the response sent so far, as UTF-8 text.
+            /// </summary>
+            public string ResponseText => System.Text.Encoding.UTF8.GetString(this.response.ToArray());
+
+            public override void SendStatus(int statusCode, string statusDescription) => this.Status = statusCode;
+
+            public override void SendResponseFromMemory(byte[] data, int length) => this.response.AddRange(System.Linq.Enumerable.Take(data, length));
+
+            public override void SendResponseFromFile(string filename, long offset, long length)
+            {
+                byte[] file = File.ReadAllBytes(filename);
+                this.response.AddRange(System.Linq.Enumerable.Take(System.Linq.Enumerable.Skip(file, (int)offset), length < 0 ? file.Length : (int)length));
+            }
+
+            public override byte[] GetPreloadedEntityBody() => this.Body;
+
+            public override bool IsEntireEntityBodyIsPreloaded() => true;
+
+            public override int GetTotalEntityBodyLength() => this.Body?.Length ?? 0;
 
             public override string GetFilePath() => this.path;
 
@@ -117,7 +152,7 @@ namespace ActiveDirectoryLogin.Tests
                 return pairs;
             }
 
-            public override string GetKnownRequestHeader(int index) => this.GetUnknownRequestHeader(GetKnownRequestHeaderName(index));
+            public override string GetKnownRequestHeader(int index) => index == HeaderContentLength && this.Body != null ? this.Body.Length.ToString() : this.GetUnknownRequestHeader(GetKnownRequestHeaderName(index));
         }
     }
 }

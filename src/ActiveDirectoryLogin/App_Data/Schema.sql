@@ -10,7 +10,11 @@ CREATE TABLE Site (
     IdentityProvider NVARCHAR(256) COLLATE NOCASE,
     CertificateThumbprint NVARCHAR(256) COLLATE NOCASE,
     BaseUrl NVARCHAR(512) COLLATE NOCASE,
-    CustomHelpFile NVARCHAR(512) COLLATE NOCASE
+    CustomHelpFile NVARCHAR(512) COLLATE NOCASE,
+    IsDefaultSite BIT NOT NULL DEFAULT 0,
+    ShowSiteName BIT NOT NULL DEFAULT 1,
+    BannerImageId INT,
+    LogoImageId INT
 );
 
 CREATE TABLE Systems (
@@ -22,7 +26,8 @@ CREATE TABLE Systems (
     ArchiveName NVARCHAR(256) COLLATE NOCASE,
     ArchiveUser NVARCHAR(4000),
     ArchiveUserPwd NVARCHAR(4000),
-    ImagesPath NVARCHAR(1024) COLLATE NOCASE
+    ImagesPath NVARCHAR(1024) COLLATE NOCASE,
+    Protocol INT
 );
 
 -- Users of the Admin site have no site (SiteId NULL): the Admin site is no row of Site.
@@ -225,6 +230,10 @@ CREATE TABLE SAMLAttributeMap (
 CREATE TABLE Descriptor (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
     SystemId INT REFERENCES Systems (Id),
+    SystemName NVARCHAR(256) COLLATE NOCASE,
+    Mne NVARCHAR(256) COLLATE NOCASE,
+    Name NVARCHAR(256) COLLATE NOCASE,
+    ObjectType INT,
     ControllerName NVARCHAR(256) COLLATE NOCASE,
     BACnetDeviceNumber INT
 );

@@ -8,13 +8,11 @@ using System.Web;
 using System.Web.Mvc;
 using RCWebViewDBLibrary.Models.Animation;
 using Torrinor.WebApp.MVCInfrastructure;
-using Torrinor.BusinessDomains.SystemObjects;
 using ActiveDirectoryLogin.Models.GroupImageFiles;
 using RCWebViewDBLibrary.Components;
 using Torrinor.WebView.Core.Legacy;
 using Torrinor.DataPersistence.CachedJobData;
 using Torrinor.MvcInfrastructure;
-using Torrinor.BusinessDomains.AutoMapping;
 using ActiveDirectoryLogin.Models;
 
 namespace ActiveDirectoryLogin.Controllers

@@ -1,13 +1,9 @@
 using ActiveDirectoryLogin.Components;
 using ActiveDirectoryLogin.Models;
-using ActiveDirectoryLogin.Models.CommonServices;
 using ActiveDirectoryLogin.Models.GroupImageFiles;
-using ActiveDirectoryLogin.Models.LocalizationLocator;
 using ActiveDirectoryLogin.Models.ServerRequests;
 using ActiveDirectoryLogin.Models.TextFileManger;
 using Newtonsoft.Json.Linq;
-using RCWebViewDBLibrary.Components.Site_Users;
-using RCWebViewDBLibrary.Components.SystemStatusCheck;
 using RCWebViewDBLibrary.Components.User_Passwords;
 using RCWebviewServiceLib;
 using System;
@@ -22,12 +18,10 @@ using System.Web;
 using System.Web.Mvc;
 using System.Web.Security;
 using static Torrinor.BusinessDomains.Users.IUserExtensions;
-using static ActiveDirectoryLogin.Models.SessionReader;
 using RCWebViewDBLibrary.Components.Audit_Log.Logging;
 using RCWebViewDBLibrary.Database_Accessors;
 using RCWebViewDBLibrary.Components.Audit_Log;
 using RCWebViewDBLibrary.Database_Accessors.Site_Users;
-using Torrinor.BusinessDomains.Alarms.AlarmHistory.LiveSystemData.AlarmHistory;
 using Torrinor.BusinessDomains.Systems;
 using Torrinor.BusinessDomains.Users.Permissions;
 using Torrinor.BusinessDomains.Users.PermittedSystems;
@@ -37,8 +31,6 @@ using Torrinor.WebApp.MVCInfrastructure;
 using Torrinor.WebView.Core.Legacy;
 using Torrinor.WebView.Core.Legacy.LicenseUtilities;
 using Torrinor.WebView.Core.Legacy.RCWebAppService;
-using Torrinor.WebView.DataPersistence.LiveSystemData.AlarmHistory;
-using BaseController = ActiveDirectoryLogin.Models.BaseController;
 
 namespace ActiveDirectoryLogin.Controllers
 {
@@ -120,7 +112,7 @@ namespace ActiveDirectoryLogin.Controllers
 
             var site = LegacyDataAccessor.GetSiteByPath(AppUrl.SitePath);
             
-            if (LegacyDataAccessor.GetJobDataRecord(site.Id, CachedJobData.JobDataType.RemoteLoginUserPreferences, ref returnVal) != 200)
+            if (LegacyDataAccessor.GetJobDataRecord(site.Id, Torrinor.DataPersistence.CachedJobData.JobDataType.RemoteLoginUserPreferences, ref returnVal) != 200)
             {
                 obj["IsDefaultSite"] = site.IsDefaultSite;
                 obj["siteName"] = site.SiteName;
@@ -270,7 +262,7 @@ namespace ActiveDirectoryLogin.Controllers
                         var currentSystem = string.Empty;
                         var siteId = AppUrl.SiteId ?? 0;
 
-                        var userInfo = GetUserInfoFromSession(Session);
+                        var userInfo = SessionReader.GetUserInfoFromSession(Session);
 
                         if (userInfo == null)
                         {
@@ -409,7 +401,7 @@ namespace ActiveDirectoryLogin.Controllers
                             }
                             else
                             {
-                                var userInfo = GetUserInfoFromSession(Session);
+                                var userInfo = SessionReader.GetUserInfoFromSession(Session);
 
                                 if (user == "1")
                                 {
@@ -975,8 +967,7 @@ namespace ActiveDirectoryLogin.Controllers
 
             try
             {
-                var type = Marshal.GetTypeFromCLSID(new Guid("D8A5AED4-9D62-4640-AD93-AD3804B219D8"));
-                var com = (Webview)Activator.CreateInstance(type);
+                var com = new Webview();
                 returnVal = true;
             }
             catch (Exception e)

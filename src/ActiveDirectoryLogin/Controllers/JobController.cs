@@ -93,7 +93,7 @@ namespace ActiveDirectoryLogin.Controllers
                         string.Empty);
                     // every time we run it creates a new file so no need to wait for results, fire and forget
                     descriptorResults.Select(
-                            jobResult => LoadJobTask(processID, jobResult.TaskId)).ToArray();
+                            jobResult => LoadJobTask(systemId, processID, jobResult.TaskId)).ToArray();
                     // 510 tells the client to poll GetJobStatus with processId. The poll ends on
                     // 200 (success) or 508 (faulted).
                     err["errStatus"] = 510;
@@ -160,9 +160,9 @@ namespace ActiveDirectoryLogin.Controllers
 
                     // A foreach is used here, so the task starts eagerly, unlike the
                     // Select/ToArray pattern in the sibling actions.
-                    foreach (CreateSystemSave result in descriptorResults)
+                    foreach (CreateSystemSave descriptorResult in descriptorResults)
                     {
-                        LoadDescriptorsTask(systemId, processID, result.TaskId);
+                        LoadDescriptorsTask(systemId, processID, descriptorResult.TaskId);
                     }
 
                     err["errStatus"] = 510;
@@ -844,23 +844,22 @@ namespace ActiveDirectoryLogin.Controllers
         /// <summary>
         /// Returns the status of the job.json creation
         /// </summary>
+        /// <param name="systemId">the system id to get data for</param>
         /// <param name="processId">the process string</param>
         /// <param name="taskId">the task to update</param>
-        private DescriptorLoadResult GetJob(string processId, int taskId)
+        private DescriptorLoadResult GetJob(int systemId, string processId, int taskId)
         {
             var runResult = new DescriptorLoadResult();
             runResult.Status = 508;
             // This call is outside any try block. If it throws, the task faults before
             // UpdateDescriptorLoad is reached, and the task row keeps its 510 status.
             GeneralDBAccessor.ExceptionIfAsyncStatusAborted(processId);
-            // This reads AppUrl from a background thread and relies on the request context still
-            // being available there.
-            if (AppUrl.SystemIdToInt != null)
+            if (systemId != -1)
             {
                 string jsonPath =
-                    systemJobConfigurationFactory.GetJobConfiguration(AppUrl.SystemIdToInt.Value).JobFilePath;
+                    systemJobConfigurationFactory.GetJobConfiguration(systemId).JobFilePath;
                 bool isBACnet =
-                    LegacyDataAccessor.IsSystemBACnetProtocol(AppUrl.SystemIdToInt.Value);
+                    LegacyDataAccessor.IsSystemBACnetProtocol(systemId);
                 RCWebViewDBLibrary.Models.Controllers controllers =
                     new RCWebViewDBLibrary.Models.Controllers(new ConfigConverter(jsonPath, isBACnet).ConvertToJson(),
                         isBACnet);
@@ -905,12 +904,13 @@ namespace ActiveDirectoryLogin.Controllers
         /// <summary>
         /// Writes the Job task to the queue to be run
         /// </summary>
+        /// <param name="systemId">the system id to get data for</param>
         /// <param name="processId">the process string</param>
         /// <param name="taskId">the task to update</param>
         /// <returns>the task</returns>
-        private Task<DescriptorLoadResult> LoadJobTask(string processId, int taskId)
+        private Task<DescriptorLoadResult> LoadJobTask(int systemId, string processId, int taskId)
         {
-            return Task<DescriptorLoadResult>.Factory.StartNew(() => GetJob(processId, taskId));
+            return Task<DescriptorLoadResult>.Factory.StartNew(() => GetJob(systemId, processId, taskId));
         }
 
         /// <summary>

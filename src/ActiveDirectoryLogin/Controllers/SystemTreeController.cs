@@ -1,6 +1,5 @@
 using Newtonsoft.Json.Linq;
 using RCWebViewDBLibrary.Database_Accessors;
-using Torrinor.BusinessDomains.EnterpriseView.Pulse.QueryResult.SharedResults;
 using Torrinor.WebView.Core.Legacy;
 using Torrinor.WebView.Core.Legacy.SystemTree;
 using System;

@@ -1,6 +1,7 @@
 namespace RCWebViewDBLibrary.Database_Accessors
 {
     using System;
+    using System.Collections.Generic;
     using System.Linq;
     using RCWebViewDBLibrary.Models;
 
@@ -144,6 +145,17 @@ namespace RCWebViewDBLibrary.Database_Accessors
         /// The message of the exception <see cref="ExceptionIfAsyncStatusAborted"/> throws.
         /// </summary>
         public const string ProcessAbortedMessage = "Process aborted.";
+
+        /// <summary>
+        /// Every system of every site.
+        /// </summary>
+        public static List<Systems> GetAllSystems()
+        {
+            using (IDatabaseAccessor db = new DatabaseAccessProvider().Get())
+            {
+                return db.GetTable<Systems>().OrderBy(system => system.SystemName).ToList();
+            }
+        }
 
         /// <summary>
         /// The system with the id, or null.

@@ -63,5 +63,21 @@ namespace RCWebViewDBLibrary.Database_Accessors
         {
             return this.databaseAccessor.GetTable<Users>().Where(user => user.Id == userId).Select(user => user.SiteId).FirstOrDefault() ?? 0;
         }
+
+        /// <summary>
+        /// Finds the user of the site (the user of the Admin site when isAdminSite) with the login
+        /// name (compared as the database collates).
+        /// </summary>
+        /// <param name="userName">The login name.</param>
+        /// <param name="siteId">The site id.</param>
+        /// <param name="isAdminSite">Whether the user belongs to the Admin site.</param>
+        /// <returns>Whether found, the id of the user's row, and how it signs in.</returns>
+        public (bool isFound, int userId, UserCredentialTypes type) GetUserIdAndType(string userName, int siteId, bool isAdminSite)
+        {
+            IQueryable<Users> users = this.databaseAccessor.GetTable<Users>().Where(row => row.UserID == userName);
+            Users user = isAdminSite ? users.FirstOrDefault(row => row.SiteId == null) : users.FirstOrDefault(row => row.SiteId == siteId);
+
+            return user == null ? (false, 0, UserCredentialTypes.Local) : (true, user.Id, (UserCredentialTypes)user.UserType);
+        }
     }
 }

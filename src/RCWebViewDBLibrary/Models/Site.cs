@@ -46,6 +46,30 @@ namespace RCWebViewDBLibrary.Models
         public string CustomHelpFile { get; set; }
 
         /// <summary>
+        /// Whether the site is the one a login without a site path lands on.
+        /// </summary>
+        [Column]
+        public bool IsDefaultSite { get; set; }
+
+        /// <summary>
+        /// Whether the login page shows the site's name.
+        /// </summary>
+        [Column]
+        public bool ShowSiteName { get; set; }
+
+        /// <summary>
+        /// The uploaded file shown as the login page's banner, or null.
+        /// </summary>
+        [Column]
+        public int? BannerImageId { get; set; }
+
+        /// <summary>
+        /// The uploaded file shown as the login page's logo, or null.
+        /// </summary>
+        [Column]
+        public int? LogoImageId { get; set; }
+
+        /// <summary>
         /// The base URL as written in links.
         /// </summary>
         public string BaseUrlDecoded

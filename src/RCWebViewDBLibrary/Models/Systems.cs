@@ -8,7 +8,7 @@ namespace RCWebViewDBLibrary.Models
     /// A system (a network of panels reached through the device service) of a site.
     /// </summary>
     [Table(Name = "Systems")]
-    public partial class Systems
+    public partial class Systems : Torrinor.BusinessDomains.Systems.ISystemInfo
     {
         [Column(IsPrimaryKey = true, IsDbGenerated = true)]
         public int Id { get; set; }
@@ -47,6 +47,12 @@ namespace RCWebViewDBLibrary.Models
         /// </summary>
         [Column]
         public string ImagesPath { get; set; }
+
+        /// <summary>
+        /// The protocol of the system's panels: 1 for BACnet; null or 0 for the older RCP protocol.
+        /// </summary>
+        [Column]
+        public int? Protocol { get; set; }
 
         /// <summary>
         /// The login name of the archive database in plain text; null when none is set.

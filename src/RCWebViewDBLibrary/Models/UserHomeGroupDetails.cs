@@ -9,5 +9,10 @@ namespace RCWebViewDBLibrary.Models
         /// Gets or sets the id of the system the user lands on; 0 when none is set.
         /// </summary>
         public int SystemId { get; set; }
+
+        /// <summary>
+        /// Gets or sets the mnemonic of the group the user lands on; empty for none.
+        /// </summary>
+        public string GroupRedirect { get; set; }
     }
 }

@@ -47,6 +47,7 @@ namespace RCWebViewDBLibrary.Models
                 string navGroupMnemonic = string.Empty;
                 int? navGroup = settings.NavGroup;
                 UserItemLoginInfo.GetNavGroupFromSettings(ref navGroupMnemonic, ref navGroup);
+                this.HomeGroup = navGroup;
 
                 this.LoginInfo = new UserItemLoginInfo
                 {
@@ -68,6 +69,11 @@ namespace RCWebViewDBLibrary.Models
         /// Gets the id of the user's row.
         /// </summary>
         public int Id { get; }
+
+        /// <summary>
+        /// Gets the id of the user's home navigation group, or null.
+        /// </summary>
+        public int? HomeGroup { get; }
 
         /// <summary>
         /// Gets where the user lands after login and what it is assigned.

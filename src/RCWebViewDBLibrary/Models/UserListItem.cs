@@ -21,11 +21,13 @@ namespace RCWebViewDBLibrary.Models
         {
             this.HomeGroupDetails = new UserHomeGroupDetails
             {
-                SystemId = this.LoginInfo.SystemRedirect ?? 0
+                SystemId = this.LoginInfo.SystemRedirect ?? 0,
+                GroupRedirect = this.LoginInfo.SystemGroupMnemonic ?? string.Empty
             };
             this.MyControlGroupDetails = new UserHomeGroupDetails
             {
-                SystemId = this.LoginInfo.MyControlSystemRedirect ?? 0
+                SystemId = this.LoginInfo.MyControlSystemRedirect ?? 0,
+                GroupRedirect = this.LoginInfo.MyControlGroupMnemonic ?? string.Empty
             };
         }
 

@@ -295,16 +295,16 @@ namespace ActiveDirectoryLogin.Models.GroupImageFiles
 
         /// <summary>
         /// Both paths are made absolute, so ".." segments are resolved before the comparison. The
-        /// trailing backslash stops "C:\pic2\x" from counting as inside "C:\pic". An empty folder
+        /// trailing separator stops "C:\pic2\x" from counting as inside "C:\pic". An empty folder
         /// stands for the current directory. The comparison ignores case.
         /// </summary>
         private static bool IsInsideFolder(string folder, string path)
         {
             var root = Path.GetFullPath(string.IsNullOrEmpty(folder) ? "." : folder);
 
-            if (!root.EndsWith(@"\"))
+            if (!root.EndsWith(Path.DirectorySeparatorChar.ToString()))
             {
-                root += @"\";
+                root += Path.DirectorySeparatorChar;
             }
 
             return Path.GetFullPath(path).StartsWith(root, StringComparison.OrdinalIgnoreCase);

@@ -25,12 +25,12 @@ namespace ActiveDirectoryLogin.Models.GroupImageFiles
             var response = context.HttpContext.Response;
 
             response.ContentType = this.ContentType;
-            // The headers are added before WriteFile, so they go out ahead of the body.
+            // The headers and status are set before WriteFile, which may send them with the body.
             response.AppendHeader("Cache-Control", "public, max-age=" + SecondsInYear);
             response.AppendHeader("ETag", string.Format("\"{0}\"", ETag()));
-            this.WriteFile(response);
             response.StatusCode = 200;
             response.StatusDescription = "OK";
+            this.WriteFile(response);
         }
 
         /// <summary>

@@ -13,5 +13,13 @@ namespace Torrinor.BusinessDomains.Users
         /// The custom help, or an empty string when the site has none.
         /// </returns>
         string GetCustomHelpFile();
+
+        /// <summary>
+        /// The name the user is shown by.
+        /// </summary>
+        /// <returns>
+        /// The display name.
+        /// </returns>
+        string GetDisplayName();
     }
 }

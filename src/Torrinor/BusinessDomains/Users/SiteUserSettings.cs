@@ -7,15 +7,21 @@ namespace Torrinor.BusinessDomains.Users
     {
         private readonly string customHelpFile;
 
+        private readonly string displayName;
+
         /// <summary>
         /// Initializes a new instance of the <see cref="SiteUserSettings"/> class.
         /// </summary>
         /// <param name="customHelpFile">
         /// The custom help of the user's site; null or empty when it has none.
         /// </param>
-        public SiteUserSettings(string customHelpFile)
+        /// <param name="displayName">
+        /// The name the user is shown by.
+        /// </param>
+        public SiteUserSettings(string customHelpFile, string displayName)
         {
             this.customHelpFile = customHelpFile ?? string.Empty;
+            this.displayName = displayName ?? string.Empty;
         }
 
         /// <summary>
@@ -28,6 +34,17 @@ namespace Torrinor.BusinessDomains.Users
         public string GetCustomHelpFile()
         {
             return this.customHelpFile;
+        }
+
+        /// <summary>
+        /// The name the user is shown by.
+        /// </summary>
+        /// <returns>
+        /// The display name.
+        /// </returns>
+        public string GetDisplayName()
+        {
+            return this.displayName;
         }
     }
 }

@@ -1,5 +1,7 @@
 namespace Torrinor.BusinessDomains.Users.Permissions
 {
+    using System.Collections.Generic;
+    using Torrinor.BusinessDomains.Systems;
     using Torrinor.BusinessDomains.Users.Permissions.Legacy;
 
     /// <summary>
@@ -160,5 +162,29 @@ namespace Torrinor.BusinessDomains.Users.Permissions
         /// True when permitted.
         /// </returns>
         bool CanUserAccessSystem(int systemId);
+
+        /// <summary>
+        /// Whether the user's roles log it off after a time without activity.
+        /// </summary>
+        /// <returns>
+        /// True when the user is logged off automatically.
+        /// </returns>
+        bool AutoLogOff();
+
+        /// <summary>
+        /// Whether the user may view alarms.
+        /// </summary>
+        /// <returns>
+        /// True when permitted.
+        /// </returns>
+        bool CanViewAlarms();
+
+        /// <summary>
+        /// The systems the user may reach.
+        /// </summary>
+        /// <returns>
+        /// The systems.
+        /// </returns>
+        ICollection<ISystemInfo> GetPermittedSystemsCollection();
     }
 }

@@ -6,6 +6,7 @@ namespace Torrinor.BusinessDomains.Users.Permissions
     using RCWebViewDBLibrary.Database_Accessors;
     using RCWebViewDBLibrary.Models;
     using Torrinor.BusinessDomains.NavigationGroups;
+    using Torrinor.BusinessDomains.Systems;
     using Torrinor.BusinessDomains.Users.Permissions.Legacy;
     using Torrinor.DataPersistence.Users.Roles;
 
@@ -45,6 +46,11 @@ namespace Torrinor.BusinessDomains.Users.Permissions
         private readonly int siteId;
 
         /// <summary>
+        /// The minutes of inactivity after which the user is logged off; null or 0 for never.
+        /// </summary>
+        private readonly int? autoLogoffTime;
+
+        /// <summary>
         /// Initializes a new instance of the <see cref="UserPermissions"/> class with the
         /// permissions of the current request's user.
         /// </summary>
@@ -81,6 +87,7 @@ namespace Torrinor.BusinessDomains.Users.Permissions
             this.UserId = user.Id;
             this.siteId = user.SiteId ?? 0;
             this.userName = user.UserID;
+            this.autoLogoffTime = userRolesContext.GetAutoLogoffTime(user.Id);
 
             bool isAdminSiteUser = !user.SiteId.HasValue;
             bool isSuperAdmin = isAdminSiteUser
@@ -354,6 +361,43 @@ namespace Torrinor.BusinessDomains.Users.Permissions
         public bool TrendlogsAdminPermission()
         {
             return this.HasBit((int)AllPermissions.TrendLogModify);
+        }
+
+        /// <summary>
+        /// Whether the user's roles log it off after a time without activity.
+        /// </summary>
+        /// <returns>
+        /// True when the user is logged off automatically.
+        /// </returns>
+        public bool AutoLogOff()
+        {
+            return this.autoLogoffTime > 0;
+        }
+
+        /// <summary>
+        /// Alarms are viewed with <see cref="AllPermissions.ViewAlarms"/>.
+        /// </summary>
+        /// <returns>
+        /// True when granted.
+        /// </returns>
+        public bool CanViewAlarms()
+        {
+            return this.HasBit((int)AllPermissions.ViewAlarms);
+        }
+
+        /// <summary>
+        /// The systems the user may reach, by name.
+        /// </summary>
+        /// <returns>
+        /// The systems.
+        /// </returns>
+        public ICollection<ISystemInfo> GetPermittedSystemsCollection()
+        {
+            List<int> systemIds = this.permittedSystemIds.ToList();
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                return databaseAccessor.GetTable<Systems>().Where(system => systemIds.Contains(system.Id)).OrderBy(system => system.SystemName).ToList<ISystemInfo>();
+            }
         }
 
         /// <summary>

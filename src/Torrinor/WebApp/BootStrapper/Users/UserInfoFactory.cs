@@ -111,7 +111,7 @@ namespace Torrinor.WebApp.BootStrapper.Users
                     .Select(site => site.CustomHelpFile)
                     .FirstOrDefault();
 
-                return new SiteUserSettings(customHelpFile);
+                return new SiteUserSettings(customHelpFile, (userIdentity as UserIdentity)?.DisplayName ?? userIdentity.UserName);
             }
         }
     }

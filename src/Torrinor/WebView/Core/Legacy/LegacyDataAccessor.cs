@@ -8,6 +8,7 @@ namespace Torrinor.WebView.Core.Legacy
     using Newtonsoft.Json.Linq;
     using Torrinor.WebView.Core.Legacy.Async;
     using Torrinor.BusinessDomains.Users;
+    using Torrinor.DataPersistence.CachedJobData;
     using RCWebViewDBLibrary.Components.User_Passwords;
     using RCWebViewDBLibrary.Database_Accessors;
     using RCWebViewDBLibrary.Models;
@@ -455,6 +456,225 @@ namespace Torrinor.WebView.Core.Legacy
         /// </returns>
         public static List<TestConnectionResult> GetTestConnectionTasks(string processId)
         {
+            return LegacyDataAccessor.GetTaskResults(processId, () => new TestConnectionResult { Status = 510, Error = "In progress" });
+        }
+
+        /// <summary>
+        /// The results of the operation's tasks that build JSON documents in the background, in
+        /// the order they were created; a task still running has status 510. Null when the
+        /// operation has no tasks.
+        /// </summary>
+        /// <param name="processId">
+        /// The id of the operation.
+        /// </param>
+        /// <returns>
+        /// The results, or null.
+        /// </returns>
+        public static List<DescriptorLoadResult> GetDescriptorLoadTasks(string processId)
+        {
+            return LegacyDataAccessor.GetTaskResults(processId, () => new DescriptorLoadResult { Status = 510 });
+        }
+
+        /// <summary>
+        /// Writes the result of a task to its status row.
+        /// </summary>
+        /// <param name="taskId">
+        /// The id of the task's row.
+        /// </param>
+        /// <param name="result">
+        /// The result.
+        /// </param>
+        public static void UpdateTestConnection(int taskId, TestConnectionResult result)
+        {
+            LegacyDataAccessor.UpdateTaskResult(taskId, result);
+        }
+
+        /// <summary>
+        /// Writes the result of a task that builds a JSON document to its status row.
+        /// </summary>
+        /// <param name="taskId">
+        /// The id of the task's row.
+        /// </param>
+        /// <param name="result">
+        /// The result.
+        /// </param>
+        public static void UpdateDescriptorLoad(int taskId, DescriptorLoadResult result)
+        {
+            LegacyDataAccessor.UpdateTaskResult(taskId, result);
+        }
+
+        /// <summary>
+        /// Reads the cached data of the kind for its owner (a system, site, user or enterprise
+        /// schedule id) from the job-data cache.
+        /// </summary>
+        /// <param name="id">
+        /// The id of the owner.
+        /// </param>
+        /// <param name="dataType">
+        /// The kind of data.
+        /// </param>
+        /// <param name="data">
+        /// Receives the cached data when there is any.
+        /// </param>
+        /// <returns>
+        /// 200 when the cache holds the data, 404 when it does not.
+        /// </returns>
+        public static int GetJobDataRecord(int id, JobDataType dataType, ref string data)
+        {
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                JobData record = databaseAccessor.GetTable<JobData>().FirstOrDefault(row => row.Id == id && row.DataType == (int)dataType);
+                if (record == null)
+                {
+                    return 404;
+                }
+
+                data = record.Data;
+                return 200;
+            }
+        }
+
+        /// <summary>
+        /// The site with the id, or null.
+        /// </summary>
+        /// <param name="siteId">
+        /// The site id.
+        /// </param>
+        /// <returns>
+        /// The site or null.
+        /// </returns>
+        public static Site GetSite(int siteId)
+        {
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                return databaseAccessor.GetTable<Site>().FirstOrDefault(site => site.Id == siteId);
+            }
+        }
+
+        /// <summary>
+        /// The uploaded file with the id, or null.
+        /// </summary>
+        /// <param name="fileId">
+        /// The id of the file.
+        /// </param>
+        /// <returns>
+        /// The file or null.
+        /// </returns>
+        public static UploadedFile GetUploadedFile(int fileId)
+        {
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                return databaseAccessor.GetTable<UploadedFile>().FirstOrDefault(file => file.Id == fileId);
+            }
+        }
+
+        /// <summary>
+        /// The name of the system, or null.
+        /// </summary>
+        /// <param name="systemId">
+        /// The id of the system.
+        /// </param>
+        /// <returns>
+        /// The name or null.
+        /// </returns>
+        public static string GetSystemName(int systemId)
+        {
+            return GeneralDBAccessor.GetSystemName(systemId);
+        }
+
+        /// <summary>
+        /// The systems of the site, by name.
+        /// </summary>
+        /// <param name="siteId">
+        /// The site id.
+        /// </param>
+        /// <returns>
+        /// The systems.
+        /// </returns>
+        public static List<Systems> GetSystemList(int siteId)
+        {
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                return databaseAccessor.GetTable<Systems>().Where(system => system.SiteId == siteId).OrderBy(system => system.SystemName).ToList();
+            }
+        }
+
+        /// <summary>
+        /// The systems of the site, by id.
+        /// </summary>
+        /// <param name="siteId">
+        /// The site id.
+        /// </param>
+        /// <returns>
+        /// The systems by id.
+        /// </returns>
+        public static Dictionary<int, Systems> GetSystemsDictionary(int siteId)
+        {
+            return LegacyDataAccessor.GetSystemList(siteId).ToDictionary(system => system.Id);
+        }
+
+        /// <summary>
+        /// The names of the systems of the site with the path, by id; none for an unknown site.
+        /// </summary>
+        /// <param name="sitePath">
+        /// The site path of the URL.
+        /// </param>
+        /// <returns>
+        /// The system names by id.
+        /// </returns>
+        public static Dictionary<int, string> GetSystems(string sitePath)
+        {
+            return LegacyDataAccessor.GetSystemList(LegacyDataAccessor.GetSiteIdByPath(sitePath)).ToDictionary(system => system.Id, system => system.SystemName);
+        }
+
+        /// <summary>
+        /// Whether the system's panels speak BACnet (<see cref="Systems.Protocol"/> 1).
+        /// </summary>
+        /// <param name="systemId">
+        /// The id of the system.
+        /// </param>
+        /// <returns>
+        /// True for a BACnet system.
+        /// </returns>
+        public static bool IsSystemBACnetProtocol(int systemId)
+        {
+            return GeneralDBAccessor.GetSystem(systemId)?.Protocol == 1;
+        }
+
+        /// <summary>
+        /// The sites a user of the site may move to, with their systems: every site for a user of
+        /// the Admin site (0), else the user's own site. Each entry holds the site's name, path
+        /// and id, and its systems' names and ids.
+        /// </summary>
+        /// <param name="siteId">
+        /// The user's site id; 0 for the Admin site.
+        /// </param>
+        /// <returns>
+        /// The sites.
+        /// </returns>
+        public static JArray GetSiteMapArray(int siteId)
+        {
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                var siteMap = new JArray();
+                foreach (Site site in databaseAccessor.GetTable<Site>().Where(site => siteId == 0 || site.Id == siteId).OrderBy(site => site.SiteName).ToList())
+                {
+                    var systems = new JArray(databaseAccessor.GetTable<Systems>().Where(system => system.SiteId == site.Id).OrderBy(system => system.SystemName).ToList()
+                        .Select(system => new JObject { ["name"] = system.SystemName, ["id"] = system.Id }));
+                    siteMap.Add(new JObject { ["siteName"] = site.SiteName, ["path"] = site.Path, ["id"] = site.Id, ["systems"] = systems });
+                }
+
+                return siteMap;
+            }
+        }
+
+        /// <summary>
+        /// The results of the operation's tasks, in the order they were created, read from their
+        /// status rows as JSON; a task still running gives the running result. Null when the
+        /// operation has no tasks.
+        /// </summary>
+        private static List<T> GetTaskResults<T>(string processId, Func<T> running)
+        {
             using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
             {
                 List<string> results = databaseAccessor.GetTable<AsyncStatus>()
@@ -468,24 +688,14 @@ namespace Torrinor.WebView.Core.Legacy
                     return null;
                 }
 
-                return results
-                    .Select(result => result == null
-                        ? new TestConnectionResult { Status = 510, Error = "In progress" }
-                        : JsonConvert.DeserializeObject<TestConnectionResult>(result))
-                    .ToList();
+                return results.Select(result => result == null ? running() : JsonConvert.DeserializeObject<T>(result)).ToList();
             }
         }
 
         /// <summary>
-        /// Writes the result of a task to its status row.
+        /// Writes the result of a task to its status row as JSON.
         /// </summary>
-        /// <param name="taskId">
-        /// The id of the task's row.
-        /// </param>
-        /// <param name="result">
-        /// The result.
-        /// </param>
-        public static void UpdateTestConnection(int taskId, TestConnectionResult result)
+        private static void UpdateTaskResult(int taskId, object result)
         {
             using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
             {

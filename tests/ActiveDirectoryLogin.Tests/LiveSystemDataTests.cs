@@ -1,0 +1,79 @@
+namespace ActiveDirectoryLogin.Tests
+{
+    using System;
+    using System.IO;
+    using System.Text;
+    using Newtonsoft.Json.Linq;
+    using RCWebViewDBLibrary.Database_Accessors;
+    using RCWebViewDBLibrary.Models;
+    using Xunit;
+
+    /// <summary>
+    /// The live system data of a site's system as its logged-in user reaches it (behind the
+    /// licence check, in process): the CMD queries, the job's files and JSON, pictures.
+    /// </summary>
+    public class LiveSystemDataTests
+    {
+        private readonly string job;
+
+        public LiveSystemDataTests()
+        {
+            TestDatabase.Create();
+            this.job = Path.Combine(Path.GetTempPath(), "rcwebview-job-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(this.job, "pic", "animation"));
+            LiveSystemDataTests.AddSiteSystemAndUser(Path.Combine(this.job, "pic"), 1 << 0);
+            Directory.CreateDirectory(Path.Combine(TestHttpContext.Folder, "App_Data"));
+            File.WriteAllText(Path.Combine(TestHttpContext.Folder, "App_Data", "DeviceService.json"), @"{ ""systems"": [ { ""id"": 1, ""devices"": [ { ""instance"": 1001, ""name"": ""Panel 1"",
+                ""objects"": [ { ""mnemonic"": ""1001AV1"", ""name"": ""Zone temp"", ""properties"": { ""value"": ""21.5"" } } ] } ],
+                ""alarms"": [ { ""id"": 7, ""device"": 1001, ""source"": ""1001AV1"", ""sourceName"": ""Zone temp"", ""priority"": 2, ""state"": ""Alarm"", ""message"": ""High"" } ] } ] }");
+            InProcessProgram.Start();
+        }
+
+        /// <summary>
+        /// Adds the site Plant, its system Boilers (id 1) with its pictures in the folder, and its
+        /// user "operator" with a role of the permission bits.
+        /// </summary>
+        public static void AddSiteSystemAndUser(string picFolder, int roleMask)
+        {
+            using (IDatabaseAccessor db = new DatabaseAccessProvider().Get())
+            {
+                var site = new Site { SiteName = "Plant", Path = "Plant" };
+                db.GetTable<Site>().InsertOnSubmit(site);
+                db.SubmitChanges();
+                var user = new Users { UserID = "operator", SiteId = site.Id };
+                var role = new Role { SiteId = site.Id, Name = "Operators", RoleMask = roleMask };
+                db.GetTable<Systems>().InsertOnSubmit(new Systems { SiteId = site.Id, SystemName = "Boilers", ImagesPath = picFolder, Protocol = 1 });
+                db.GetTable<Users>().InsertOnSubmit(user);
+                db.GetTable<Role>().InsertOnSubmit(role);
+                db.SubmitChanges();
+                db.GetTable<UserRole>().InsertOnSubmit(new UserRole { UserId = user.Id, RoleId = role.Id });
+                db.SubmitChanges();
+            }
+        }
+
+        [Fact]
+        public void TheCmdQueriesAnswerTheSessionsUserAndSystem()
+        {
+            JObject attributes = InProcessProgram.Json("operator", "Plant", "/Plant/1/CMD/Query?cmd=6");
+            Assert.Equal("operator", (string)attributes["Username"]);
+            Assert.Equal("Boilers", (string)attributes["permittedSystems"][0]["name"]);
+
+            Assert.Equal("Keep-Alive.", (string)InProcessProgram.Json("operator", "Plant", "/Plant/1/CMD/Query?cmd=8&user=1")["Connection"]);
+
+            string poll = InProcessProgram.Send("operator", "Plant", "/Plant/CMD/Query?cmd=13&mask=1&systems=1").Worker.ResponseText;
+            JObject system = (JObject)JArray.Parse(poll)[0];
+            Assert.Equal(200, (int)system["errStatus"]);
+            JArray alarms = JArray.Parse(Encoding.Unicode.GetString(Convert.FromBase64String((string)system["asdu"])));
+            Assert.Equal("1001AV1", (string)alarms[0]["source"]);
+        }
+
+        [Fact]
+        public void ATextFileSavedToTheJobIsReadBack()
+        {
+            TestHttpContext save = InProcessProgram.Send("operator", "Plant", "/Plant/1/CMD/Query", "POST", "cmd=7&filename=notes&data=" + Uri.EscapeDataString("pump 2 serviced"));
+            Assert.Equal(200, save.Worker.Status);
+
+            Assert.Equal("pump 2 serviced", InProcessProgram.Send("operator", "Plant", "/Plant/1/job/notes.txt").Worker.ResponseText);
+        }
+    }
+}
