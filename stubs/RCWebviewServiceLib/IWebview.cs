@@ -42,5 +42,15 @@ namespace RCWebviewServiceLib
         /// 1 for an alarm check, 0 for the logout.
         /// </param>
         void LogAlarmsForUser(string userName, int systemId, string sessionId, int alarmCheck);
+
+        /// <summary>
+        /// The alarms active on the system, as a JSON array: for each alarm its priority and type
+        /// numbers, state, message text, action, the device that raised it (instance number,
+        /// name, protocol), when it was raised, acknowledged (and by whom) and reset.
+        /// </summary>
+        /// <param name="systemId">
+        /// The id of the system.
+        /// </param>
+        string GetActiveAlarms(int systemId);
     }
 }

@@ -8,6 +8,9 @@
 
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Globalization;
+using Newtonsoft.Json.Linq;
 
 namespace RCWebviewServiceLib
 {
@@ -71,6 +74,51 @@ namespace RCWebviewServiceLib
             while (Webview.AlarmUserLog.Count > Webview.AlarmUserLogSize && Webview.AlarmUserLog.TryDequeue(out _))
             {
             }
+        }
+
+        /// <summary>
+        /// The alarms raised on the simulated system, oldest first; none for a system the data
+        /// file does not hold. A system that is not available cannot be reached.
+        /// </summary>
+        /// <param name="systemId">
+        /// The id of the system.
+        /// </param>
+        /// <returns>
+        /// The alarms as a JSON array.
+        /// </returns>
+        public string GetActiveAlarms(int systemId)
+        {
+            return SimulatedSystems.Read(state =>
+            {
+                SimulatedSystem system = state.FindSystem(systemId);
+                if (system != null && !system.Available)
+                {
+                    throw new InvalidOperationException("The device service cannot reach system " + systemId + ".");
+                }
+
+                var alarms = new JArray();
+                foreach (SimulatedAlarm alarm in system?.Alarms ?? new List<SimulatedAlarm>())
+                {
+                    SimulatedDevice device = system.FindDevice(alarm.Device);
+                    alarms.Add(new JObject
+                    {
+                        ["priorityNumber"] = alarm.Priority,
+                        ["typeNumber"] = alarm.Type,
+                        ["state"] = alarm.State,
+                        ["messageText"] = alarm.Message,
+                        ["action"] = alarm.Action,
+                        ["sourceDeviceIdentifier"] = alarm.Device.ToString(CultureInfo.InvariantCulture),
+                        ["sourceDeviceName"] = device?.Name,
+                        ["communicationProtocol"] = device != null && device.Properties.TryGetValue("protocol", out JToken protocol) ? (string)protocol : "BACnet",
+                        ["timeCreated"] = alarm.TimeCreated.ToString("s", CultureInfo.InvariantCulture),
+                        ["ackedUser"] = alarm.AckedUser,
+                        ["timeAcknowledged"] = alarm.TimeAcknowledged?.ToString("s", CultureInfo.InvariantCulture),
+                        ["timeReset"] = alarm.TimeReset?.ToString("s", CultureInfo.InvariantCulture)
+                    });
+                }
+
+                return alarms.ToString();
+            });
         }
     }
 }

@@ -55,6 +55,15 @@ namespace ActiveDirectoryLogin.Tests
         }
 
         /// <summary>
+        /// Sends the request from the site's own pages (same origin).
+        /// </summary>
+        public HttpResponseMessage Send(HttpRequestMessage request)
+        {
+            request.Headers.Add("Origin", this.program.Address.GetLeftPart(UriPartial.Authority));
+            return this.client.SendAsync(request).Result;
+        }
+
+        /// <summary>
         /// Asks for the login key (cmd=5) and keeps it.
         /// </summary>
         public JObject RequestKey(string site = "Admin")

@@ -53,6 +53,7 @@ namespace ActiveDirectoryLogin.Tests
 
             Assert.Equal("Chiller:1", this.db.GetTable<Systems>().Select(s => s.SystemName + ":" + s.Id).Single());
             Assert.Equal(1, this.db.GetTable<Systems>().Count(s => s.SystemName + separator + s.SiteId == "Chiller / 1"));
+            Assert.Equal(7, this.db.GetTable<Systems>().Sum(s => s.SystemName.Length));
         }
 
         [Fact]

@@ -45,6 +45,11 @@ namespace ActiveDirectoryLogin.Tests
         public Uri Address => new Uri("http://127.0.0.1:" + this.Port + "/");
 
         /// <summary>
+        /// Gets the device-service stand-in's data file.
+        /// </summary>
+        public string DeviceDataFile => this.deviceData;
+
+        /// <summary>
         /// Writes the device-service stand-in's data file (its shape: stubs/RCWebviewServiceLib/SimulatedState.cs).
         /// </summary>
         public void WriteDeviceData(string json)
@@ -53,9 +58,10 @@ namespace ActiveDirectoryLogin.Tests
         }
 
         /// <summary>
-        /// Runs SQL on the program's database, with values as parameters (@p0, @p1, ...).
+        /// Runs SQL on the program's database, with values as parameters (@p0, @p1, ...); the
+        /// first value it selects, if any.
         /// </summary>
-        public void Sql(string sql, params object[] values)
+        public object Sql(string sql, params object[] values)
         {
             using (var connection = new SqliteConnection("Data Source=" + this.database))
             {
@@ -68,7 +74,7 @@ namespace ActiveDirectoryLogin.Tests
                         command.Parameters.AddWithValue("@p" + i, values[i]);
                     }
 
-                    command.ExecuteNonQuery();
+                    return command.ExecuteScalar();
                 }
             }
         }

@@ -10,7 +10,8 @@ CREATE TABLE Site (
     IdentityProvider NVARCHAR(256) COLLATE NOCASE,
     CertificateThumbprint NVARCHAR(256) COLLATE NOCASE,
     BaseUrl NVARCHAR(512) COLLATE NOCASE,
-    CustomHelpFile NVARCHAR(512) COLLATE NOCASE
+    CustomHelpFile NVARCHAR(512) COLLATE NOCASE,
+    AlarmApiBasePath NVARCHAR(512) COLLATE NOCASE
 );
 
 CREATE TABLE Systems (
@@ -227,6 +228,61 @@ CREATE TABLE Descriptor (
     SystemId INT REFERENCES Systems (Id),
     ControllerName NVARCHAR(256) COLLATE NOCASE,
     BACnetDeviceNumber INT
+);
+
+-- Alarms (area alarms): the alarm history of the systems, the actions alarms ask for, the sites'
+-- alarm configurations (types and priorities) and the automatic cleanup of the history per site.
+CREATE TABLE AlarmAction (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    Expression NVARCHAR(4000)
+);
+
+CREATE TABLE AlarmHistory (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    SystemId INT NOT NULL,
+    SystemName NVARCHAR(256) COLLATE NOCASE,
+    AlarmTime DATETIME,
+    AcknowledgedTime DATETIME,
+    ResetTime DATETIME,
+    Category INT,
+    State INT,
+    Priority INT,
+    MessageText NVARCHAR(4000),
+    Source NVARCHAR(256) COLLATE NOCASE,
+    SourceName NVARCHAR(256) COLLATE NOCASE,
+    AcknowledgingUser NVARCHAR(256) COLLATE NOCASE,
+    BACnet BIT,
+    MainController INT,
+    SubNet NCHAR(1),
+    SubController TINYINT,
+    ActionId INT REFERENCES AlarmAction (Id)
+);
+
+CREATE TABLE AlarmConfig (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    SiteId INT NOT NULL
+);
+
+CREATE TABLE AlarmConfigType (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    AlarmConfigId INT NOT NULL REFERENCES AlarmConfig (Id),
+    TypeNumber INT,
+    Name NVARCHAR(256),
+    DefaultPriority INT
+);
+
+CREATE TABLE AlarmConfigPriority (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    AlarmConfigId INT NOT NULL REFERENCES AlarmConfig (Id),
+    PriorityNumber INT,
+    Name NVARCHAR(256)
+);
+
+CREATE TABLE AlarmHistoryCleanupConfiguration (
+    SiteId INT PRIMARY KEY,
+    Enabled BIT NOT NULL DEFAULT 0,
+    PurgeAgeMonths INT,
+    PurgeTime24h NVARCHAR(5)
 );
 
 -- What a first start needs: the preferences and the first administrator of the Admin site.

@@ -11,8 +11,6 @@ namespace ActiveDirectoryLogin.Models
     {
         public AlarmHistoryItem(RCWebViewDBLibrary.Models.AlarmHistory alarmHistory)
         {
-            // Missing timestamps become DateTime.MinValue, which is year 1, not 1899. So a null
-            // ack or reset time prints as year 1 rather than an empty string.
             DateTime ackedTime = (alarmHistory.AcknowledgedTime ?? new DateTime());
             DateTime resetTime = alarmHistory.ResetTime ?? new DateTime();
             DateTime alarmTime = alarmHistory.AlarmTime ?? new DateTime();
@@ -27,11 +25,10 @@ namespace ActiveDirectoryLogin.Models
             Priority = alarmHistory.Priority;
             Source = alarmHistory.SourceFromPoint;
             SourceName = alarmHistory.SourceName;
-            // A year of 1899 is treated as unset and shown as an empty string.
-            TimeAck = ackedTime.Year == 1899 ? string.Empty : ackedTime.ToShortDateString() + "  " + ackedTime.ToLongTimeString();
-            TimeReset = resetTime.Year == 1899 ? string.Empty : resetTime.ToShortDateString() + "  " + resetTime.ToLongTimeString();
-            // This dereferences AlarmAction, so an AlarmHistory without an action throws here.
-            Action = alarmHistory.AlarmAction.Expression;
+            // A missing time, or one of 1899 (a zero date), is unset and shown as an empty string.
+            TimeAck = !alarmHistory.AcknowledgedTime.HasValue || ackedTime.Year == 1899 ? string.Empty : ackedTime.ToShortDateString() + "  " + ackedTime.ToLongTimeString();
+            TimeReset = !alarmHistory.ResetTime.HasValue || resetTime.Year == 1899 ? string.Empty : resetTime.ToShortDateString() + "  " + resetTime.ToLongTimeString();
+            Action = alarmHistory.AlarmAction?.Expression;
             AckedUser = alarmHistory.AcknowledgingUser;
             SystemId = alarmHistory.SystemId;
             BACnet = alarmHistory.BACnet;

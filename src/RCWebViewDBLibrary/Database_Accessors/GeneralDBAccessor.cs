@@ -1,6 +1,7 @@
 namespace RCWebViewDBLibrary.Database_Accessors
 {
     using System;
+    using System.Collections.Generic;
     using System.Linq;
     using RCWebViewDBLibrary.Models;
 
@@ -137,6 +138,17 @@ namespace RCWebViewDBLibrary.Database_Accessors
             using (IDatabaseAccessor db = new DatabaseAccessProvider().Get())
             {
                 return db.GetTable<Systems>().Where(system => system.Id == systemId).Select(system => system.SystemName).FirstOrDefault();
+            }
+        }
+
+        /// <summary>
+        /// The ids of the systems of the site.
+        /// </summary>
+        public static List<int> GetSystemIdList(int siteId)
+        {
+            using (IDatabaseAccessor db = new DatabaseAccessProvider().Get())
+            {
+                return db.GetTable<Systems>().Where(system => system.SiteId == siteId).Select(system => system.Id).ToList();
             }
         }
 

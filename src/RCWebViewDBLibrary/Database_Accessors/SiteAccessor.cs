@@ -1,12 +1,13 @@
 namespace RCWebViewDBLibrary.Database_Accessors
 {
+    using System;
     using System.Linq;
     using RCWebViewDBLibrary.Models;
 
     /// <summary>
     /// Reads sites from the main database.
     /// </summary>
-    public class SiteAccessor : ISiteIdFinder
+    public class SiteAccessor : ISiteIdFinder, ISiteAlarmPathAccessor
     {
         /// <summary>
         /// The path of the Admin site, which has no row in the Site table.
@@ -39,6 +40,22 @@ namespace RCWebViewDBLibrary.Database_Accessors
         public string GetNameForId(int siteId)
         {
             return this.databaseAccessor.GetTable<Site>().Where(site => site.Id == siteId).Select(site => site.Path).FirstOrDefault() ?? SiteAccessor.AdminSitePath;
+        }
+
+        public (bool found, int siteId, bool isAdminSite) GetIdForPath(string sitePath)
+        {
+            if (string.Equals(sitePath, SiteAccessor.AdminSitePath, StringComparison.OrdinalIgnoreCase))
+            {
+                return (true, 0, true);
+            }
+
+            int? siteId = this.databaseAccessor.GetTable<Site>().Where(site => site.Path == sitePath).Select(site => (int?)site.Id).FirstOrDefault();
+            return (siteId.HasValue, siteId ?? 0, false);
+        }
+
+        public string GetAlarmApiBasePath(string sitePath)
+        {
+            return this.databaseAccessor.GetTable<Site>().Where(site => site.Path == sitePath).Select(site => site.AlarmApiBasePath).FirstOrDefault();
         }
     }
 }

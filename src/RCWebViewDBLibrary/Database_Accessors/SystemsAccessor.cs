@@ -1,5 +1,9 @@
 namespace RCWebViewDBLibrary.Database_Accessors
 {
+    using System.Collections.Generic;
+    using System.Linq;
+    using RCWebViewDBLibrary.Models;
+
     /// <summary>
     /// Reads the systems from the main database.
     /// </summary>
@@ -16,6 +20,11 @@ namespace RCWebViewDBLibrary.Database_Accessors
         public SystemsAccessor(IDatabaseAccessor databaseAccessor)
         {
             this.databaseAccessor = databaseAccessor;
+        }
+
+        public IReadOnlyList<int> GetAllSystemIds()
+        {
+            return this.databaseAccessor.GetTable<Systems>().Select(system => system.Id).ToList();
         }
     }
 }

@@ -63,5 +63,19 @@ namespace RCWebViewDBLibrary.Database_Accessors
         {
             return this.databaseAccessor.GetTable<Users>().Where(user => user.Id == userId).Select(user => user.SiteId).FirstOrDefault() ?? 0;
         }
+
+        /// <summary>
+        /// Whether the user with the id is an administrator, who may see every system.
+        /// </summary>
+        /// <param name="userId">
+        /// The id of the user's row.
+        /// </param>
+        /// <returns>
+        /// True for an administrator.
+        /// </returns>
+        public bool IsAdminUser(int userId)
+        {
+            return this.databaseAccessor.GetTable<Users>().Any(user => user.Id == userId && user.IsAdmin);
+        }
     }
 }

@@ -32,5 +32,7 @@ namespace RCWebViewDBLibrary.Models
         public Table<Site> Sites => this.GetTable<Site>();
 
         public Table<Role> Roles => this.GetTable<Role>();
+
+        public Table<AlarmHistory> AlarmHistories => this.GetTable<AlarmHistory>();
     }
 }

@@ -46,6 +46,13 @@ namespace RCWebViewDBLibrary.Models
         public string CustomHelpFile { get; set; }
 
         /// <summary>
+        /// The start of the address of the site's alarm API, ending with "/"; null or empty when
+        /// it is reached at the requested host and application.
+        /// </summary>
+        [Column]
+        public string AlarmApiBasePath { get; set; }
+
+        /// <summary>
         /// The base URL as written in links.
         /// </summary>
         public string BaseUrlDecoded

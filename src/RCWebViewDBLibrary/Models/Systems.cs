@@ -8,7 +8,7 @@ namespace RCWebViewDBLibrary.Models
     /// A system (a network of panels reached through the device service) of a site.
     /// </summary>
     [Table(Name = "Systems")]
-    public partial class Systems
+    public partial class Systems : Torrinor.BusinessDomains.AlarmHistory.IAlarmHistorySystemInfo
     {
         [Column(IsPrimaryKey = true, IsDbGenerated = true)]
         public int Id { get; set; }

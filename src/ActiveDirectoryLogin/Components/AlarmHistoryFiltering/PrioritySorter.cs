@@ -123,18 +123,18 @@ namespace ActiveDirectoryLogin.Components.AlarmHistoryFiltering
 
         /// <summary>
         /// Resources are looked up with the culture name added as a suffix. For an "en" UI culture,
-        /// or when the resource file is missing, the key itself is returned.
+        /// or a culture the resource has no translation for, the key itself is returned.
         /// </summary>
         private string LookUpTranslation(string key)
         {
             string language = key;
             if (!Thread.CurrentThread.CurrentUICulture.Name.Equals("en", System.StringComparison.InvariantCultureIgnoreCase))
             {
-                System.Resources.ResourceManager resources = new System.Resources.ResourceManager("AlarmHistoryStrings", typeof(SortOrder).Assembly);
+                System.Resources.ResourceManager resources = Properties.AlarmHistoryStrings.ResourceManager;
 
                 try
                 {
-                    language = resources.GetString(key + "_" + Thread.CurrentThread.CurrentUICulture.Name);
+                    language = resources.GetString(key + "_" + Thread.CurrentThread.CurrentUICulture.Name) ?? key;
                 }
                 catch (System.Resources.MissingManifestResourceException)
                 {

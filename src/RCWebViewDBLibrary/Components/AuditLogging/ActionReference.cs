@@ -35,5 +35,15 @@ namespace RCWebViewDBLibrary.Components.AuditLogging
         /// A user's approval password was changed.
         /// </summary>
         UserApprovalPasswordUpdated = 6,
+
+        /// <summary>
+        /// The configuration of the automatic cleanup of a site's alarm history was saved.
+        /// </summary>
+        AlarmHistoryCleanupConfigurationUpdated = 50,
+
+        /// <summary>
+        /// A system's alarm history was cleaned up by hand.
+        /// </summary>
+        AlarmHistoryCleanedUp = 51,
     }
 }

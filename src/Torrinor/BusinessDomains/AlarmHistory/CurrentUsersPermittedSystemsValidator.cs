@@ -1,5 +1,8 @@
 namespace Torrinor.BusinessDomains.AlarmHistory
 {
+    using System.Collections.Generic;
+    using System.Linq;
+    using Torrinor.BusinessDomains.AlarmHistory.Cleanup;
     using Torrinor.BusinessDomains.Users.PermittedSystems;
 
     /// <summary>
@@ -31,6 +34,19 @@ namespace Torrinor.BusinessDomains.AlarmHistory
             this.permittedSystemsValidator = permittedSystemsValidator;
             this.siteId = siteId;
             this.userId = userId;
+        }
+
+        public IReadOnlyList<IAlarmHistorySystemInfo> GetPermittedSystems()
+        {
+            return this.permittedSystemsValidator.GetPermittedSystems(this.siteId, this.userId);
+        }
+
+        public void ValidateSystemsAccess(IEnumerable<int> systemIds)
+        {
+            if (!this.permittedSystemsValidator.AreSystemsPermitted(this.siteId, this.userId, systemIds))
+            {
+                throw new SystemAccessException("The user may not access the alarm history of all of the systems.");
+            }
         }
     }
 }

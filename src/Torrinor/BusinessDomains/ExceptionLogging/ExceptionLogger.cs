@@ -21,5 +21,13 @@ namespace Torrinor.BusinessDomains.ExceptionLogging
         {
             this.exceptionLogDataAccessor = exceptionLogDataAccessor;
         }
+
+        /// <summary>
+        /// Stores the exception.
+        /// </summary>
+        public void Log(System.Exception exception)
+        {
+            this.exceptionLogDataAccessor.Insert(exception);
+        }
     }
 }

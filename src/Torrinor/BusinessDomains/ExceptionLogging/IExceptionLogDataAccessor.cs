@@ -5,5 +5,9 @@ namespace Torrinor.BusinessDomains.ExceptionLogging
     /// </summary>
     public interface IExceptionLogDataAccessor
     {
+        /// <summary>
+        /// Stores the exception.
+        /// </summary>
+        void Insert(System.Exception exception);
     }
 }

@@ -1,6 +1,7 @@
 namespace Torrinor.DataPersistence.AlarmHistory
 {
     using RCWebViewDBLibrary.Components.Audit_Log.Logging;
+    using Torrinor.BusinessDomains.AlarmHistory.Cleanup;
     using Torrinor.BusinessDomains.AlarmHistory.Cleanup.Automatic;
 
     /// <summary>
@@ -12,6 +13,12 @@ namespace Torrinor.DataPersistence.AlarmHistory
         private readonly IAuditLogger auditLogger;
 
         private readonly IAutomaticCleanupLogBuilder logBuilder;
+
+        private string reason;
+
+        private string sourceIp;
+
+        private int userId;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="ConfigurationChangeAuditLogger"/> class.
@@ -26,6 +33,24 @@ namespace Torrinor.DataPersistence.AlarmHistory
         {
             this.auditLogger = auditLogger;
             this.logBuilder = logBuilder;
+        }
+
+        public void SetReason(string reason)
+        {
+            this.reason = reason;
+        }
+
+        public void SetRequestInfo(string sourceIp, int userId)
+        {
+            this.sourceIp = sourceIp;
+            this.userId = userId;
+        }
+
+        public void LogConfigurationChange(IAutomaticCleanupConfiguration configuration)
+        {
+            this.logBuilder.SetRequestInfo(this.sourceIp, this.userId, null, this.reason);
+            this.logBuilder.ConfigurationUpdated(configuration.SiteId, configuration.Enabled, configuration.PurgeAgeMonths, configuration.PurgeTime24h);
+            this.auditLogger.Log(this.logBuilder.LogEntry);
         }
     }
 }

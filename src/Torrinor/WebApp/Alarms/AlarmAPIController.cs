@@ -37,8 +37,8 @@ namespace Torrinor.WebApp.Alarms
 		{
 			var requestParameters = new AlarmApiRequestUrlInfo(
 				appName: appNameProvider.AppName,
-				appPath: appUrl.SitePath,
-				appAuthority: appUrlAuthorityReader.UrlAuthority
+				sitePath: appUrl.SitePath,
+				urlAuthority: appUrlAuthorityReader.UrlAuthority
 				);
 			var apiPath = new AlarmApiPathBuilder(requestParameters, new SiteAccessor(databaseAccessor)).BuildApiPath();
 			var swaggerResponse = new ApiStatus<string>(apiPath);

@@ -1,5 +1,6 @@
 namespace RCWebViewDBLibrary.Components.Audit_Log.Logging
 {
+    using RCWebViewDBLibrary.Components.AuditLogging;
     using RCWebViewDBLibrary.Database_Accessors;
 
     /// <summary>
@@ -17,6 +18,18 @@ namespace RCWebViewDBLibrary.Components.Audit_Log.Logging
         public AutomaticCleanupAlarmHistoryLogBuilder(IDatabaseAccessor databaseAccessor)
             : base(databaseAccessor)
         {
+        }
+
+        /// <summary>
+        /// The site's configuration was saved; the entry belongs to the site.
+        /// </summary>
+        public void ConfigurationUpdated(int siteId, bool enabled, int? purgeAgeMonths, string purgeTime24h)
+        {
+            LogEntry entry = this.StartEntry((int)ActionReference.AlarmHistoryCleanupConfigurationUpdated);
+            entry.SiteId = siteId;
+            entry.Message = enabled
+                ? $"Automatic alarm history cleanup enabled: records older than {purgeAgeMonths} months deleted daily at {purgeTime24h}"
+                : "Automatic alarm history cleanup disabled";
         }
     }
 }

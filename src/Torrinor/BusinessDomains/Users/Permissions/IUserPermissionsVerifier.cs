@@ -19,6 +19,17 @@ namespace Torrinor.BusinessDomains.Users.Permissions
         bool VerifyPermissions(ISet<AllPermissions> requestedPermissions);
 
         /// <summary>
+        /// Whether the user holds the permission.
+        /// </summary>
+        /// <param name="requestedPermission">
+        /// The permission required.
+        /// </param>
+        /// <returns>
+        /// True when held.
+        /// </returns>
+        bool VerifyPermission(AllPermissions requestedPermission);
+
+        /// <summary>
         /// Whether the user holds at least one of the permissions (false for none).
         /// </summary>
         /// <param name="requestedPermissions">

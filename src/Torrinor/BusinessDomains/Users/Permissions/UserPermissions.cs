@@ -371,6 +371,20 @@ namespace Torrinor.BusinessDomains.Users.Permissions
         }
 
         /// <summary>
+        /// Whether the permission is granted.
+        /// </summary>
+        /// <param name="requestedPermission">
+        /// The permission required.
+        /// </param>
+        /// <returns>
+        /// True when granted.
+        /// </returns>
+        public bool VerifyPermission(AllPermissions requestedPermission)
+        {
+            return this.HasBit((int)requestedPermission);
+        }
+
+        /// <summary>
         /// Whether at least one of the permissions is granted (false for none).
         /// </summary>
         /// <param name="requestedPermissions">

@@ -1,5 +1,6 @@
 namespace Torrinor.DataPersistence.Sites.Systems
 {
+    using System.Collections.Generic;
     using Torrinor.BusinessDomains.EnterpriseSites;
 
     /// <summary>
@@ -19,6 +20,11 @@ namespace Torrinor.DataPersistence.Sites.Systems
         public GetSystemIdsOnSite(SitesSystemContext sitesSystemContext)
         {
             this.sitesSystemContext = sitesSystemContext;
+        }
+
+        public IReadOnlyList<int> GetAllSystemIdsOnSite(int siteId)
+        {
+            return this.sitesSystemContext.GetSystemIds(siteId);
         }
     }
 }

@@ -1,6 +1,9 @@
 namespace Torrinor.DataPersistence.Sites.Systems
 {
+    using System.Collections.Generic;
+    using System.Linq;
     using RCWebViewDBLibrary.Database_Accessors;
+    using RCWebViewDBLibrary.Models;
 
     /// <summary>
     /// Reads the systems of the sites from the main database.
@@ -18,6 +21,11 @@ namespace Torrinor.DataPersistence.Sites.Systems
         public SitesSystemContext(IDatabaseAccessor databaseAccessor)
         {
             this.databaseAccessor = databaseAccessor;
+        }
+
+        public IReadOnlyList<int> GetSystemIds(int siteId)
+        {
+            return this.databaseAccessor.GetTable<Systems>().Where(system => system.SiteId == siteId).Select(system => system.Id).ToList();
         }
     }
 }

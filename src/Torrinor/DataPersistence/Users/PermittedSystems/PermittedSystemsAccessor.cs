@@ -1,5 +1,8 @@
 namespace Torrinor.DataPersistence.Users.PermittedSystems
 {
+    using System.Collections.Generic;
+    using System.Linq;
+    using RCWebViewDBLibrary.Models;
     using Torrinor.BusinessDomains.EnterpriseSites;
     using Torrinor.BusinessDomains.Users.PermittedSystems;
 
@@ -35,6 +38,17 @@ namespace Torrinor.DataPersistence.Users.PermittedSystems
             this.permittedSystemsContext = permittedSystemsContext;
             this.siteConfigurationAccessor = siteConfigurationAccessor;
             this.rolesSystemsDataAccessor = rolesSystemsDataAccessor;
+        }
+
+        public IReadOnlyList<Systems> GetPermittedSystems(int siteId, int userId)
+        {
+            IEnumerable<int> systemIds = this.rolesSystemsDataAccessor.GetPermittedSystemIds(userId);
+            if (siteId != 0)
+            {
+                systemIds = systemIds.Intersect(this.siteConfigurationAccessor.GetAllSystemIdsOnSite(siteId));
+            }
+
+            return this.permittedSystemsContext.GetSystems(systemIds);
         }
     }
 }

@@ -1,6 +1,9 @@
 namespace Torrinor.DataPersistence.Users.PermittedSystems
 {
+    using System.Collections.Generic;
+    using System.Linq;
     using RCWebViewDBLibrary.Database_Accessors;
+    using RCWebViewDBLibrary.Models;
 
     /// <summary>
     /// Reads the systems permitted to users from the main database.
@@ -18,6 +21,15 @@ namespace Torrinor.DataPersistence.Users.PermittedSystems
         public PermittedSystemsContext(IDatabaseAccessor databaseAccessor)
         {
             this.databaseAccessor = databaseAccessor;
+        }
+
+        /// <summary>
+        /// The systems with the ids, by name.
+        /// </summary>
+        public IReadOnlyList<Systems> GetSystems(IEnumerable<int> systemIds)
+        {
+            List<int> ids = systemIds.ToList();
+            return this.databaseAccessor.GetTable<Systems>().Where(system => ids.Contains(system.Id)).OrderBy(system => system.SystemName).ToList();
         }
     }
 }

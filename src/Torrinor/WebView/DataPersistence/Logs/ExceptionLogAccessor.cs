@@ -19,5 +19,10 @@ namespace Torrinor.WebView.DataPersistence.Logs
         {
             this.exceptionLogContext = exceptionLogContext;
         }
+
+        public void Insert(System.Exception exception)
+        {
+            this.exceptionLogContext.Insert(exception);
+        }
     }
 }

@@ -19,5 +19,13 @@ namespace Torrinor.WebView.DataPersistence.Logs
         {
             this.databaseAccessor = databaseAccessor;
         }
+
+        /// <summary>
+        /// Adds the exception's row.
+        /// </summary>
+        public void Insert(System.Exception exception)
+        {
+            GeneralDBAccessor.InsertException(this.databaseAccessor, exception, null);
+        }
     }
 }

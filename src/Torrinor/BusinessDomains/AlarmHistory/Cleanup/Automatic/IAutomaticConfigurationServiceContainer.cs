@@ -6,5 +6,10 @@ namespace Torrinor.BusinessDomains.AlarmHistory.Cleanup.Automatic
     /// </summary>
     public interface IAutomaticConfigurationServiceContainer
     {
+        IConfigurationChangeAuditLogger AuditLogger { get; }
+
+        IAlarmHistoryDataAccessor HistoryDataAccessor { get; }
+
+        IAlarmHistorySystemAccessValidator SystemAccessProvider { get; }
     }
 }

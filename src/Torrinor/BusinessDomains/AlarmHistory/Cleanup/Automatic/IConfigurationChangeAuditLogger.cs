@@ -6,5 +6,19 @@ namespace Torrinor.BusinessDomains.AlarmHistory.Cleanup.Automatic
     /// </summary>
     public interface IConfigurationChangeAuditLogger
     {
+        /// <summary>
+        /// The reason given for the change.
+        /// </summary>
+        void SetReason(string reason);
+
+        /// <summary>
+        /// The address the request came from and the user that made it.
+        /// </summary>
+        void SetRequestInfo(string sourceIp, int userId);
+
+        /// <summary>
+        /// Writes the entry of the configuration saved.
+        /// </summary>
+        void LogConfigurationChange(IAutomaticCleanupConfiguration configuration);
     }
 }

@@ -17,5 +17,15 @@ namespace Torrinor.BusinessDomains.AlarmHistory.Cleanup.Manual
         {
             this.historyDataAccessor = historyDataAccessor;
         }
+
+        public CleanupStatus CheckCleanupStatus(string taskId)
+        {
+            return this.historyDataAccessor.GetCleanupTaskStatus(taskId);
+        }
+
+        public IHistorySize GetTableSize()
+        {
+            return this.historyDataAccessor.GetHistorySize();
+        }
     }
 }

@@ -5,5 +5,8 @@ namespace Torrinor.BusinessDomains.AlarmHistory.Cleanup.Manual
     /// </summary>
     public interface IAlarmHistoryCleanupStatusChecker
     {
+        CleanupStatus CheckCleanupStatus(string taskId);
+
+        IHistorySize GetTableSize();
     }
 }

@@ -5,5 +5,12 @@ namespace Torrinor.BusinessDomains.AlarmHistory.Cleanup.Manual
     /// </summary>
     public interface IManualCleanupServiceContainer
     {
+        IManualCleanupAuditLogger AuditLogger { get; }
+
+        IExceptionLogger ExceptionLogger { get; }
+
+        IAlarmHistoryDataAccessor HistoryDataAccessor { get; }
+
+        IAlarmHistorySystemAccessValidator SystemAccessValidator { get; }
     }
 }
