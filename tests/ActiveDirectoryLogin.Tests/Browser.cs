@@ -55,6 +55,21 @@ namespace ActiveDirectoryLogin.Tests
         }
 
         /// <summary>
+        /// A same-origin request with the content and the headers given as name, value, ...
+        /// </summary>
+        public HttpResponseMessage Send(HttpMethod method, string path, HttpContent content = null, params string[] headers)
+        {
+            var request = new HttpRequestMessage(method, path) { Content = content };
+            request.Headers.Add("Origin", this.program.Address.GetLeftPart(UriPartial.Authority));
+            for (int i = 0; i + 1 < headers.Length; i += 2)
+            {
+                request.Headers.TryAddWithoutValidation(headers[i], headers[i + 1]);
+            }
+
+            return this.client.SendAsync(request).Result;
+        }
+
+        /// <summary>
         /// Asks for the login key (cmd=5) and keeps it.
         /// </summary>
         public JObject RequestKey(string site = "Admin")

@@ -38,12 +38,18 @@ namespace ActiveDirectoryLogin.Tests
 
         public int Port { get; }
 
+        /// <summary>
+        /// The folder of the web application the program serves.
+        /// </summary>
+        public string ApplicationFolder => Path.Combine(this.root, "src", "ActiveDirectoryLogin");
+
         public Uri Address => new Uri("http://127.0.0.1:" + this.Port + "/");
 
         /// <summary>
-        /// Runs SQL on the program's database, with values as parameters (@p0, @p1, ...).
+        /// Runs SQL on the program's database, with values as parameters (@p0, @p1, ...); returns
+        /// the first value of the first row it gives, if any.
         /// </summary>
-        public void Sql(string sql, params object[] values)
+        public object Sql(string sql, params object[] values)
         {
             using (var connection = new SqliteConnection("Data Source=" + this.database))
             {
@@ -56,7 +62,7 @@ namespace ActiveDirectoryLogin.Tests
                         command.Parameters.AddWithValue("@p" + i, values[i]);
                     }
 
-                    command.ExecuteNonQuery();
+                    return command.ExecuteScalar();
                 }
             }
         }

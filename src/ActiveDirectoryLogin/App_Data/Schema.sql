@@ -235,3 +235,27 @@ INSERT INTO DefaultPreference (Id, CSRFDisabled, ProxyEnabled, SessionValidation
 -- first password is FirstAdmin1; the first login asks to change it.
 INSERT INTO Users (UserID, SiteId, IsAdmin, IsLocalUserAccount, LoginPasswordHash, ForcePasswordReset)
 VALUES ('admin', NULL, 1, 1, 'PBKDF2-SHA256:100000:dFLPnV5N7Ri4wWNv4GEzGw==:1l2EIlJB4jdIYwtjswhFSXm0FNzoD3PYg0BQhzWfPBY=', 1);
+
+-- Navigation trees (area trees): a site's trees and their items. An item's parent is the item of
+-- the same tree whose ItemId is its ParentItemId (NULL at the root); the items under one parent
+-- are in the order of Position.
+CREATE TABLE NavigationTree (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    SiteId INT NOT NULL REFERENCES Site (Id),
+    Name NVARCHAR(256) NOT NULL COLLATE NOCASE
+);
+
+CREATE TABLE NavigationTreeItem (
+    NavigationTreeId INT NOT NULL REFERENCES NavigationTree (Id),
+    ItemId NVARCHAR(64) NOT NULL COLLATE NOCASE,
+    ParentItemId NVARCHAR(64) COLLATE NOCASE,
+    Position INT NOT NULL,
+    DisplayName NVARCHAR(256) COLLATE NOCASE,
+    IconFileName NVARCHAR(256) COLLATE NOCASE,
+    IconId INT,
+    PointMnemonic NVARCHAR(256) COLLATE NOCASE,
+    PointType NVARCHAR(64) COLLATE NOCASE,
+    SystemId INT REFERENCES Systems (Id),
+    UrlPath NVARCHAR(1024) COLLATE NOCASE,
+    PRIMARY KEY (NavigationTreeId, ItemId)
+);

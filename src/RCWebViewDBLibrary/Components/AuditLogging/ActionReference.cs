@@ -35,5 +35,10 @@ namespace RCWebViewDBLibrary.Components.AuditLogging
         /// A user's approval password was changed.
         /// </summary>
         UserApprovalPasswordUpdated = 6,
+
+        /// <summary>
+        /// A navigation tree was changed: renamed, or its items edited.
+        /// </summary>
+        NavigationTreeUpdated = 31,
     }
 }

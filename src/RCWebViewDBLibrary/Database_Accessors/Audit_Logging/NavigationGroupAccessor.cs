@@ -1,6 +1,9 @@
 namespace RCWebViewDBLibrary.Database_Accessors.Audit_Logging
 {
+    using System.Linq;
+    using RCWebViewDBLibrary.Components.Audit_Log.Logging;
     using RCWebViewDBLibrary.Database_Accessors;
+    using RCWebViewDBLibrary.Models;
 
     /// <summary>
     /// Reads the navigation groups that audit log entries name from the main database.
@@ -18,6 +21,15 @@ namespace RCWebViewDBLibrary.Database_Accessors.Audit_Logging
         public NavigationGroupAccessor(IDatabaseAccessor databaseAccessor)
         {
             this.databaseAccessor = databaseAccessor;
+        }
+
+        /// <summary>
+        /// Makes the navigation group with the id the object of the entry: its site (the group
+        /// rows hold no name yet).
+        /// </summary>
+        public void NameObject(LogEntry entry, int objectId)
+        {
+            entry.SiteId = this.databaseAccessor.GetTable<NavigationGroup>().Where(group => group.Id == objectId).Select(group => group.SiteId).FirstOrDefault();
         }
     }
 }

@@ -5,5 +5,9 @@ namespace Torrinor.BusinessDomains.AuditLogging
     /// </summary>
     public interface INavigationTreeItemAuditLogger
     {
+        /// <summary>
+        /// The items of the tree were changed.
+        /// </summary>
+        void TreeItemsUpdated(int treeId);
     }
 }

@@ -17,5 +17,13 @@ namespace Torrinor.BusinessDomains.NavigationTrees
         {
             this.navigationTreeAccessor = navigationTreeAccessor;
         }
+
+        /// <summary>
+        /// A copy of the stored tree as it is now.
+        /// </summary>
+        public CachedTree Create(int treeId)
+        {
+            return new CachedTree(treeId, this.navigationTreeAccessor.GetTreeItems(treeId));
+        }
     }
 }

@@ -5,5 +5,9 @@ namespace Torrinor.BusinessDomains.NavigationTrees
     /// </summary>
     public interface ICachedTreeFactory
     {
+        /// <summary>
+        /// A copy of the stored tree as it is now.
+        /// </summary>
+        CachedTree Create(int treeId);
     }
 }

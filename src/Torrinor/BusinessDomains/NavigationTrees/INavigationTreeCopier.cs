@@ -5,5 +5,9 @@ namespace Torrinor.BusinessDomains.NavigationTrees
     /// </summary>
     public interface INavigationTreeCopier
     {
+        /// <summary>
+        /// Makes the items of one tree copies of those of another.
+        /// </summary>
+        void CopyTree(int copyFromTreeId, int copyToTreeId);
     }
 }

@@ -5,5 +5,9 @@ namespace Torrinor.BusinessDomains.NavigationTrees
     /// </summary>
     public interface INavigationTreeItemDatabaseWriter
     {
+        /// <summary>
+        /// Makes the stored items of the tree those of the cached tree, in its order.
+        /// </summary>
+        void WriteTreeItems(CachedTree tree);
     }
 }

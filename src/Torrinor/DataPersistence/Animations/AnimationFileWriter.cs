@@ -1,5 +1,8 @@
 namespace Torrinor.DataPersistence.Animations
 {
+    using System.IO;
+    using System.Threading;
+    using System.Threading.Tasks;
     using Torrinor.BusinessDomains.Animations.FileAccess;
     using Torrinor.CrossCuttingServices.FileIO;
 
@@ -25,6 +28,14 @@ namespace Torrinor.DataPersistence.Animations
         {
             this.animationPathProvider = animationPathProvider;
             this.fileSystemWriter = fileSystemWriter;
+        }
+
+        /// <summary>
+        /// Writes the animation's file in the animation's folder, replacing what it held.
+        /// </summary>
+        public Task WriteFileAsync(string animationName, string fileName, byte[] contents, CancellationToken token)
+        {
+            return this.fileSystemWriter.WriteAllBytesAsync(Path.Combine(this.animationPathProvider.AnimationDirectory, animationName, fileName), contents, token);
         }
     }
 }

@@ -1,5 +1,8 @@
 namespace Torrinor.DataPersistence.Animations
 {
+    using System.Collections.Generic;
+    using System.IO;
+    using System.Linq;
     using Torrinor.BusinessDomains.Animations;
     using Torrinor.BusinessDomains.Animations.FileAccess;
     using Torrinor.CrossCuttingServices.FileIO;
@@ -26,6 +29,14 @@ namespace Torrinor.DataPersistence.Animations
         {
             this.animationPathProvider = animationPathProvider;
             this.fileSystemReader = fileSystemReader;
+        }
+
+        /// <summary>
+        /// The names of the uploaded animations: the folders in the animation folder.
+        /// </summary>
+        public IEnumerable<string> GetAnimationNames()
+        {
+            return this.fileSystemReader.GetDirectories(this.animationPathProvider.AnimationDirectory).Select(Path.GetFileName).ToList();
         }
     }
 }

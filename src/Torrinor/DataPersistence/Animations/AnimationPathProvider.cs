@@ -19,5 +19,10 @@ namespace Torrinor.DataPersistence.Animations
         {
             this.animationDirectory = animationDirectory;
         }
+
+        /// <summary>
+        /// The physical path of the folder; each animation has a folder of its name in it.
+        /// </summary>
+        public string AnimationDirectory => this.animationDirectory;
     }
 }

@@ -19,5 +19,15 @@ namespace Torrinor.DataPersistence.NavigationTrees
         {
             this.databaseContextProvider = databaseContextProvider;
         }
+
+        /// <summary>
+        /// Makes the items of the tree copyToTreeId copies of those of copyFromTreeId, with their
+        /// identifiers and places.
+        /// </summary>
+        public void CopyTree(int copyFromTreeId, int copyToTreeId)
+        {
+            var copy = new CachedTree(copyToTreeId, new NavigationTreesQueries(this.databaseContextProvider).GetTreeItems(copyFromTreeId));
+            new NavigationTreeItemDatabaseWriter(this.databaseContextProvider).WriteTreeItems(copy);
+        }
     }
 }

@@ -21,5 +21,13 @@ namespace Torrinor.DataPersistence.NavigationTrees
         {
             this.databaseAccessorProvider = databaseAccessorProvider;
         }
+
+        /// <summary>
+        /// A new accessor of the main database; the caller disposes of it.
+        /// </summary>
+        public IDatabaseAccessor Get()
+        {
+            return this.databaseAccessorProvider.Get();
+        }
     }
 }

@@ -33,5 +33,15 @@ namespace Torrinor.WebApp.AuditLogging
             this.logBuilder = logBuilder;
             this.auditLoggingContext = auditLoggingContext;
         }
+
+        /// <summary>
+        /// The items of the tree were changed, by the user of the request.
+        /// </summary>
+        public void TreeItemsUpdated(int treeId)
+        {
+            this.logBuilder.SetRequestInfo(this.auditLoggingContext.IPAddress, this.auditLoggingContext.UserId);
+            this.logBuilder.Updated(treeId);
+            this.auditLogger.Log(this.logBuilder.LogEntry);
+        }
     }
 }

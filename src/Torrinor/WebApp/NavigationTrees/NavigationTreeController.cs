@@ -72,9 +72,9 @@ namespace Torrinor.WebApp.NavigationTrees
             var start = 0;
             var end = 0;
 
-            if (!string.IsNullOrEmpty(Request.Headers.Get("HTTP_RANGE")))
+            if (!string.IsNullOrEmpty(Request.Headers.Get("Range")))
             {
-                range = Request.Headers.Get("HTTP_RANGE");
+                range = Request.Headers.Get("Range");
             }
             else if (!string.IsNullOrEmpty(Request.Headers.Get("HTTP_X_RANGE")))
             {
@@ -115,7 +115,7 @@ namespace Torrinor.WebApp.NavigationTrees
                 end = result.Total;
             }
 
-            Response.Headers.Set("Content-Range: ", $"items {start}-{end - 1}/{result.Total}");
+            Response.Headers.Set("Content-Range", $"items {start}-{end - 1}/{result.Total}");
 
             return resultBuilder.ObjectAsJsonResponse(result);
         }

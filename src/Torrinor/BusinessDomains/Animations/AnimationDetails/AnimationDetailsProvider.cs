@@ -1,5 +1,8 @@
 namespace Torrinor.BusinessDomains.Animations.AnimationDetails
 {
+    using System.Threading;
+    using System.Threading.Tasks;
+
     /// <summary>
     /// Gives the details of the uploaded HTML animations: their dialog configuration and when they
     /// were last changed.
@@ -23,6 +26,19 @@ namespace Torrinor.BusinessDomains.Animations.AnimationDetails
         {
             this.dialogConfigLoader = dialogConfigLoader;
             this.modificationDetailsProvider = modificationDetailsProvider;
+        }
+
+        /// <summary>
+        /// The details of the animation.
+        /// </summary>
+        public async Task<UploadedAnimationDetails> GetAnimationDetails(string animationName, CancellationToken token)
+        {
+            return new UploadedAnimationDetails
+            {
+                Name = animationName,
+                DialogConfig = await this.dialogConfigLoader.LoadDialogConfig(animationName, token),
+                LastModified = this.modificationDetailsProvider.GetLastModified(animationName)
+            };
         }
     }
 }

@@ -1,5 +1,9 @@
 namespace Torrinor.BusinessDomains.Animations.FileAccess
 {
+    using System.Collections.Generic;
+    using System.Threading;
+    using System.Threading.Tasks;
+
     /// <summary>
     /// Loads the files of the uploaded HTML animations through the animation file reader.
     /// </summary>
@@ -16,6 +20,23 @@ namespace Torrinor.BusinessDomains.Animations.FileAccess
         public AnimationLoader(IAnimationFileReader animationFileReader)
         {
             this.animationFileReader = animationFileReader;
+        }
+
+        /// <summary>
+        /// The names of the animation's files of the type (the extension, such as js).
+        /// </summary>
+        public Task<IEnumerable<string>> GetUploadedFilesForAnimation(string animationName, string fileType, CancellationToken token)
+        {
+            return Task.FromResult(this.animationFileReader.GetFileNames(animationName, "*." + fileType));
+        }
+
+        /// <summary>
+        /// The animation's file.
+        /// </summary>
+        public async Task<AnimationFileData> GetFileContentsAsync(string animationName, string fileName, CancellationToken token)
+        {
+            byte[] contents = await this.animationFileReader.ReadFileAsync(animationName, fileName, token);
+            return new AnimationFileData { HasFile = contents != null, FileContents = contents };
         }
     }
 }

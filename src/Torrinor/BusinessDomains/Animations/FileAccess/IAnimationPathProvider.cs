@@ -5,5 +5,9 @@ namespace Torrinor.BusinessDomains.Animations.FileAccess
     /// </summary>
     public interface IAnimationPathProvider
     {
+        /// <summary>
+        /// The physical path of the folder; each animation has a folder of its name in it.
+        /// </summary>
+        string AnimationDirectory { get; }
     }
 }

@@ -5,5 +5,9 @@ namespace Torrinor.BusinessDomains.NavigationTrees.TreeBuildingService
     /// </summary>
     public interface ITreeBuildingServiceClientFactory
     {
+        /// <summary>
+        /// A client of the tree-building service.
+        /// </summary>
+        TreeBuildingServiceClient Get();
     }
 }

@@ -1,5 +1,8 @@
 namespace Torrinor.DataPersistence.Animations.UploadedAnimations
 {
+    using System.Collections.Generic;
+    using System.Threading;
+    using System.Threading.Tasks;
     using Torrinor.BusinessDomains.Animations;
     using Torrinor.BusinessDomains.Animations.AnimationDetails;
     using Torrinor.BusinessDomains.Animations.Upload;
@@ -26,6 +29,20 @@ namespace Torrinor.DataPersistence.Animations.UploadedAnimations
         {
             this.animationListProvider = animationListProvider;
             this.animationDetailsProvider = animationDetailsProvider;
+        }
+
+        /// <summary>
+        /// The uploaded animations with their details.
+        /// </summary>
+        public async Task<IEnumerable<UploadedAnimationDetails>> GetUploadedAnimations(CancellationToken token)
+        {
+            var animations = new List<UploadedAnimationDetails>();
+            foreach (string animationName in this.animationListProvider.GetAnimationNames())
+            {
+                animations.Add(await this.animationDetailsProvider.GetAnimationDetails(animationName, token));
+            }
+
+            return animations;
         }
     }
 }

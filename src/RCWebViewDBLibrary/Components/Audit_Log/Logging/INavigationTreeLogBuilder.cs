@@ -1,0 +1,16 @@
+namespace RCWebViewDBLibrary.Components.Audit_Log.Logging
+{
+    /// <summary>
+    /// Builds the audit log entries of changes of navigation trees.
+    /// </summary>
+    public interface INavigationTreeLogBuilder : IAuditLogBuilder
+    {
+        /// <summary>
+        /// The navigation tree was changed.
+        /// </summary>
+        /// <param name="navTreeId">
+        /// The id of the tree.
+        /// </param>
+        void Updated(int navTreeId);
+    }
+}
