@@ -1,6 +1,7 @@
 namespace ActiveDirectoryLogin.Tests
 {
     using System;
+    using System.Collections.Generic;
     using System.IO;
     using System.Linq;
     using System.Net.Http;
@@ -19,7 +20,7 @@ namespace ActiveDirectoryLogin.Tests
         public AlarmsProgram()
         {
             this.Program = new StartedProgram();
-            this.AlarmFile = Path.Combine(Path.GetDirectoryName(this.Program.DeviceDataFile), "RCStudioAlarms.ini");
+            this.AlarmFile = Path.Combine(this.Program.ApplicationFolder, "App_Data", "RCStudioAlarms.ini");
             File.WriteAllText(this.AlarmFile, "[AlarmDefaultPriority]\n0=2\n4=1\n");
             this.Program.Sql("UPDATE Users SET ForcePasswordReset = 0");
             this.Program.Sql("INSERT INTO Site (SiteName, Path) VALUES ('Plant', 'Plant')");
@@ -142,11 +143,9 @@ namespace ActiveDirectoryLogin.Tests
                 Assert.Equal(JTokenType.Null, before["automaticConfig"].Type);
                 Assert.Equal(new[] { "Boilers", "Chillers" }, before["permittedSystems"].Select(system => (string)system["name"]).ToArray());
 
-                var set = new HttpRequestMessage(HttpMethod.Put, "Plant/SetAlarmHistoryCleanupConfiguration?changeReason=Disk%20space")
-                {
-                    Content = new StringContent("{\"enabled\":true,\"purgeAge\":6,\"purgeTime\":\"02:30\"}", Encoding.UTF8, "application/json")
-                };
-                Assert.Equal(200, (int)JObject.Parse(browser.Send(set).Content.ReadAsStringAsync().Result)["errStatus"]);
+                var settings = new StringContent("{\"enabled\":true,\"purgeAge\":6,\"purgeTime\":\"02:30\"}", Encoding.UTF8, "application/json");
+                HttpResponseMessage set = browser.Send(HttpMethod.Put, "Plant/SetAlarmHistoryCleanupConfiguration?changeReason=Disk%20space", settings);
+                Assert.Equal(200, (int)JObject.Parse(set.Content.ReadAsStringAsync().Result)["errStatus"]);
 
                 JToken saved = browser.Json("Plant/GetAlarmHistoryCleanupConfiguration")["automaticConfig"];
                 Assert.Equal(6, (int)saved["purgeAge"]);
@@ -168,11 +167,9 @@ namespace ActiveDirectoryLogin.Tests
             {
                 Assert.Equal(2, (int)browser.Json("Plant/GetRecordsDeletedCount?systems=2&purgeAge=12")["count"]);
 
-                var start = new HttpRequestMessage(HttpMethod.Post, "Plant/CleanupAlarmHistoryNow?changeReason=Yearly")
-                {
-                    Content = new StringContent("{\"systems\":[2],\"purgeAge\":12}", Encoding.UTF8, "application/json")
-                };
-                string taskId = (string)JObject.Parse(browser.Send(start).Content.ReadAsStringAsync().Result)["taskId"];
+                var cleanup = new StringContent("{\"systems\":[2],\"purgeAge\":12}", Encoding.UTF8, "application/json");
+                HttpResponseMessage start = browser.Send(HttpMethod.Post, "Plant/CleanupAlarmHistoryNow?changeReason=Yearly", cleanup);
+                string taskId = (string)JObject.Parse(start.Content.ReadAsStringAsync().Result)["taskId"];
 
                 JObject status = null;
                 for (int poll = 0; poll < 50 && (status == null || (int)status["operationStatus"] == 1); poll++)
@@ -198,13 +195,8 @@ namespace ActiveDirectoryLogin.Tests
 
         private HttpResponseMessage PutHistory(Browser browser, string filter, string site = "Plant", string language = "en")
         {
-            var request = new HttpRequestMessage(HttpMethod.Put, site + "/AlarmHistory")
-            {
-                Content = new FormUrlEncodedContent(new[] { new System.Collections.Generic.KeyValuePair<string, string>("filterData", filter) })
-            };
-            request.Headers.TryAddWithoutValidation("Range", "items=0-9");
-            request.Headers.Add("Accept-Language", language);
-            return browser.Send(request);
+            var form = new FormUrlEncodedContent(new[] { new KeyValuePair<string, string>("filterData", filter) });
+            return browser.Send(HttpMethod.Put, site + "/AlarmHistory", form, "Range", "items=0-9", "Accept-Language", language);
         }
 
         private void AddHistory(int system, string time, int state, int priority, int category, int device, string acknowledged, string action = null)

@@ -42,12 +42,12 @@ namespace ActiveDirectoryLogin.Tests
 
         public int Port { get; }
 
-        public Uri Address => new Uri("http://127.0.0.1:" + this.Port + "/");
-
         /// <summary>
-        /// Gets the device-service stand-in's data file.
+        /// The folder of the web application the program serves.
         /// </summary>
-        public string DeviceDataFile => this.deviceData;
+        public string ApplicationFolder => Path.Combine(this.root, "src", "ActiveDirectoryLogin");
+
+        public Uri Address => new Uri("http://127.0.0.1:" + this.Port + "/");
 
         /// <summary>
         /// Writes the device-service stand-in's data file (its shape: stubs/RCWebviewServiceLib/SimulatedState.cs).
@@ -58,8 +58,8 @@ namespace ActiveDirectoryLogin.Tests
         }
 
         /// <summary>
-        /// Runs SQL on the program's database, with values as parameters (@p0, @p1, ...); the
-        /// first value it selects, if any.
+        /// Runs SQL on the program's database, with values as parameters (@p0, @p1, ...); returns
+        /// the first value of the first row it gives, if any.
         /// </summary>
         public object Sql(string sql, params object[] values)
         {

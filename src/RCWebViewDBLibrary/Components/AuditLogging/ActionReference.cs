@@ -45,5 +45,10 @@ namespace RCWebViewDBLibrary.Components.AuditLogging
         /// A system's alarm history was cleaned up by hand.
         /// </summary>
         AlarmHistoryCleanedUp = 51,
+
+        /// <summary>
+        /// A navigation tree was changed: renamed, or its items edited.
+        /// </summary>
+        NavigationTreeUpdated = 31,
     }
 }
