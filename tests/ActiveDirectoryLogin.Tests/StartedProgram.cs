@@ -42,6 +42,11 @@ namespace ActiveDirectoryLogin.Tests
 
         public int Port { get; }
 
+        /// <summary>
+        /// The repository's folder, whose src/ActiveDirectoryLogin the program serves.
+        /// </summary>
+        public string Root => this.root;
+
         public Uri Address => new Uri("http://127.0.0.1:" + this.Port + "/");
 
         /// <summary>

@@ -191,12 +191,54 @@ CREATE TABLE AuditLogSignature (
 -- Navigation groups and their nodes.
 CREATE TABLE NavigationGroup (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
-    SiteId INT NOT NULL REFERENCES Site (Id)
+    SiteId INT NOT NULL REFERENCES Site (Id),
+    Name NVARCHAR(256) COLLATE NOCASE,
+    Guid NVARCHAR(64),
+    GraphicFile NVARCHAR(256),
+    FontColour NVARCHAR(32),
+    FontFamily NVARCHAR(128),
+    FontSize INT,
+    FontStyle NVARCHAR(32),
+    FontWeight NVARCHAR(32)
 );
 
+-- NodeType 0 = text, 1 = animation; LastModified in whole seconds (delta polling).
 CREATE TABLE NavigationGroupNode (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
-    NavigationGroupId INT NOT NULL REFERENCES NavigationGroup (Id)
+    NavigationGroupId INT NOT NULL REFERENCES NavigationGroup (Id),
+    NodeType TINYINT NOT NULL DEFAULT 0,
+    PositioningLeft REAL NOT NULL DEFAULT 0,
+    PositioningTop REAL NOT NULL DEFAULT 0,
+    Width REAL NOT NULL DEFAULT 0,
+    Height REAL NOT NULL DEFAULT 0,
+    DisplayIndex INT,
+    DisplayText NVARCHAR(1024),
+    HintText NVARCHAR(1024),
+    AnimationName NVARCHAR(256),
+    AspectLocked BIT NOT NULL DEFAULT 0,
+    FontColour NVARCHAR(32),
+    FontFamily NVARCHAR(128),
+    FontSize INT,
+    FontStyle NVARCHAR(32),
+    FontWeight NVARCHAR(32),
+    Attributes NTEXT,
+    LastModified DATETIME NOT NULL DEFAULT '2000-01-01 00:00:00'
+);
+
+CREATE TABLE NavigationGroupAssociatedObject (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    NavigationGroupNodeId INT NOT NULL REFERENCES NavigationGroupNode (Id),
+    AssociationIndex INT NOT NULL,
+    SystemId INT,
+    Mnemonic NVARCHAR(256) COLLATE NOCASE
+);
+
+CREATE TABLE NavigationGroupClickDestination (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    NavigationGroupNodeId INT NOT NULL REFERENCES NavigationGroupNode (Id),
+    AssociationIndex INT NOT NULL,
+    SystemId INT,
+    Mnemonic NVARCHAR(256) COLLATE NOCASE
 );
 
 -- Files uploaded for a site (help files ...), stored under ~/Uploads by their encoded name.

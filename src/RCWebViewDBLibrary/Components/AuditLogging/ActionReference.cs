@@ -35,5 +35,30 @@ namespace RCWebViewDBLibrary.Components.AuditLogging
         /// A user's approval password was changed.
         /// </summary>
         UserApprovalPasswordUpdated = 6,
+
+        /// <summary>
+        /// Nodes were added to a navigation group.
+        /// </summary>
+        NavigationGroupNodesAdded = 70,
+
+        /// <summary>
+        /// Nodes of a navigation group were changed.
+        /// </summary>
+        NavigationGroupNodesUpdated = 71,
+
+        /// <summary>
+        /// Nodes were deleted from a navigation group.
+        /// </summary>
+        NavigationGroupNodesDeleted = 72,
+
+        /// <summary>
+        /// A value was written to an object from a navigation group.
+        /// </summary>
+        NavigationGroupObjectValueWritten = 73,
+
+        /// <summary>
+        /// Priorities of an object's priority array were relinquished from a navigation group.
+        /// </summary>
+        NavigationGroupObjectPrioritiesRelinquished = 74,
     }
 }

@@ -19,5 +19,7 @@ namespace RCWebViewDBLibrary.Database_Accessors.Audit_Logging
         {
             this.databaseAccessor = databaseAccessor;
         }
+
+        public IDatabaseAccessor DatabaseAccessor => this.databaseAccessor;
     }
 }

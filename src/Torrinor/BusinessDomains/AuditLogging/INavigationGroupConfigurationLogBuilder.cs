@@ -1,9 +1,11 @@
 namespace Torrinor.BusinessDomains.AuditLogging
 {
+    using RCWebViewDBLibrary.Components.Audit_Log.Logging;
+
     /// <summary>
     /// Builds the audit log entries of the changes of the configuration of navigation groups.
     /// </summary>
-    public interface INavigationGroupConfigurationLogBuilder
+    public interface INavigationGroupConfigurationLogBuilder : INavigationGroupLogBuilder
     {
     }
 }

@@ -19,5 +19,10 @@ namespace Torrinor.DataPersistence.NavigationGroups
         {
             this.contextProvider = contextProvider;
         }
+
+        public IAnimationNodeDataAccessor GetDataAccessor()
+        {
+            return new AnimationNodeDatabaseAccessor(this.contextProvider);
+        }
     }
 }

@@ -1,5 +1,8 @@
 namespace Torrinor.DataPersistence.NavigationGroups
 {
+    using System.Linq;
+    using RCWebViewDBLibrary.Database_Accessors;
+    using RCWebViewDBLibrary.Models;
     using Torrinor.BusinessDomains.NavigationGroups.NodeConfiguration;
 
     /// <summary>
@@ -18,6 +21,14 @@ namespace Torrinor.DataPersistence.NavigationGroups
         public AnimationNodeQueries(INavigationGroupDatabaseContextProvider contextProvider)
         {
             this.contextProvider = contextProvider;
+        }
+
+        public INodeConfiguration GetAnimationNodeConfiguration(int groupId, long nodeId)
+        {
+            using (IDatabaseAccessor databaseAccessor = this.contextProvider.GetContext())
+            {
+                return StoredNodeConfiguration.Read(databaseAccessor, groupId, NavigationGroupNode.AnimationNode, nodeId).FirstOrDefault();
+            }
         }
     }
 }

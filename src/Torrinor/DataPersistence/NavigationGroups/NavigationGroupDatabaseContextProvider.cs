@@ -19,5 +19,10 @@ namespace Torrinor.DataPersistence.NavigationGroups
         {
             this.databaseAccessorProvider = databaseAccessorProvider;
         }
+
+        public IDatabaseAccessor GetContext()
+        {
+            return this.databaseAccessorProvider.Get();
+        }
     }
 }

@@ -1,7 +1,13 @@
 namespace Torrinor.DataPersistence.NavigationGroups
 {
+    using System.Linq;
+    using RCWebViewDBLibrary.Database_Accessors;
+    using RCWebViewDBLibrary.Models;
+    using Torrinor.BusinessDomains.NavigationGroups.NodeConfiguration;
+
     /// <summary>
-    /// Provides the mnemonics of navigation groups from the main database.
+    /// Provides the system objects that the nodes of navigation groups are bound to, from the
+    /// main database.
     /// </summary>
     public class NavigationGroupMnemonicProvider : INavigationGroupMnemonicProvider
     {
@@ -11,11 +17,27 @@ namespace Torrinor.DataPersistence.NavigationGroups
         /// Initializes a new instance of the <see cref="NavigationGroupMnemonicProvider"/> class.
         /// </summary>
         /// <param name="contextProvider">
-        /// Provides the navigation-group data of the main database.
+        /// Provides the database contexts.
         /// </param>
         public NavigationGroupMnemonicProvider(INavigationGroupDatabaseContextProvider contextProvider)
         {
             this.contextProvider = contextProvider;
+        }
+
+        public IAssociatedObjectData GetLinkedObject(long nodeId)
+        {
+            using (IDatabaseAccessor databaseAccessor = this.contextProvider.GetContext())
+            {
+                return databaseAccessor.GetTable<NavigationGroupAssociatedObject>().FirstOrDefault(row => row.NavigationGroupNodeId == nodeId && row.AssociationIndex == 0 && row.SystemId != null);
+            }
+        }
+
+        public IAssociatedObjectData GetClickDestination(long nodeId, int index)
+        {
+            using (IDatabaseAccessor databaseAccessor = this.contextProvider.GetContext())
+            {
+                return databaseAccessor.GetTable<NavigationGroupClickDestination>().FirstOrDefault(row => row.NavigationGroupNodeId == nodeId && row.AssociationIndex == index && row.SystemId != null);
+            }
         }
     }
 }

@@ -1,5 +1,8 @@
 namespace Torrinor.WebApp.AuditLogging
 {
+    using System;
+    using System.Collections.Generic;
+    using System.Linq;
     using RCWebViewDBLibrary.Components.Audit_Log.Logging;
     using Torrinor.BusinessDomains.AuditLogging;
 
@@ -10,9 +13,7 @@ namespace Torrinor.WebApp.AuditLogging
     public class NavigationGroupConfigurationAuditLogger : INavigationGroupConfigurationAuditLogger
     {
         private readonly IAuditLogger auditLogger;
-
         private readonly INavigationGroupConfigurationLogBuilder logBuilder;
-
         private readonly IAuditLoggingContext auditLoggingContext;
 
         /// <summary>
@@ -32,6 +33,32 @@ namespace Torrinor.WebApp.AuditLogging
             this.auditLogger = auditLogger;
             this.logBuilder = logBuilder;
             this.auditLoggingContext = auditLoggingContext;
+        }
+
+        public void NodesAdded(int groupId, IEnumerable<long> nodeIds)
+        {
+            this.Log(nodeIds, () => this.logBuilder.NodesAdded(groupId, nodeIds));
+        }
+
+        public void NodesUpdated(int groupId, IEnumerable<long> nodeIds)
+        {
+            this.Log(nodeIds, () => this.logBuilder.NodesUpdated(groupId, nodeIds));
+        }
+
+        public void NodesDeleted(int groupId, IEnumerable<long> nodeIds)
+        {
+            this.Log(nodeIds, () => this.logBuilder.NodesDeleted(groupId, nodeIds));
+        }
+
+        private void Log(IEnumerable<long> nodeIds, Action buildEntry)
+        {
+            if (nodeIds.Any())
+            {
+                buildEntry();
+                int userId = this.auditLoggingContext.UserId;
+                this.logBuilder.SetRequestInfo(this.auditLoggingContext.IPAddress, userId == 0 ? (int?)null : userId);
+                this.auditLogger.Log(this.logBuilder.LogEntry);
+            }
         }
     }
 }

@@ -1,17 +1,16 @@
 namespace Torrinor.WebApp.AuditLogging
 {
+    using RCWebViewDBLibrary.Components.Audit_Log.Logging;
     using RCWebViewDBLibrary.Database_Accessors.Audit_Logging;
     using Torrinor.BusinessDomains.AuditLogging;
 
     /// <summary>
     /// Builds the audit log entries of the changes of the configuration of navigation groups with
-    /// the navigation group log builder of the audit log library, which names the groups through
-    /// the object accessor.
+    /// the navigation group log builder of the audit log library, over the database the object
+    /// accessor reads the groups from.
     /// </summary>
-    public class NavigationGroupLogBuilderWrapper : INavigationGroupConfigurationLogBuilder
+    public class NavigationGroupLogBuilderWrapper : NavigationGroupLogBuilder, INavigationGroupConfigurationLogBuilder
     {
-        private readonly IWebviewObjectAccessor webviewObjectAccessor;
-
         /// <summary>
         /// Initializes a new instance of the <see cref="NavigationGroupLogBuilderWrapper"/> class.
         /// </summary>
@@ -19,8 +18,8 @@ namespace Torrinor.WebApp.AuditLogging
         /// Reads the navigation groups the entries name.
         /// </param>
         public NavigationGroupLogBuilderWrapper(IWebviewObjectAccessor webviewObjectAccessor)
+            : base(webviewObjectAccessor.DatabaseAccessor)
         {
-            this.webviewObjectAccessor = webviewObjectAccessor;
         }
     }
 }

@@ -2,6 +2,7 @@ namespace Torrinor.WebApp.NavigationGroups
 {
 	using System;
 	using System.Collections.Generic;
+	using System.Globalization;
 	using Torrinor.BusinessDomains.NavigationGroups.NodeConfiguration;
 
 	public class GroupRenderData
@@ -13,7 +14,7 @@ namespace Torrinor.WebApp.NavigationGroups
             DateTime lastUpdated)
 		{
 			this.Nodes = nodes;
-			this.LastUpdated = lastUpdated != GroupRenderData.UTCMin ? lastUpdated.ToString("yyyy-MM-dd HH:mm:ss") : String.Empty;
+			this.LastUpdated = lastUpdated != GroupRenderData.UTCMin ? lastUpdated.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) : String.Empty;
 		}
 
 		public string LastUpdated { get; }

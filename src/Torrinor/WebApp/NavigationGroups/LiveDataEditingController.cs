@@ -56,7 +56,7 @@ namespace Torrinor.WebApp.NavigationGroups
 
         [ChangeApprovalAuthorizationFilter]
         [HttpPost]
-        public async Task<ActionResult> AnimationEditObjectAsync(int nodeId, [FromBody] string data, [FromBody] string clickDestAssocIndex, CancellationToken token)
+        public async Task<ActionResult> AnimationEditObjectAsync(int nodeId, [FromBody] string data, [FromBody] int clickDestAssocIndex, CancellationToken token)
         {
             this.auditContext.InitializeContext(this.Session, this.Request.UserHostAddress);
 

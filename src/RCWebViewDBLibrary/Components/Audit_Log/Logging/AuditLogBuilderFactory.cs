@@ -40,5 +40,13 @@ namespace RCWebViewDBLibrary.Components.Audit_Log.Logging
         {
             return new ManualCleanupLogBuilder(databaseAccessor);
         }
+
+        /// <summary>
+        /// A builder of the audit log entries of changes of navigation groups.
+        /// </summary>
+        public INavigationGroupLogBuilder GetNavigationGroupLogBuilder(IDatabaseAccessor databaseAccessor)
+        {
+            return new NavigationGroupLogBuilder(databaseAccessor);
+        }
     }
 }

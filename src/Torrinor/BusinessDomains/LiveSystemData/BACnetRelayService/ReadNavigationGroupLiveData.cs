@@ -1,5 +1,6 @@
 namespace Torrinor.BusinessDomains.LiveSystemData.BACnetRelayService
 {
+    using Torrinor.BusinessDomains.LiveSystemData;
     using Torrinor.BusinessDomains.NavigationGroupLiveData.DataConsumption;
     using Torrinor.Communications.WCF.Proxies.NavigationGroups;
 
@@ -19,6 +20,14 @@ namespace Torrinor.BusinessDomains.LiveSystemData.BACnetRelayService
         public ReadNavigationGroupLiveData(INavigationGroupsLiveDataClientFactory clientFactory)
         {
             this.clientFactory = clientFactory;
+        }
+
+        public ILivePointData ReadPoint(int systemId, string mnemonic)
+        {
+            using (NavigationGroupsLiveDataClient client = this.clientFactory.Get())
+            {
+                return client.ReadPoint(systemId, mnemonic);
+            }
         }
     }
 }

@@ -1,9 +1,10 @@
 namespace Torrinor.BusinessDomains.LiveSystemData.Editing
 {
     /// <summary>
-    /// Builds the editable values of system objects.
+    /// Builds the editable data of an object from its live data.
     /// </summary>
     public interface IEditableValueBuilder
     {
+        IEditableObjectData Build(ILivePointData point);
     }
 }

@@ -5,5 +5,9 @@ namespace Torrinor.BusinessDomains.NavigationGroups.NodeConfiguration
     /// </summary>
     public interface IAnimationNodeConfigurationProvider
     {
+        /// <summary>
+        /// The configuration of the animation node of the group, or null.
+        /// </summary>
+        INodeConfiguration GetAnimationNodeConfiguration(int groupId, long nodeId);
     }
 }

@@ -5,5 +5,6 @@ namespace Torrinor.BusinessDomains.NavigationGroups.NodeConfiguration
     /// </summary>
     public interface IAnimationNodeDataAccessorFactory
     {
+        IAnimationNodeDataAccessor GetDataAccessor();
     }
 }

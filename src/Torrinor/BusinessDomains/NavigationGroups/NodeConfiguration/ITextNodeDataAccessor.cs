@@ -3,7 +3,7 @@ namespace Torrinor.BusinessDomains.NavigationGroups.NodeConfiguration
     /// <summary>
     /// Reads and writes the text nodes of navigation groups.
     /// </summary>
-    public interface ITextNodeDataAccessor
+    public interface ITextNodeDataAccessor : INodeDataAccessor<ITextNodeUpdateData>
     {
     }
 }

@@ -1,5 +1,8 @@
 namespace Torrinor.BusinessDomains.NavigationGroups.Rendering
 {
+    using System.Collections.Generic;
+    using System.Threading;
+    using System.Threading.Tasks;
     using Torrinor.BusinessDomains.NavigationGroups.RenderingService;
 
     /// <summary>
@@ -19,6 +22,19 @@ namespace Torrinor.BusinessDomains.NavigationGroups.Rendering
         public AnimationNodeRenderingBuilder(IAnimationNodeRenderingServiceAccessor renderingServiceAccessor)
         {
             this.renderingServiceAccessor = renderingServiceAccessor;
+        }
+
+        public Task<IEnumerable<IAnimationNodeRendering>> GetAnimationNodesAsync(int groupId, CancellationToken token)
+        {
+            return Task.FromResult(this.renderingServiceAccessor.GetAnimationNodeRenderingData(groupId));
+        }
+
+        /// <summary>
+        /// The service renders the nodes from their current state for the first load too.
+        /// </summary>
+        public Task<IEnumerable<IAnimationNodeRendering>> GetAnimationNodesForInitialLoadAsync(int groupId, CancellationToken token)
+        {
+            return this.GetAnimationNodesAsync(groupId, token);
         }
     }
 }

@@ -1,5 +1,8 @@
 namespace Torrinor.BusinessDomains.NavigationGroups.Rendering
 {
+    using System.Threading;
+    using System.Threading.Tasks;
+
     /// <summary>
     /// Manages the rendering of navigation groups from their attributes.
     /// </summary>
@@ -16,6 +19,21 @@ namespace Torrinor.BusinessDomains.NavigationGroups.Rendering
         public GroupRenderingManager(INavigationGroupAttributesProvider attributesProvider)
         {
             this.attributesProvider = attributesProvider;
+        }
+
+        public Task<string> GetGroupGuid(int groupId, CancellationToken token)
+        {
+            return Task.FromResult(this.attributesProvider.GetGroupGuid(groupId));
+        }
+
+        public Task<IGroupDetails> GetGroupDetailsAsync(int groupId, CancellationToken token)
+        {
+            return Task.FromResult(this.attributesProvider.GetGroupDetails(groupId));
+        }
+
+        public Task<IBackgroundImageData> GetBackgroundImageAsync(int groupId, CancellationToken token)
+        {
+            return Task.FromResult(this.attributesProvider.GetBackgroundImage(groupId));
         }
     }
 }

@@ -1,9 +1,12 @@
 namespace Torrinor.BusinessDomains.NavigationGroups.Rendering
 {
     /// <summary>
-    /// The link that a node follows when it is clicked.
+    /// The link that a node follows when it is clicked: the system object it opens.
     /// </summary>
     public interface IActionLink
     {
+        int? SystemId { get; }
+
+        string Mnemonic { get; }
     }
 }

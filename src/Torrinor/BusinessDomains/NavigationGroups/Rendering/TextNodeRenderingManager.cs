@@ -1,5 +1,8 @@
 namespace Torrinor.BusinessDomains.NavigationGroups.Rendering
 {
+    using System;
+    using System.Threading;
+    using System.Threading.Tasks;
     using Torrinor.BusinessDomains.NavigationGroups.RenderingService;
 
     /// <summary>
@@ -18,6 +21,16 @@ namespace Torrinor.BusinessDomains.NavigationGroups.Rendering
         public TextNodeRenderingManager(ITextNodeRenderingServiceAccessor renderingServiceAccessor)
         {
             this.renderingServiceAccessor = renderingServiceAccessor;
+        }
+
+        public Task<ITextNodeRenderingContainer> GetGroupsTextNodesAsync(int groupId, CancellationToken token)
+        {
+            return this.GetGroupsUpdatedTextNodesByRangeAsync(groupId, DateTime.MinValue, token);
+        }
+
+        public Task<ITextNodeRenderingContainer> GetGroupsUpdatedTextNodesByRangeAsync(int groupId, DateTime rangeStart, CancellationToken token)
+        {
+            return Task.FromResult(this.renderingServiceAccessor.GetTextNodeRenderingData(groupId, rangeStart));
         }
     }
 }

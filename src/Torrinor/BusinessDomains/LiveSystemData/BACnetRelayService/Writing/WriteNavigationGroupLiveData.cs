@@ -1,5 +1,6 @@
 namespace Torrinor.BusinessDomains.LiveSystemData.BACnetRelayService.Writing
 {
+    using System.Collections.Generic;
     using Torrinor.BusinessDomains.NavigationGroupLiveData.DataConsumption;
     using Torrinor.Communications.WCF.Proxies.NavigationGroups;
 
@@ -19,6 +20,22 @@ namespace Torrinor.BusinessDomains.LiveSystemData.BACnetRelayService.Writing
         public WriteNavigationGroupLiveData(INavigationGroupsLiveDataClientFactory clientFactory)
         {
             this.clientFactory = clientFactory;
+        }
+
+        public string WritePoint(int systemId, string mnemonic, string value, byte priority, int? timedOverride)
+        {
+            using (NavigationGroupsLiveDataClient client = this.clientFactory.Get())
+            {
+                return client.WritePoint(systemId, mnemonic, value, priority, timedOverride);
+            }
+        }
+
+        public string RelinquishPriorities(int systemId, string mnemonic, IEnumerable<byte> priorities)
+        {
+            using (NavigationGroupsLiveDataClient client = this.clientFactory.Get())
+            {
+                return client.RelinquishPriorities(systemId, mnemonic, priorities);
+            }
         }
     }
 }

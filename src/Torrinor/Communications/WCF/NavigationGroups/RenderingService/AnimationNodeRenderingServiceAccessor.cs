@@ -1,5 +1,7 @@
 namespace Torrinor.Communications.WCF.NavigationGroups.RenderingService
 {
+    using System.Collections.Generic;
+    using Torrinor.BusinessDomains.NavigationGroups.Rendering;
     using Torrinor.BusinessDomains.NavigationGroups.RenderingService;
     using Torrinor.Communications.WCF.Proxies.NavigationGroups;
 
@@ -19,6 +21,14 @@ namespace Torrinor.Communications.WCF.NavigationGroups.RenderingService
         public AnimationNodeRenderingServiceAccessor(IRenderingServiceClientFactory clientFactory)
         {
             this.clientFactory = clientFactory;
+        }
+
+        public IEnumerable<IAnimationNodeRendering> GetAnimationNodeRenderingData(int groupId)
+        {
+            using (RenderingServiceClient client = this.clientFactory.Get())
+            {
+                return client.GetAnimationNodeRenderingData(groupId);
+            }
         }
     }
 }

@@ -1,5 +1,7 @@
 namespace Torrinor.Communications.WCF.NavigationGroups.RenderingService
 {
+    using System;
+    using Torrinor.BusinessDomains.NavigationGroups.Rendering;
     using Torrinor.BusinessDomains.NavigationGroups.RenderingService;
     using Torrinor.Communications.WCF.Proxies.NavigationGroups;
 
@@ -19,6 +21,14 @@ namespace Torrinor.Communications.WCF.NavigationGroups.RenderingService
         public TextNodeRenderingServiceAccessor(IRenderingServiceClientFactory clientFactory)
         {
             this.clientFactory = clientFactory;
+        }
+
+        public ITextNodeRenderingContainer GetTextNodeRenderingData(int groupId, DateTime updatedSince)
+        {
+            using (RenderingServiceClient client = this.clientFactory.Get())
+            {
+                return client.GetTextNodeRenderingData(groupId, updatedSince);
+            }
         }
     }
 }

@@ -5,5 +5,9 @@ namespace Torrinor.Communications.WCF.Proxies.NavigationGroups
     /// </summary>
     public interface IRenderingServiceClientFactory
     {
+        /// <summary>
+        /// A new client; the caller disposes it.
+        /// </summary>
+        RenderingServiceClient Get();
     }
 }

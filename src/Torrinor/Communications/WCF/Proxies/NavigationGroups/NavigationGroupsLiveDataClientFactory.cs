@@ -5,5 +5,9 @@ namespace Torrinor.Communications.WCF.Proxies.NavigationGroups
     /// </summary>
     public class NavigationGroupsLiveDataClientFactory : INavigationGroupsLiveDataClientFactory
     {
+        public NavigationGroupsLiveDataClient Get()
+        {
+            return new NavigationGroupsLiveDataClient();
+        }
     }
 }

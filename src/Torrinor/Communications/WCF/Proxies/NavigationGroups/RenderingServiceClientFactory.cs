@@ -5,5 +5,9 @@ namespace Torrinor.Communications.WCF.Proxies.NavigationGroups
     /// </summary>
     public class RenderingServiceClientFactory : IRenderingServiceClientFactory
     {
+        public RenderingServiceClient Get()
+        {
+            return new RenderingServiceClient();
+        }
     }
 }

@@ -1,0 +1,16 @@
+namespace RCWebViewDBLibrary.Components.Audit_Log.Logging
+{
+    using System.Collections.Generic;
+
+    /// <summary>
+    /// Builds the audit log entries of changes of navigation groups.
+    /// </summary>
+    public interface INavigationGroupLogBuilder : IAuditLogBuilder
+    {
+        void NodesAdded(int groupId, IEnumerable<long> nodeIds);
+
+        void NodesUpdated(int groupId, IEnumerable<long> nodeIds);
+
+        void NodesDeleted(int groupId, IEnumerable<long> nodeIds);
+    }
+}

@@ -1,0 +1,16 @@
+namespace Torrinor.BusinessDomains.NavigationGroups.SystemData
+{
+    using Torrinor.BusinessDomains.SystemObjectProperties;
+
+    /// <summary>
+    /// A write to the object a node shows, with the reason given for it.
+    /// </summary>
+    public interface INodesObjectUpdate
+    {
+        ISystemObjectIdentity ObjectIdentity { get; }
+
+        string Reason { get; }
+
+        ISystemObjectUpdateValues Values { get; }
+    }
+}

@@ -1,0 +1,14 @@
+namespace Torrinor.BusinessDomains.SystemObjectProperties
+{
+    /// <summary>
+    /// Names a system object: its mnemonic on its system.
+    /// </summary>
+    public interface ISystemObjectIdentity
+    {
+        string Mnemonic { get; }
+
+        int SystemId { get; }
+
+        string UniqueId { get; }
+    }
+}
