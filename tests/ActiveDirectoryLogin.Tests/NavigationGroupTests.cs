@@ -1,6 +1,7 @@
 namespace ActiveDirectoryLogin.Tests
 {
     using System;
+    using System.Collections.Generic;
     using System.Drawing;
     using System.Drawing.Imaging;
     using System.Globalization;
@@ -50,7 +51,7 @@ namespace ActiveDirectoryLogin.Tests
         [Fact]
         public void GroupDetailsAndBackgroundImageAreServed()
         {
-            string image = Path.Combine(this.program.Root, "src", "ActiveDirectoryLogin", "Uploads", "NavGroup", "bg" + this.groupId + ".png");
+            string image = Path.Combine(this.program.ApplicationFolder, "Uploads", "NavGroup", "bg" + this.groupId + ".png");
             Directory.CreateDirectory(Path.GetDirectoryName(image));
             using (var bitmap = new Bitmap(40, 30))
             {
@@ -82,9 +83,9 @@ namespace ActiveDirectoryLogin.Tests
             Assert.Equal(0, (int)added["resultCode"]);
             long first = (long)added["newNodeIds"][0], second = (long)added["newNodeIds"][1];
 
-            JObject updated = this.browser.Send(HttpMethod.Put, this.Group + "/TextNodeConfiguration", "data", "[ { \"nodeId\": " + first + ", \"updatedProperties\": { \"positioningLeft\": 12.5 }, \"nodeFont\": { \"colour\": \"rgb(255, 0, 0)\" }, \"linkedObject\": " + Point + " } ]");
+            JObject updated = this.Send(HttpMethod.Put, this.Group + "/TextNodeConfiguration", "data", "[ { \"nodeId\": " + first + ", \"updatedProperties\": { \"positioningLeft\": 12.5 }, \"nodeFont\": { \"colour\": \"rgb(255, 0, 0)\" }, \"linkedObject\": " + Point + " } ]");
             Assert.Equal(0, (int)updated["resultCode"]);
-            Assert.Equal(0, (int)this.browser.Send(HttpMethod.Delete, this.Group, "nodeIds", second.ToString())["resultCode"]);
+            Assert.Equal(0, (int)this.Send(HttpMethod.Delete, this.Group, "nodeIds", second.ToString())["resultCode"]);
 
             JObject configuration = this.browser.Json(this.Group + "/" + first)["configuration"] as JObject;
             Assert.Equal(12.5, (double)configuration["positioningLeft"]);
@@ -102,7 +103,7 @@ namespace ActiveDirectoryLogin.Tests
 
             JObject all = this.browser.Json("Admin/NavigationGroupRenderData/" + this.groupId);
             Assert.Equal(new[] { "21.5 degC", "Pump" }, all["nodes"].Select(node => (string)node["displayText"]));
-            this.browser.Send(HttpMethod.Put, this.Group + "/TextNodeConfiguration", "data", "[ { \"nodeId\": " + first + ", \"updatedProperties\": { \"hintText\": \"Zone\" } } ]");
+            this.Send(HttpMethod.Put, this.Group + "/TextNodeConfiguration", "data", "[ { \"nodeId\": " + first + ", \"updatedProperties\": { \"hintText\": \"Zone\" } } ]");
 
             JObject changed = this.browser.Json("Admin/NavigationGroupUpdatedRenderData/" + this.groupId + "?rangeStart=" + Uri.EscapeDataString((string)all["lastUpdated"]));
             Assert.Equal(first, (long)changed["nodes"].Single()["nodeId"]);
@@ -120,11 +121,11 @@ namespace ActiveDirectoryLogin.Tests
             Assert.Equal("21.5", (string)rendering["nodes"][0]["gelData"][0]["value"]);
             Assert.Equal("1001AV1", (string)rendering["nodes"][0]["clickDestinationMap"]["0"]["Mnemonic"]);
 
-            Assert.Equal(0, (int)this.browser.Send(HttpMethod.Put, path, "data", "[ { \"nodeId\": " + node + ", \"updatedProperties\": { \"aspectLocked\": true } } ]")["resultCode"]);
+            Assert.Equal(0, (int)this.Send(HttpMethod.Put, path, "data", "[ { \"nodeId\": " + node + ", \"updatedProperties\": { \"aspectLocked\": true } } ]")["resultCode"]);
             JObject configuration = this.browser.Json(path + node)["configuration"] as JObject;
             Assert.True((bool)configuration["aspectLocked"]);
             Assert.Equal("fast", (string)configuration["attributes"]["speed"]);
-            Assert.Equal(0, (int)this.browser.Send(HttpMethod.Delete, path, "nodeIds", node.ToString())["resultCode"]);
+            Assert.Equal(0, (int)this.Send(HttpMethod.Delete, path, "nodeIds", node.ToString())["resultCode"]);
             Assert.Equal(1, (int)this.browser.Json(path + node)["resultCode"]);
         }
 
@@ -148,6 +149,12 @@ namespace ActiveDirectoryLogin.Tests
         public void Dispose()
         {
             this.browser.Dispose();
+        }
+
+        private JObject Send(HttpMethod method, string path, string name, string value)
+        {
+            var form = new FormUrlEncodedContent(new[] { new KeyValuePair<string, string>(name, value) });
+            return JObject.Parse(this.browser.Send(method, path, form).Content.ReadAsStringAsync().Result);
         }
     }
 

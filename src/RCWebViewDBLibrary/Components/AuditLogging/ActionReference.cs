@@ -60,5 +60,10 @@ namespace RCWebViewDBLibrary.Components.AuditLogging
         /// Priorities of an object's priority array were relinquished from a navigation group.
         /// </summary>
         NavigationGroupObjectPrioritiesRelinquished = 74,
+
+        /// <summary>
+        /// A navigation tree was changed: renamed, or its items edited.
+        /// </summary>
+        NavigationTreeUpdated = 31,
     }
 }

@@ -1,6 +1,6 @@
 namespace RCWebViewDBLibrary.Database_Accessors.Audit_Logging
 {
-    using RCWebViewDBLibrary.Database_Accessors;
+    using RCWebViewDBLibrary.Components.Audit_Log.Logging;
 
     /// <summary>
     /// Reads the web view objects, such as navigation groups and navigation trees, that audit log
@@ -9,8 +9,8 @@ namespace RCWebViewDBLibrary.Database_Accessors.Audit_Logging
     public interface IWebviewObjectAccessor
     {
         /// <summary>
-        /// The accessor of the main database the objects are read from.
+        /// Makes the object with the id the object of the entry: its name and its site.
         /// </summary>
-        IDatabaseAccessor DatabaseAccessor { get; }
+        void NameObject(LogEntry entry, int objectId);
     }
 }

@@ -1,6 +1,9 @@
 namespace RCWebViewDBLibrary.Database_Accessors.Audit_Logging
 {
+    using System.Linq;
+    using RCWebViewDBLibrary.Components.Audit_Log.Logging;
     using RCWebViewDBLibrary.Database_Accessors;
+    using RCWebViewDBLibrary.Models;
 
     /// <summary>
     /// Reads the navigation groups that audit log entries name from the main database.
@@ -20,6 +23,14 @@ namespace RCWebViewDBLibrary.Database_Accessors.Audit_Logging
             this.databaseAccessor = databaseAccessor;
         }
 
-        public IDatabaseAccessor DatabaseAccessor => this.databaseAccessor;
+        /// <summary>
+        /// Makes the navigation group with the id the object of the entry: its name and its site.
+        /// </summary>
+        public void NameObject(LogEntry entry, int objectId)
+        {
+            NavigationGroup navigationGroup = this.databaseAccessor.GetTable<NavigationGroup>().FirstOrDefault(group => group.Id == objectId);
+            entry.PointName = navigationGroup?.Name ?? string.Empty;
+            entry.SiteId = navigationGroup?.SiteId ?? 0;
+        }
     }
 }

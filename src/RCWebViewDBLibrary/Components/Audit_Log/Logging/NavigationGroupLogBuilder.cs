@@ -1,10 +1,9 @@
 namespace RCWebViewDBLibrary.Components.Audit_Log.Logging
 {
     using System.Collections.Generic;
-    using System.Linq;
     using RCWebViewDBLibrary.Components.AuditLogging;
     using RCWebViewDBLibrary.Database_Accessors;
-    using RCWebViewDBLibrary.Models;
+    using RCWebViewDBLibrary.Database_Accessors.Audit_Logging;
 
     /// <summary>
     /// Builds the audit log entries of changes of navigation groups. The object of an entry is
@@ -12,6 +11,8 @@ namespace RCWebViewDBLibrary.Components.Audit_Log.Logging
     /// </summary>
     public class NavigationGroupLogBuilder : AuditLogBuilder, INavigationGroupLogBuilder
     {
+        private readonly IWebviewObjectAccessor groupAccessor;
+
         /// <summary>
         /// Initializes a new instance of the <see cref="NavigationGroupLogBuilder"/> class.
         /// </summary>
@@ -19,8 +20,23 @@ namespace RCWebViewDBLibrary.Components.Audit_Log.Logging
         /// The accessor of the main database; the caller owns it.
         /// </param>
         public NavigationGroupLogBuilder(IDatabaseAccessor databaseAccessor)
+            : this(databaseAccessor, new NavigationGroupAccessor(databaseAccessor))
+        {
+        }
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="NavigationGroupLogBuilder"/> class.
+        /// </summary>
+        /// <param name="databaseAccessor">
+        /// The accessor of the main database; the caller owns it.
+        /// </param>
+        /// <param name="groupAccessor">
+        /// Names the groups.
+        /// </param>
+        public NavigationGroupLogBuilder(IDatabaseAccessor databaseAccessor, IWebviewObjectAccessor groupAccessor)
             : base(databaseAccessor)
         {
+            this.groupAccessor = groupAccessor;
         }
 
         public void NodesAdded(int groupId, IEnumerable<long> nodeIds)
@@ -40,14 +56,9 @@ namespace RCWebViewDBLibrary.Components.Audit_Log.Logging
 
         private LogEntry StartGroupEntry(ActionReference action, int groupId)
         {
-            var group = this.DatabaseAccessor.GetTable<NavigationGroup>()
-                .Where(navigationGroup => navigationGroup.Id == groupId)
-                .Select(navigationGroup => new { navigationGroup.Name, navigationGroup.SiteId })
-                .FirstOrDefault();
             LogEntry entry = this.StartEntry((int)action);
             entry.Mnemonic = "NavigationGroup" + groupId;
-            entry.PointName = group?.Name ?? string.Empty;
-            entry.SiteId = group?.SiteId ?? 0;
+            this.groupAccessor.NameObject(entry, groupId);
             return entry;
         }
     }
