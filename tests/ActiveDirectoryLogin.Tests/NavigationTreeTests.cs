@@ -74,15 +74,17 @@ namespace ActiveDirectoryLogin.Tests
         public void DiscardingDropsUnsavedEdits()
         {
             this.NewTree(103, 3);
+            this.program.Sql("INSERT INTO NavigationTreeItem (NavigationTreeId, ItemId, ParentItemId, Position, DisplayName) VALUES (103, 'leaf', 'item0', 3, 'Leaf')");
             using (Browser browser = this.LogIn())
             {
                 string session = StartSession(browser, 103);
-                Edit(browser, HttpMethod.Post, session + "/removeTreeItems", new[] { "item0" });
+                Assert.Equal(new[] { "item0", "leaf" }, JArray.Parse(Edit(browser, HttpMethod.Post, session + "/removeTreeItems", new[] { "item0" })).Select(id => (string)id));
                 Assert.Equal(new[] { "Item 1", "Item 2" }, Names(browser, session, "null"));
 
                 browser.Send(HttpMethod.Put, "Admin/NavigationTree/" + session + "/discardChanges").EnsureSuccessStatusCode();
 
                 Assert.Equal(new[] { "Item 0", "Item 1", "Item 2" }, Names(browser, session, "null"));
+                Assert.Equal(new[] { "Leaf" }, Names(browser, session, "item0"));
             }
         }
 
