@@ -18,5 +18,15 @@ namespace RCWebViewDBLibrary.Components
             string path = ConfigurationManager.AppSettings["RCStudioINI"];
             return path != null && path.StartsWith("~/") ? HostingEnvironment.MapPath(path) : path;
         }
+
+        /// <summary>
+        /// The full path of the programming tool's alarm file of the job (appSettings
+        /// "RCStudioAlarmConfig", "~/" for the application's folder); null when none is set.
+        /// </summary>
+        public static string GetRCStudioAlarmConfig()
+        {
+            string path = ConfigurationManager.AppSettings["RCStudioAlarmConfig"];
+            return path != null && path.StartsWith("~/") ? HostingEnvironment.MapPath(path) : path;
+        }
     }
 }

@@ -142,6 +142,17 @@ namespace RCWebViewDBLibrary.Database_Accessors
         }
 
         /// <summary>
+        /// The ids of the systems of the site.
+        /// </summary>
+        public static List<int> GetSystemIdList(int siteId)
+        {
+            using (IDatabaseAccessor db = new DatabaseAccessProvider().Get())
+            {
+                return db.GetTable<Systems>().Where(system => system.SiteId == siteId).Select(system => system.Id).ToList();
+            }
+        }
+
+        /// <summary>
         /// The message of the exception <see cref="ExceptionIfAsyncStatusAborted"/> throws.
         /// </summary>
         public const string ProcessAbortedMessage = "Process aborted.";

@@ -8,7 +8,7 @@ namespace RCWebViewDBLibrary.Models
     /// A system (a network of panels reached through the device service) of a site.
     /// </summary>
     [Table(Name = "Systems")]
-    public partial class Systems : Torrinor.BusinessDomains.Systems.ISystemInfo
+    public partial class Systems : Torrinor.BusinessDomains.AlarmHistory.IAlarmHistorySystemInfo, Torrinor.BusinessDomains.Systems.ISystemInfo
     {
         [Column(IsPrimaryKey = true, IsDbGenerated = true)]
         public int Id { get; set; }

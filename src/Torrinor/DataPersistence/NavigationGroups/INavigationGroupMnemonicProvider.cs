@@ -1,7 +1,9 @@
 namespace Torrinor.DataPersistence.NavigationGroups
 {
+    using Torrinor.BusinessDomains.NavigationGroups.NodeConfiguration;
+
     /// <summary>
-    /// Provides the mnemonics of navigation groups.
+    /// Provides the system objects that the nodes of navigation groups are bound to.
     /// </summary>
     public interface INavigationGroupMnemonicProvider
     {
@@ -15,5 +17,15 @@ namespace Torrinor.DataPersistence.NavigationGroups
         /// The mnemonic, or "-1".
         /// </returns>
         string GetMnemonic(int? navigationGroupId);
+
+        /// <summary>
+        /// The object the node shows (its linked object of index 0), or null.
+        /// </summary>
+        IAssociatedObjectData GetLinkedObject(long nodeId);
+
+        /// <summary>
+        /// The object of the node's click destination of the index, or null.
+        /// </summary>
+        IAssociatedObjectData GetClickDestination(long nodeId, int index);
     }
 }

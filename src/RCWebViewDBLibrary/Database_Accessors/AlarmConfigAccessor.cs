@@ -1,0 +1,32 @@
+namespace RCWebViewDBLibrary.Database_Accessors
+{
+    using System.Linq;
+    using Newtonsoft.Json.Linq;
+    using RCWebViewDBLibrary.Models;
+
+    /// <summary>
+    /// The alarm configuration of the sites: their alarm priorities and types.
+    /// </summary>
+    public static class AlarmConfigAccessor
+    {
+        /// <summary>
+        /// The alarm configuration of the site, by number:
+        /// {priorities: [{number, name}], types: [{number, name, defaultPriority}]}.
+        /// </summary>
+        /// <param name="siteId">The site id.</param>
+        /// <returns>The JSON of the configuration.</returns>
+        public static string GetAlarmConfig(int siteId)
+        {
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                IQueryable<int> configs = databaseAccessor.GetTable<AlarmConfig>().Where(config => config.SiteId == siteId).Select(config => config.Id);
+                var priorities = databaseAccessor.GetTable<AlarmConfigPriority>().Where(priority => configs.Contains(priority.AlarmConfigId)).OrderBy(priority => priority.PriorityNumber).ToList()
+                    .Select(priority => new JObject { ["number"] = priority.PriorityNumber, ["name"] = priority.Name });
+                var types = databaseAccessor.GetTable<AlarmConfigType>().Where(type => configs.Contains(type.AlarmConfigId)).OrderBy(type => type.TypeNumber).ToList()
+                    .Select(type => new JObject { ["number"] = type.TypeNumber, ["name"] = type.Name, ["defaultPriority"] = type.DefaultPriority });
+
+                return new JObject { ["priorities"] = new JArray(priorities), ["types"] = new JArray(types) }.ToString();
+            }
+        }
+    }
+}
