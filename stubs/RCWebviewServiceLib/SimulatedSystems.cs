@@ -9,7 +9,6 @@
 using System;
 using System.Configuration;
 using System.IO;
-using System.Web.Hosting;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 
@@ -53,9 +52,9 @@ namespace RCWebviewServiceLib
                     return path;
                 }
 
-                return HostingEnvironment.IsHosted
-                    ? HostingEnvironment.MapPath(path)
-                    : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, path.Substring(2));
+                // The application's folder; MapPath would need the request, which the background
+                // tasks that call the device service do not have.
+                return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, path.Substring(2));
             }
         }
 

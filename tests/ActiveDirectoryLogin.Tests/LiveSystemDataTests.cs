@@ -33,7 +33,7 @@ namespace ActiveDirectoryLogin.Tests
         /// Adds the site Plant, its system Boilers (id 1) with its pictures in the folder, and its
         /// user "operator" with a role of the permission bits.
         /// </summary>
-        public static void AddSiteSystemAndUser(string picFolder, int roleMask)
+        private static void AddSiteSystemAndUser(string picFolder, int roleMask)
         {
             using (IDatabaseAccessor db = new DatabaseAccessProvider().Get())
             {
@@ -52,28 +52,42 @@ namespace ActiveDirectoryLogin.Tests
         }
 
         [Fact]
-        public void TheCmdQueriesAnswerTheSessionsUserAndSystem()
+        public void PicturesAndAnimationsAreServedFromThePictureFolder()
         {
-            JObject attributes = InProcessProgram.Json("operator", "Plant", "/Plant/1/CMD/Query?cmd=6");
-            Assert.Equal("operator", (string)attributes["Username"]);
-            Assert.Equal("Boilers", (string)attributes["permittedSystems"][0]["name"]);
+            File.WriteAllText(Path.Combine(this.job, "pic", "logo.svg"), "<svg id='logo'/>");
+            Directory.CreateDirectory(Path.Combine(this.job, "pic", "animation", "pump"));
+            File.WriteAllText(Path.Combine(this.job, "pic", "animation", "pump", "frame.svg"), "<svg id='pump'/>");
+            using (var package = System.IO.Compression.ZipFile.Open(Path.Combine(this.job, "pic", "animation", "fan.rca"), System.IO.Compression.ZipArchiveMode.Create))
+            using (var writer = new StreamWriter(package.CreateEntry("blade.svg").Open()))
+            {
+                writer.Write("<svg id='fan'/>");
+            }
 
-            Assert.Equal("Keep-Alive.", (string)InProcessProgram.Json("operator", "Plant", "/Plant/1/CMD/Query?cmd=8&user=1")["Connection"]);
-
-            string poll = InProcessProgram.Send("operator", "Plant", "/Plant/CMD/Query?cmd=13&mask=1&systems=1").Worker.ResponseText;
-            JObject system = (JObject)JArray.Parse(poll)[0];
-            Assert.Equal(200, (int)system["errStatus"]);
-            JArray alarms = JArray.Parse(Encoding.Unicode.GetString(Convert.FromBase64String((string)system["asdu"])));
-            Assert.Equal("1001AV1", (string)alarms[0]["source"]);
+            Assert.Equal("<svg id='logo'/>", InProcessProgram.Send("operator", "Plant", "/Plant/1/job/pic/logo.svg").Worker.ResponseText);
+            Assert.Equal("<svg id='pump'/>", InProcessProgram.Send("operator", "Plant", "/Plant/1/job/pic/animation/pump/frame.svg").Worker.ResponseText);
+            Assert.Equal("<svg id='fan'/>", InProcessProgram.Send("operator", "Plant", "/Plant/1/job/pic/animation/fan/blade.svg").Worker.ResponseText);
+            Assert.Equal(string.Empty, InProcessProgram.Send("operator", "Plant", "/Plant/1/job/pic/missing.svg").Worker.ResponseText);
         }
 
         [Fact]
-        public void ATextFileSavedToTheJobIsReadBack()
+        public void TheSystemsDeviceNamesAreBuiltInTheBackground()
         {
-            TestHttpContext save = InProcessProgram.Send("operator", "Plant", "/Plant/1/CMD/Query", "POST", "cmd=7&filename=notes&data=" + Uri.EscapeDataString("pump 2 serviced"));
-            Assert.Equal(200, save.Worker.Status);
+            using (IDatabaseAccessor db = new DatabaseAccessProvider().Get())
+            {
+                db.GetTable<Descriptor>().InsertOnSubmit(new Descriptor { SystemId = 1, Mne = "1001AV1", Name = "Zone temp", ControllerName = "Panel 1", BACnetDeviceNumber = 1001 });
+                db.SubmitChanges();
+            }
 
-            Assert.Equal("pump 2 serviced", InProcessProgram.Send("operator", "Plant", "/Plant/1/job/notes.txt").Worker.ResponseText);
+            JObject started = InProcessProgram.Json("operator", "Plant", "/Plant/1/job/devices.json");
+            Assert.Equal(510, (int)started["errStatus"]);
+            JObject polled = started;
+            for (int attempt = 0; attempt < 50 && (int)polled["errStatus"] == 510; attempt++)
+            {
+                System.Threading.Thread.Sleep(100);
+                polled = InProcessProgram.Json("operator", "Plant", "/Plant/1/devicename/status?processId=" + (string)started["processId"]);
+            }
+
+            Assert.Equal("Panel 1", (string)polled["systems"]["systems"][0]["devices"][0]["name"]);
         }
     }
 }

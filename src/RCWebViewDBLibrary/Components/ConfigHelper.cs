@@ -16,7 +16,7 @@ namespace RCWebViewDBLibrary.Components
         public static string GetRCStudioINI()
         {
             string path = ConfigurationManager.AppSettings["RCStudioINI"];
-            return path != null && path.StartsWith("~/") ? HostingEnvironment.MapPath(path) : path;
+            return path != null && path.StartsWith("~/") ? System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, path.Substring(2)) : path;
         }
 
         /// <summary>

@@ -1,0 +1,89 @@
+namespace ActiveDirectoryLogin.Tests
+{
+    using System;
+    using System.IO;
+    using System.Net;
+    using System.Threading;
+    using Newtonsoft.Json.Linq;
+    using RCWebViewDBLibrary.Components.User_Passwords;
+    using Xunit;
+
+    /// <summary>
+    /// Live system data that an Admin session reaches in the started program (the site routes
+    /// are mapped under /Admin/ too, with the system given as a parameter).
+    /// </summary>
+    public class LiveSystemDataAdminTests : IClassFixture<StartedProgram>, IDisposable
+    {
+        private readonly StartedProgram program;
+
+        private readonly Browser browser;
+
+        private readonly string job;
+
+        public LiveSystemDataAdminTests(StartedProgram program)
+        {
+            this.program = program;
+            this.job = Path.Combine(Path.GetTempPath(), "rcwebview-job-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(this.job, "pic"));
+            File.WriteAllText(Path.Combine(this.job, "config.json"), "{ \"controllers\": [ { \"device\": 1001, \"name\": \"Panel 1\" } ] }");
+            program.Sql("INSERT INTO Users (UserID, IsAdmin, LoginPasswordHash) SELECT 'livedata', 1, @p0 WHERE NOT EXISTS (SELECT 1 FROM Users WHERE UserID = 'livedata')", new LoginPasswordEncrypter("Livedata1").Hash);
+            program.Sql("INSERT OR IGNORE INTO Site (Id, SiteName, Path) VALUES (1, 'Plant', 'Plant')");
+            program.Sql("INSERT OR REPLACE INTO Systems (Id, SiteId, SystemName, ImagesPath, Protocol) VALUES (1, 1, 'Boilers', @p0, 1)", Path.Combine(this.job, "pic"));
+            program.Sql("DELETE FROM Descriptor");
+            program.Sql("INSERT INTO Descriptor (SystemId, Mne, Name, ControllerName, BACnetDeviceNumber) VALUES (1, '1001AV1', 'Zone temp', 'Panel 1', 1001), (1, '1002BO1', 'Pump', 'Panel 2', 1002)");
+            program.WriteDeviceData("{ \"systems\": [ { \"id\": 1, \"properties\": { \"customUnits\": \"kPa,ppm\" }, \"devices\": [ { \"instance\": 1001, \"name\": \"Panel 1\" } ] } ] }");
+            this.browser = new Browser(program);
+            Assert.Equal(210, (int)this.browser.LogIn("livedata", "Livedata1")["code"]);
+        }
+
+        public void Dispose()
+        {
+            this.browser.Dispose();
+            Directory.Delete(this.job, true);
+        }
+
+        [Fact]
+        public void DescriptorsAndJobAreBuiltInTheBackgroundAndPolled()
+        {
+            JObject descriptors = this.Poll("Admin/job/descriptors.json?systemId=1", "Admin/descriptors/status");
+            Assert.Equal("Pump", (string)descriptors["descriptors"]["1002BO1"]);
+
+            JObject job = this.Poll("Admin/job/job.json?systemId=1", "Admin/jobfile/status");
+            Assert.Equal("BACnet", (string)job["jobData"]["protocol"]);
+            Assert.Equal("Panel 1", (string)job["jobData"]["controllers"][0]["name"]);
+
+            Assert.Equal(508, (int)this.browser.Json("Admin/jobfile/status?processId=" + (string)job["processId"])["errStatus"]);
+        }
+
+        [Fact]
+        public void TheSystemTreeListsTheSystemsAndTheirDevices()
+        {
+            JArray tree = JArray.Parse(this.browser.Text("Admin/FullSystemTree?userId=1&bacnetOnly=true"));
+            JToken boilers = tree[0];
+            Assert.Equal("Boilers", (string)boilers["name"]);
+            Assert.Equal("Panel 2", (string)boilers["children"][1]["name"]);
+
+            JArray devices = JArray.Parse(this.browser.Text("Admin/SystemTree?userId=1&systemId=1&buildSystemNode=false"));
+            Assert.Equal(1001, (int)devices[0]["device"]);
+        }
+
+        private JObject Poll(string start, string status)
+        {
+            JObject started = this.browser.Json(start);
+            Assert.Equal(510, (int)started["errStatus"]);
+            for (int attempt = 0; attempt < 50; attempt++)
+            {
+                JObject polled = this.browser.Json(status + "?processId=" + (string)started["processId"]);
+                if ((int)polled["errStatus"] != 510)
+                {
+                    Assert.Equal(200, (int)polled["errStatus"]);
+                    return polled;
+                }
+
+                Thread.Sleep(200);
+            }
+
+            throw new TimeoutException(start + " was not built.");
+        }
+    }
+}
