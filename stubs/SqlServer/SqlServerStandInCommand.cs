@@ -216,6 +216,20 @@ namespace Stubs.SqlServer
         /// </summary>
         protected override DbDataReader ExecuteDbDataReader(CommandBehavior behavior)
         {
+            // IF condition BEGIN statements END: the statements run only if the condition holds,
+            // else there is no result at all (a reader without fields).
+            if (TSqlRewriter.TrySplitIf(this.commandText, this.Inner.Parameters, out string condition, out string statements))
+            {
+                this.Inner.CommandText = "SELECT CASE WHEN " + condition + " THEN 1 ELSE 0 END";
+                if (Convert.ToInt32(this.Inner.ExecuteScalar()) == 0)
+                {
+                    return new DataTable().CreateDataReader();
+                }
+
+                this.Inner.CommandText = statements;
+                return this.Inner.ExecuteReader(behavior);
+            }
+
             this.PrepareText();
             return this.Inner.ExecuteReader(behavior);
         }

@@ -2,6 +2,10 @@
 // available here: rewrites the T-SQL that LINQ to SQL emits (in its SQL Server 2008 mode) into SQL
 // that SQLite runs. Only the constructs this program's queries emit are rewritten:
 //   SELECT [DISTINCT] TOP (n) ...           -> SELECT [DISTINCT] ... LIMIT n   (also in sub-selects)
+//   SELECT TOP n ...                        -> SELECT ... LIMIT n   (the archive queries of Models/RCArchive)
+//   sys.tables                              -> the tables of sqlite_master
+//   x = 'True' | 'False'                    -> x = 1 | 0   (the text SQL Server converts to a BIT)
+//   IF cond BEGIN statements END            -> split by TrySplitIf; the command runs statements if cond holds
 //   a statement, a blank line, SELECT ...   -> a statement; SELECT ...   (SCOPE_IDENTITY after INSERT)
 //   SCOPE_IDENTITY()                        -> last_insert_rowid()
 //   CONVERT(type, x)                        -> CAST(x AS <SQLite type>); DATE to midnight text
@@ -187,6 +191,7 @@ namespace Stubs.SqlServer
             }
 
             RewriteFunctions(nodes);
+            RewriteSystemTablesAndBits(nodes);
             RewriteTop(nodes);
             RewritePlus(nodes, parameters);
         }
@@ -285,6 +290,58 @@ namespace Stubs.SqlServer
             }
         }
 
+        /// <summary>
+        /// Splits T-SQL of the form <c>IF condition BEGIN statements END</c> into its condition and
+        /// its statements, each rewritten; false for any other text.
+        /// </summary>
+        public static bool TrySplitIf(string sql, DbParameterCollection parameters, out string condition, out string statements)
+        {
+            condition = statements = null;
+            int position = 0;
+            List<Node> nodes = Parse(sql ?? string.Empty, ref position, 0);
+            int first = NextSolid(nodes, 0);
+            int begin = nodes.FindIndex(n => IsWord(n, "BEGIN"));
+            int end = nodes.FindLastIndex(n => IsWord(n, "END"));
+            if (first >= nodes.Count || !IsWord(nodes[first], "IF") || begin < 0 || end < begin)
+            {
+                return false;
+            }
+
+            condition = Rewrite(Render(nodes.GetRange(first + 1, begin - first - 1)), parameters);
+            statements = Rewrite(Render(nodes.GetRange(begin + 1, end - begin - 1)), parameters);
+            return true;
+        }
+
+        private static void RewriteSystemTablesAndBits(List<Node> nodes)
+        {
+            for (int i = 0; i < nodes.Count; i++)
+            {
+                if (IsWord(nodes[i], "sys") && i + 2 < nodes.Count && IsSymbol(nodes[i + 1], ".") && IsWord(nodes[i + 2], "tables"))
+                {
+                    nodes[i] = new Node(Kind.Raw, "(SELECT name FROM sqlite_master WHERE type = 'table')");
+                    nodes.RemoveRange(i + 1, 2);
+                }
+                else if (nodes[i].Kind == Kind.String && i > 0 && IsSymbol(nodes[NextSolidBefore(nodes, i - 1)], "="))
+                {
+                    string text = nodes[i].Text.Trim('\'');
+                    if (text.Equals("True", StringComparison.OrdinalIgnoreCase) || text.Equals("False", StringComparison.OrdinalIgnoreCase))
+                    {
+                        nodes[i] = new Node(Kind.Raw, text.Equals("True", StringComparison.OrdinalIgnoreCase) ? "1" : "0");
+                    }
+                }
+            }
+        }
+
+        private static int NextSolidBefore(List<Node> nodes, int index)
+        {
+            while (index > 0 && nodes[index].Kind == Kind.Space)
+            {
+                index--;
+            }
+
+            return index;
+        }
+
         private static void RewriteTop(List<Node> nodes)
         {
             for (int i = 0; i < nodes.Count; i++)
@@ -301,12 +358,12 @@ namespace Stubs.SqlServer
                 }
 
                 int group = NextSolid(nodes, top + 1);
-                if (top >= nodes.Count || !IsWord(nodes[top], "TOP") || group >= nodes.Count || nodes[group].Kind != Kind.Group)
+                if (top >= nodes.Count || !IsWord(nodes[top], "TOP") || group >= nodes.Count || (nodes[group].Kind != Kind.Group && nodes[group].Kind != Kind.Number))
                 {
                     continue;
                 }
 
-                string limit = Render(nodes[group].Children).Trim();
+                string limit = nodes[group].Kind == Kind.Number ? nodes[group].Text : Render(nodes[group].Children).Trim();
                 nodes.RemoveRange(top, NextSolid(nodes, group + 1) - top);
 
                 // The SELECT ends at the end of its level or at a ';'.

@@ -1,5 +1,4 @@
 using ActiveDirectoryLogin.Models.RCArchive;
-using RCWebView.Core.Legacy;
 using RCWebViewDBLibrary.Components;
 using RCWebViewDBLibrary.Components.Logger;
 using System;

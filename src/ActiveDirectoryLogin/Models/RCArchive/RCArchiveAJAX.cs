@@ -625,7 +625,7 @@ namespace ActiveDirectoryLogin.Models.RCArchive {
                             else if (rs.Fields[index].Name.IndexOf("Active", StringComparison.InvariantCultureIgnoreCase) == 0) {
                                 info.Active = rs.Fields[index].Value.ToString().Trim();
                             }
-                            else if (rs.Fields[index].Name.IndexOf("FirstTime", StringComparison.InvariantCultureIgnoreCase) == 0) {
+                            else if (rs.Fields[index].Name.IndexOf("FirstRecordTime", StringComparison.InvariantCultureIgnoreCase) == 0) {
                                 DateTime dt = rs.Fields[index].Value;
                                 info.DateFirst = dt.ToString("G", MyCultureInfo.Get()).Trim();
                                 info.FirstSample = dt;

@@ -1,0 +1,89 @@
+namespace ActiveDirectoryLogin.Tests
+{
+    using System;
+    using System.IO;
+    using System.Linq;
+    using System.Security.Cryptography;
+    using System.Text;
+    using Mono.Data.Sqlite;
+    using Newtonsoft.Json.Linq;
+    using RCWebViewDBLibrary.Components.User_Passwords;
+    using Xunit;
+
+    /// <summary>
+    /// Programs, trendlogs, trendlog archives and schedules, by an administrator of the started
+    /// program.
+    /// </summary>
+    [Collection("Started program")]
+    public class ProgramsTests : IDisposable
+    {
+        private readonly StartedProgram program;
+
+        private string archiveFile;
+
+        public ProgramsTests(StartedProgram program)
+        {
+            this.program = program;
+            program.Sql("INSERT INTO Users (UserID, IsAdmin, LoginPasswordHash) SELECT 'engineer', 1, @p0 WHERE NOT EXISTS (SELECT 1 FROM Users WHERE UserID = 'engineer')", new LoginPasswordEncrypter("Engineer1").Hash);
+        }
+
+        public void Dispose()
+        {
+            if (this.archiveFile != null)
+            {
+                File.Delete(this.archiveFile);
+            }
+        }
+
+        [Fact]
+        public void AnArchiveGivesItsRecordCountAndPagesOfTrendData()
+        {
+            int systemId = this.ArchivedSystem("ArchivePlant", "CREATE TABLE [12CT1] (ID INTEGER PRIMARY KEY AUTOINCREMENT, Timestamp DATETIME, [12AI1] REAL, [12AI2] REAL, TimeChange INT, LogStatus VARBINARY);"
+                + "INSERT INTO [12CT1] (Timestamp, [12AI1], [12AI2]) VALUES ('2024-03-01 10:00:00', 20.5, 1), ('2024-03-01 10:15:00', 21, 0), ('2024-03-01 10:30:00', 21.5, 1);"
+                + "INSERT INTO Config_RCP (PanelID, ObjectID, Active, Version, TLName, Point1, Point2, Descriptor1, Descriptor2, Units1, Units2, LastUpdate) VALUES ('12', 'CT1', 1, '3', 'Boiler', '12AI1', '12AI2', 'Supply', 'Return', 62, 62, '2024-03-01 10:30:00');");
+            using (var browser = new Browser(this.program))
+            {
+                Assert.Equal(210, (int)browser.LogIn("engineer", "Engineer1")["code"]);
+                Assert.Equal("3", browser.Text("Admin/RCArchive/GetTotalRecords?strMne=12CT1&systemId=" + systemId));
+                Assert.Equal("-1", browser.Text("Admin/RCArchive/GetTotalRecords?strMne=12CT9&systemId=" + systemId));
+
+                JObject page = browser.Json("Admin/RCArchive/GetPagedTLData?strMne=12CT1&dateStart=2024-03-01 10:10:00&dateEnd=2024-03-02&sampleSize=10&systemId=" + systemId);
+                Assert.Equal("Boiler", (string)page["TLName"]);
+                Assert.Equal(new[] { "12AI1", "12AI2" }, page["Points"].Select(point => (string)point));
+                Assert.Equal(new[] { "21", "0" }, page["Records"][0]["EntryValues"].Select(value => (string)value));
+                Assert.Equal(new[] { "21.5", "1" }, page["Records"][1]["EntryValues"].Select(value => (string)value));
+                Assert.Equal("3/1/2024 10:30:00 AM", (string)page["Records"][1]["EntryDate"]);
+                Assert.Equal(2, ((JArray)page["Records"]).Count);
+            }
+        }
+
+        /// <summary>
+        /// A system of a new site whose archive database is the file made from the archive schema
+        /// and the SQL given.
+        /// </summary>
+        private int ArchivedSystem(string archive, string sql)
+        {
+            string folder = Path.Combine(this.program.ApplicationFolder, "App_Data", "Archives");
+            Directory.CreateDirectory(folder);
+            this.archiveFile = Path.Combine(folder, archive + ".db");
+            using (var connection = new SqliteConnection("Data Source=" + this.archiveFile))
+            {
+                connection.Open();
+                using (SqliteCommand command = connection.CreateCommand())
+                {
+                    command.CommandText = File.ReadAllText(Path.Combine(this.program.ApplicationFolder, "App_Data", "ArchiveSchema.sql")) + sql;
+                    command.ExecuteNonQuery();
+                }
+            }
+
+            this.program.Sql("INSERT INTO Site (SiteName, Path) VALUES (@p0, @p0)", archive);
+            this.program.Sql("INSERT INTO Systems (SiteId, SystemName, ArchiveEnabled, ArchiveServerName, ArchiveName, ArchiveUser, ArchiveUserPwd) SELECT Id, 'Archived', 1, 'archives', @p0, @p1, @p2 FROM Site WHERE Path = @p0", archive, Protect("reader"), Protect("Reader1"));
+            return Convert.ToInt32(this.program.Sql("SELECT MAX(Id) FROM Systems"));
+        }
+
+        private static string Protect(string text)
+        {
+            return Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(text), null, DataProtectionScope.LocalMachine));
+        }
+    }
+}
