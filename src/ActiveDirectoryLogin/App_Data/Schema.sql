@@ -10,7 +10,8 @@ CREATE TABLE Site (
     IdentityProvider NVARCHAR(256) COLLATE NOCASE,
     CertificateThumbprint NVARCHAR(256) COLLATE NOCASE,
     BaseUrl NVARCHAR(512) COLLATE NOCASE,
-    CustomHelpFile NVARCHAR(512) COLLATE NOCASE
+    CustomHelpFile NVARCHAR(512) COLLATE NOCASE,
+    AlarmApiBasePath NVARCHAR(512) COLLATE NOCASE
 );
 
 CREATE TABLE Systems (
@@ -191,12 +192,54 @@ CREATE TABLE AuditLogSignature (
 -- Navigation groups and their nodes.
 CREATE TABLE NavigationGroup (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
-    SiteId INT NOT NULL REFERENCES Site (Id)
+    SiteId INT NOT NULL REFERENCES Site (Id),
+    Name NVARCHAR(256) COLLATE NOCASE,
+    Guid NVARCHAR(64),
+    GraphicFile NVARCHAR(256),
+    FontColour NVARCHAR(32),
+    FontFamily NVARCHAR(128),
+    FontSize INT,
+    FontStyle NVARCHAR(32),
+    FontWeight NVARCHAR(32)
 );
 
+-- NodeType 0 = text, 1 = animation; LastModified in whole seconds (delta polling).
 CREATE TABLE NavigationGroupNode (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
-    NavigationGroupId INT NOT NULL REFERENCES NavigationGroup (Id)
+    NavigationGroupId INT NOT NULL REFERENCES NavigationGroup (Id),
+    NodeType TINYINT NOT NULL DEFAULT 0,
+    PositioningLeft REAL NOT NULL DEFAULT 0,
+    PositioningTop REAL NOT NULL DEFAULT 0,
+    Width REAL NOT NULL DEFAULT 0,
+    Height REAL NOT NULL DEFAULT 0,
+    DisplayIndex INT,
+    DisplayText NVARCHAR(1024),
+    HintText NVARCHAR(1024),
+    AnimationName NVARCHAR(256),
+    AspectLocked BIT NOT NULL DEFAULT 0,
+    FontColour NVARCHAR(32),
+    FontFamily NVARCHAR(128),
+    FontSize INT,
+    FontStyle NVARCHAR(32),
+    FontWeight NVARCHAR(32),
+    Attributes NTEXT,
+    LastModified DATETIME NOT NULL DEFAULT '2000-01-01 00:00:00'
+);
+
+CREATE TABLE NavigationGroupAssociatedObject (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    NavigationGroupNodeId INT NOT NULL REFERENCES NavigationGroupNode (Id),
+    AssociationIndex INT NOT NULL,
+    SystemId INT,
+    Mnemonic NVARCHAR(256) COLLATE NOCASE
+);
+
+CREATE TABLE NavigationGroupClickDestination (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    NavigationGroupNodeId INT NOT NULL REFERENCES NavigationGroupNode (Id),
+    AssociationIndex INT NOT NULL,
+    SystemId INT,
+    Mnemonic NVARCHAR(256) COLLATE NOCASE
 );
 
 -- Files uploaded for a site (help files ...), stored under ~/Uploads by their encoded name.
@@ -227,6 +270,61 @@ CREATE TABLE Descriptor (
     SystemId INT REFERENCES Systems (Id),
     ControllerName NVARCHAR(256) COLLATE NOCASE,
     BACnetDeviceNumber INT
+);
+
+-- Alarms (area alarms): the alarm history of the systems, the actions alarms ask for, the sites'
+-- alarm configurations (types and priorities) and the automatic cleanup of the history per site.
+CREATE TABLE AlarmAction (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    Expression NVARCHAR(4000)
+);
+
+CREATE TABLE AlarmHistory (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    SystemId INT NOT NULL,
+    SystemName NVARCHAR(256) COLLATE NOCASE,
+    AlarmTime DATETIME,
+    AcknowledgedTime DATETIME,
+    ResetTime DATETIME,
+    Category INT,
+    State INT,
+    Priority INT,
+    MessageText NVARCHAR(4000),
+    Source NVARCHAR(256) COLLATE NOCASE,
+    SourceName NVARCHAR(256) COLLATE NOCASE,
+    AcknowledgingUser NVARCHAR(256) COLLATE NOCASE,
+    BACnet BIT,
+    MainController INT,
+    SubNet NCHAR(1),
+    SubController TINYINT,
+    ActionId INT REFERENCES AlarmAction (Id)
+);
+
+CREATE TABLE AlarmConfig (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    SiteId INT NOT NULL
+);
+
+CREATE TABLE AlarmConfigType (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    AlarmConfigId INT NOT NULL REFERENCES AlarmConfig (Id),
+    TypeNumber INT,
+    Name NVARCHAR(256),
+    DefaultPriority INT
+);
+
+CREATE TABLE AlarmConfigPriority (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    AlarmConfigId INT NOT NULL REFERENCES AlarmConfig (Id),
+    PriorityNumber INT,
+    Name NVARCHAR(256)
+);
+
+CREATE TABLE AlarmHistoryCleanupConfiguration (
+    SiteId INT PRIMARY KEY,
+    Enabled BIT NOT NULL DEFAULT 0,
+    PurgeAgeMonths INT,
+    PurgeTime24h NVARCHAR(5)
 );
 
 -- What a first start needs: the preferences and the first administrator of the Admin site.

@@ -1,5 +1,7 @@
 namespace Torrinor.WebApp.AuditLogging
 {
+    using RCWebViewDBLibrary.Components.Audit_Log.Logging;
+    using RCWebViewDBLibrary.Database_Accessors;
     using RCWebViewDBLibrary.Database_Accessors.Audit_Logging;
     using Torrinor.BusinessDomains.AuditLogging;
 
@@ -8,19 +10,20 @@ namespace Torrinor.WebApp.AuditLogging
     /// the navigation group log builder of the audit log library, which names the groups through
     /// the object accessor.
     /// </summary>
-    public class NavigationGroupLogBuilderWrapper : INavigationGroupConfigurationLogBuilder
+    public class NavigationGroupLogBuilderWrapper : NavigationGroupLogBuilder, INavigationGroupConfigurationLogBuilder
     {
-        private readonly IWebviewObjectAccessor webviewObjectAccessor;
-
         /// <summary>
         /// Initializes a new instance of the <see cref="NavigationGroupLogBuilderWrapper"/> class.
         /// </summary>
         /// <param name="webviewObjectAccessor">
         /// Reads the navigation groups the entries name.
         /// </param>
-        public NavigationGroupLogBuilderWrapper(IWebviewObjectAccessor webviewObjectAccessor)
+        /// <param name="databaseAccessor">
+        /// The accessor of the main database of the request.
+        /// </param>
+        public NavigationGroupLogBuilderWrapper(IWebviewObjectAccessor webviewObjectAccessor, IDatabaseAccessor databaseAccessor)
+            : base(databaseAccessor, webviewObjectAccessor)
         {
-            this.webviewObjectAccessor = webviewObjectAccessor;
         }
     }
 }
