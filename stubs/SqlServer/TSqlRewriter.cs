@@ -9,6 +9,7 @@
 //   a + b with an operand known as a string -> a || b
 //   DATEADD(ms | day, n, d)                 -> d moved by n (DateTime.AddMinutes)
 //   DATEPART(HOUR | MINUTE | SECOND | MILLISECOND, d)   -> that part of d (DateTime.TimeOfDay)
+//   LEN(s)                                  -> LENGTH(RTRIM(s)) (String.Length; LEN ignores trailing blanks)
 // Date and time values are text in the form Mono.Data.Sqlite writes DateTime parameters in
 // ("yyyy-MM-dd HH:mm:ss" with up to seven trimmed fraction digits), so text comparison orders them.
 
@@ -215,6 +216,9 @@ namespace Stubs.SqlServer
                         break;
                     case "DATEPART":
                         replacement = new Node(Kind.Raw, DatePart(args[0], args[1]));
+                        break;
+                    case "LEN":
+                        replacement = new Node(Kind.Raw, "LENGTH(RTRIM(" + args[0] + "))");
                         break;
                     default:
                         continue;

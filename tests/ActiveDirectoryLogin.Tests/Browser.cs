@@ -41,7 +41,12 @@ namespace ActiveDirectoryLogin.Tests
             }
         }
 
-        public JObject Post(string path, params string[] form)
+        public JObject Post(string path, params string[] form) => JObject.Parse(this.Send(HttpMethod.Post, path, form).Content.ReadAsStringAsync().Result);
+
+        /// <summary>
+        /// A same-origin request with the form.
+        /// </summary>
+        public HttpResponseMessage Send(HttpMethod method, string path, params string[] form)
         {
             var pairs = new List<KeyValuePair<string, string>>();
             for (int i = 0; i + 1 < form.Length; i += 2)
@@ -49,9 +54,13 @@ namespace ActiveDirectoryLogin.Tests
                 pairs.Add(new KeyValuePair<string, string>(form[i], form[i + 1]));
             }
 
-            var request = new HttpRequestMessage(HttpMethod.Post, path) { Content = new FormUrlEncodedContent(pairs) };
+            return this.Send(new HttpRequestMessage(method, path) { Content = new FormUrlEncodedContent(pairs) });
+        }
+
+        public HttpResponseMessage Send(HttpRequestMessage request)
+        {
             request.Headers.Add("Origin", this.program.Address.GetLeftPart(UriPartial.Authority));
-            return JObject.Parse(this.client.SendAsync(request).Result.Content.ReadAsStringAsync().Result);
+            return this.client.SendAsync(request).Result;
         }
 
         /// <summary>

@@ -73,6 +73,14 @@ namespace ActiveDirectoryLogin.Tests
             Assert.Equal(logged, log.Single(e => e.Time.Date == logged.Date).Time);
         }
 
+        [Fact]
+        public void StringLengthsIgnoreTrailingBlanks()
+        {
+            this.AddSiteWithSystems("South", "Pump ", "Fan");
+
+            Assert.Equal(new[] { "Fan", "Pump " }, this.db.GetTable<Systems>().Where(s => s.SystemName.Length <= 4).OrderBy(s => s.SystemName).Select(s => s.SystemName).ToArray());
+        }
+
         private int AddSiteWithSystems(string path, params string[] systemNames)
         {
             var site = new Site { SiteName = path, Path = path };

@@ -10,7 +10,8 @@ CREATE TABLE Site (
     IdentityProvider NVARCHAR(256) COLLATE NOCASE,
     CertificateThumbprint NVARCHAR(256) COLLATE NOCASE,
     BaseUrl NVARCHAR(512) COLLATE NOCASE,
-    CustomHelpFile NVARCHAR(512) COLLATE NOCASE
+    CustomHelpFile NVARCHAR(512) COLLATE NOCASE,
+    AuditPostEnabled BIT
 );
 
 CREATE TABLE Systems (
@@ -177,8 +178,8 @@ CREATE TABLE AuditLogEvent (
     DetailsId INT NOT NULL REFERENCES AuditLogDetail (Id)
 );
 
--- Written by the signing logger ([09 audit]); the SignatureInfo member that
--- AuditLogViewingController.Verify projects is left to that issue.
+-- Written by the signing logger: the signature of the event's serialized text (AuditLogSerializer)
+-- made with the certificate of the event's site.
 CREATE TABLE AuditLogSignature (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
     AuditLogEventId INT NOT NULL REFERENCES AuditLogEvent (Id),
@@ -235,3 +236,41 @@ INSERT INTO DefaultPreference (Id, CSRFDisabled, ProxyEnabled, SessionValidation
 -- first password is FirstAdmin1; the first login asks to change it.
 INSERT INTO Users (UserID, SiteId, IsAdmin, IsLocalUserAccount, LoginPasswordHash, ForcePasswordReset)
 VALUES ('admin', NULL, 1, 1, 'PBKDF2-SHA256:100000:dFLPnV5N7Ri4wWNv4GEzGw==:1l2EIlJB4jdIYwtjswhFSXm0FNzoD3PYg0BQhzWfPBY=', 1);
+
+-- Audit (helper AUDIT): the certificate each site signs with, and the schedules that the audit
+-- log filters of enterprise schedules look up.
+CREATE TABLE SiteCertificate (
+    SiteId INT PRIMARY KEY,
+    Thumbprint NVARCHAR(64) NOT NULL COLLATE NOCASE
+);
+
+CREATE TABLE EnterpriseSchedule (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    SiteId INT NOT NULL REFERENCES Site (Id)
+);
+
+CREATE TABLE Schedule (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    SystemId INT REFERENCES Systems (Id),
+    ScheduleBacnetMne NVARCHAR(256) COLLATE NOCASE
+);
+
+CREATE TABLE ScheduleTree (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    ScheduleId INT NOT NULL REFERENCES Schedule (Id),
+    EnterpriseScheduleId INT NOT NULL REFERENCES EnterpriseSchedule (Id)
+);
+
+CREATE TABLE NavigationGroupAssociatedObject (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    NavigationGroupNodeId INT NOT NULL REFERENCES NavigationGroupNode (Id),
+    SystemId INT,
+    Mnemonic NVARCHAR(256) COLLATE NOCASE
+);
+
+CREATE TABLE NavigationGroupClickDestination (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    NavigationGroupNodeId INT NOT NULL REFERENCES NavigationGroupNode (Id),
+    SystemId INT,
+    Mnemonic NVARCHAR(256) COLLATE NOCASE
+);

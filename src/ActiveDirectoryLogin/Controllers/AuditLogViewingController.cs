@@ -6,7 +6,7 @@ using ActiveDirectoryLogin.Action_Invokers;
 using ActiveDirectoryLogin.Components;
 using ActiveDirectoryLogin.Components.AuditLogging;
 using ActiveDirectoryLogin.Components.Microsoft_Excel;
-using ActiveDirectoryLogin.Components.RequestUtils;
+using static ActiveDirectoryLogin.Components.RequestUtils;
 using ActiveDirectoryLogin.Properties;
 using Torrinor.BusinessDomains.SystemObjectProperties.Units;
 using RCWebViewDBLibrary.Components.Audit_Log;

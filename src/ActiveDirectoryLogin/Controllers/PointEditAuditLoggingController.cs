@@ -2,12 +2,9 @@ using System.Web;
 using System.Web.Mvc;
 using System.Web.SessionState;
 using Newtonsoft.Json.Linq;
-using RCWebGatewayLib;
 using RCWebViewDBLibrary.Components.Audit_Log;
-using RCWebViewDBLibrary.Components.Audit_Log.EventCodes;
 using RCWebViewDBLibrary.Components.Audit_Log.Logging;
 using RCWebViewDBLibrary.Database_Accessors;
-using Torrinor.WebApp.BootStrapper.Authorization;
 
 namespace ActiveDirectoryLogin.Controllers
 {

@@ -4,7 +4,6 @@ using System.Web.Mvc;
 using System.Web.SessionState;
 using DocumentFormat.OpenXml.Packaging;
 using Newtonsoft.Json.Linq;
-using ActiveDirectoryLogin.ExcelExport;
 using Torrinor.MvcInfrastructure;
 
 namespace ActiveDirectoryLogin.Controllers

@@ -141,6 +141,28 @@ namespace RCWebViewDBLibrary.Database_Accessors
         }
 
         /// <summary>
+        /// The id of the first system with the name; 0 when there is none.
+        /// </summary>
+        public static int GetSystemIdFromName(string systemName)
+        {
+            using (IDatabaseAccessor db = new DatabaseAccessProvider().Get())
+            {
+                return db.GetTable<Systems>().Where(system => system.SystemName == systemName).Select(system => system.Id).FirstOrDefault();
+            }
+        }
+
+        /// <summary>
+        /// The id of the first user with the login name; 0 when there is none.
+        /// </summary>
+        public static int GetUserIdFromName(string userName)
+        {
+            using (IDatabaseAccessor db = new DatabaseAccessProvider().Get())
+            {
+                return db.GetTable<Users>().Where(user => user.UserID == userName).Select(user => user.Id).FirstOrDefault();
+            }
+        }
+
+        /// <summary>
         /// The message of the exception <see cref="ExceptionIfAsyncStatusAborted"/> throws.
         /// </summary>
         public const string ProcessAbortedMessage = "Process aborted.";

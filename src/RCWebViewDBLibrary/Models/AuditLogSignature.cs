@@ -39,6 +39,13 @@ namespace RCWebViewDBLibrary.Models
         [Column]
         public string SecurityCertificateThumbprint { get; set; }
 
+        /// <summary>
+        /// What verifies the event (AuditLogVerifier): the signature, its algorithm and public
+        /// key, which this row holds. Not mapped: LINQ to SQL reads it from the row in a
+        /// projection.
+        /// </summary>
+        public AuditLogSignature SignatureInfo => this;
+
         [Association(Name = "AuditLogEvent_AuditLogSignature", Storage = "_AuditLogEvent", ThisKey = "AuditLogEventId", OtherKey = "Id", IsForeignKey = true)]
         public AuditLogEvent AuditLogEvent
         {

@@ -46,6 +46,13 @@ namespace RCWebViewDBLibrary.Models
         public string CustomHelpFile { get; set; }
 
         /// <summary>
+        /// Whether the site takes audit log entries posted by the legacy controls (AuditPost);
+        /// null or false when it does not.
+        /// </summary>
+        [Column]
+        public bool? AuditPostEnabled { get; set; }
+
+        /// <summary>
         /// The base URL as written in links.
         /// </summary>
         public string BaseUrlDecoded

@@ -58,7 +58,7 @@ namespace ActiveDirectoryLogin.Components.AuditLogging
 
             if (logEvent.AuditLogDetail != null)
             {
-                if (logEvent.AuditLogDetail.DefinedReference == DetailsReference.POINT_RELINQUISHED)
+                if (logEvent.AuditLogDetail.DefinedReference == (int)DetailsReference.POINT_RELINQUISHED)
                 {
                     Details = ExpandPointRelinquishedDetails(logEvent.AuditLogDetail);
                 }

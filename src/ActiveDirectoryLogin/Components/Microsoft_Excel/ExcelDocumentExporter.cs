@@ -23,6 +23,7 @@ namespace ActiveDirectoryLogin.Components.Microsoft_Excel
             documentBuilder.DocumentData.CopyTo(originalBytes);
 
             signer.SignDocument(originalBytes);
+            originalBytes.Position = 0;
 
             // The result takes ownership of the stream and disposes it after sending.
             Result = new FileStreamResult(originalBytes, ExcelContentType)

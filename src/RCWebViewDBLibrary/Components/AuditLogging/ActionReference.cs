@@ -35,5 +35,15 @@ namespace RCWebViewDBLibrary.Components.AuditLogging
         /// A user's approval password was changed.
         /// </summary>
         UserApprovalPasswordUpdated = 6,
+
+        /// <summary>
+        /// A property of a BACnet object was written.
+        /// </summary>
+        BACnetPropertyChanged = 40,
+
+        /// <summary>
+        /// The value or command of a point was changed, or its priorities relinquished.
+        /// </summary>
+        PointChanged = 41,
     }
 }

@@ -1,6 +1,10 @@
 namespace RCWebViewDBLibrary.Components.Audit_Log.Logging
 {
+    using System;
+    using System.Linq;
+    using System.Text.RegularExpressions;
     using RCWebViewDBLibrary.Database_Accessors;
+    using RCWebViewDBLibrary.Models;
 
     /// <summary>
     /// Base of the audit log builders. Each action method starts a new LogEntry with
@@ -87,6 +91,36 @@ namespace RCWebViewDBLibrary.Components.Audit_Log.Logging
             this.ApplyRequestInfo();
 
             return this.LogEntry;
+        }
+
+        /// <summary>
+        /// Starts the entry of an action on an object of a system: the site is the system's (0 for
+        /// an unknown system), and the object's type is read from its BACnet mnemonic (device
+        /// number, type letters, instance: "12AV3"), None for any other mnemonic.
+        /// </summary>
+        protected LogEntry StartSystemObjectEntry(int actionReference, int systemId, string systemName, string mnemonic, string pointName)
+        {
+            LogEntry entry = this.StartEntry(actionReference);
+            entry.SystemId = systemId > 0 ? systemId : (int?)null;
+            entry.SystemName = systemName;
+            entry.SiteId = this.DatabaseAccessor.GetTable<Systems>()
+                .Where(system => system.Id == systemId)
+                .Select(system => (int?)system.SiteId)
+                .FirstOrDefault() ?? 0;
+            entry.Mnemonic = mnemonic ?? string.Empty;
+            entry.PointName = pointName ?? string.Empty;
+
+            Match bacnetMnemonic = Regex.Match(entry.Mnemonic, @"^\d+([A-Za-z]+)\d+");
+            try
+            {
+                entry.PointType = bacnetMnemonic.Success ? (byte)LogPointTypeParser.PointTypeFromDescription(bacnetMnemonic.Groups[1].Value) : (byte)LogPointType.None;
+            }
+            catch (ArgumentException)
+            {
+                entry.PointType = (byte)LogPointType.None;
+            }
+
+            return entry;
         }
 
         /// <summary>

@@ -40,5 +40,29 @@ namespace RCWebViewDBLibrary.Components.Audit_Log.Logging
         {
             return new ManualCleanupLogBuilder(databaseAccessor);
         }
+
+        /// <summary>
+        /// A builder of the audit log entries that clients send.
+        /// </summary>
+        public IAuditEntryLogBuilder GetAuditEntryLogBuilder(IDatabaseAccessor databaseAccessor)
+        {
+            return new AuditEntryLogBuilder(databaseAccessor);
+        }
+
+        /// <summary>
+        /// A builder of the audit log entries of writes of BACnet properties.
+        /// </summary>
+        public IBACnetPropertyChangedLogBuilder GetPropertyChangedLogBuilder(IDatabaseAccessor databaseAccessor)
+        {
+            return new BACnetPropertyChangedLogBuilder(databaseAccessor);
+        }
+
+        /// <summary>
+        /// A builder of the audit log entries of changes of points.
+        /// </summary>
+        public IPointChangedLogBuilder GetPointChangedLogBuilder(IDatabaseAccessor databaseAccessor)
+        {
+            return new PointChangedLogBuilder(databaseAccessor);
+        }
     }
 }

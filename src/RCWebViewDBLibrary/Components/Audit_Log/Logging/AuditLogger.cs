@@ -28,6 +28,15 @@ namespace RCWebViewDBLibrary.Components.Audit_Log.Logging
         /// </summary>
         public void Log(LogEntry entry)
         {
+            this.Write(entry);
+        }
+
+        /// <summary>
+        /// Writes the entry as one audit log event, submits the changes of the accessor, and
+        /// gives the event written.
+        /// </summary>
+        internal AuditLogEvent Write(LogEntry entry)
+        {
             if (entry == null)
             {
                 throw new ArgumentNullException(nameof(entry));
@@ -56,6 +65,7 @@ namespace RCWebViewDBLibrary.Components.Audit_Log.Logging
             this.databaseAccessor.GetTable<AuditLogEvent>().InsertOnSubmit(logEvent);
 
             this.databaseAccessor.SubmitChanges();
+            return logEvent;
         }
 
         /// <summary>

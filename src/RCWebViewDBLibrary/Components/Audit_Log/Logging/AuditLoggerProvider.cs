@@ -8,11 +8,12 @@ namespace RCWebViewDBLibrary.Components.Audit_Log.Logging
     public class AuditLoggerProvider
     {
         /// <summary>
-        /// A logger that writes through the given accessor.
+        /// A logger that writes through the given accessor and signs each entry with its site's
+        /// certificate.
         /// </summary>
         public IAuditLogger GetLogger(IDatabaseAccessor databaseAccessor)
         {
-            return new AuditLogger(databaseAccessor);
+            return new SigningAuditLogger(new SigningAuditLoggerContext(databaseAccessor));
         }
     }
 }

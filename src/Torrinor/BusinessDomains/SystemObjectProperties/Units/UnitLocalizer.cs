@@ -19,5 +19,14 @@ namespace Torrinor.BusinessDomains.SystemObjectProperties.Units
         {
             this.localizationManager = localizationManager;
         }
+
+        /// <summary>
+        /// No localized state names are part of the application's texts yet, so every state is
+        /// shown by the name it has in its system: null.
+        /// </summary>
+        public string GetLocalizedDigitalState(string stateName)
+        {
+            return null;
+        }
     }
 }

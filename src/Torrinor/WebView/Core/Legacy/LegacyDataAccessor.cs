@@ -52,6 +52,21 @@ namespace Torrinor.WebView.Core.Legacy
         }
 
         /// <summary>
+        /// Whether the site with the path takes audit log entries posted by the legacy controls;
+        /// null when there is no such site or it has no such setting.
+        /// </summary>
+        /// <param name="sitePath">
+        /// The site path of the URL.
+        /// </param>
+        /// <returns>
+        /// The site's setting, or null.
+        /// </returns>
+        public static bool? IsAuditPostEnabled(string sitePath)
+        {
+            return GeneralDBAccessor.GetSiteByPath(sitePath)?.AuditPostEnabled;
+        }
+
+        /// <summary>
         /// Whether anonymous visitors of the site are signed in as its public user: the site with
         /// the path has a user named "public".
         /// </summary>

@@ -1,0 +1,20 @@
+namespace RCWebViewDBLibrary.Models
+{
+    using System.Data.Linq.Mapping;
+
+    /// <summary>
+    /// A schedule placed in the tree of an enterprise schedule.
+    /// </summary>
+    [Table(Name = "ScheduleTree")]
+    public partial class ScheduleTree
+    {
+        [Column(IsPrimaryKey = true, IsDbGenerated = true)]
+        public int Id { get; set; }
+
+        [Column]
+        public int ScheduleId { get; set; }
+
+        [Column]
+        public int EnterpriseScheduleId { get; set; }
+    }
+}
