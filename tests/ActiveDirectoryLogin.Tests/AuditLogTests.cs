@@ -104,7 +104,7 @@ namespace ActiveDirectoryLogin.Tests
                 Put(browser, "Plant/PointChangedAuditEntry", new { systemId, mnemonic = "5AV5", pointName = "Return", change = 20, value = "18" });
                 string filter = JsonConvert.SerializeObject(new { system = "Exported" });
 
-                HttpResponseMessage csv = browser.Send(HttpMethod.Post, "Plant/AuditLog/Export", "filterData", filter);
+                HttpResponseMessage csv = browser.Send(HttpMethod.Post, "Plant/AuditLog/Export", Form("filterData", filter));
                 Assert.Equal("audit.csv", csv.Content.Headers.ContentDisposition.FileName);
                 string[] lines = csv.Content.ReadAsStringAsync().Result.TrimStart('\uFEFF').Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
                 Assert.Equal("Time,User Name,IP Address,Point Name,Action,Details,Reason,System", lines[0]);
@@ -112,7 +112,7 @@ namespace ActiveDirectoryLogin.Tests
                 Assert.EndsWith(",admin,127.0.0.1,Return,User added,one\uFF0C two,,Exported", lines[2]);
                 Assert.Equal(3, lines.Length);
 
-                HttpResponseMessage excel = browser.Send(HttpMethod.Post, "Admin/AuditLog/ExportExcel", "filterData", filter, "siteId", this.fixture.PlantId.ToString());
+                HttpResponseMessage excel = browser.Send(HttpMethod.Post, "Admin/AuditLog/ExportExcel", Form("filterData", filter, "siteId", this.fixture.PlantId.ToString()));
                 Assert.Equal("Audit Logs.xlsx", excel.Content.Headers.ContentDisposition.FileName.Trim('"'));
                 Dictionary<string, List<string[]>> sheets = ReadWorkbook(excel.Content.ReadAsByteArrayAsync().Result, this.fixture.Certificate);
                 Assert.Equal(new[] { "Audit Log Data", "Audit Log Signatures" }, sheets.Keys);
@@ -128,13 +128,13 @@ namespace ActiveDirectoryLogin.Tests
         {
             using (Browser browser = this.fixture.LogIn())
             {
-                HttpResponseMessage excel = browser.Send(HttpMethod.Post, "Admin/ExportExcel", "documentName", "Points", "gridData", "[[\"Name\",\"Value\"],[\"Supply\",\"21.5\"]]", "siteId", this.fixture.PlantId.ToString());
+                HttpResponseMessage excel = browser.Send(HttpMethod.Post, "Admin/ExportExcel", Form("documentName", "Points", "gridData", "[[\"Name\",\"Value\"],[\"Supply\",\"21.5\"]]", "siteId", this.fixture.PlantId.ToString()));
 
                 Assert.Equal("Points.xlsx", excel.Content.Headers.ContentDisposition.FileName);
                 List<string[]> rows = ReadWorkbook(excel.Content.ReadAsByteArrayAsync().Result, this.fixture.Certificate)["Data"];
                 Assert.Equal(new[] { "Supply", "21.5" }, rows[1]);
 
-                HttpResponseMessage error = browser.Send(HttpMethod.Post, "Admin/ExportExcel", "documentName", "Points", "gridData", "[1", "siteId", this.fixture.PlantId.ToString());
+                HttpResponseMessage error = browser.Send(HttpMethod.Post, "Admin/ExportExcel", Form("documentName", "Points", "gridData", "[1", "siteId", this.fixture.PlantId.ToString()));
                 Assert.Equal("error.txt", error.Content.Headers.ContentDisposition.FileName);
             }
         }
@@ -147,11 +147,11 @@ namespace ActiveDirectoryLogin.Tests
                 int systemId = this.fixture.AddSystem("Posted");
                 string entry = JsonConvert.SerializeObject(new { systemId, action = 4, mnemonic = "2AV2", pointName = "Posted", details = "from the control" });
 
-                browser.Send(HttpMethod.Post, "Plant/AuditPost", "add", entry);
+                browser.Send(HttpMethod.Post, "Plant/AuditPost", Form("add", entry));
                 Assert.Empty(Details(browser, new { system = "Posted" }));
 
                 this.fixture.Program.Sql("UPDATE Site SET AuditPostEnabled = 1 WHERE Id = @p0", this.fixture.PlantId);
-                browser.Send(HttpMethod.Post, "Plant/AuditPost", "add", entry);
+                browser.Send(HttpMethod.Post, "Plant/AuditPost", Form("add", entry));
                 Assert.Equal(new[] { "from the control" }, Details(browser, new { system = "Posted" }));
             }
         }
@@ -161,7 +161,7 @@ namespace ActiveDirectoryLogin.Tests
         {
             using (Browser browser = this.fixture.LogIn())
             {
-                string csv = browser.Send(HttpMethod.Post, "Mill/AuditLog/Export", "filterData", "{}").Content.ReadAsStringAsync().Result;
+                string csv = browser.Send(HttpMethod.Post, "Mill/AuditLog/Export", Form("filterData", "{}")).Content.ReadAsStringAsync().Result;
 
                 Assert.Equal(new ActiveDirectoryLogin.Components.InvalidOperationWhenChangeApprovalEnabledException().Message, csv.TrimStart('\uFEFF'));
             }
@@ -169,17 +169,17 @@ namespace ActiveDirectoryLogin.Tests
 
         private static void Put(Browser browser, string path, object entry)
         {
-            Assert.Equal(200, (int)browser.Send(HttpMethod.Put, path, "auditEntry", JsonConvert.SerializeObject(entry)).StatusCode);
+            Assert.Equal(200, (int)browser.Send(HttpMethod.Put, path, Form("auditEntry", JsonConvert.SerializeObject(entry))).StatusCode);
         }
 
         private static HttpResponseMessage Load(Browser browser, object filter, string range = "items=0-99")
         {
-            var request = new HttpRequestMessage(HttpMethod.Put, "Plant/AuditLog/")
-            {
-                Content = new FormUrlEncodedContent(new[] { new KeyValuePair<string, string>("filterData", JsonConvert.SerializeObject(filter)) })
-            };
-            request.Headers.TryAddWithoutValidation("Range", range);
-            return browser.Send(request);
+            return browser.Send(HttpMethod.Put, "Plant/AuditLog/", Form("filterData", JsonConvert.SerializeObject(filter)), "Range", range);
+        }
+
+        private static HttpContent Form(params string[] form)
+        {
+            return new FormUrlEncodedContent(Enumerable.Range(0, form.Length / 2).Select(i => new KeyValuePair<string, string>(form[2 * i], form[(2 * i) + 1])));
         }
 
         private static IEnumerable<string> Details(Browser browser, object filter)
@@ -217,18 +217,10 @@ namespace ActiveDirectoryLogin.Tests
         {
             private readonly string storeFile;
 
-            private int nextSystemId = 1;
-
             public Fixture()
             {
                 this.Program = new StartedProgram();
-                string root = AppDomain.CurrentDomain.BaseDirectory;
-                while (!File.Exists(Path.Combine(root, "start.sh")))
-                {
-                    root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
-                }
-
-                this.storeFile = Path.Combine(root, "src", "ActiveDirectoryLogin", "App_Data", "Certificates", "LocalMachine.My.pfx");
+                this.storeFile = Path.Combine(this.Program.ApplicationFolder, "App_Data", "Certificates", "LocalMachine.My.pfx");
                 if (File.Exists(this.storeFile))
                 {
                     File.Move(this.storeFile, this.storeFile + ".before-tests");
@@ -257,8 +249,7 @@ namespace ActiveDirectoryLogin.Tests
 
             public int AddSystem(string name)
             {
-                this.Program.Sql("INSERT INTO Systems (SiteId, SystemName) VALUES (@p0, @p1)", this.PlantId, name);
-                return this.nextSystemId++;
+                return Convert.ToInt32(this.Program.Sql("INSERT INTO Systems (SiteId, SystemName) VALUES (@p0, @p1); SELECT last_insert_rowid()", this.PlantId, name));
             }
 
             public void Dispose()

@@ -41,12 +41,7 @@ namespace ActiveDirectoryLogin.Tests
             }
         }
 
-        public JObject Post(string path, params string[] form) => JObject.Parse(this.Send(HttpMethod.Post, path, form).Content.ReadAsStringAsync().Result);
-
-        /// <summary>
-        /// A same-origin request with the form.
-        /// </summary>
-        public HttpResponseMessage Send(HttpMethod method, string path, params string[] form)
+        public JObject Post(string path, params string[] form)
         {
             var pairs = new List<KeyValuePair<string, string>>();
             for (int i = 0; i + 1 < form.Length; i += 2)
@@ -54,12 +49,23 @@ namespace ActiveDirectoryLogin.Tests
                 pairs.Add(new KeyValuePair<string, string>(form[i], form[i + 1]));
             }
 
-            return this.Send(new HttpRequestMessage(method, path) { Content = new FormUrlEncodedContent(pairs) });
+            var request = new HttpRequestMessage(HttpMethod.Post, path) { Content = new FormUrlEncodedContent(pairs) };
+            request.Headers.Add("Origin", this.program.Address.GetLeftPart(UriPartial.Authority));
+            return JObject.Parse(this.client.SendAsync(request).Result.Content.ReadAsStringAsync().Result);
         }
 
-        public HttpResponseMessage Send(HttpRequestMessage request)
+        /// <summary>
+        /// A same-origin request with the content and the headers given as name, value, ...
+        /// </summary>
+        public HttpResponseMessage Send(HttpMethod method, string path, HttpContent content = null, params string[] headers)
         {
+            var request = new HttpRequestMessage(method, path) { Content = content };
             request.Headers.Add("Origin", this.program.Address.GetLeftPart(UriPartial.Authority));
+            for (int i = 0; i + 1 < headers.Length; i += 2)
+            {
+                request.Headers.TryAddWithoutValidation(headers[i], headers[i + 1]);
+            }
+
             return this.client.SendAsync(request).Result;
         }
 

@@ -37,6 +37,11 @@ namespace RCWebViewDBLibrary.Components.AuditLogging
         UserApprovalPasswordUpdated = 6,
 
         /// <summary>
+        /// A navigation tree was changed: renamed, or its items edited.
+        /// </summary>
+        NavigationTreeUpdated = 31,
+
+        /// <summary>
         /// A property of a BACnet object was written.
         /// </summary>
         BACnetPropertyChanged = 40,
