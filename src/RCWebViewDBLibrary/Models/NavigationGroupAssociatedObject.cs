@@ -2,19 +2,18 @@ namespace RCWebViewDBLibrary.Models
 {
     using System.Data.Linq;
     using System.Data.Linq.Mapping;
+    using Newtonsoft.Json;
+    using Torrinor.BusinessDomains.NavigationGroups.NodeConfiguration;
+    using Torrinor.BusinessDomains.NavigationGroups.Rendering;
 
     /// <summary>
-    /// A system object whose values a node of a navigation group shows.
+    /// An object linked to a node: the object a text node shows (index 0) and the one it links to
+    /// (index 1), or the objects of an animation node's gels.
     /// </summary>
     [Table(Name = "NavigationGroupAssociatedObject")]
-    public partial class NavigationGroupAssociatedObject
+    public partial class NavigationGroupAssociatedObject : IAssociatedObjectData, IActionLink
     {
         private EntityRef<NavigationGroupNode> _NavigationGroupNode2;
-
-        public NavigationGroupAssociatedObject()
-        {
-            this._NavigationGroupNode2 = default(EntityRef<NavigationGroupNode>);
-        }
 
         [Column(IsPrimaryKey = true, IsDbGenerated = true)]
         public long Id { get; set; }
@@ -23,11 +22,15 @@ namespace RCWebViewDBLibrary.Models
         public long NavigationGroupNodeId { get; set; }
 
         [Column]
+        public int AssociationIndex { get; set; }
+
+        [Column]
         public int? SystemId { get; set; }
 
         [Column]
         public string Mnemonic { get; set; }
 
+        [JsonIgnore]
         [Association(Name = "NavigationGroupNode_NavigationGroupAssociatedObject", Storage = "_NavigationGroupNode2", ThisKey = "NavigationGroupNodeId", OtherKey = "Id", IsForeignKey = true)]
         public NavigationGroupNode NavigationGroupNode2
         {
@@ -39,7 +42,6 @@ namespace RCWebViewDBLibrary.Models
             set
             {
                 this._NavigationGroupNode2.Entity = value;
-                this.NavigationGroupNodeId = value == null ? default(long) : value.Id;
             }
         }
     }

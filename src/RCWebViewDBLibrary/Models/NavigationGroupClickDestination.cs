@@ -2,19 +2,17 @@ namespace RCWebViewDBLibrary.Models
 {
     using System.Data.Linq;
     using System.Data.Linq.Mapping;
+    using Newtonsoft.Json;
+    using Torrinor.BusinessDomains.NavigationGroups.NodeConfiguration;
+    using Torrinor.BusinessDomains.NavigationGroups.Rendering;
 
     /// <summary>
-    /// A system object that a node of a navigation group goes to when clicked.
+    /// An object an animation node's click destination opens, by its index.
     /// </summary>
     [Table(Name = "NavigationGroupClickDestination")]
-    public partial class NavigationGroupClickDestination
+    public partial class NavigationGroupClickDestination : IAssociatedObjectData, IActionLink
     {
         private EntityRef<NavigationGroupNode> _NavigationGroupNode2;
-
-        public NavigationGroupClickDestination()
-        {
-            this._NavigationGroupNode2 = default(EntityRef<NavigationGroupNode>);
-        }
 
         [Column(IsPrimaryKey = true, IsDbGenerated = true)]
         public long Id { get; set; }
@@ -23,11 +21,15 @@ namespace RCWebViewDBLibrary.Models
         public long NavigationGroupNodeId { get; set; }
 
         [Column]
+        public int AssociationIndex { get; set; }
+
+        [Column]
         public int? SystemId { get; set; }
 
         [Column]
         public string Mnemonic { get; set; }
 
+        [JsonIgnore]
         [Association(Name = "NavigationGroupNode_NavigationGroupClickDestination", Storage = "_NavigationGroupNode2", ThisKey = "NavigationGroupNodeId", OtherKey = "Id", IsForeignKey = true)]
         public NavigationGroupNode NavigationGroupNode2
         {
@@ -39,7 +41,6 @@ namespace RCWebViewDBLibrary.Models
             set
             {
                 this._NavigationGroupNode2.Entity = value;
-                this.NavigationGroupNodeId = value == null ? default(long) : value.Id;
             }
         }
     }

@@ -24,12 +24,13 @@ namespace RCWebViewDBLibrary.Database_Accessors.Audit_Logging
         }
 
         /// <summary>
-        /// Makes the navigation group with the id the object of the entry: its site (the group
-        /// rows hold no name yet).
+        /// Makes the navigation group with the id the object of the entry: its name and its site.
         /// </summary>
         public void NameObject(LogEntry entry, int objectId)
         {
-            entry.SiteId = this.databaseAccessor.GetTable<NavigationGroup>().Where(group => group.Id == objectId).Select(group => group.SiteId).FirstOrDefault();
+            NavigationGroup navigationGroup = this.databaseAccessor.GetTable<NavigationGroup>().FirstOrDefault(group => group.Id == objectId);
+            entry.PointName = navigationGroup?.Name ?? string.Empty;
+            entry.SiteId = navigationGroup?.SiteId ?? 0;
         }
     }
 }

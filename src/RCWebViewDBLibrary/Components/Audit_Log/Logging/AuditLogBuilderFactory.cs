@@ -42,6 +42,14 @@ namespace RCWebViewDBLibrary.Components.Audit_Log.Logging
         }
 
         /// <summary>
+        /// A builder of the audit log entries of changes of navigation groups.
+        /// </summary>
+        public INavigationGroupLogBuilder GetNavigationGroupLogBuilder(IDatabaseAccessor databaseAccessor)
+        {
+            return new NavigationGroupLogBuilder(databaseAccessor);
+        }
+
+        /// <summary>
         /// A builder of the audit log entries that clients send.
         /// </summary>
         public IAuditEntryLogBuilder GetAuditEntryLogBuilder(IDatabaseAccessor databaseAccessor)
