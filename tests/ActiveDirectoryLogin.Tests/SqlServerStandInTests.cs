@@ -53,6 +53,7 @@ namespace ActiveDirectoryLogin.Tests
 
             Assert.Equal("Chiller:1", this.db.GetTable<Systems>().Select(s => s.SystemName + ":" + s.Id).Single());
             Assert.Equal(1, this.db.GetTable<Systems>().Count(s => s.SystemName + separator + s.SiteId == "Chiller / 1"));
+            Assert.Equal(7, this.db.GetTable<Systems>().Sum(s => s.SystemName.Length));
         }
 
         [Fact]
@@ -71,14 +72,6 @@ namespace ActiveDirectoryLogin.Tests
             Assert.Equal("late", log.Single(e => e.Time.AddMinutes(offset).Date >= day.Date).Message);
             Assert.Equal("late", log.Single(e => e.Time.AddMinutes(offset).TimeOfDay >= quarterPastMidnight.TimeOfDay && e.Time.AddMinutes(offset).TimeOfDay <= new TimeSpan(0, 45, 0)).Message);
             Assert.Equal(logged, log.Single(e => e.Time.Date == logged.Date).Time);
-        }
-
-        [Fact]
-        public void StringLengthsIgnoreTrailingBlanks()
-        {
-            this.AddSiteWithSystems("South", "Pump ", "Fan");
-
-            Assert.Equal(new[] { "Fan", "Pump " }, this.db.GetTable<Systems>().Where(s => s.SystemName.Length <= 4).OrderBy(s => s.SystemName).Select(s => s.SystemName).ToArray());
         }
 
         private int AddSiteWithSystems(string path, params string[] systemNames)

@@ -37,6 +37,16 @@ namespace RCWebViewDBLibrary.Components.AuditLogging
         UserApprovalPasswordUpdated = 6,
 
         /// <summary>
+        /// The configuration of the automatic cleanup of a site's alarm history was saved.
+        /// </summary>
+        AlarmHistoryCleanupConfigurationUpdated = 50,
+
+        /// <summary>
+        /// A system's alarm history was cleaned up by hand.
+        /// </summary>
+        AlarmHistoryCleanedUp = 51,
+
+        /// <summary>
         /// Nodes were added to a navigation group.
         /// </summary>
         NavigationGroupNodesAdded = 70,
