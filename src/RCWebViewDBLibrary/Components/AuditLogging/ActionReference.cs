@@ -75,5 +75,15 @@ namespace RCWebViewDBLibrary.Components.AuditLogging
         /// A navigation tree was changed: renamed, or its items edited.
         /// </summary>
         NavigationTreeUpdated = 31,
+
+        /// <summary>
+        /// A property of a BACnet object was written.
+        /// </summary>
+        BACnetPropertyChanged = 40,
+
+        /// <summary>
+        /// The value or command of a point was changed, or its priorities relinquished.
+        /// </summary>
+        PointChanged = 41,
     }
 }
