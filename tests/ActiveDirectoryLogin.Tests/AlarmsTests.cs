@@ -7,8 +7,20 @@ namespace ActiveDirectoryLogin.Tests
     using System.Net.Http;
     using System.Text;
     using System.Threading;
+    using System.Web.Mvc;
+    using ActiveDirectoryLogin.RequestModels.Alarms;
+    using ActiveDirectoryLogin.ViewModels.Alarms;
     using Newtonsoft.Json.Linq;
     using RCWebViewDBLibrary.Components.User_Passwords;
+    using RCWebViewDBLibrary.Database_Accessors;
+    using RCWebViewDBLibrary.Models;
+    using Torrinor.BusinessDomains.AlarmHistory.Cleanup;
+    using Torrinor.BusinessDomains.Users.Permissions;
+    using Torrinor.MvcInfrastructure;
+    using Torrinor.WebApp.Alarms;
+    using Torrinor.WebApp.Controllers.AlarmHistory;
+    using Torrinor.WebApp.MVCInfrastructure;
+    using Torrinor.WebApp.RequestModels.AlarmHistory;
     using Xunit;
 
     /// <summary>
@@ -210,6 +222,59 @@ namespace ActiveDirectoryLogin.Tests
                 "INSERT INTO AlarmHistory (SystemId, SystemName, AlarmTime, AcknowledgedTime, State, Priority, Category, BACnet, MainController, MessageText, ActionId) "
                 + "VALUES (@p0, 'Boilers', @p1, @p2, @p3, @p4, @p5, 1, @p6, 'High temperature', (SELECT MAX(Id) FROM AlarmAction WHERE @p7 = 1))",
                 system, time, (object)acknowledged ?? DBNull.Value, state, priority, category, device, action == null ? 0 : 1);
+        }
+    }
+
+    /// <summary>
+    /// The alarm jobs of a site's user, behind the licence check: in process, on a session as the
+    /// site login makes it, with the controllers of the program's own container.
+    /// </summary>
+    public class AlarmsSiteUserTests
+    {
+        [Fact]
+        public void ASiteUserReachesOnlyTheSystemsSingledOutForIt()
+        {
+            TestDatabase.Create();
+            int siteId;
+            int[] systems;
+            using (IDatabaseAccessor db = new DatabaseAccessProvider().Get())
+            {
+                var site = new Site { SiteName = "North", Path = "North" };
+                db.GetTable<Site>().InsertOnSubmit(site);
+                db.SubmitChanges();
+                siteId = site.Id;
+                var boilers = new Systems { SiteId = siteId, SystemName = "Boilers" };
+                var chillers = new Systems { SiteId = siteId, SystemName = "Chillers" };
+                var user = new Users { UserID = "operator", SiteId = siteId };
+                var role = new Role { SiteId = siteId, Name = "Operators", RoleMask = (1 << (int)AllPermissions.ViewAlarms) | (1 << (int)AllPermissions.ClearAlarmsHistory) };
+                db.GetTable<Systems>().InsertAllOnSubmit(new[] { boilers, chillers });
+                db.GetTable<Users>().InsertOnSubmit(user);
+                db.GetTable<Role>().InsertOnSubmit(role);
+                db.SubmitChanges();
+                db.GetTable<UserRole>().InsertOnSubmit(new UserRole { UserId = user.Id, RoleId = role.Id });
+                db.GetTable<UserSystemAccess>().InsertOnSubmit(new UserSystemAccess { UserId = user.Id, SystemId = boilers.Id, SiteId = siteId });
+                db.SubmitChanges();
+                systems = new[] { boilers.Id, chillers.Id };
+            }
+
+            string alarm = "{ \"id\": 1, \"device\": 5, \"priority\": 1, \"type\": 0, \"state\": \"Alarm\", \"timeCreated\": \"2026-02-01T08:00:00\" }";
+            Directory.CreateDirectory(Path.Combine(TestHttpContext.Folder, "App_Data"));
+            File.WriteAllText(Path.Combine(TestHttpContext.Folder, "App_Data", "DeviceService.json"), "{ \"systems\": [ { \"id\": " + systems[0] + ", \"alarms\": [ " + alarm + " ] }, { \"id\": " + systems[1] + ", \"alarms\": [ " + alarm + " ] } ] }");
+
+            var request = new TestHttpContext("/North/Alarms/Current", "GET", "operator");
+            request.Context.Session[WebAppSession.SessionKey] = WebAppSessionFactory.GetFactory().CreateAppSession("operator", siteId);
+            System.Web.Mvc.IDependencyResolver container = Torrinor.WebApp.AppStart.WebAppAutofacConfiguration.BuildConfiguration();
+            var alarms = (CurrentAlarmsController)container.GetService(typeof(CurrentAlarmsController));
+            AuthorizationContext context = request.Authorize(alarms, "Alarms");
+            new OnDemandSessionValidationFilterAttribute { DefaultPreferencesRetriever = new DefaultPreferencesRetriever() }.OnAuthorization(context);
+            Assert.Null(context.Result);
+
+            var current = (CurrentAlarms)((JSONResult)alarms.Alarms(new GetCurrentAlarms { SystemIds = systems.ToList() })).Data;
+            Assert.Equal(systems[0], current.DeviceAlarmStatuses.Single().SystemId);
+
+            var cleanup = (ManualCleanupController)container.GetService(typeof(ManualCleanupController));
+            cleanup.ControllerContext = new ControllerContext(request.Base, new System.Web.Routing.RouteData(), cleanup);
+            Assert.Throws<SystemAccessException>(() => cleanup.CleanupNow(new ManualCleanupRequestParameters { Systems = systems, PurgeAge = 12 }, "Tidy"));
         }
     }
 }
