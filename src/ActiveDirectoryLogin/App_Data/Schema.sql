@@ -11,6 +11,7 @@ CREATE TABLE Site (
     CertificateThumbprint NVARCHAR(256) COLLATE NOCASE,
     BaseUrl NVARCHAR(512) COLLATE NOCASE,
     CustomHelpFile NVARCHAR(512) COLLATE NOCASE,
+    AuditPostEnabled BIT,
     AlarmApiBasePath NVARCHAR(512) COLLATE NOCASE
 );
 
@@ -178,8 +179,8 @@ CREATE TABLE AuditLogEvent (
     DetailsId INT NOT NULL REFERENCES AuditLogDetail (Id)
 );
 
--- Written by the signing logger ([09 audit]); the SignatureInfo member that
--- AuditLogViewingController.Verify projects is left to that issue.
+-- Written by the signing logger: the signature of the event's serialized text (AuditLogSerializer)
+-- made with the certificate of the event's site.
 CREATE TABLE AuditLogSignature (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
     AuditLogEventId INT NOT NULL REFERENCES AuditLogEvent (Id),
@@ -356,4 +357,28 @@ CREATE TABLE NavigationTreeItem (
     SystemId INT REFERENCES Systems (Id),
     UrlPath NVARCHAR(1024) COLLATE NOCASE,
     PRIMARY KEY (NavigationTreeId, ItemId)
+);
+
+-- Audit (helper AUDIT): the certificate each site signs with, and the schedules that the audit
+-- log filters of enterprise schedules look up.
+CREATE TABLE SiteCertificate (
+    SiteId INT PRIMARY KEY,
+    Thumbprint NVARCHAR(64) NOT NULL COLLATE NOCASE
+);
+
+CREATE TABLE EnterpriseSchedule (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    SiteId INT NOT NULL REFERENCES Site (Id)
+);
+
+CREATE TABLE Schedule (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    SystemId INT REFERENCES Systems (Id),
+    ScheduleBacnetMne NVARCHAR(256) COLLATE NOCASE
+);
+
+CREATE TABLE ScheduleTree (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    ScheduleId INT NOT NULL REFERENCES Schedule (Id),
+    EnterpriseScheduleId INT NOT NULL REFERENCES EnterpriseSchedule (Id)
 );
