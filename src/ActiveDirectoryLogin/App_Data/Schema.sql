@@ -11,7 +11,9 @@ CREATE TABLE Site (
     CertificateThumbprint NVARCHAR(256) COLLATE NOCASE,
     BaseUrl NVARCHAR(512) COLLATE NOCASE,
     CustomHelpFile NVARCHAR(512) COLLATE NOCASE,
-    AlarmApiBasePath NVARCHAR(512) COLLATE NOCASE
+    AlarmApiBasePath NVARCHAR(512) COLLATE NOCASE,
+    WatermarkEnabled BIT NOT NULL DEFAULT 0,
+    WatermarkFileId INT
 );
 
 CREATE TABLE Systems (
@@ -356,4 +358,27 @@ CREATE TABLE NavigationTreeItem (
     SystemId INT REFERENCES Systems (Id),
     UrlPath NVARCHAR(1024) COLLATE NOCASE,
     PRIMARY KEY (NavigationTreeId, ItemId)
+);
+
+-- Admin content (area admincontent): images stored in the database (watermarks, report logos) and
+-- the after-hours report templates.
+CREATE TABLE FileStorage (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    Filename NVARCHAR(256) NOT NULL COLLATE NOCASE,
+    SiteId INT NOT NULL,
+    UploadType INT NOT NULL,
+    ContentType NVARCHAR(128) COLLATE NOCASE,
+    Data BLOB NOT NULL
+);
+
+CREATE TABLE AHACReportTemplate (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    Name NVARCHAR(256) NOT NULL COLLATE NOCASE,
+    SiteId INT NOT NULL,
+    ColumnsMask INT NOT NULL DEFAULT 0,
+    LogoFileId INT REFERENCES FileStorage (Id),
+    UseLogo BIT NOT NULL DEFAULT 0,
+    UseLocation BIT NOT NULL DEFAULT 0,
+    Location NVARCHAR(512) COLLATE NOCASE,
+    Description NVARCHAR(1024) COLLATE NOCASE
 );

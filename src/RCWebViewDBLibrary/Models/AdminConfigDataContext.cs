@@ -34,5 +34,9 @@ namespace RCWebViewDBLibrary.Models
         public Table<Role> Roles => this.GetTable<Role>();
 
         public Table<AlarmHistory> AlarmHistories => this.GetTable<AlarmHistory>();
+
+        public Table<AHACReportTemplate> AHACReportTemplates => this.GetTable<AHACReportTemplate>();
+
+        public Table<FileStorage> FileStorages => this.GetTable<FileStorage>();
     }
 }

@@ -53,6 +53,18 @@ namespace RCWebViewDBLibrary.Models
         public string AlarmApiBasePath { get; set; }
 
         /// <summary>
+        /// Whether the site's pages show a watermark.
+        /// </summary>
+        [Column]
+        public bool WatermarkEnabled { get; set; }
+
+        /// <summary>
+        /// The FileStorage row of the site's watermark image; null for the built-in watermark.
+        /// </summary>
+        [Column]
+        public int? WatermarkFileId { get; set; }
+
+        /// <summary>
         /// The base URL as written in links.
         /// </summary>
         public string BaseUrlDecoded

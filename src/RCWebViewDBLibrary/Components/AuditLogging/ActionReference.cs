@@ -75,5 +75,20 @@ namespace RCWebViewDBLibrary.Components.AuditLogging
         /// A navigation tree was changed: renamed, or its items edited.
         /// </summary>
         NavigationTreeUpdated = 31,
+
+        /// <summary>
+        /// An after-hours report template was added.
+        /// </summary>
+        AHACReportTemplateAdded = 90,
+
+        /// <summary>
+        /// An after-hours report template was changed.
+        /// </summary>
+        AHACReportTemplateUpdated = 91,
+
+        /// <summary>
+        /// An after-hours report template was deleted.
+        /// </summary>
+        AHACReportTemplateDeleted = 92,
     }
 }

@@ -48,5 +48,13 @@ namespace RCWebViewDBLibrary.Components.Audit_Log.Logging
         {
             return new NavigationGroupLogBuilder(databaseAccessor);
         }
+
+        /// <summary>
+        /// A builder of the audit log entries of changes of after-hours report templates.
+        /// </summary>
+        public IAHACReportTemplateLogBuilder GetAHACReportTemplateLogBuilder(IDatabaseAccessor databaseAccessor)
+        {
+            return new AHACReportTemplateLogBuilder(databaseAccessor);
+        }
     }
 }
