@@ -11,6 +11,7 @@ CREATE TABLE Site (
     CertificateThumbprint NVARCHAR(256) COLLATE NOCASE,
     BaseUrl NVARCHAR(512) COLLATE NOCASE,
     CustomHelpFile NVARCHAR(512) COLLATE NOCASE,
+    AuditPostEnabled BIT,
     AlarmApiBasePath NVARCHAR(512) COLLATE NOCASE,
     WatermarkEnabled BIT NOT NULL DEFAULT 0,
     WatermarkFileId INT
@@ -180,8 +181,8 @@ CREATE TABLE AuditLogEvent (
     DetailsId INT NOT NULL REFERENCES AuditLogDetail (Id)
 );
 
--- Written by the signing logger ([09 audit]); the SignatureInfo member that
--- AuditLogViewingController.Verify projects is left to that issue.
+-- Written by the signing logger: the signature of the event's serialized text (AuditLogSerializer)
+-- made with the certificate of the event's site.
 CREATE TABLE AuditLogSignature (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
     AuditLogEventId INT NOT NULL REFERENCES AuditLogEvent (Id),
@@ -381,4 +382,28 @@ CREATE TABLE AHACReportTemplate (
     UseLocation BIT NOT NULL DEFAULT 0,
     Location NVARCHAR(512) COLLATE NOCASE,
     Description NVARCHAR(1024) COLLATE NOCASE
+);
+
+-- Audit (helper AUDIT): the certificate each site signs with, and the schedules that the audit
+-- log filters of enterprise schedules look up.
+CREATE TABLE SiteCertificate (
+    SiteId INT PRIMARY KEY,
+    Thumbprint NVARCHAR(64) NOT NULL COLLATE NOCASE
+);
+
+CREATE TABLE EnterpriseSchedule (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    SiteId INT NOT NULL REFERENCES Site (Id)
+);
+
+CREATE TABLE Schedule (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    SystemId INT REFERENCES Systems (Id),
+    ScheduleBacnetMne NVARCHAR(256) COLLATE NOCASE
+);
+
+CREATE TABLE ScheduleTree (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    ScheduleId INT NOT NULL REFERENCES Schedule (Id),
+    EnterpriseScheduleId INT NOT NULL REFERENCES EnterpriseSchedule (Id)
 );

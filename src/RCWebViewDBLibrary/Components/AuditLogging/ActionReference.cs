@@ -90,5 +90,15 @@ namespace RCWebViewDBLibrary.Components.AuditLogging
         /// An after-hours report template was deleted.
         /// </summary>
         AHACReportTemplateDeleted = 92,
+
+        /// <summary>
+        /// A property of a BACnet object was written.
+        /// </summary>
+        BACnetPropertyChanged = 40,
+
+        /// <summary>
+        /// The value or command of a point was changed, or its priorities relinquished.
+        /// </summary>
+        PointChanged = 41,
     }
 }
