@@ -128,11 +128,12 @@ namespace ActiveDirectoryLogin.Tests
         {
             using (Browser browser = this.fixture.LogIn())
             {
-                HttpResponseMessage excel = browser.Send(HttpMethod.Post, "Admin/ExportExcel", Form("documentName", "Points", "gridData", "[[\"Name\",\"Value\"],[\"Supply\",\"21.5\"]]", "siteId", this.fixture.PlantId.ToString()));
+                HttpResponseMessage excel = browser.Send(HttpMethod.Post, "Admin/ExportExcel", Form("documentName", "Points", "gridData", "[[\"Name\",\"Value\"],[\"Supply\",\"21.5\"],[\"Flow\",\"1,234\"]]", "siteId", this.fixture.PlantId.ToString()));
 
                 Assert.Equal("Points.xlsx", excel.Content.Headers.ContentDisposition.FileName);
                 List<string[]> rows = ReadWorkbook(excel.Content.ReadAsByteArrayAsync().Result, this.fixture.Certificate)["Data"];
-                Assert.Equal(new[] { "Supply", "21.5" }, rows[1]);
+                Assert.Equal(new[] { "Supply", "#21.5" }, rows[1]);
+                Assert.Equal(new[] { "Flow", "1,234" }, rows[2]);
 
                 HttpResponseMessage error = browser.Send(HttpMethod.Post, "Admin/ExportExcel", Form("documentName", "Points", "gridData", "[1", "siteId", this.fixture.PlantId.ToString()));
                 Assert.Equal("error.txt", error.Content.Headers.ContentDisposition.FileName);
@@ -189,8 +190,8 @@ namespace ActiveDirectoryLogin.Tests
         }
 
         /// <summary>
-        /// The rows of each sheet of the workbook, after checking that its package signature is
-        /// the certificate's.
+        /// The rows of each sheet of the workbook (a number cell's text after "#"), after checking
+        /// that its package signature is the certificate's.
         /// </summary>
         private static Dictionary<string, List<string[]>> ReadWorkbook(byte[] workbook, X509Certificate2 certificate)
         {
@@ -205,7 +206,7 @@ namespace ActiveDirectoryLogin.Tests
                 return document.WorkbookPart.Workbook.Sheets.Elements<Sheet>().ToDictionary(
                     sheet => sheet.Name.Value,
                     sheet => ((WorksheetPart)document.WorkbookPart.GetPartById(sheet.Id)).Worksheet.Descendants<Row>()
-                        .Select(row => row.Elements<Cell>().Select(cell => cell.CellValue.Text).ToArray()).ToList());
+                        .Select(row => row.Elements<Cell>().Select(cell => (cell.DataType.Value == CellValues.Number ? "#" : string.Empty) + cell.CellValue.Text).ToArray()).ToList());
             }
         }
 

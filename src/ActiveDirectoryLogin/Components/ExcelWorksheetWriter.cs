@@ -87,7 +87,10 @@ namespace ActiveDirectoryLogin.Components
 
         private EnumValue<CellValues> ParseCellsDataType(string cellValue)
         {
-            var isNumericCell = Single.TryParse(cellValue, out _);
+            // The cell's text is written as it is, so only text in the file's own number form
+            // (invariant, finite) makes a Number cell.
+            var isNumericCell = Single.TryParse(cellValue, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float number)
+                && !Single.IsNaN(number) && !Single.IsInfinity(number);
             return isNumericCell ? new EnumValue<CellValues>(CellValues.Number) : new EnumValue<CellValues>(CellValues.String);
         }
 
