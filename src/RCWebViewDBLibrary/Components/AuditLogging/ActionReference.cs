@@ -77,6 +77,21 @@ namespace RCWebViewDBLibrary.Components.AuditLogging
         NavigationTreeUpdated = 31,
 
         /// <summary>
+        /// An after-hours report template was added.
+        /// </summary>
+        AHACReportTemplateAdded = 90,
+
+        /// <summary>
+        /// An after-hours report template was changed.
+        /// </summary>
+        AHACReportTemplateUpdated = 91,
+
+        /// <summary>
+        /// An after-hours report template was deleted.
+        /// </summary>
+        AHACReportTemplateDeleted = 92,
+
+        /// <summary>
         /// A property of a BACnet object was written.
         /// </summary>
         BACnetPropertyChanged = 40,
