@@ -43,6 +43,26 @@ namespace ActiveDirectoryLogin.Tests
         }
 
         [Fact]
+        public void TheServicesAreChecked()
+        {
+            Assert.Equal(HttpStatusCode.OK, this.browser.Get("Admin/CMD/CheckService?serviceToCheck=0").StatusCode);
+            Assert.Equal(HttpStatusCode.OK, this.browser.Get("Admin/CMD/CheckService?serviceToCheck=1").StatusCode);
+            Assert.Equal(HttpStatusCode.ServiceUnavailable, this.browser.Get("Admin/CMD/CheckService?serviceToCheck=7").StatusCode);
+        }
+
+        [Fact]
+        public void SystemPropertiesComeFromTheDeviceServiceAndAnUnknownSystemIsRefused()
+        {
+            JObject properties = this.browser.Json("Admin/CMD/Query?cmd=11&systemId=1");
+            Assert.Equal(200, (int)properties["errStatus"]);
+            Assert.Equal("kPa,ppm", (string)properties["data"]);
+
+            JObject unknown = this.browser.Json("Admin/CMD/Query?cmd=11&systemId=99");
+            Assert.Equal(501, (int)unknown["errStatus"]);
+            Assert.Equal("System not found.", (string)unknown["errMsg"]);
+        }
+
+        [Fact]
         public void DescriptorsAndJobAreBuiltInTheBackgroundAndPolled()
         {
             JObject descriptors = this.Poll("Admin/job/descriptors.json?systemId=1", "Admin/descriptors/status");

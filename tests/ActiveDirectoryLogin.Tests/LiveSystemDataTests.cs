@@ -52,6 +52,31 @@ namespace ActiveDirectoryLogin.Tests
         }
 
         [Fact]
+        public void TheCmdQueriesAnswerTheSessionsUserAndSystem()
+        {
+            JObject attributes = InProcessProgram.Json("operator", "Plant", "/Plant/1/CMD/Query?cmd=6");
+            Assert.Equal("operator", (string)attributes["Username"]);
+            Assert.Equal("Boilers", (string)attributes["permittedSystems"][0]["name"]);
+
+            Assert.Equal("Keep-Alive.", (string)InProcessProgram.Json("operator", "Plant", "/Plant/1/CMD/Query?cmd=8&user=1")["Connection"]);
+
+            string poll = InProcessProgram.Send("operator", "Plant", "/Plant/CMD/Query?cmd=13&mask=1&systems=1").Worker.ResponseText;
+            JObject system = (JObject)JArray.Parse(poll)[0];
+            Assert.Equal(200, (int)system["errStatus"]);
+            JArray alarms = JArray.Parse(Encoding.Unicode.GetString(Convert.FromBase64String((string)system["asdu"])));
+            Assert.Equal("1001AV1", (string)alarms[0]["source"]);
+        }
+
+        [Fact]
+        public void ATextFileSavedToTheJobIsReadBack()
+        {
+            TestHttpContext save = InProcessProgram.Send("operator", "Plant", "/Plant/1/CMD/Query", "POST", "cmd=7&filename=notes&data=" + Uri.EscapeDataString("pump 2 serviced"));
+            Assert.Equal(200, save.Worker.Status);
+
+            Assert.Equal("pump 2 serviced", InProcessProgram.Send("operator", "Plant", "/Plant/1/job/notes.txt").Worker.ResponseText);
+        }
+
+        [Fact]
         public void PicturesAndAnimationsAreServedFromThePictureFolder()
         {
             File.WriteAllText(Path.Combine(this.job, "pic", "logo.svg"), "<svg id='logo'/>");

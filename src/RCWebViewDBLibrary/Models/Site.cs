@@ -70,11 +70,30 @@ namespace RCWebViewDBLibrary.Models
         public int? LogoImageId { get; set; }
 
         /// <summary>
+        /// Whether the site takes audit log entries posted by the legacy controls (AuditPost);
+        /// null or false when it does not.
+        /// </summary>
+        [Column]
+        public bool? AuditPostEnabled { get; set; }
+
+        /// <summary>
         /// The start of the address of the site's alarm API, ending with "/"; null or empty when
         /// it is reached at the requested host and application.
         /// </summary>
         [Column]
         public string AlarmApiBasePath { get; set; }
+
+        /// <summary>
+        /// Whether the site's pages show a watermark.
+        /// </summary>
+        [Column]
+        public bool WatermarkEnabled { get; set; }
+
+        /// <summary>
+        /// The FileStorage row of the site's watermark image; null for the built-in watermark.
+        /// </summary>
+        [Column]
+        public int? WatermarkFileId { get; set; }
 
         /// <summary>
         /// The base URL as written in links.

@@ -75,5 +75,30 @@ namespace RCWebViewDBLibrary.Components.AuditLogging
         /// A navigation tree was changed: renamed, or its items edited.
         /// </summary>
         NavigationTreeUpdated = 31,
+
+        /// <summary>
+        /// An after-hours report template was added.
+        /// </summary>
+        AHACReportTemplateAdded = 90,
+
+        /// <summary>
+        /// An after-hours report template was changed.
+        /// </summary>
+        AHACReportTemplateUpdated = 91,
+
+        /// <summary>
+        /// An after-hours report template was deleted.
+        /// </summary>
+        AHACReportTemplateDeleted = 92,
+
+        /// <summary>
+        /// A property of a BACnet object was written.
+        /// </summary>
+        BACnetPropertyChanged = 40,
+
+        /// <summary>
+        /// The value or command of a point was changed, or its priorities relinquished.
+        /// </summary>
+        PointChanged = 41,
     }
 }
