@@ -29,6 +29,7 @@ CREATE TABLE Systems (
 CREATE TABLE Users (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
     UserID NVARCHAR(256) NOT NULL COLLATE NOCASE,
+    Name NVARCHAR(256) COLLATE NOCASE,
     SiteId INT REFERENCES Site (Id),
     IsAdmin BIT NOT NULL DEFAULT 0,
     IsLocalUserAccount BIT NOT NULL DEFAULT 1,
@@ -50,7 +51,8 @@ CREATE TABLE Role (
     RoleMask INT NOT NULL DEFAULT 0,
     RoleMask2 INT NOT NULL DEFAULT 0,
     AccessLevel INT,
-    AutoLogoffTime INT
+    AutoLogoffTime INT,
+    LoginInfo NTEXT
 );
 
 CREATE TABLE UserRole (
@@ -225,6 +227,10 @@ CREATE TABLE SAMLAttributeMap (
 CREATE TABLE Descriptor (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
     SystemId INT REFERENCES Systems (Id),
+    SystemName NVARCHAR(256) COLLATE NOCASE,
+    Mne NVARCHAR(256) COLLATE NOCASE,
+    Name NVARCHAR(256) COLLATE NOCASE,
+    ObjectType INT,
     ControllerName NVARCHAR(256) COLLATE NOCASE,
     BACnetDeviceNumber INT
 );

@@ -239,7 +239,7 @@ namespace ActiveDirectoryLogin.Controllers
                     IAuditLogger logger = new AuditLoggerProvider().GetLogger(da);
                     IRoleLogBuilder builder = new AuditLogBuilderFactoryProvider().Get().GetRoleLogBuilder(da);
                     builder.SetRequestInfo(this.Request.UserHostAddress, CurrentUser.Id);
-                    builder.Added(roleId);
+                    builder.Updated(roleId);
                     logger.Log(builder.LogEntry);
                 }
             }

@@ -33,6 +33,7 @@ using Torrinor.WebView.Core.Legacy;
 using Torrinor.WebView.Core.Legacy.Async;
 using Torrinor.WebView.Legacy.ChangeApproval.Deadlock;
 using Torrinor.WebView.WebApp.Response;
+using HttpResponse = Torrinor.WebView.WebApp.Response.HttpResponse;
 
 #endregion
 

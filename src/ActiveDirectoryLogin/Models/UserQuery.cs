@@ -206,7 +206,7 @@ namespace ActiveDirectoryLogin.Models
             {
                 // Only the date part of the parsed value is compared, so the time entered is
                 // ignored.
-                Predicates.Add(p => p.LastLogin != null ? p.LastLogin.Equals(dt.Date) : false);
+                Predicates.Add(p => p.LastLogin != null ? p.LastLogin.Date.Equals(dt.Date) : false);
             }
         }
 
@@ -235,7 +235,7 @@ namespace ActiveDirectoryLogin.Models
                     || (p.TreeName != null ? p.TreeName.ToUpper().Contains(valueToFind.ToUpper()) == true : false)
                     || (p.HomeGroup != null ? p.HomeGroup.ToUpper().Contains(valueToFind.ToUpper()) == true : false)
                     || (p.UserId != null ? p.UserId.ToUpper().Contains(valueToFind.ToUpper()) == true : false)
-                    || (p.LastLogin != null ? p.LastLogin.Equals(dateString) : false));
+                    || (p.LastLogin != null ? (p.LastLogin.ToShortDateString() + " - " + p.LastLogin.ToLongTimeString()).Equals(dateString) : false));
             }
             else
             {

@@ -1,8 +1,13 @@
 namespace RCWebViewDBLibrary.Database_Accessors
 {
     using System;
+    using System.Collections.Generic;
     using System.Linq;
+    using RCWebViewDBLibrary.Database_Accessors.SiteSecurityOptions;
     using RCWebViewDBLibrary.Models;
+    using Torrinor.BusinessDomains.Users;
+    using Torrinor.BusinessDomains.Users.Permissions;
+    using Torrinor.WebView.Legacy.ChangeApproval.Deadlock;
 
     /// <summary>
     /// Reads and writes of the main database that many parts of the application share.
@@ -116,6 +121,130 @@ namespace RCWebViewDBLibrary.Database_Accessors
             {
                 return db.GetTable<Users>().FirstOrDefault(user => user.UserID == userName && (user.SiteId ?? 0) == siteId);
             }
+        }
+
+        /// <summary>
+        /// The roles the user holds on the site (every role it holds when no site is given).
+        /// </summary>
+        public static List<Role> GetAllUserRoles(int? siteId, int userId)
+        {
+            using (IDatabaseAccessor db = new DatabaseAccessProvider().Get())
+            {
+                return (from userRole in db.GetTable<UserRole>()
+                        join role in db.GetTable<Role>() on userRole.RoleId equals role.Id
+                        where userRole.UserId == userId && (siteId == null || role.SiteId == siteId)
+                        select role).ToList();
+            }
+        }
+
+        /// <summary>
+        /// The ids without those of the administrators: the users flagged IsAdmin and the Admin
+        /// site's "admin".
+        /// </summary>
+        public static int[] RemoveAdminId(int[] ids)
+        {
+            using (IDatabaseAccessor db = new DatabaseAccessProvider().Get())
+            {
+                var adminIds = db.GetTable<Users>()
+                    .Where(user => ids.Contains(user.Id) && (user.IsAdmin || (user.SiteId == null && user.UserID == "admin")))
+                    .Select(user => user.Id)
+                    .ToList();
+
+                return ids.Where(id => !adminIds.Contains(id)).ToArray();
+            }
+        }
+
+        /// <summary>
+        /// The users with the ids that exist.
+        /// </summary>
+        public static List<Users> GetUsersFromIds(int[] ids)
+        {
+            using (IDatabaseAccessor db = new DatabaseAccessProvider().Get())
+            {
+                return db.GetTable<Users>().Where(user => ids.Contains(user.Id)).ToList();
+            }
+        }
+
+        /// <summary>
+        /// Singles the system out for the user, unless it is already.
+        /// </summary>
+        public static void AddUserSystemAccess(int siteId, int systemId, int userId)
+        {
+            using (IDatabaseAccessor db = new DatabaseAccessProvider().Get())
+            {
+                if (!db.GetTable<UserSystemAccess>().Any(access => access.UserId == userId && access.SystemId == systemId))
+                {
+                    db.GetTable<UserSystemAccess>().InsertOnSubmit(new UserSystemAccess { UserId = userId, SystemId = systemId, SiteId = siteId });
+                    db.SubmitChanges();
+                }
+            }
+        }
+
+        /// <summary>
+        /// Whether the site has a role with the name (compared as the database collates).
+        /// </summary>
+        public static bool CheckForExistingRoleName(int siteId, string roleName)
+        {
+            using (IDatabaseAccessor db = new DatabaseAccessProvider().Get())
+            {
+                return db.GetTable<Role>().Any(role => role.SiteId == siteId && role.Name == roleName);
+            }
+        }
+
+        /// <summary>
+        /// Writes what the list of roles edits onto the role: its name, and its permission bits
+        /// when given. 502 when there is no such role, 501 when the site has another role of the
+        /// name, 518 when the site would be left without a user who administers its users (see
+        /// <see cref="SiteDeadlockStatus"/>), else 200.
+        /// </summary>
+        public static int UpdateRole(IUserInfoFactory userInfoFactory, RoleListItem roleItem)
+        {
+            using (IDatabaseAccessor db = new DatabaseAccessProvider().Get())
+            {
+                Role role = db.GetTable<Role>().FirstOrDefault(row => row.Id == roleItem.Id);
+                if (role == null)
+                {
+                    return 502;
+                }
+
+                string name = string.IsNullOrEmpty(roleItem.Name) ? role.Name : roleItem.Name;
+                if (db.GetTable<Role>().Any(other => other.SiteId == role.SiteId && other.Id != role.Id && other.Name == name))
+                {
+                    return 501;
+                }
+
+                int roleMask = roleItem.RoleMask ?? role.RoleMask;
+                int roleMask2 = roleItem.RoleMask2 ?? role.RoleMask2;
+                if (GeneralDBAccessor.RoleChangeLeavesSiteInDeadlock(db, role, roleMask))
+                {
+                    return 518;
+                }
+
+                role.Name = name;
+                role.RoleMask = roleMask;
+                role.RoleMask2 = roleMask2;
+                db.SubmitChanges();
+            }
+
+            JobDataAccessor.InsertSiteUserAdminTreeRecords(userInfoFactory, 0);
+            return 200;
+        }
+
+        /// <summary>
+        /// Whether giving the role the permission bits 0 to 31 would take
+        /// <see cref="AllPermissions.AdminUsers"/> from it and leave its site without a user who
+        /// administers the site's users.
+        /// </summary>
+        public static bool RoleChangeLeavesSiteInDeadlock(IDatabaseAccessor db, Role role, int roleMask)
+        {
+            int adminUsersBit = 1 << (int)AllPermissions.AdminUsers;
+            if ((role.RoleMask & adminUsersBit) == 0 || (roleMask & adminUsersBit) != 0)
+            {
+                return false;
+            }
+
+            var pairings = new UserRolePairingsAccessor(db, role.SiteId, new HashSet<int> { role.Id }, false);
+            return new SiteDeadlockStatus(pairings, new SecurityOptionsAccessor(db, role.SiteId)).SiteWillBeDeadlocked();
         }
 
         /// <summary>

@@ -15,6 +15,30 @@ namespace RCWebViewDBLibrary.Models
         public int? SystemId { get; set; }
 
         /// <summary>
+        /// The name of the object's system.
+        /// </summary>
+        [Column]
+        public string SystemName { get; set; }
+
+        /// <summary>
+        /// The object's mnemonic.
+        /// </summary>
+        [Column]
+        public string Mne { get; set; }
+
+        /// <summary>
+        /// The object's name.
+        /// </summary>
+        [Column]
+        public string Name { get; set; }
+
+        /// <summary>
+        /// The object's type (<c>OBJECT_TYPE</c>).
+        /// </summary>
+        [Column]
+        public int? ObjectType { get; set; }
+
+        /// <summary>
         /// The name of the device (controller) that holds the object.
         /// </summary>
         [Column]

@@ -1,7 +1,10 @@
 namespace RCWebViewDBLibrary.Models
 {
     using System;
+    using System.Collections.Generic;
     using System.Data.Linq.Mapping;
+    using System.Linq;
+    using Newtonsoft.Json;
 
     /// <summary>
     /// A role of a site; its two masks hold the 64 permission bits.
@@ -41,5 +44,74 @@ namespace RCWebViewDBLibrary.Models
         /// </summary>
         [Column]
         public int? AutoLogoffTime { get; set; }
+
+        /// <summary>
+        /// What the role gives a new user of it as login info, as the JSON of a
+        /// <see cref="RoleInfo"/>; null when none is set.
+        /// </summary>
+        [Column]
+        public string LoginInfo { get; set; }
+    
+        /// <summary>
+        /// Gets the login info the role gives its new users; empty when none is set.
+        /// </summary>
+        public RoleInfo RoleInfo
+        {
+            get { return string.IsNullOrEmpty(this.LoginInfo) ? new RoleInfo() : JsonConvert.DeserializeObject<RoleInfo>(this.LoginInfo); }
+        }
+
+        /// <summary>
+        /// Gets the systems the role singles out; empty when it singles out none (every system of
+        /// the site).
+        /// </summary>
+        public IEnumerable<int> SystemsAssigned
+        {
+            get { return this.RoleInfo.SystemsAssigned ?? new List<int>(); }
+        }
+
+        /// <summary>
+        /// Gets the systems the role singles out, as a list.
+        /// </summary>
+        public List<int> SystemsAssignedArray
+        {
+            get { return this.SystemsAssigned.ToList(); }
+        }
+
+        /// <summary>
+        /// Gets the navigation tree the role gives, by id; null when none.
+        /// </summary>
+        public string TreeName
+        {
+            get { return this.RoleInfo.NavTree > 0 ? this.RoleInfo.NavTree.ToString() : null; }
+        }
+
+        /// <summary>
+        /// Gets the after-hours report template the role gives, by id; null when none.
+        /// </summary>
+        public string AfterHoursReportTemplate
+        {
+            get { return this.RoleInfo.AhacReportTemplateId?.ToString(); }
+        }
+
+        /// <summary>
+        /// Gets the home group the role gives: its system group, else its navigation group; null
+        /// when none.
+        /// </summary>
+        public string HomeGroup
+        {
+            get
+            {
+                RoleInfo roleInfo = this.RoleInfo;
+                return string.IsNullOrEmpty(roleInfo.SystemGroupMnemonic) ? roleInfo.NavGroup : roleInfo.SystemGroupMnemonic;
+            }
+        }
+
+        /// <summary>
+        /// Gets the myControl home group the role gives; null when none.
+        /// </summary>
+        public string MyControlGroup
+        {
+            get { return this.RoleInfo.MyControlGroupMnemonic; }
+        }
     }
 }

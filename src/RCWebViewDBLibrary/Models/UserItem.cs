@@ -1,7 +1,9 @@
 namespace RCWebViewDBLibrary.Models
 {
+    using System;
     using System.Collections.Generic;
     using System.Linq;
+    using RCWebViewDBLibrary.Components.AuditLogging;
     using RCWebViewDBLibrary.Database_Accessors;
     using Torrinor.DataPersistence.Users.Roles;
 
@@ -24,10 +26,16 @@ namespace RCWebViewDBLibrary.Models
         {
             this.Id = user.Id;
             this.UserId = user.UserID;
+            this.Name = user.Name;
             this.SiteId = user.SiteId;
 
             using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
             {
+                this.LastLogIn = (from logEvent in databaseAccessor.GetTable<AuditLogEvent>()
+                                  join auditLogUser in databaseAccessor.GetTable<AuditLogUser>() on logEvent.UserId equals (int?)auditLogUser.Id
+                                  where auditLogUser.UserId == user.Id && logEvent.ActionReference == (int)ActionReference.UserLoggedIn
+                                  select (DateTime?)logEvent.TimeStamp).Max() ?? DateTime.MinValue;
+
                 var userRolesContext = new UserRolesContext(databaseAccessor);
 
                 foreach (Role role in userRolesContext.GetRoles(user.Id))
@@ -65,9 +73,39 @@ namespace RCWebViewDBLibrary.Models
         }
 
         /// <summary>
+        /// Initializes a new instance of the <see cref="UserItem"/> class as a copy of another.
+        /// </summary>
+        /// <param name="other">
+        /// The item copied.
+        /// </param>
+        protected UserItem(UserItem other)
+        {
+            this.Id = other.Id;
+            this.UserId = other.UserId;
+            this.Name = other.Name;
+            this.SiteId = other.SiteId;
+            this.LastLogIn = other.LastLogIn;
+            this.LoginInfo = other.LoginInfo;
+            this.Permissions = other.Permissions;
+            this.RoleMask = other.RoleMask;
+            this.RoleMask2 = other.RoleMask2;
+        }
+
+        /// <summary>
         /// Gets the id of the user's row.
         /// </summary>
         public int Id { get; }
+
+        /// <summary>
+        /// Gets the name shown for the user.
+        /// </summary>
+        public string Name { get; }
+
+        /// <summary>
+        /// Gets when the user last logged in (UTC, from the audit log); DateTime.MinValue when it
+        /// never did.
+        /// </summary>
+        public DateTime LastLogIn { get; }
 
         /// <summary>
         /// Gets where the user lands after login and what it is assigned.

@@ -1,6 +1,7 @@
 namespace RCWebViewDBLibrary.Models
 {
     using System.Collections.Generic;
+    using System.Linq;
 
     /// <summary>
     /// Where a user lands after login and what it is assigned.
@@ -92,6 +93,36 @@ namespace RCWebViewDBLibrary.Models
             {
                 navGroup = null;
             }
+        }
+    
+        /// <summary>
+        /// The login info a new user gets from its roles: each setting from the first role (by id)
+        /// that sets it, and the systems singled out by any of them.
+        /// </summary>
+        /// <param name="roles">
+        /// The roles by id.
+        /// </param>
+        /// <returns>
+        /// The login info.
+        /// </returns>
+        public static UserItemLoginInfo GetNewUsersLoginInfo(Dictionary<int, Role> roles)
+        {
+            var loginInfo = new UserItemLoginInfo { SystemsAssigned = new List<int>() };
+
+            foreach (RoleInfo roleInfo in roles.OrderBy(role => role.Key).Select(role => role.Value.RoleInfo))
+            {
+                loginInfo.AhacReportTemplateId = loginInfo.AhacReportTemplateId ?? roleInfo.AhacReportTemplateId;
+                loginInfo.NavGroup = string.IsNullOrEmpty(loginInfo.NavGroup) ? roleInfo.NavGroup : loginInfo.NavGroup;
+                loginInfo.NavTree = loginInfo.NavTree > 0 ? loginInfo.NavTree : roleInfo.NavTree;
+                loginInfo.RedirectSystem = loginInfo.RedirectSystem ?? roleInfo.RedirectSystem;
+                loginInfo.SystemGroupMnemonic = loginInfo.SystemGroupMnemonic ?? roleInfo.SystemGroupMnemonic;
+                loginInfo.SystemRedirect = loginInfo.SystemRedirect ?? roleInfo.SystemRedirect;
+                loginInfo.MyControlGroupMnemonic = loginInfo.MyControlGroupMnemonic ?? roleInfo.MyControlGroupMnemonic;
+                loginInfo.MyControlSystemRedirect = loginInfo.MyControlSystemRedirect ?? roleInfo.MyControlSystemRedirect;
+                loginInfo.SystemsAssigned = loginInfo.SystemsAssigned.Union(roleInfo.SystemsAssigned ?? new List<int>()).ToList();
+            }
+
+            return loginInfo;
         }
     }
 }

@@ -1,5 +1,9 @@
 namespace RCWebViewDBLibrary.Models
 {
+    using System;
+    using System.Linq;
+    using RCWebViewDBLibrary.Database_Accessors;
+
     /// <summary>
     /// A user as the lists of a site's users show it: the user with what its roles give it, its
     /// landing settings on the site and the home group those settings name.
@@ -19,14 +23,29 @@ namespace RCWebViewDBLibrary.Models
         public UserListItem(Users user, int siteId)
             : base(user, siteId)
         {
-            this.HomeGroupDetails = new UserHomeGroupDetails
-            {
-                SystemId = this.LoginInfo.SystemRedirect ?? 0
-            };
-            this.MyControlGroupDetails = new UserHomeGroupDetails
-            {
-                SystemId = this.LoginInfo.MyControlSystemRedirect ?? 0
-            };
+            this.HomeGroupDetails = UserListItem.GetGroupDetails(this.LoginInfo.SystemRedirect, this.LoginInfo.SystemGroupMnemonic);
+            this.MyControlGroupDetails = UserListItem.GetGroupDetails(this.LoginInfo.MyControlSystemRedirect, this.LoginInfo.MyControlGroupMnemonic);
+            this.TreeName = this.LoginInfo.NavTree > 0 ? this.LoginInfo.NavTree.ToString() : null;
+            this.ReportTemplateName = this.LoginInfo.AhacReportTemplateId?.ToString();
+            this.HomeGroup = this.HomeGroupDetails.DisplayName != string.Empty ? this.HomeGroupDetails.DisplayName : this.LoginInfo.NavGroup;
+            this.MyControlGroup = this.MyControlGroupDetails.DisplayName;
+        }
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="UserListItem"/> class as a copy of another.
+        /// </summary>
+        /// <param name="other">
+        /// The item copied.
+        /// </param>
+        public UserListItem(UserListItem other)
+            : base(other)
+        {
+            this.HomeGroupDetails = other.HomeGroupDetails;
+            this.MyControlGroupDetails = other.MyControlGroupDetails;
+            this.TreeName = other.TreeName;
+            this.ReportTemplateName = other.ReportTemplateName;
+            this.HomeGroup = other.HomeGroup;
+            this.MyControlGroup = other.MyControlGroup;
         }
 
         /// <summary>
@@ -38,5 +57,68 @@ namespace RCWebViewDBLibrary.Models
         /// Gets the user's myControl (mobile app) home group on the site: the system it lands on.
         /// </summary>
         public UserHomeGroupDetails MyControlGroupDetails { get; }
+
+        /// <summary>
+        /// Gets the navigation tree the user sees; null when none is set.
+        /// </summary>
+        public string TreeName { get; }
+
+        /// <summary>
+        /// Gets the user's after-hours report template; null when none is set.
+        /// </summary>
+        public string ReportTemplateName { get; }
+
+        /// <summary>
+        /// Gets the name of the user's home group: its system group, else its navigation group.
+        /// </summary>
+        public string HomeGroup { get; }
+
+        /// <summary>
+        /// Gets the name of the user's myControl home group; empty when none is set.
+        /// </summary>
+        public string MyControlGroup { get; }
+
+        /// <summary>
+        /// Gets when the user last logged in; DateTime.MinValue when it never did.
+        /// </summary>
+        public DateTime LastLogin
+        {
+            get { return this.LastLogIn; }
+        }
+
+        /// <summary>
+        /// Gets the systems singled out for the user; empty when none (every system of its site).
+        /// </summary>
+        public int[] SystemsAssigned
+        {
+            get { return this.LoginInfo.SystemsAssigned?.ToArray() ?? new int[0]; }
+        }
+
+        /// <summary>
+        /// The home group of a system: named "system: group", the group by the name of its
+        /// descriptor, or by its mnemonic when the system's descriptors do not hold it; an empty
+        /// name when no group is set.
+        /// </summary>
+        private static UserHomeGroupDetails GetGroupDetails(int? systemId, string groupMnemonic)
+        {
+            var details = new UserHomeGroupDetails { SystemId = systemId ?? 0, GroupRedirect = groupMnemonic, DisplayName = string.Empty };
+            if (string.IsNullOrEmpty(groupMnemonic) || details.SystemId <= 0)
+            {
+                return details;
+            }
+
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                string systemName = databaseAccessor.GetTable<Systems>().Where(system => system.Id == details.SystemId).Select(system => system.SystemName).FirstOrDefault();
+                string groupName = databaseAccessor.GetTable<Descriptor>()
+                    .Where(descriptor => descriptor.SystemId == details.SystemId && descriptor.Mne == groupMnemonic)
+                    .Select(descriptor => descriptor.Name)
+                    .FirstOrDefault();
+
+                details.DisplayName = systemName + ": " + (string.IsNullOrEmpty(groupName) ? groupMnemonic : groupName);
+            }
+
+            return details;
+        }
     }
 }

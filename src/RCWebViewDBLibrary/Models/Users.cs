@@ -18,6 +18,12 @@ namespace RCWebViewDBLibrary.Models
         [Column(CanBeNull = false)]
         public string UserID { get; set; }
 
+        /// <summary>
+        /// The name shown for the user; null when none is set.
+        /// </summary>
+        [Column]
+        public string Name { get; set; }
+
         [Column]
         public int? SiteId { get; set; }
 

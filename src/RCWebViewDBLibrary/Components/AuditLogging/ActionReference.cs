@@ -35,5 +35,65 @@ namespace RCWebViewDBLibrary.Components.AuditLogging
         /// A user's approval password was changed.
         /// </summary>
         UserApprovalPasswordUpdated = 6,
+
+        /// <summary>
+        /// A user account was deleted.
+        /// </summary>
+        UserDeleted = 7,
+
+        /// <summary>
+        /// The permissions of a user account were changed.
+        /// </summary>
+        UserPermissionsUpdated = 8,
+
+        /// <summary>
+        /// A role was added.
+        /// </summary>
+        RoleAdded = 10,
+
+        /// <summary>
+        /// A role was changed.
+        /// </summary>
+        RoleUpdated = 11,
+
+        /// <summary>
+        /// The permissions of a role were changed.
+        /// </summary>
+        RolePermissionsUpdated = 12,
+
+        /// <summary>
+        /// A role was deleted.
+        /// </summary>
+        RoleDeleted = 13,
+
+        /// <summary>
+        /// A site was added.
+        /// </summary>
+        SiteAdded = 15,
+
+        /// <summary>
+        /// A setting of a site was changed.
+        /// </summary>
+        SiteUpdated = 16,
+
+        /// <summary>
+        /// A site was deleted.
+        /// </summary>
+        SiteDeleted = 17,
+
+        /// <summary>
+        /// A system was added.
+        /// </summary>
+        SystemAdded = 20,
+
+        /// <summary>
+        /// A system was changed.
+        /// </summary>
+        SystemUpdated = 21,
+
+        /// <summary>
+        /// A system was deleted.
+        /// </summary>
+        SystemDeleted = 22,
     }
 }

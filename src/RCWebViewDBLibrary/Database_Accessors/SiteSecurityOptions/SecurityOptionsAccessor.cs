@@ -6,7 +6,7 @@ namespace RCWebViewDBLibrary.Database_Accessors.SiteSecurityOptions
     /// <summary>
     /// Reads the security options (change approval, login lockout) of one site.
     /// </summary>
-    public class SecurityOptionsAccessor
+    public class SecurityOptionsAccessor : ISiteEnforcesChangeApprovalAccessor
     {
         private readonly IDatabaseAccessor databaseAccessor;
         private readonly int siteId;

@@ -5,16 +5,31 @@ namespace RCWebViewDBLibrary.Database_Accessors.Site_Users
     using RCWebViewDBLibrary.Models;
 
     /// <summary>
-    /// The users of one site (the users whose site id is the site's), with their landing settings
-    /// on the site.
+    /// The users of one site (the users whose site id is the site's; for the Admin site, 0, those
+    /// without a site), with their landing settings on the site.
     /// </summary>
-    public class SiteUsers : UserListRequester
+    public class SiteUsers : UserListRequester, ISiteUsers
     {
         private readonly IDatabaseAccessor databaseAccessor;
 
         private readonly int siteId;
 
         private readonly UserFilters filters;
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="SiteUsers"/> class, listing all the site's
+        /// users.
+        /// </summary>
+        /// <param name="databaseAccessor">
+        /// The accessor of the main database; the caller owns it.
+        /// </param>
+        /// <param name="siteId">
+        /// The site.
+        /// </param>
+        public SiteUsers(IDatabaseAccessor databaseAccessor, int siteId)
+            : this(databaseAccessor, siteId, new UserFilters(new List<int>(), null))
+        {
+        }
 
         /// <summary>
         /// Initializes a new instance of the <see cref="SiteUsers"/> class.
@@ -43,7 +58,7 @@ namespace RCWebViewDBLibrary.Database_Accessors.Site_Users
         /// </returns>
         public override List<UserListItem> GetUserList()
         {
-            IQueryable<Users> users = this.databaseAccessor.GetTable<Users>().Where(user => user.SiteId == this.siteId);
+            IQueryable<Users> users = this.databaseAccessor.GetTable<Users>().Where(user => (user.SiteId ?? 0) == this.siteId);
 
             List<int> includeUserIds = this.filters.IncludeUserIds;
             if (includeUserIds.Count > 0)

@@ -40,5 +40,29 @@ namespace RCWebViewDBLibrary.Components.Audit_Log.Logging
         {
             return new ManualCleanupLogBuilder(databaseAccessor);
         }
+    
+        /// <summary>
+        /// A builder of the audit log entries of changes of roles.
+        /// </summary>
+        public IRoleLogBuilder GetRoleLogBuilder(IDatabaseAccessor databaseAccessor)
+        {
+            return new RoleLogBuilder(databaseAccessor);
+        }
+
+        /// <summary>
+        /// A builder of the audit log entries of changes of sites.
+        /// </summary>
+        public ISiteLogBuilder GetSiteLogBuilder(IDatabaseAccessor databaseAccessor)
+        {
+            return new SiteLogBuilder(databaseAccessor);
+        }
+
+        /// <summary>
+        /// A builder of the audit log entries of changes of systems.
+        /// </summary>
+        public ISystemLogBuilder GetSystemLogBuilder(IDatabaseAccessor databaseAccessor)
+        {
+            return new SystemLogBuilder(databaseAccessor);
+        }
     }
 }

@@ -15,5 +15,11 @@ namespace RCWebViewDBLibrary.Components.Audit_Log.Logging
         /// The address the request came from and the user that made it.
         /// </summary>
         void SetRequestInfo(string sourceIp, int? managingUserId);
+
+        /// <summary>
+        /// The address the request came from, the user that made it, the user who approved it
+        /// and the reason given for the change.
+        /// </summary>
+        void SetRequestInfo(string sourceIp, int? managingUserId, int? approvalUserId, string changeReason);
     }
 }

@@ -73,6 +73,55 @@ namespace RCWebViewDBLibrary.Components.Audit_Log.Logging
         }
 
         /// <summary>
+        /// The user account was changed on a site.
+        /// </summary>
+        /// <param name="userId">
+        /// The id of the account.
+        /// </param>
+        /// <param name="siteId">
+        /// The site.
+        /// </param>
+        public void Updated(int userId, int siteId)
+        {
+            this.StartUserEntry(ActionReference.UserUpdated, userId, siteId).Message = "User updated";
+        }
+
+        /// <summary>
+        /// The permissions of the user account were changed on a site.
+        /// </summary>
+        /// <param name="userId">
+        /// The id of the account.
+        /// </param>
+        /// <param name="siteId">
+        /// The site.
+        /// </param>
+        public void PermissionsUpdated(int userId, int siteId)
+        {
+            this.StartUserEntry(ActionReference.UserPermissionsUpdated, userId, siteId).Message = "User permissions updated";
+        }
+
+        /// <summary>
+        /// The user account was deleted.
+        /// </summary>
+        /// <param name="siteId">
+        /// The account's site.
+        /// </param>
+        /// <param name="userId">
+        /// The id the account had.
+        /// </param>
+        /// <param name="userName">
+        /// The login name the account had.
+        /// </param>
+        public void Deleted(int siteId, int userId, string userName)
+        {
+            LogEntry entry = this.StartEntry((int)ActionReference.UserDeleted);
+            entry.Mnemonic = userName ?? string.Empty;
+            entry.PointName = userName ?? string.Empty;
+            entry.SiteId = siteId;
+            entry.Message = "User deleted";
+        }
+
+        /// <summary>
         /// Starts the entry of an action on the account; the site is the account's own when the
         /// caller gives none.
         /// </summary>

@@ -246,8 +246,7 @@ namespace Torrinor.WebView.Core.Legacy
         /// The user JSON.
         /// </param>
         /// <param name="user">
-        /// The added user's row; the existing one when the user exists already; null when not
-        /// added.
+        /// The added user's row; null when not added (also when the user exists already).
         /// </param>
         /// <param name="isLocalUserAccount">
         /// Whether the user signs in with a password of this application; false for a user who
@@ -268,7 +267,6 @@ namespace Torrinor.WebView.Core.Legacy
             Users existingUser = LegacyDataAccessor.FindUser(databaseAccessor, siteId, userName, 0);
             if (existingUser != null)
             {
-                user = existingUser;
                 return new AddUserResult(501, "User already exists.");
             }
 
@@ -278,6 +276,7 @@ namespace Torrinor.WebView.Core.Legacy
             user = new Users
             {
                 UserID = userName,
+                Name = (string)userObj["name"],
                 SiteId = siteId > 0 ? siteId : (int?)null,
                 IsAdmin = false,
                 IsLocalUserAccount = isLocalUserAccount && !isActiveDirectory,
@@ -340,6 +339,11 @@ namespace Torrinor.WebView.Core.Legacy
                         return 502;
                     }
 
+                    if (userObj["name"] != null)
+                    {
+                        user.Name = (string)userObj["name"];
+                    }
+
                     LegacyUserJson.ApplyLoginInfo(databaseAccessor, user, userObj["loginInfo"] as JObject, siteId > 0 ? siteId : user.SiteId ?? 0);
                     databaseAccessor.SubmitChanges();
 
@@ -368,6 +372,586 @@ namespace Torrinor.WebView.Core.Legacy
                 errMSG = exception.Message;
                 return 500;
             }
+        }
+
+        /// <summary>
+        /// The site with the id, or null.
+        /// </summary>
+        /// <param name="siteId">
+        /// The site id.
+        /// </param>
+        /// <returns>
+        /// The site or null.
+        /// </returns>
+        public static Site GetSite(int siteId)
+        {
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                return databaseAccessor.GetTable<Site>().FirstOrDefault(site => site.Id == siteId);
+            }
+        }
+
+        /// <summary>
+        /// The systems of the site, by name.
+        /// </summary>
+        /// <param name="siteId">
+        /// The site id.
+        /// </param>
+        /// <returns>
+        /// The systems.
+        /// </returns>
+        public static List<Systems> GetSystemList(int siteId)
+        {
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                return databaseAccessor.GetTable<Systems>().Where(system => system.SiteId == siteId).OrderBy(system => system.SystemName).ToList();
+            }
+        }
+
+        /// <summary>
+        /// The systems of the site with the path, by name; none for an unknown site.
+        /// </summary>
+        /// <param name="sitePath">
+        /// The site path of the URL.
+        /// </param>
+        /// <returns>
+        /// The systems.
+        /// </returns>
+        public static List<Systems> GetSystemList(string sitePath)
+        {
+            return LegacyDataAccessor.GetSystemList(LegacyDataAccessor.GetSiteIdByPath(sitePath));
+        }
+
+        /// <summary>
+        /// The ids of the systems of the site.
+        /// </summary>
+        /// <param name="siteId">
+        /// The site id.
+        /// </param>
+        /// <returns>
+        /// The system ids.
+        /// </returns>
+        public static List<int> GetSystemIdList(int siteId)
+        {
+            return LegacyDataAccessor.GetSystemList(siteId).Select(system => system.Id).ToList();
+        }
+
+        /// <summary>
+        /// The user with the id, or null.
+        /// </summary>
+        /// <param name="userId">
+        /// The id of the user's row.
+        /// </param>
+        /// <returns>
+        /// The user or null.
+        /// </returns>
+        public static Users GetUser(int userId)
+        {
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                return databaseAccessor.GetTable<Users>().FirstOrDefault(user => user.Id == userId);
+            }
+        }
+
+        /// <summary>
+        /// Deletes the user with the id, with its roles, systems, settings and approval session.
+        /// </summary>
+        /// <param name="userId">
+        /// The id of the user's row.
+        /// </param>
+        /// <param name="errMSG">
+        /// Receives the error message when the user is not deleted.
+        /// </param>
+        /// <param name="deletedUser">
+        /// The deleted user's row; null when there is no such user.
+        /// </param>
+        /// <returns>
+        /// 200 when deleted, 502 when there is no such user.
+        /// </returns>
+        public static int DeleteUser(int userId, ref string errMSG, out Users deletedUser)
+        {
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                deletedUser = databaseAccessor.GetTable<Users>().FirstOrDefault(user => user.Id == userId);
+                if (deletedUser == null)
+                {
+                    errMSG = "User does not exist!.";
+                    return 502;
+                }
+
+                databaseAccessor.GetTable<UserRole>().DeleteAllOnSubmit(databaseAccessor.GetTable<UserRole>().Where(row => row.UserId == userId));
+                databaseAccessor.GetTable<UserSystemAccess>().DeleteAllOnSubmit(databaseAccessor.GetTable<UserSystemAccess>().Where(row => row.UserId == userId));
+                databaseAccessor.GetTable<UserSettings>().DeleteAllOnSubmit(databaseAccessor.GetTable<UserSettings>().Where(row => row.UserId == userId));
+                databaseAccessor.GetTable<ApprovalSession>().DeleteAllOnSubmit(databaseAccessor.GetTable<ApprovalSession>().Where(row => row.UserId == userId || row.ApprovalUserId == userId));
+                databaseAccessor.GetTable<WhatsNewOptOut>().DeleteAllOnSubmit(databaseAccessor.GetTable<WhatsNewOptOut>().Where(row => row.UserId == userId));
+                databaseAccessor.GetTable<Users>().DeleteOnSubmit(deletedUser);
+                databaseAccessor.SubmitChanges();
+
+                return 200;
+            }
+        }
+
+        /// <summary>
+        /// Deletes the user of the site (0 for the Admin site) with the login name.
+        /// </summary>
+        /// <param name="siteId">
+        /// The user's site.
+        /// </param>
+        /// <param name="userName">
+        /// The login name.
+        /// </param>
+        /// <param name="errMSG">
+        /// Receives the error message when the user is not deleted.
+        /// </param>
+        /// <returns>
+        /// 200 when deleted, 502 when there is no such user.
+        /// </returns>
+        public static int DeleteUser(int siteId, string userName, ref string errMSG)
+        {
+            Users user = GeneralDBAccessor.GetUser(siteId, userName);
+            if (user == null)
+            {
+                errMSG = "User does not exist!.";
+                return 502;
+            }
+
+            return LegacyDataAccessor.DeleteUser(user.Id, ref errMSG, out user);
+        }
+
+        /// <summary>
+        /// Unlocks the Admin site's "admin" user after failed logins.
+        /// </summary>
+        /// <param name="errMSG">
+        /// Receives the error message when there is no such user.
+        /// </param>
+        /// <param name="updatedUser">
+        /// The user's row; null when there is none.
+        /// </param>
+        /// <returns>
+        /// 200 when unlocked, 502 when there is no such user.
+        /// </returns>
+        public static int UnlockAdminUser(ref string errMSG, out Users updatedUser)
+        {
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                updatedUser = LegacyDataAccessor.FindUser(databaseAccessor, 0, "admin", 0);
+                if (updatedUser == null)
+                {
+                    errMSG = "User does not exist!.";
+                    return 502;
+                }
+
+                updatedUser.FailedLoginAttempts = 0;
+                updatedUser.LockedOutTime = null;
+                databaseAccessor.SubmitChanges();
+
+                return 200;
+            }
+        }
+
+        /// <summary>
+        /// Sets one property of several users of a site: "roles" (the JSON array of the ids of the
+        /// site's roles the users hold from now on) or a field of the login info of the user JSON
+        /// (see <see cref="LegacyUserJson"/>; "systemsAssigned" as a JSON array).
+        /// </summary>
+        /// <param name="userInfoFactory">
+        /// The user info factory.
+        /// </param>
+        /// <param name="siteId">
+        /// The users' site.
+        /// </param>
+        /// <param name="newValue">
+        /// The new value.
+        /// </param>
+        /// <param name="propertyName">
+        /// The property.
+        /// </param>
+        /// <param name="ids">
+        /// The ids of the users.
+        /// </param>
+        /// <param name="errMSG">
+        /// Receives the error message when the users are not updated.
+        /// </param>
+        /// <param name="confirmPending">
+        /// True to change nothing and only tell which users would lose roles.
+        /// </param>
+        /// <param name="usersBeingDroppedFromRoles">
+        /// Receives the login names of the users who lose a role they hold.
+        /// </param>
+        /// <returns>
+        /// 200 when updated, 518 when the site would be left without a user who administers its
+        /// users, 500 for an unknown property or value.
+        /// </returns>
+        public static int UpdateMultipleUsersSingleProperty(IUserInfoFactory userInfoFactory, int siteId, string newValue, string propertyName, int[] ids, ref string errMSG, bool confirmPending, HashSet<string> usersBeingDroppedFromRoles)
+        {
+            try
+            {
+                using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+                {
+                    List<Users> users = databaseAccessor.GetTable<Users>().Where(user => ids.Contains(user.Id)).ToList();
+
+                    if (string.Equals(propertyName, "roles", StringComparison.OrdinalIgnoreCase))
+                    {
+                        var roleIds = new HashSet<int>(databaseAccessor.GetTable<Role>().Where(role => role.SiteId == siteId).Select(role => role.Id).ToList()
+                            .Intersect(JArray.Parse(newValue).Select(LegacyUserJson.ToInt).Where(id => id.HasValue).Select(id => id.Value)));
+                        var userRoles = databaseAccessor.GetTable<UserRole>();
+                        var siteUserRoles = (from userRole in userRoles
+                                             join role in databaseAccessor.GetTable<Role>() on userRole.RoleId equals role.Id
+                                             where ids.Contains(userRole.UserId) && role.SiteId == siteId
+                                             select userRole).ToList();
+                        var removed = siteUserRoles.Where(userRole => !roleIds.Contains(userRole.RoleId)).ToList();
+
+                        usersBeingDroppedFromRoles.UnionWith(users.Where(user => removed.Any(userRole => userRole.UserId == user.Id)).Select(user => user.UserID));
+                        var removedPairings = new HashSet<IUserRolePairing>(removed.Select(userRole => new UserIdAndRoleId { UserId = userRole.UserId, RoleId = userRole.RoleId }), new UserRolePairingComparer());
+                        var deadlockStatus = new Torrinor.WebView.Legacy.ChangeApproval.Deadlock.SiteDeadlockStatus(
+                            new UserRolePairingsAccessor(databaseAccessor, siteId, removedPairings),
+                            new RCWebViewDBLibrary.Database_Accessors.SiteSecurityOptions.SecurityOptionsAccessor(databaseAccessor, siteId));
+
+                        if (removed.Count > 0 && deadlockStatus.SiteWillBeDeadlocked())
+                        {
+                            errMSG = RCWebViewDBLibrary.Properties.ErrorMessages.OperationLeavesSiteInDeadlock;
+                            return 518;
+                        }
+
+                        if (confirmPending)
+                        {
+                            return 200;
+                        }
+
+                        userRoles.DeleteAllOnSubmit(removed);
+                        userRoles.InsertAllOnSubmit(users.SelectMany(user => roleIds
+                            .Where(roleId => !siteUserRoles.Any(userRole => userRole.UserId == user.Id && userRole.RoleId == roleId))
+                            .Select(roleId => new UserRole { UserId = user.Id, RoleId = roleId })));
+                    }
+                    else if (!confirmPending)
+                    {
+                        JToken value = string.Equals(propertyName, "systemsAssigned", StringComparison.OrdinalIgnoreCase) ? (JToken)JArray.Parse(newValue) : newValue;
+                        foreach (Users user in users)
+                        {
+                            LegacyUserJson.ApplyLoginInfo(databaseAccessor, user, new JObject { [propertyName] = value }, siteId);
+                        }
+                    }
+
+                    databaseAccessor.SubmitChanges();
+                }
+
+                JobDataAccessor.InsertSiteUserAdminTreeRecords(userInfoFactory, siteId);
+                return 200;
+            }
+            catch (Exception exception)
+            {
+                GeneralDBAccessor.InsertException(exception);
+                errMSG = exception.Message;
+                return 500;
+            }
+        }
+
+        /// <summary>
+        /// No longer singles the system out for the user.
+        /// </summary>
+        /// <param name="siteId">
+        /// The user's site.
+        /// </param>
+        /// <param name="userId">
+        /// The id of the user's row.
+        /// </param>
+        /// <param name="systemId">
+        /// The system.
+        /// </param>
+        public static void RemoveSystemAccess(int siteId, int userId, int systemId)
+        {
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                Table<UserSystemAccess> accessTable = databaseAccessor.GetTable<UserSystemAccess>();
+                accessTable.DeleteAllOnSubmit(accessTable.Where(access => access.UserId == userId && access.SystemId == systemId && access.SiteId == siteId));
+                databaseAccessor.SubmitChanges();
+            }
+        }
+
+        /// <summary>
+        /// Deletes the system assignments whose user or system no longer exists.
+        /// </summary>
+        public static void CleanupSystemAccess()
+        {
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                Table<UserSystemAccess> accessTable = databaseAccessor.GetTable<UserSystemAccess>();
+                accessTable.DeleteAllOnSubmit(accessTable.Where(access =>
+                    !databaseAccessor.GetTable<Users>().Any(user => user.Id == access.UserId)
+                    || !databaseAccessor.GetTable<Systems>().Any(system => system.Id == access.SystemId)));
+                databaseAccessor.SubmitChanges();
+            }
+        }
+
+        /// <summary>
+        /// The names of the roles with the ids.
+        /// </summary>
+        /// <param name="roleIds">
+        /// The ids of the roles.
+        /// </param>
+        /// <returns>
+        /// The names, by name.
+        /// </returns>
+        public static List<string> GetRolesDisplayNames(int[] roleIds)
+        {
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                return databaseAccessor.GetTable<Role>().Where(role => roleIds.Contains(role.Id)).Select(role => role.Name).OrderBy(name => name).ToList();
+            }
+        }
+
+        /// <summary>
+        /// The navigation groups of the site: their ids and mnemonics ("NavigationGroup" and the
+        /// id), as home groups to choose.
+        /// </summary>
+        /// <param name="siteId">
+        /// The site.
+        /// </param>
+        /// <returns>
+        /// The navigation groups.
+        /// </returns>
+        public static JArray GetSiteNavGroupJSON(int siteId)
+        {
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                return new JArray(databaseAccessor.GetTable<NavigationGroup>().Where(group => group.SiteId == siteId).OrderBy(group => group.Id).ToList()
+                    .Select(group => new JObject { ["id"] = group.Id, ["mnemonic"] = "NavigationGroup" + group.Id }));
+            }
+        }
+
+        /// <summary>
+        /// Adds a role to the site of the role data, with its name, permission bits, permissions
+        /// and login info.
+        /// </summary>
+        /// <param name="roleData">
+        /// The role.
+        /// </param>
+        /// <param name="status">
+        /// Receives 200 when added, 504 when there is no such site.
+        /// </param>
+        /// <param name="errMSG">
+        /// Receives the error message when the role is not added.
+        /// </param>
+        /// <returns>
+        /// The id of the new role; 0 when not added.
+        /// </returns>
+        public static int AddRole(RoleData roleData, ref int status, ref string errMSG)
+        {
+            if (LegacyDataAccessor.GetSite(roleData.SiteId) == null)
+            {
+                status = 504;
+                errMSG = "Site does not exist";
+                return 0;
+            }
+
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                var role = new Role { SiteId = roleData.SiteId, Name = roleData.RoleName ?? string.Empty };
+                LegacyDataAccessor.ApplyRoleData(role, roleData);
+                databaseAccessor.GetTable<Role>().InsertOnSubmit(role);
+                databaseAccessor.SubmitChanges();
+
+                status = 200;
+                return role.Id;
+            }
+        }
+
+        /// <summary>
+        /// Deletes the role, taking it from its users.
+        /// </summary>
+        /// <param name="roleId">
+        /// The id of the role's row.
+        /// </param>
+        /// <param name="errMSG">
+        /// Receives the error message when the role is not deleted.
+        /// </param>
+        /// <param name="deletedRole">
+        /// The deleted role's row; null when there is none.
+        /// </param>
+        /// <returns>
+        /// 200 when deleted, 502 when there is no such role.
+        /// </returns>
+        public static int DeleteRole(int roleId, ref string errMSG, out Role deletedRole)
+        {
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                deletedRole = databaseAccessor.GetTable<Role>().FirstOrDefault(role => role.Id == roleId);
+                if (deletedRole == null)
+                {
+                    errMSG = "Role does not exist!.";
+                    return 502;
+                }
+
+                databaseAccessor.GetTable<UserRole>().DeleteAllOnSubmit(databaseAccessor.GetTable<UserRole>().Where(userRole => userRole.RoleId == roleId));
+                databaseAccessor.GetTable<Role>().DeleteOnSubmit(deletedRole);
+                databaseAccessor.SubmitChanges();
+
+                return 200;
+            }
+        }
+
+        /// <summary>
+        /// The role with the id, or null.
+        /// </summary>
+        /// <param name="roleId">
+        /// The id of the role's row.
+        /// </param>
+        /// <returns>
+        /// The role or null.
+        /// </returns>
+        public static Role GetRole(int roleId)
+        {
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                return databaseAccessor.GetTable<Role>().FirstOrDefault(role => role.Id == roleId);
+            }
+        }
+
+        /// <summary>
+        /// The roles with the ids that exist, by id.
+        /// </summary>
+        /// <param name="roleIds">
+        /// The ids of the roles.
+        /// </param>
+        /// <returns>
+        /// The roles by id.
+        /// </returns>
+        public static Dictionary<int, Role> GetRoles(List<int> roleIds)
+        {
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                return databaseAccessor.GetTable<Role>().Where(role => roleIds.Contains(role.Id)).ToDictionary(role => role.Id);
+            }
+        }
+
+        /// <summary>
+        /// Writes the role data onto the role with its id: its name (when given), permission bits,
+        /// permissions and login info.
+        /// </summary>
+        /// <param name="userInfoFactory">
+        /// The user info factory.
+        /// </param>
+        /// <param name="roleData">
+        /// The role.
+        /// </param>
+        /// <param name="errMSG">
+        /// Receives the error message when the role is not updated.
+        /// </param>
+        /// <returns>
+        /// 200 when updated, 502 when there is no such role, 501 when the site has another role
+        /// of the name, 518 when the site would be left without a user who administers its users.
+        /// </returns>
+        public static int UpdateRole(IUserInfoFactory userInfoFactory, RoleData roleData, ref string errMSG)
+        {
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                Role role = databaseAccessor.GetTable<Role>().FirstOrDefault(row => row.Id == roleData.Id);
+                if (role == null)
+                {
+                    errMSG = "Could not find role";
+                    return 502;
+                }
+
+                string name = roleData.RoleName ?? role.Name;
+                if (databaseAccessor.GetTable<Role>().Any(other => other.SiteId == role.SiteId && other.Id != role.Id && other.Name == name))
+                {
+                    errMSG = "Role with name already exists";
+                    return 501;
+                }
+
+                if (GeneralDBAccessor.RoleChangeLeavesSiteInDeadlock(databaseAccessor, role, roleData.RoleMask))
+                {
+                    errMSG = RCWebViewDBLibrary.Properties.ErrorMessages.OperationLeavesSiteInDeadlock;
+                    return 518;
+                }
+
+                role.Name = name;
+                LegacyDataAccessor.ApplyRoleData(role, roleData);
+                databaseAccessor.SubmitChanges();
+            }
+
+            JobDataAccessor.InsertSiteUserAdminTreeRecords(userInfoFactory, roleData.SiteId);
+            return 200;
+        }
+
+        /// <summary>
+        /// Sets one property of several roles of a site: "name", "accessLevel", "autoLogoffTime",
+        /// or a field of the login info the roles give (see <see cref="RoleInfo"/>; a JSON value).
+        /// </summary>
+        /// <param name="siteId">
+        /// The roles' site.
+        /// </param>
+        /// <param name="newValue">
+        /// The new value.
+        /// </param>
+        /// <param name="propertyName">
+        /// The property.
+        /// </param>
+        /// <param name="ids">
+        /// The ids of the roles.
+        /// </param>
+        /// <param name="errMSG">
+        /// Receives the error message when the roles are not updated.
+        /// </param>
+        /// <param name="updatedRoles">
+        /// The updated roles.
+        /// </param>
+        /// <returns>
+        /// 200 when updated, 500 for an unknown property or value.
+        /// </returns>
+        public static int UpdateMultipleRolesSingleProperty(int siteId, string newValue, string propertyName, int[] ids, ref string errMSG, out List<Role> updatedRoles)
+        {
+            updatedRoles = new List<Role>();
+            try
+            {
+                using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+                {
+                    updatedRoles = databaseAccessor.GetTable<Role>().Where(role => ids.Contains(role.Id) && role.SiteId == siteId).ToList();
+                    foreach (Role role in updatedRoles)
+                    {
+                        switch (propertyName.ToLowerInvariant())
+                        {
+                            case "name":
+                                role.Name = newValue;
+                                break;
+                            case "accesslevel":
+                                role.AccessLevel = LegacyUserJson.ToInt(newValue);
+                                break;
+                            case "autologofftime":
+                                role.AutoLogoffTime = LegacyUserJson.ToInt(newValue);
+                                break;
+                            default:
+                                JObject roleInfo = JObject.FromObject(role.RoleInfo);
+                                JProperty property = roleInfo.Property(propertyName, StringComparison.OrdinalIgnoreCase)
+                                    ?? throw new ArgumentException("Unknown property " + propertyName);
+                                property.Value = JToken.Parse(newValue);
+                                role.LoginInfo = JsonConvert.SerializeObject(roleInfo.ToObject<RoleInfo>());
+                                break;
+                        }
+                    }
+
+                    databaseAccessor.SubmitChanges();
+                    return 200;
+                }
+            }
+            catch (Exception exception)
+            {
+                GeneralDBAccessor.InsertException(exception);
+                errMSG = exception.Message;
+                return 500;
+            }
+        }
+
+        /// <summary>
+        /// Writes the permission bits, permissions and login info of the role data onto the role.
+        /// </summary>
+        private static void ApplyRoleData(Role role, RoleData roleData)
+        {
+            role.RoleMask = roleData.RoleMask;
+            role.RoleMask2 = roleData.RoleMask2;
+            role.AccessLevel = roleData.Permissions?.AccessLevel;
+            role.AutoLogoffTime = roleData.Permissions?.AutoLogoffTime;
+            role.LoginInfo = JsonConvert.SerializeObject(roleData.LoginInfo ?? new RoleInfo());
         }
 
         /// <summary>

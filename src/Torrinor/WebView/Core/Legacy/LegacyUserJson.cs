@@ -10,7 +10,7 @@ namespace Torrinor.WebView.Core.Legacy
     /// <summary>
     /// The user JSON of <see cref="LegacyDataAccessor"/>: a user record as the client and the SAML
     /// attribute mapping read and write it. Its shape:
-    /// { "ID", "userID", "siteId", "roleMask", "roleMask2",
+    /// { "ID", "userID", "name", "siteId", "roleMask", "roleMask2",
     ///   "loginInfo": { "userType", "ahacReportTemplateId", "navGroup", "navTree", "redirectSystem",
     ///                  "systemGroupMnemonic", "systemRedirect", "myControlGroupMnemonic",
     ///                  "myControlSystemRedirect", "systemsAssigned": [ system ids ] },
@@ -46,6 +46,7 @@ namespace Torrinor.WebView.Core.Legacy
             {
                 ["ID"] = userItem.Id,
                 ["userID"] = userItem.UserId,
+                ["name"] = userItem.Name,
                 ["siteId"] = userItem.SiteId ?? 0,
                 ["roleMask"] = userItem.RoleMask,
                 ["roleMask2"] = userItem.RoleMask2,
