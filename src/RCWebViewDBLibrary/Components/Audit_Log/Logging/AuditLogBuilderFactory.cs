@@ -40,7 +40,7 @@ namespace RCWebViewDBLibrary.Components.Audit_Log.Logging
         {
             return new ManualCleanupLogBuilder(databaseAccessor);
         }
-    
+
         /// <summary>
         /// A builder of the audit log entries of changes of roles.
         /// </summary>
@@ -63,6 +63,14 @@ namespace RCWebViewDBLibrary.Components.Audit_Log.Logging
         public ISystemLogBuilder GetSystemLogBuilder(IDatabaseAccessor databaseAccessor)
         {
             return new SystemLogBuilder(databaseAccessor);
+        }
+
+        /// <summary>
+        /// A builder of the audit log entries of changes of navigation groups.
+        /// </summary>
+        public INavigationGroupLogBuilder GetNavigationGroupLogBuilder(IDatabaseAccessor databaseAccessor)
+        {
+            return new NavigationGroupLogBuilder(databaseAccessor);
         }
     }
 }
