@@ -42,7 +42,7 @@ namespace ActiveDirectoryLogin.Models
             if (systems.Length == 0)
             {
                 FilterByAllSystems = true;
-                body = GetAllSystemsSearch(assignedSystemdList, contains, body);
+                GetAllSystemsSearch(assignedSystemdList, contains, body);
             }
             else
             {
@@ -97,7 +97,7 @@ namespace ActiveDirectoryLogin.Models
             BuildSystemAssignedPredicate(systems, assignedSystemdList, param);
         }
 
-        private Expression GetAllSystemsSearch(Expression systemsAssignedList, dynamic method, Expression body)
+        private void GetAllSystemsSearch(Expression systemsAssignedList, dynamic method, Expression body)
         {
             FilterByAllSystems = true;
             List<Systems> systems = LegacyDataAccessor.GetSystemList(LegacyDataAccessor.GetSitePath(SiteId));
@@ -105,7 +105,7 @@ namespace ActiveDirectoryLogin.Models
 
             foreach (Systems sys in systems)
             {
-                Expression id = Expression.Constant(sys.Id, typeof(int));
+                Expression id = Expression.Constant(sys.Id.ToString(), typeof(string));
                 dynamic call = Expression.Call(systemsAssignedList, method, id);
 
                 if (allSystems == null)
@@ -121,9 +121,10 @@ namespace ActiveDirectoryLogin.Models
             Expression notAssigned = Expression.Not(allSystems);
             if (body == null)
             {
-                return notAssigned;
+                body = notAssigned;
+                return;
             }
-            return Expression.OrElse(body, notAssigned);
+            body = Expression.OrElse(body, notAssigned);
         }
 
         private void GetSearchCriteria(string filter)

@@ -78,11 +78,11 @@ namespace RCWebViewDBLibrary.Models
         }
 
         /// <summary>
-        /// Gets the navigation tree the role gives, by id; null when none.
+        /// Gets the name of the navigation tree the role gives; null when none.
         /// </summary>
         public string TreeName
         {
-            get { return this.RoleInfo.NavTree > 0 ? this.RoleInfo.NavTree.ToString() : null; }
+            get { return UserListItem.GetTreeName(this.RoleInfo.NavTree); }
         }
 
         /// <summary>
@@ -94,15 +94,15 @@ namespace RCWebViewDBLibrary.Models
         }
 
         /// <summary>
-        /// Gets the home group the role gives: its system group, else its navigation group; null
-        /// when none.
+        /// Gets the home group the role gives: the mnemonic of its system group, else the name of
+        /// its navigation group; null when none.
         /// </summary>
         public string HomeGroup
         {
             get
             {
                 RoleInfo roleInfo = this.RoleInfo;
-                return string.IsNullOrEmpty(roleInfo.SystemGroupMnemonic) ? roleInfo.NavGroup : roleInfo.SystemGroupMnemonic;
+                return string.IsNullOrEmpty(roleInfo.SystemGroupMnemonic) ? UserListItem.GetNavGroupName(roleInfo.NavGroup) : roleInfo.SystemGroupMnemonic;
             }
         }
 

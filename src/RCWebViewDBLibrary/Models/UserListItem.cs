@@ -25,9 +25,9 @@ namespace RCWebViewDBLibrary.Models
         {
             this.HomeGroupDetails = UserListItem.GetGroupDetails(this.LoginInfo.SystemRedirect, this.LoginInfo.SystemGroupMnemonic);
             this.MyControlGroupDetails = UserListItem.GetGroupDetails(this.LoginInfo.MyControlSystemRedirect, this.LoginInfo.MyControlGroupMnemonic);
-            this.TreeName = this.LoginInfo.NavTree > 0 ? this.LoginInfo.NavTree.ToString() : null;
+            this.TreeName = UserListItem.GetTreeName(this.LoginInfo.NavTree);
             this.ReportTemplateName = this.LoginInfo.AhacReportTemplateId?.ToString();
-            this.HomeGroup = this.HomeGroupDetails.DisplayName != string.Empty ? this.HomeGroupDetails.DisplayName : this.LoginInfo.NavGroup;
+            this.HomeGroup = this.HomeGroupDetails.DisplayName != string.Empty ? this.HomeGroupDetails.DisplayName : UserListItem.GetNavGroupName(this.LoginInfo.NavGroup);
             this.MyControlGroup = this.MyControlGroupDetails.DisplayName;
         }
 
@@ -69,7 +69,8 @@ namespace RCWebViewDBLibrary.Models
         public string ReportTemplateName { get; }
 
         /// <summary>
-        /// Gets the name of the user's home group: its system group, else its navigation group.
+        /// Gets the name of the user's home group: its system group, else its navigation group;
+        /// null when none is set.
         /// </summary>
         public string HomeGroup { get; }
 
@@ -92,6 +93,35 @@ namespace RCWebViewDBLibrary.Models
         public int[] SystemsAssigned
         {
             get { return this.LoginInfo.SystemsAssigned?.ToArray() ?? new int[0]; }
+        }
+
+        /// <summary>
+        /// The name of the navigation tree with the id; null when there is none.
+        /// </summary>
+        internal static string GetTreeName(int? treeId)
+        {
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                return databaseAccessor.GetTable<NavigationTree>().Where(tree => tree.Id == treeId).Select(tree => tree.Name).FirstOrDefault();
+            }
+        }
+
+        /// <summary>
+        /// The name of the navigation group with the mnemonic ("NavigationGroup" and its id); null
+        /// when there is none.
+        /// </summary>
+        internal static string GetNavGroupName(string mnemonic)
+        {
+            int navGroupId;
+            if (mnemonic == null || !int.TryParse(mnemonic.Replace("NavigationGroup", string.Empty), out navGroupId))
+            {
+                return null;
+            }
+
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                return databaseAccessor.GetTable<NavigationGroup>().Where(group => group.Id == navGroupId).Select(group => group.Name).FirstOrDefault();
+            }
         }
 
         /// <summary>

@@ -484,6 +484,9 @@ namespace Torrinor.WebView.Core.Legacy
                 databaseAccessor.GetTable<UserSettings>().DeleteAllOnSubmit(databaseAccessor.GetTable<UserSettings>().Where(row => row.UserId == userId));
                 databaseAccessor.GetTable<ApprovalSession>().DeleteAllOnSubmit(databaseAccessor.GetTable<ApprovalSession>().Where(row => row.UserId == userId || row.ApprovalUserId == userId));
                 databaseAccessor.GetTable<WhatsNewOptOut>().DeleteAllOnSubmit(databaseAccessor.GetTable<WhatsNewOptOut>().Where(row => row.UserId == userId));
+
+                // The rows that refer to the user go first: the data context does not order them.
+                databaseAccessor.SubmitChanges();
                 databaseAccessor.GetTable<Users>().DeleteOnSubmit(deletedUser);
                 databaseAccessor.SubmitChanges();
 
@@ -701,8 +704,8 @@ namespace Torrinor.WebView.Core.Legacy
         }
 
         /// <summary>
-        /// The navigation groups of the site: their ids and mnemonics ("NavigationGroup" and the
-        /// id), as home groups to choose.
+        /// The navigation groups of the site: their ids, names and mnemonics ("NavigationGroup"
+        /// and the id), as home groups to choose.
         /// </summary>
         /// <param name="siteId">
         /// The site.
@@ -715,7 +718,7 @@ namespace Torrinor.WebView.Core.Legacy
             using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
             {
                 return new JArray(databaseAccessor.GetTable<NavigationGroup>().Where(group => group.SiteId == siteId).OrderBy(group => group.Id).ToList()
-                    .Select(group => new JObject { ["id"] = group.Id, ["mnemonic"] = "NavigationGroup" + group.Id }));
+                    .Select(group => new JObject { ["id"] = group.Id, ["name"] = group.Name, ["mnemonic"] = "NavigationGroup" + group.Id }));
             }
         }
 
@@ -783,6 +786,7 @@ namespace Torrinor.WebView.Core.Legacy
                 }
 
                 databaseAccessor.GetTable<UserRole>().DeleteAllOnSubmit(databaseAccessor.GetTable<UserRole>().Where(userRole => userRole.RoleId == roleId));
+                databaseAccessor.SubmitChanges();
                 databaseAccessor.GetTable<Role>().DeleteOnSubmit(deletedRole);
                 databaseAccessor.SubmitChanges();
 
