@@ -10,7 +10,9 @@ CREATE TABLE Site (
     IdentityProvider NVARCHAR(256) COLLATE NOCASE,
     CertificateThumbprint NVARCHAR(256) COLLATE NOCASE,
     BaseUrl NVARCHAR(512) COLLATE NOCASE,
-    CustomHelpFile NVARCHAR(512) COLLATE NOCASE
+    CustomHelpFile NVARCHAR(512) COLLATE NOCASE,
+    AuditPostEnabled BIT,
+    AlarmApiBasePath NVARCHAR(512) COLLATE NOCASE
 );
 
 CREATE TABLE Systems (
@@ -179,8 +181,8 @@ CREATE TABLE AuditLogEvent (
     DetailsId INT NOT NULL REFERENCES AuditLogDetail (Id)
 );
 
--- Written by the signing logger ([09 audit]); the SignatureInfo member that
--- AuditLogViewingController.Verify projects is left to that issue.
+-- Written by the signing logger: the signature of the event's serialized text (AuditLogSerializer)
+-- made with the certificate of the event's site.
 CREATE TABLE AuditLogSignature (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
     AuditLogEventId INT NOT NULL REFERENCES AuditLogEvent (Id),
@@ -277,6 +279,61 @@ CREATE TABLE Descriptor (
     BACnetDeviceNumber INT
 );
 
+-- Alarms (area alarms): the alarm history of the systems, the actions alarms ask for, the sites'
+-- alarm configurations (types and priorities) and the automatic cleanup of the history per site.
+CREATE TABLE AlarmAction (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    Expression NVARCHAR(4000)
+);
+
+CREATE TABLE AlarmHistory (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    SystemId INT NOT NULL,
+    SystemName NVARCHAR(256) COLLATE NOCASE,
+    AlarmTime DATETIME,
+    AcknowledgedTime DATETIME,
+    ResetTime DATETIME,
+    Category INT,
+    State INT,
+    Priority INT,
+    MessageText NVARCHAR(4000),
+    Source NVARCHAR(256) COLLATE NOCASE,
+    SourceName NVARCHAR(256) COLLATE NOCASE,
+    AcknowledgingUser NVARCHAR(256) COLLATE NOCASE,
+    BACnet BIT,
+    MainController INT,
+    SubNet NCHAR(1),
+    SubController TINYINT,
+    ActionId INT REFERENCES AlarmAction (Id)
+);
+
+CREATE TABLE AlarmConfig (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    SiteId INT NOT NULL
+);
+
+CREATE TABLE AlarmConfigType (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    AlarmConfigId INT NOT NULL REFERENCES AlarmConfig (Id),
+    TypeNumber INT,
+    Name NVARCHAR(256),
+    DefaultPriority INT
+);
+
+CREATE TABLE AlarmConfigPriority (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    AlarmConfigId INT NOT NULL REFERENCES AlarmConfig (Id),
+    PriorityNumber INT,
+    Name NVARCHAR(256)
+);
+
+CREATE TABLE AlarmHistoryCleanupConfiguration (
+    SiteId INT PRIMARY KEY,
+    Enabled BIT NOT NULL DEFAULT 0,
+    PurgeAgeMonths INT,
+    PurgeTime24h NVARCHAR(5)
+);
+
 -- What a first start needs: the preferences and the first administrator of the Admin site.
 INSERT INTO DefaultPreference (Id, CSRFDisabled, ProxyEnabled, SessionValidationRequired) VALUES (1, 0, 0, 1);
 -- Passwords are stored as "PBKDF2-SHA256:{iterations}:{salt}:{hash}". The first administrator's
@@ -306,4 +363,28 @@ CREATE TABLE NavigationTreeItem (
     SystemId INT REFERENCES Systems (Id),
     UrlPath NVARCHAR(1024) COLLATE NOCASE,
     PRIMARY KEY (NavigationTreeId, ItemId)
+);
+
+-- Audit (helper AUDIT): the certificate each site signs with, and the schedules that the audit
+-- log filters of enterprise schedules look up.
+CREATE TABLE SiteCertificate (
+    SiteId INT PRIMARY KEY,
+    Thumbprint NVARCHAR(64) NOT NULL COLLATE NOCASE
+);
+
+CREATE TABLE EnterpriseSchedule (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    SiteId INT NOT NULL REFERENCES Site (Id)
+);
+
+CREATE TABLE Schedule (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    SystemId INT REFERENCES Systems (Id),
+    ScheduleBacnetMne NVARCHAR(256) COLLATE NOCASE
+);
+
+CREATE TABLE ScheduleTree (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    ScheduleId INT NOT NULL REFERENCES Schedule (Id),
+    EnterpriseScheduleId INT NOT NULL REFERENCES EnterpriseSchedule (Id)
 );

@@ -97,6 +97,16 @@ namespace RCWebViewDBLibrary.Components.AuditLogging
         SystemDeleted = 22,
 
         /// <summary>
+        /// The configuration of the automatic cleanup of a site's alarm history was saved.
+        /// </summary>
+        AlarmHistoryCleanupConfigurationUpdated = 50,
+
+        /// <summary>
+        /// A system's alarm history was cleaned up by hand.
+        /// </summary>
+        AlarmHistoryCleanedUp = 51,
+
+        /// <summary>
         /// Nodes were added to a navigation group.
         /// </summary>
         NavigationGroupNodesAdded = 70,
@@ -125,5 +135,15 @@ namespace RCWebViewDBLibrary.Components.AuditLogging
         /// A navigation tree was changed: renamed, or its items edited.
         /// </summary>
         NavigationTreeUpdated = 31,
+
+        /// <summary>
+        /// A property of a BACnet object was written.
+        /// </summary>
+        BACnetPropertyChanged = 40,
+
+        /// <summary>
+        /// The value or command of a point was changed, or its priorities relinquished.
+        /// </summary>
+        PointChanged = 41,
     }
 }

@@ -4,9 +4,9 @@ namespace Torrinor.CrossCuttingUtilities.AlphanumComparator
     using System.Collections.Generic;
 
     /// <summary>
-    /// Orders values by their text, taking runs of digits as numbers, so that "Role 2" comes
-    /// before "Role 10"; other runs compare without regard to case. Null comes first. Compares
-    /// values of any type (as their text), so it serves as a comparer of strings too.
+    /// Orders values by their text in natural order: runs of digits compare by their number, so
+    /// "A2" comes before "A10"; other runs compare as text in the current culture. Null comes
+    /// first. As a comparer of objects it also orders strings.
     /// </summary>
     public class AlphanumComparator : IComparer<object>
     {
@@ -16,51 +16,47 @@ namespace Torrinor.CrossCuttingUtilities.AlphanumComparator
             string second = y?.ToString();
             if (first == null || second == null)
             {
-                return first == null ? (second == null ? 0 : -1) : 1;
+                return (first == null ? 0 : 1) - (second == null ? 0 : 1);
             }
 
             int i = 0;
             int j = 0;
             while (i < first.Length && j < second.Length)
             {
-                string firstRun = AlphanumComparator.NextRun(first, ref i);
-                string secondRun = AlphanumComparator.NextRun(second, ref j);
-
+                string firstRun = AlphanumComparator.ReadRun(first, ref i);
+                string secondRun = AlphanumComparator.ReadRun(second, ref j);
                 int result = char.IsDigit(firstRun[0]) && char.IsDigit(secondRun[0])
-                    ? AlphanumComparator.CompareNumbers(firstRun.TrimStart('0'), secondRun.TrimStart('0'))
-                    : string.Compare(firstRun, secondRun, StringComparison.CurrentCultureIgnoreCase);
-
+                    ? AlphanumComparator.CompareNumbers(firstRun, secondRun)
+                    : string.Compare(firstRun, secondRun, StringComparison.CurrentCulture);
                 if (result != 0)
                 {
                     return result;
                 }
             }
 
-            return (first.Length - i).CompareTo(second.Length - j);
+            return (first.Length - i) - (second.Length - j);
         }
 
         /// <summary>
-        /// Compares two runs of digits without leading zeros by their value.
+        /// The run of digits or of other characters that starts at the position.
         /// </summary>
-        private static int CompareNumbers(string first, string second)
+        private static string ReadRun(string text, ref int position)
         {
-            return first.Length != second.Length ? first.Length.CompareTo(second.Length) : string.CompareOrdinal(first, second);
-        }
-
-        /// <summary>
-        /// The run of digits, or of other characters, that starts at the index; the index moves
-        /// past it.
-        /// </summary>
-        private static string NextRun(string text, ref int index)
-        {
-            int start = index;
-            bool digits = char.IsDigit(text[index]);
-            while (index < text.Length && char.IsDigit(text[index]) == digits)
+            int start = position;
+            bool digits = char.IsDigit(text[position]);
+            while (position < text.Length && char.IsDigit(text[position]) == digits)
             {
-                index++;
+                position++;
             }
 
-            return text.Substring(start, index - start);
+            return text.Substring(start, position - start);
+        }
+
+        private static int CompareNumbers(string first, string second)
+        {
+            first = first.TrimStart('0');
+            second = second.TrimStart('0');
+            return first.Length != second.Length ? first.Length - second.Length : string.CompareOrdinal(first, second);
         }
     }
 }
