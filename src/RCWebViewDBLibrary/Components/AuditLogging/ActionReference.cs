@@ -49,27 +49,27 @@ namespace RCWebViewDBLibrary.Components.AuditLogging
         /// <summary>
         /// Nodes were added to a navigation group.
         /// </summary>
-        NavigationGroupNodesAdded = 70,
+        NavigationGroupNodesAdded = 60,
 
         /// <summary>
         /// Nodes of a navigation group were changed.
         /// </summary>
-        NavigationGroupNodesUpdated = 71,
+        NavigationGroupNodesUpdated = 61,
 
         /// <summary>
         /// Nodes were deleted from a navigation group.
         /// </summary>
-        NavigationGroupNodesDeleted = 72,
+        NavigationGroupNodesDeleted = 62,
 
         /// <summary>
         /// A value was written to an object from a navigation group.
         /// </summary>
-        NavigationGroupObjectValueWritten = 73,
+        NavigationGroupObjectValueWritten = 63,
 
         /// <summary>
         /// Priorities of an object's priority array were relinquished from a navigation group.
         /// </summary>
-        NavigationGroupObjectPrioritiesRelinquished = 74,
+        NavigationGroupObjectPrioritiesRelinquished = 64,
 
         /// <summary>
         /// A navigation tree was changed: renamed, or its items edited.
