@@ -74,6 +74,14 @@ namespace RCWebViewDBLibrary.Components.Audit_Log.Logging
         }
 
         /// <summary>
+        /// A builder of the audit log entries of changes of after-hours report templates.
+        /// </summary>
+        public IAHACReportTemplateLogBuilder GetAHACReportTemplateLogBuilder(IDatabaseAccessor databaseAccessor)
+        {
+            return new AHACReportTemplateLogBuilder(databaseAccessor);
+        }
+
+        /// <summary>
         /// A builder of the audit log entries that clients send.
         /// </summary>
         public IAuditEntryLogBuilder GetAuditEntryLogBuilder(IDatabaseAccessor databaseAccessor)
