@@ -38,6 +38,7 @@ CREATE TABLE Systems (
 CREATE TABLE Users (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
     UserID NVARCHAR(256) NOT NULL COLLATE NOCASE,
+    Name NVARCHAR(256) COLLATE NOCASE,
     SiteId INT REFERENCES Site (Id),
     IsAdmin BIT NOT NULL DEFAULT 0,
     IsLocalUserAccount BIT NOT NULL DEFAULT 1,
@@ -59,7 +60,8 @@ CREATE TABLE Role (
     RoleMask INT NOT NULL DEFAULT 0,
     RoleMask2 INT NOT NULL DEFAULT 0,
     AccessLevel INT,
-    AutoLogoffTime INT
+    AutoLogoffTime INT,
+    LoginInfo NTEXT
 );
 
 CREATE TABLE UserRole (

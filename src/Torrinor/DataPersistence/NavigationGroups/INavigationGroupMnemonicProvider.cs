@@ -8,15 +8,15 @@ namespace Torrinor.DataPersistence.NavigationGroups
     public interface INavigationGroupMnemonicProvider
     {
         /// <summary>
-        /// The mnemonic of the navigation group, or "-1" when there is no such group.
+        /// The mnemonic of the navigation group with the name, or "-1" when there is no such group.
         /// </summary>
-        /// <param name="navigationGroupId">
-        /// The id of the group; null for none.
+        /// <param name="navigationGroupName">
+        /// The name of the group; null for none.
         /// </param>
         /// <returns>
         /// The mnemonic, or "-1".
         /// </returns>
-        string GetMnemonic(int? navigationGroupId);
+        string GetMnemonic(string navigationGroupName);
 
         /// <summary>
         /// The object the node shows (its linked object of index 0), or null.

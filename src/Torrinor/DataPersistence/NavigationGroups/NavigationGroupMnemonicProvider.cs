@@ -25,27 +25,23 @@ namespace Torrinor.DataPersistence.NavigationGroups
         }
 
         /// <summary>
-        /// The mnemonic of the navigation group ("NavigationGroup" and its id), or "-1" when the
-        /// main database has no such group.
+        /// The mnemonic of the navigation group with the name ("NavigationGroup" and its id), or
+        /// "-1" when the main database has no such group.
         /// </summary>
-        /// <param name="navigationGroupId">
-        /// The id of the group; null for none.
+        /// <param name="navigationGroupName">
+        /// The name of the group; null for none.
         /// </param>
         /// <returns>
         /// The mnemonic, or "-1".
         /// </returns>
-        public string GetMnemonic(int? navigationGroupId)
+        public string GetMnemonic(string navigationGroupName)
         {
-            string mnemonic = string.Empty;
-            UserItemLoginInfo.GetNavGroupFromSettings(ref mnemonic, ref navigationGroupId);
-            if (navigationGroupId == null)
-            {
-                return "-1";
-            }
-
             using (IDatabaseAccessor databaseAccessor = this.contextProvider.GetContext())
             {
-                return databaseAccessor.GetTable<NavigationGroup>().Any(group => group.Id == navigationGroupId.Value) ? mnemonic : "-1";
+                int? navigationGroupId = databaseAccessor.GetTable<NavigationGroup>().Where(group => group.Name == navigationGroupName).Select(group => (int?)group.Id).FirstOrDefault();
+                string mnemonic = string.Empty;
+                UserItemLoginInfo.GetNavGroupFromSettings(ref mnemonic, ref navigationGroupId);
+                return navigationGroupId == null ? "-1" : mnemonic;
             }
         }
 

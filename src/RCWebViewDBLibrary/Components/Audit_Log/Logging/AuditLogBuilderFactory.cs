@@ -42,6 +42,30 @@ namespace RCWebViewDBLibrary.Components.Audit_Log.Logging
         }
 
         /// <summary>
+        /// A builder of the audit log entries of changes of roles.
+        /// </summary>
+        public IRoleLogBuilder GetRoleLogBuilder(IDatabaseAccessor databaseAccessor)
+        {
+            return new RoleLogBuilder(databaseAccessor);
+        }
+
+        /// <summary>
+        /// A builder of the audit log entries of changes of sites.
+        /// </summary>
+        public ISiteLogBuilder GetSiteLogBuilder(IDatabaseAccessor databaseAccessor)
+        {
+            return new SiteLogBuilder(databaseAccessor);
+        }
+
+        /// <summary>
+        /// A builder of the audit log entries of changes of systems.
+        /// </summary>
+        public ISystemLogBuilder GetSystemLogBuilder(IDatabaseAccessor databaseAccessor)
+        {
+            return new SystemLogBuilder(databaseAccessor);
+        }
+
+        /// <summary>
         /// A builder of the audit log entries of changes of navigation groups.
         /// </summary>
         public INavigationGroupLogBuilder GetNavigationGroupLogBuilder(IDatabaseAccessor databaseAccessor)
