@@ -31,7 +31,10 @@ namespace ActiveDirectoryLogin.Tests
             program.Sql("INSERT OR REPLACE INTO Systems (Id, SiteId, SystemName, ImagesPath, Protocol) VALUES (1, 1, 'Boilers', @p0, 1)", Path.Combine(this.job, "pic"));
             program.Sql("DELETE FROM Descriptor");
             program.Sql("INSERT INTO Descriptor (SystemId, Mne, Name, ControllerName, BACnetDeviceNumber) VALUES (1, '1001AV1', 'Zone temp', 'Panel 1', 1001), (1, '1002BO1', 'Pump', 'Panel 2', 1002)");
-            program.WriteDeviceData("{ \"systems\": [ { \"id\": 1, \"properties\": { \"customUnits\": \"kPa,ppm\" }, \"devices\": [ { \"instance\": 1001, \"name\": \"Panel 1\" } ] } ] }");
+            program.Sql("DELETE FROM SecurityOption");
+            program.WriteDeviceData(@"{ ""systems"": [ { ""id"": 1, ""properties"": { ""customUnits"": ""kPa,ppm"" }, ""devices"": [ { ""instance"": 1001, ""name"": ""Panel 1"", ""objects"": [
+                { ""mnemonic"": ""1001AV1"", ""name"": ""Zone temp"", ""properties"": { ""value"": ""21.5"" } },
+                { ""mnemonic"": ""1001BO2"", ""name"": ""Pump"", ""properties"": { ""value"": ""0"", ""relinquishDefault"": ""0"", ""priorityArray"": [null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null] } } ] } ] } ] }");
             this.browser = new Browser(program);
             Assert.Equal(210, (int)this.browser.LogIn("livedata", "Livedata1")["code"]);
         }
@@ -85,6 +88,33 @@ namespace ActiveDirectoryLogin.Tests
 
             JArray devices = JArray.Parse(this.browser.Text("Admin/SystemTree?userId=1&systemId=1&buildSystemNode=false"));
             Assert.Equal(1001, (int)devices[0]["device"]);
+        }
+
+        [Fact]
+        public void BACnetPropertiesAreReadAndWrittenAndWritesNeedApprovalWhereEnforced()
+        {
+            Assert.Equal("DACAAAEZVT5EQawAAD8=", this.BACnet(12, 0x0C, 0x00, 0x80, 0x00, 0x01, 0x19, 0x55)["asdu"]);
+
+            // Binary output 2: present value active at priority 8, then read back.
+            Assert.Equal(200, (int)this.BACnet(15, 0x0C, 0x01, 0x00, 0x00, 0x02, 0x19, 0x55, 0x3E, 0x91, 0x01, 0x3F, 0x49, 0x08)["errStatus"]);
+            Assert.Equal("DAEAAAIZVT6RAT8=", this.BACnet(12, 0x0C, 0x01, 0x00, 0x00, 0x02, 0x19, 0x55)["asdu"]);
+
+            this.program.Sql("INSERT INTO SecurityOption (SiteId, EnforceChangeApproval, ChangeApprovalMins) VALUES (1, 1, 10)");
+            Assert.Equal(501, (int)this.BACnet(16, 0x0C, 0x01, 0x00, 0x00, 0x02, 0x1E, 0x09, 0x55, 0x1F)["errStatus"]);
+        }
+
+        [Fact]
+        public void RcpDataIsWrittenAndReadBack()
+        {
+            Assert.Equal(200, (int)this.browser.Post("Admin/RCP/SystemSend", "systemId", "1", "dest", "3", "src", "1", "cmd", "150", "xl", "4", "data", "0A0B")["errStatus"]);
+            Assert.Equal("0A0B", (string)this.browser.Json("Admin/RCP/SystemSend?systemId=1&dest=3&src=1&cmd=50&xl=4")["data"]);
+            Assert.Equal(string.Empty, (string)this.browser.Json("Admin/RCP/SystemSend?systemId=1&dest=3&src=1&cmd=50&xl=5")["data"]);
+            Assert.Equal(501, (int)this.browser.Json("Admin/RCP/SystemSend?systemId=9&cmd=50")["errStatus"]);
+        }
+
+        private JObject BACnet(int service, params byte[] request)
+        {
+            return this.browser.Json("Admin/BACnet/query?type=0&systemId=1&service=" + service + "&ASDU=" + Uri.EscapeDataString(Convert.ToBase64String(request)));
         }
 
         private JObject Poll(string start, string status)

@@ -21,7 +21,7 @@ namespace ActiveDirectoryLogin.Tests
             TestDatabase.Create();
             this.job = Path.Combine(Path.GetTempPath(), "rcwebview-job-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(this.job, "pic", "animation"));
-            LiveSystemDataTests.AddSiteSystemAndUser(Path.Combine(this.job, "pic"), 1 << 0);
+            LiveSystemDataTests.AddSiteSystemAndUser(Path.Combine(this.job, "pic"), (1 << 0) | (1 << 1));
             Directory.CreateDirectory(Path.Combine(TestHttpContext.Folder, "App_Data"));
             File.WriteAllText(Path.Combine(TestHttpContext.Folder, "App_Data", "DeviceService.json"), @"{ ""systems"": [ { ""id"": 1, ""devices"": [ { ""instance"": 1001, ""name"": ""Panel 1"",
                 ""objects"": [ { ""mnemonic"": ""1001AV1"", ""name"": ""Zone temp"", ""properties"": { ""value"": ""21.5"" } } ] } ],
@@ -113,6 +113,22 @@ namespace ActiveDirectoryLogin.Tests
             }
 
             Assert.Equal("Panel 1", (string)polled["systems"]["systems"][0]["devices"][0]["name"]);
+        }
+
+        [Fact]
+        public void BACnetRequestsReachTheSystemByNameItsAlarmsAndItsAvailability()
+        {
+            string readValue = Convert.ToBase64String(new byte[] { 0x0C, 0x00, 0x80, 0x00, 0x01, 0x19, 0x55 });
+            JObject byName = InProcessProgram.Json("operator", "Plant", "/Plant/BACnet/SystemSend", "POST", "type=0&service=12&systemName=Boilers&ASDU=" + Uri.EscapeDataString(readValue));
+            Assert.Equal(200, (int)byName["errStatus"]);
+            Assert.Equal("DACAAAEZVT5EQawAAD8=", (string)byName["asdu"]);
+
+            string alarms = InProcessProgram.Send("operator", "Plant", "/Plant/alarms?cmdObj=" + Uri.EscapeDataString("{\"systems\":\"1\"}")).Worker.ResponseText;
+            byte[] alarmList = Convert.FromBase64String((string)JArray.Parse(alarms)[0]["asdu"]);
+            Assert.Contains("1001AV1", Encoding.UTF8.GetString(alarmList));
+
+            Assert.Equal(200, (int)InProcessProgram.Json("operator", "Plant", "/Plant/SystemAvailable?systemId=1")["errStatus"]);
+            Assert.Equal(509, (int)InProcessProgram.Json("operator", "Plant", "/Plant/SystemAvailable?systemId=2")["errStatus"]);
         }
     }
 }

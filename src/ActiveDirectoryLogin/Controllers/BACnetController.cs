@@ -5,14 +5,8 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using System.Web.Mvc;
-using ActiveDirectoryLogin.Lib;
-using GaltalioUtilities;
 using AutoMapper;
-using CrossCuttingServices;
 using Newtonsoft.Json.Linq;
-using RCWebView.BootStrapper;
-using RCWebView.Core;
-using RCWebViewCoreDataPersistence.WebviewExecutionLogic;
 using RCWebViewDBLibrary.Components.Change_Approval;
 using RCWebViewDBLibrary.Database_Accessors;
 using RCWebViewDBLibrary.Database_Accessors.Change_Approval;
@@ -20,9 +14,8 @@ using RCWebViewDBLibrary.Database_Accessors.SiteSecurityOptions;
 using RCWebViewDBLibrary.Models;
 using RCWebviewServiceLib;
 using Torrinor.BusinessDomains.Users.Permissions;
-using Torrinor.BusinessUtilities.Extensions.Enums;
 using Torrinor.CrossCuttingUtilities;
-using Torrinor.CrossCuttingUtilities.Extensions.JsonExtensions;
+using static Torrinor.CrossCuttingUtilities.Extensions.JsonExtensions;
 using Torrinor.MvcInfrastructure;
 using Torrinor.WebView.Core.Legacy;
 using Torrinor.WebView.Core.Legacy.BACnetUtilities;
@@ -171,6 +164,11 @@ namespace ActiveDirectoryLogin.Controllers
             var sendRequest = string.Empty;
             var returnData = new JObject();
             var userId = CurrentUser.Id;
+            if (systemId == -1 && !string.IsNullOrEmpty(systemName))
+            {
+                systemId = LegacyDataAccessor.GetSystemByPath(AppUrl.SitePath, systemName)?.Id ?? -1;
+            }
+
             var approvalError = ChangeApprovalValidation(userId, type, service, ASDU, systemId);
             //check restrictions for change approval
             if (approvalError != null)

@@ -17,19 +17,10 @@ using Torrinor.BusinessDomains;
 using Torrinor.BusinessDomains.Users;
 using Torrinor.BusinessDomains.Users.Permissions;
 using Torrinor.WebView.Core.Legacy;
-using RCWebView.Core;
 using ActiveDirectoryLogin.Models;
-using ActiveDirectoryLogin.Models.PI_Sys;
-using RCWebView.Core.Legacy;
 using RCWebViewDBLibrary;
 using RCWebViewDBLibrary.Components;
-using RCWebViewDBLibrary.Components.Life_Cycle_Management;
 using RCWebViewDBLibrary.Components.Logger;
-using RCWebViewDBLibrary.Components.Security;
-using RCWebViewDBLibrary.Components.SystemObjects;
-using RCWebViewDBLibrary.Components.SystemObjects.Descriptor_Factories;
-using RCWebViewDBLibrary.Components.SystemObjects.File_Readers;
-using RCWebViewDBLibrary.Components.SystemObjects.Storage_Providers;
 using RCWebViewDBLibrary.Database_Accessors;
 using RCWebViewDBLibrary.Models;
 using RCWebviewServiceLib;
@@ -128,8 +119,7 @@ namespace ActiveDirectoryLogin.Controllers
             {
                 try
                 {
-                    var factory = Type.GetTypeFromCLSID(new Guid("D8A5AED4-9D62-4640-AD93-AD3804B219D8"));
-                    var service = (Webview)Activator.CreateInstance(factory);
+                    var service = new Webview();
                     service.SetRCPData(system.Id, dest, src, cmd, xl, xh, subt, subd,data);
                   
                     obj["errMsg"] = "Success";
@@ -185,8 +175,7 @@ namespace ActiveDirectoryLogin.Controllers
             {
                 try
                 {
-                    var factory = Type.GetTypeFromCLSID(new Guid("D8A5AED4-9D62-4640-AD93-AD3804B219D8"));
-                    var service = (Webview)Activator.CreateInstance(factory);
+                    var service = new Webview();
                     outData = service.GetRCPData(system.Id, dest, src, cmd, xl, xh, subt, subd);
 
                     obj["errMsg"] = "Success";
@@ -263,8 +252,7 @@ namespace ActiveDirectoryLogin.Controllers
             {
                 try
                 {
-                    var factory = Type.GetTypeFromCLSID(new Guid("D8A5AED4-9D62-4640-AD93-AD3804B219D8"));
-                    var service = (Webview)Activator.CreateInstance(factory);
+                    var service = new Webview();
                     outData = service.GetRCPData(Convert.ToInt32(AppUrl.SystemId), dest, src, cmd, xl, xh, subt, subd);
 
                     obj["errMsg"] = "Success";
@@ -309,8 +297,7 @@ namespace ActiveDirectoryLogin.Controllers
                 {
                     try
                     {
-                        var factory = Type.GetTypeFromCLSID(new Guid("D8A5AED4-9D62-4640-AD93-AD3804B219D8"));
-                        var service = (Webview)Activator.CreateInstance(factory);
+                        var service = new Webview();
                         service.SetRCPData(system.Id, dest, src, cmd, xl, xh, subt, subd, data);
 
                         obj["errMsg"] = "Success";

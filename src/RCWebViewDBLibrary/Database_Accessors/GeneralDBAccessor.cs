@@ -308,6 +308,25 @@ namespace RCWebViewDBLibrary.Database_Accessors
         public const string ProcessAbortedMessage = "Process aborted.";
 
         /// <summary>
+        /// The id of the system's site; 0 when there is no such system.
+        /// </summary>
+        public static int GetSiteIdBySystem(int systemId)
+        {
+            return GeneralDBAccessor.GetSystem(systemId)?.SiteId ?? 0;
+        }
+
+        /// <summary>
+        /// The id of the user's site; 0 for users of the Admin site and unknown users.
+        /// </summary>
+        public static int GetSiteIdByUser(int userId)
+        {
+            using (IDatabaseAccessor db = new DatabaseAccessProvider().Get())
+            {
+                return db.GetTable<Users>().Where(user => user.Id == userId).Select(user => user.SiteId).FirstOrDefault() ?? 0;
+            }
+        }
+
+        /// <summary>
         /// Every system of every site.
         /// </summary>
         public static List<Systems> GetAllSystems()

@@ -140,6 +140,15 @@ namespace RCWebViewDBLibrary.Database_Accessors.Change_Approval
         }
 
         /// <summary>
+        /// Lets the user's approval cover the request with the hash.
+        /// </summary>
+        public void SetDataHash(string dataHash)
+        {
+            this.ApprovalSession.DataHash = dataHash;
+            this.databaseAccessor.SubmitChanges();
+        }
+
+        /// <summary>
         /// Records that a second user confirmed the approval, and starts the count of failed
         /// confirmations again.
         /// </summary>

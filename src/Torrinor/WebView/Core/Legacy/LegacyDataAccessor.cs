@@ -1138,6 +1138,42 @@ namespace Torrinor.WebView.Core.Legacy
         }
 
         /// <summary>
+        /// The id of the system's site; 0 when there is no such system.
+        /// </summary>
+        /// <param name="systemId">
+        /// The id of the system.
+        /// </param>
+        /// <returns>
+        /// The site id or 0.
+        /// </returns>
+        public static int GetSiteIdBySystem(int systemId)
+        {
+            return GeneralDBAccessor.GetSiteIdBySystem(systemId);
+        }
+
+        /// <summary>
+        /// The system of the site with the path that has the name (compared as the database
+        /// collates), or null.
+        /// </summary>
+        /// <param name="sitePath">
+        /// The site path of the URL.
+        /// </param>
+        /// <param name="systemName">
+        /// The name of the system.
+        /// </param>
+        /// <returns>
+        /// The system or null.
+        /// </returns>
+        public static Systems GetSystemByPath(string sitePath, string systemName)
+        {
+            int siteId = LegacyDataAccessor.GetSiteIdByPath(sitePath);
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                return databaseAccessor.GetTable<Systems>().FirstOrDefault(system => system.SiteId == siteId && system.SystemName == systemName);
+            }
+        }
+
+        /// <summary>
         /// The uploaded file with the id, or null.
         /// </summary>
         /// <param name="fileId">
