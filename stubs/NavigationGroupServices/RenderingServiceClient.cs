@@ -93,6 +93,22 @@ namespace Torrinor.Communications.WCF.Proxies.NavigationGroups
             }).ToList();
         }
 
+        /// <summary>
+        /// The group was deleted: what was shown of nodes that no longer exist (its nodes) is
+        /// forgotten.
+        /// </summary>
+        public void DeleteNavGroup(int groupId)
+        {
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                var nodeIds = new HashSet<long>(databaseAccessor.GetTable<NavigationGroupNode>().Select(node => node.Id));
+                foreach (long nodeId in RenderingServiceClient.ShownTexts.Keys.Where(nodeId => !nodeIds.Contains(nodeId)))
+                {
+                    RenderingServiceClient.ShownTexts.TryRemove(nodeId, out Tuple<string, DateTime> shown);
+                }
+            }
+        }
+
         public void Dispose()
         {
         }

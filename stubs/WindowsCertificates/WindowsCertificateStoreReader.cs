@@ -44,6 +44,14 @@ namespace RCWebViewDBLibrary.Components.WindowsCertificates
                 .FirstOrDefault(certificate => string.Equals(certificate.Thumbprint, thumbprint, StringComparison.OrdinalIgnoreCase));
         }
 
+        /// <summary>
+        /// The list details of every certificate of the store.
+        /// </summary>
+        public ICertificateListDetails[] GetStoreItems()
+        {
+            return this.certificates.Cast<X509Certificate2>().Select(certificate => new CertificateListDetails(certificate)).ToArray<ICertificateListDetails>();
+        }
+
         public void Dispose()
         {
             this.certificates.Clear();

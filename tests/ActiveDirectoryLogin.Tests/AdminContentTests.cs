@@ -1,11 +1,14 @@
 namespace ActiveDirectoryLogin.Tests
 {
     using System;
+    using System.Collections.Generic;
+    using System.Diagnostics;
     using System.Drawing;
     using System.Drawing.Imaging;
     using System.IO;
     using System.Linq;
     using System.Net.Http;
+    using System.Security.Cryptography.X509Certificates;
     using Newtonsoft.Json.Linq;
     using RCWebViewDBLibrary.Components.User_Passwords;
     using Xunit;
@@ -62,6 +65,55 @@ namespace ActiveDirectoryLogin.Tests
             this.browser.Send(HttpMethod.Delete, "Admin/" + gallery + "/DeleteFileFromGallery?fileId=" + fileId).EnsureSuccessStatusCode();
             Assert.Equal(builtIn, ((JArray)this.browser.Json("Admin/" + gallery + "/GetFilesForGallery?siteId=" + this.siteId)["data"]).Count);
             Assert.Equal(DBNull.Value, this.program.Sql(usedFile, this.siteId));
+        }
+
+        [Fact]
+        public void CertificatesAreListedFromTheStore()
+        {
+            string store = Path.Combine(this.program.ApplicationFolder, "App_Data", "Certificates", "LocalMachine.My.pfx");
+            Directory.CreateDirectory(Path.GetDirectoryName(store));
+            string key = Path.GetTempFileName(), pem = Path.GetTempFileName();
+            Process.Start("openssl", "req -x509 -newkey rsa:2048 -nodes -days 2 -subj /CN=Curator -keyout " + key + " -out " + pem).WaitForExit();
+            Process.Start("openssl", "pkcs12 -export -passout pass: -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1 -inkey " + key + " -in " + pem + " -out " + store).WaitForExit();
+            try
+            {
+                JArray certificates = JArray.Parse(this.browser.Text("Admin/CertificateStoreItems"));
+                Assert.Equal("CN=Curator", (string)certificates.Single()["Subject"]);
+                Assert.Equal(new X509Certificate2(pem).Thumbprint, (string)certificates.Single()["Thumbprint"]);
+            }
+            finally
+            {
+                File.Delete(store);
+                File.Delete(key);
+                File.Delete(pem);
+            }
+        }
+
+        [Fact]
+        public void NavigationGroupsAreCreatedUpdatedAndDeletedWithTheirGraphicFiles()
+        {
+            JObject uploaded = this.Upload("Admin/Uploader/NavGroup?siteId=" + this.siteId, "plan.png", 64, 48);
+            string graphic = (string)uploaded["guid"];
+            Assert.Equal(64, (int)uploaded["width"]);
+
+            JObject added = this.browser.Post("Admin/NavGroups", "siteId", this.siteId.ToString(), "name", "Hall", "graphicFile", graphic);
+            Assert.Equal(200, (int)added["errStatus"]);
+            int groupId = (int)added["id"];
+            Assert.Equal(200, (int)this.browser.Post("Admin/NavGroupAdmin/Properties", "navGroupId", groupId.ToString(), "navGroupName", "Hall &amp; Foyer", "navGroupImage", graphic)["errStatus"]);
+            Assert.Equal("Hall & Foyer", (string)this.browser.Json("Admin/NavGroups?siteId=" + this.siteId)["dataArray"].Single()["name"]);
+
+            JObject file = (JObject)JArray.Parse(this.browser.Text("Admin/NavGroupGraphicFiles?siteId=" + this.siteId)).Single();
+            Assert.Equal(48, (int)file["height"]);
+            Assert.True((bool)file["inUseByNavGroup"]);
+
+            var form = new FormUrlEncodedContent(new[] { new KeyValuePair<string, string>("params", "{ \"navGroupIds\": [" + groupId + "], \"siteId\": " + this.siteId + " }") });
+            JObject left = JObject.Parse(this.browser.Send(HttpMethod.Delete, "Admin/NavGroups", form).Content.ReadAsStringAsync().Result);
+            Assert.Empty(left["dataArray"]);
+            Assert.Equal(3L, this.program.Sql("SELECT COUNT(*) FROM AuditLogEvent WHERE ActionReference IN (35, 36, 37)"));
+
+            HttpResponseMessage deleted = this.browser.Send(HttpMethod.Delete, "Admin/NavGroupGraphicFiles?siteId=" + this.siteId + "&fileId=" + (int)file["id"]);
+            Assert.Equal(200, (int)JObject.Parse(deleted.Content.ReadAsStringAsync().Result)["errStatus"]);
+            Assert.False(File.Exists(Path.Combine(this.program.ApplicationFolder, "Uploads", "NavGroup", graphic)));
         }
 
         private JObject Upload(string path, string fileName, int width, int height)

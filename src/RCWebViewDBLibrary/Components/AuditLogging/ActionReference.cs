@@ -77,6 +77,21 @@ namespace RCWebViewDBLibrary.Components.AuditLogging
         NavigationTreeUpdated = 31,
 
         /// <summary>
+        /// A navigation group was added.
+        /// </summary>
+        NavigationGroupAdded = 35,
+
+        /// <summary>
+        /// A navigation group was renamed or given another background.
+        /// </summary>
+        NavigationGroupUpdated = 36,
+
+        /// <summary>
+        /// A navigation group was deleted.
+        /// </summary>
+        NavigationGroupDeleted = 37,
+
+        /// <summary>
         /// An after-hours report template was added.
         /// </summary>
         AHACReportTemplateAdded = 90,

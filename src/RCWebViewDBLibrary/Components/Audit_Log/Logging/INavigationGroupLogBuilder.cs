@@ -12,5 +12,14 @@ namespace RCWebViewDBLibrary.Components.Audit_Log.Logging
         void NodesUpdated(int groupId, IEnumerable<long> nodeIds);
 
         void NodesDeleted(int groupId, IEnumerable<long> nodeIds);
+
+        void Added(int groupId);
+
+        void Updated(int groupId);
+
+        /// <summary>
+        /// The group was deleted; its row is gone, so its site and name are given.
+        /// </summary>
+        void Deleted(int siteId, int groupId, string groupName);
     }
 }

@@ -54,6 +54,25 @@ namespace RCWebViewDBLibrary.Components.Audit_Log.Logging
             this.StartGroupEntry(ActionReference.NavigationGroupNodesDeleted, groupId).Message = "Nodes deleted: " + string.Join(", ", nodeIds);
         }
 
+        public void Added(int groupId)
+        {
+            this.StartGroupEntry(ActionReference.NavigationGroupAdded, groupId).Message = "Navigation group added";
+        }
+
+        public void Updated(int groupId)
+        {
+            this.StartGroupEntry(ActionReference.NavigationGroupUpdated, groupId).Message = "Navigation group updated";
+        }
+
+        public void Deleted(int siteId, int groupId, string groupName)
+        {
+            LogEntry entry = this.StartEntry((int)ActionReference.NavigationGroupDeleted);
+            entry.Mnemonic = "NavigationGroup" + groupId;
+            entry.PointName = groupName ?? string.Empty;
+            entry.SiteId = siteId;
+            entry.Message = "Navigation group deleted";
+        }
+
         private LogEntry StartGroupEntry(ActionReference action, int groupId)
         {
             LogEntry entry = this.StartEntry((int)action);

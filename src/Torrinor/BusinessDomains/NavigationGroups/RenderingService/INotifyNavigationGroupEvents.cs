@@ -5,5 +5,9 @@ namespace Torrinor.BusinessDomains.NavigationGroups.RenderingService
     /// </summary>
     public interface INotifyNavigationGroupEvents
     {
+        /// <summary>
+        /// The navigation group was deleted.
+        /// </summary>
+        void DeleteNavGroup(int navGroupId);
     }
 }

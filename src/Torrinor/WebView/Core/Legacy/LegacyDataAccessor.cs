@@ -514,6 +514,214 @@ namespace Torrinor.WebView.Core.Legacy
         }
 
         /// <summary>
+        /// The site with the id, or null.
+        /// </summary>
+        /// <param name="siteId">
+        /// The site id.
+        /// </param>
+        /// <returns>
+        /// The site or null.
+        /// </returns>
+        public static Site GetSite(int siteId)
+        {
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                return databaseAccessor.GetTable<Site>().FirstOrDefault(site => site.Id == siteId);
+            }
+        }
+
+        /// <summary>
+        /// The navigation groups of the site: their ids, names, mnemonics ("NavigationGroup" and
+        /// the id) and background images.
+        /// </summary>
+        /// <param name="siteId">
+        /// The site.
+        /// </param>
+        /// <returns>
+        /// The navigation groups.
+        /// </returns>
+        public static JArray GetSiteNavGroupJSON(int siteId)
+        {
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                return new JArray(databaseAccessor.GetTable<NavigationGroup>().Where(group => group.SiteId == siteId).OrderBy(group => group.Id).ToList()
+                    .Select(group => new JObject { ["id"] = group.Id, ["name"] = group.Name, ["mnemonic"] = "NavigationGroup" + group.Id, ["graphicFile"] = group.GraphicFile }));
+            }
+        }
+
+        /// <summary>
+        /// The navigation groups of the site.
+        /// </summary>
+        public static List<NavigationGroup> GetNavGroupList(int siteId)
+        {
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                return databaseAccessor.GetTable<NavigationGroup>().Where(group => group.SiteId == siteId).ToList();
+            }
+        }
+
+        /// <summary>
+        /// Adds a navigation group to the site with the background image.
+        /// </summary>
+        /// <param name="userInfoFactory">
+        /// The user info factory.
+        /// </param>
+        /// <param name="siteId">
+        /// The site.
+        /// </param>
+        /// <param name="name">
+        /// The name of the group.
+        /// </param>
+        /// <param name="graphicFile">
+        /// The encoded name of the background image in ~/Uploads/NavGroup.
+        /// </param>
+        /// <param name="errMSG">
+        /// Receives the error message when the group is not added.
+        /// </param>
+        /// <param name="id">
+        /// The id of the new group; 0 when not added.
+        /// </param>
+        /// <returns>
+        /// 200 when added, 502 when there is no such site.
+        /// </returns>
+        public static int AddNavGroup(IUserInfoFactory userInfoFactory, int siteId, string name, string graphicFile, ref string errMSG, out int id)
+        {
+            id = 0;
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                if (!databaseAccessor.GetTable<Site>().Any(site => site.Id == siteId))
+                {
+                    errMSG = "Site does not exist.";
+                    return 502;
+                }
+
+                var navigationGroup = new NavigationGroup { SiteId = siteId, Name = name, GraphicFile = graphicFile, Guid = Guid.NewGuid().ToString() };
+                databaseAccessor.GetTable<NavigationGroup>().InsertOnSubmit(navigationGroup);
+                databaseAccessor.SubmitChanges();
+                id = navigationGroup.Id;
+                return 200;
+            }
+        }
+
+        /// <summary>
+        /// Renames the navigation group and sets its background image; a new background gives the
+        /// group a new GUID.
+        /// </summary>
+        /// <param name="userInfoFactory">
+        /// The user info factory.
+        /// </param>
+        /// <param name="navGroupId">
+        /// The group.
+        /// </param>
+        /// <param name="navGroupName">
+        /// The new name.
+        /// </param>
+        /// <param name="navGroupImage">
+        /// The encoded name of the background image in ~/Uploads/NavGroup.
+        /// </param>
+        /// <param name="siteId">
+        /// The group's site; 0 when there is no such group.
+        /// </param>
+        /// <returns>
+        /// "errStatus" (200 when updated, 502 when there is no such group) and "errMSG".
+        /// </returns>
+        public static JObject UpdateNavGroupProperties(IUserInfoFactory userInfoFactory, int navGroupId, string navGroupName, string navGroupImage, out int siteId)
+        {
+            siteId = 0;
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                NavigationGroup navigationGroup = databaseAccessor.GetTable<NavigationGroup>().FirstOrDefault(group => group.Id == navGroupId);
+                if (navigationGroup == null)
+                {
+                    return new JObject { ["errStatus"] = 502, ["errMSG"] = "Nav Group does not exist." };
+                }
+
+                siteId = navigationGroup.SiteId;
+                navigationGroup.Name = navGroupName;
+                if (navigationGroup.GraphicFile != navGroupImage)
+                {
+                    navigationGroup.GraphicFile = navGroupImage;
+                    navigationGroup.Guid = Guid.NewGuid().ToString();
+                }
+
+                databaseAccessor.SubmitChanges();
+                return new JObject { ["errStatus"] = 200, ["errMSG"] = "Success." };
+            }
+        }
+
+        /// <summary>
+        /// Deletes the navigation group of the site with its nodes and their objects.
+        /// </summary>
+        /// <param name="userInfoFactory">
+        /// The user info factory.
+        /// </param>
+        /// <param name="siteId">
+        /// The site.
+        /// </param>
+        /// <param name="navGroupId">
+        /// The group.
+        /// </param>
+        /// <param name="errMSG">
+        /// Receives the error message when the group is not deleted.
+        /// </param>
+        /// <param name="deletedName">
+        /// The name of the deleted group; null when not deleted.
+        /// </param>
+        /// <returns>
+        /// 200 when deleted, 502 when the site has no such group.
+        /// </returns>
+        public static int DeleteNavGroup(IUserInfoFactory userInfoFactory, int siteId, int navGroupId, ref string errMSG, out string deletedName)
+        {
+            deletedName = null;
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                NavigationGroup navigationGroup = databaseAccessor.GetTable<NavigationGroup>().FirstOrDefault(group => group.Id == navGroupId && group.SiteId == siteId);
+                if (navigationGroup == null)
+                {
+                    errMSG = "Nav Group does not exist.";
+                    return 502;
+                }
+
+                var nodes = databaseAccessor.GetTable<NavigationGroupNode>().Where(node => node.NavigationGroupId == navGroupId);
+                var linkedObjects = databaseAccessor.GetTable<NavigationGroupAssociatedObject>();
+                var clickDestinations = databaseAccessor.GetTable<NavigationGroupClickDestination>();
+                linkedObjects.DeleteAllOnSubmit(linkedObjects.Where(row => nodes.Any(node => node.Id == row.NavigationGroupNodeId)));
+                clickDestinations.DeleteAllOnSubmit(clickDestinations.Where(row => nodes.Any(node => node.Id == row.NavigationGroupNodeId)));
+                databaseAccessor.GetTable<NavigationGroupNode>().DeleteAllOnSubmit(nodes);
+                databaseAccessor.GetTable<NavigationGroup>().DeleteOnSubmit(navigationGroup);
+                databaseAccessor.SubmitChanges();
+                deletedName = navigationGroup.Name;
+                return 200;
+            }
+        }
+
+        /// <summary>
+        /// The files uploaded for the site that are kept in the folder: their ids, uploaded names
+        /// ("fileName") and the names they are stored under ("encodedFileName").
+        /// </summary>
+        /// <param name="userInfoFactory">
+        /// The user info factory.
+        /// </param>
+        /// <param name="siteId">
+        /// The site.
+        /// </param>
+        /// <param name="directory">
+        /// The folder.
+        /// </param>
+        /// <returns>
+        /// The files, in the order they were uploaded.
+        /// </returns>
+        public static JArray GetUploadedFilesJSON(IUserInfoFactory userInfoFactory, int siteId, string directory)
+        {
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                return new JArray(databaseAccessor.GetTable<UploadedFile>().Where(file => file.SiteId == siteId).OrderBy(file => file.Id).ToList()
+                    .Where(file => System.IO.File.Exists(System.IO.Path.Combine(directory, file.EncodedFileName)))
+                    .Select(file => new JObject { ["id"] = file.Id, ["fileName"] = file.FileName, ["encodedFileName"] = file.EncodedFileName }));
+            }
+        }
+
+        /// <summary>
         /// The user with the id when userId is positive, else the user of the site (0 for the Admin
         /// site) with the login name; null when there is none.
         /// </summary>

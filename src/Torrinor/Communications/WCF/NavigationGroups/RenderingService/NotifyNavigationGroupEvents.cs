@@ -20,5 +20,13 @@ namespace Torrinor.Communications.WCF.NavigationGroups.RenderingService
         {
             this.clientFactory = clientFactory;
         }
+
+        public void DeleteNavGroup(int navGroupId)
+        {
+            using (RenderingServiceClient client = this.clientFactory.Get())
+            {
+                client.DeleteNavGroup(navGroupId);
+            }
+        }
     }
 }
