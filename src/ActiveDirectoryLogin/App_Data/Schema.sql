@@ -11,6 +11,10 @@ CREATE TABLE Site (
     CertificateThumbprint NVARCHAR(256) COLLATE NOCASE,
     BaseUrl NVARCHAR(512) COLLATE NOCASE,
     CustomHelpFile NVARCHAR(512) COLLATE NOCASE,
+    IsDefaultSite BIT NOT NULL DEFAULT 0,
+    ShowSiteName BIT NOT NULL DEFAULT 1,
+    BannerImageId INT,
+    LogoImageId INT,
     AuditPostEnabled BIT,
     AlarmApiBasePath NVARCHAR(512) COLLATE NOCASE,
     WatermarkEnabled BIT NOT NULL DEFAULT 0,
@@ -26,13 +30,15 @@ CREATE TABLE Systems (
     ArchiveName NVARCHAR(256) COLLATE NOCASE,
     ArchiveUser NVARCHAR(4000),
     ArchiveUserPwd NVARCHAR(4000),
-    ImagesPath NVARCHAR(1024) COLLATE NOCASE
+    ImagesPath NVARCHAR(1024) COLLATE NOCASE,
+    Protocol INT
 );
 
 -- Users of the Admin site have no site (SiteId NULL): the Admin site is no row of Site.
 CREATE TABLE Users (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
     UserID NVARCHAR(256) NOT NULL COLLATE NOCASE,
+    Name NVARCHAR(256) COLLATE NOCASE,
     SiteId INT REFERENCES Site (Id),
     IsAdmin BIT NOT NULL DEFAULT 0,
     IsLocalUserAccount BIT NOT NULL DEFAULT 1,
@@ -54,7 +60,8 @@ CREATE TABLE Role (
     RoleMask INT NOT NULL DEFAULT 0,
     RoleMask2 INT NOT NULL DEFAULT 0,
     AccessLevel INT,
-    AutoLogoffTime INT
+    AutoLogoffTime INT,
+    LoginInfo NTEXT
 );
 
 CREATE TABLE UserRole (
@@ -271,6 +278,10 @@ CREATE TABLE SAMLAttributeMap (
 CREATE TABLE Descriptor (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
     SystemId INT REFERENCES Systems (Id),
+    SystemName NVARCHAR(256) COLLATE NOCASE,
+    Mne NVARCHAR(256) COLLATE NOCASE,
+    Name NVARCHAR(256) COLLATE NOCASE,
+    ObjectType INT,
     ControllerName NVARCHAR(256) COLLATE NOCASE,
     BACnetDeviceNumber INT
 );
