@@ -17,7 +17,7 @@ namespace RCWebviewServiceLib
     /// <summary>
     /// The device service.
     /// </summary>
-    public class Webview : IWebview
+    public partial class Webview : IWebview
     {
         /// <summary>
         /// The latest alarm events of user sessions, oldest first, as <see cref="LogAlarmsForUser"/>
