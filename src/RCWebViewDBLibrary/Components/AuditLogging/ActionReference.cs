@@ -37,6 +37,66 @@ namespace RCWebViewDBLibrary.Components.AuditLogging
         UserApprovalPasswordUpdated = 6,
 
         /// <summary>
+        /// A user account was deleted.
+        /// </summary>
+        UserDeleted = 7,
+
+        /// <summary>
+        /// The permissions of a user account were changed.
+        /// </summary>
+        UserPermissionsUpdated = 8,
+
+        /// <summary>
+        /// A role was added.
+        /// </summary>
+        RoleAdded = 10,
+
+        /// <summary>
+        /// A role was changed.
+        /// </summary>
+        RoleUpdated = 11,
+
+        /// <summary>
+        /// The permissions of a role were changed.
+        /// </summary>
+        RolePermissionsUpdated = 12,
+
+        /// <summary>
+        /// A role was deleted.
+        /// </summary>
+        RoleDeleted = 13,
+
+        /// <summary>
+        /// A site was added.
+        /// </summary>
+        SiteAdded = 15,
+
+        /// <summary>
+        /// A setting of a site was changed.
+        /// </summary>
+        SiteUpdated = 16,
+
+        /// <summary>
+        /// A site was deleted.
+        /// </summary>
+        SiteDeleted = 17,
+
+        /// <summary>
+        /// A system was added.
+        /// </summary>
+        SystemAdded = 20,
+
+        /// <summary>
+        /// A system was changed.
+        /// </summary>
+        SystemUpdated = 21,
+
+        /// <summary>
+        /// A system was deleted.
+        /// </summary>
+        SystemDeleted = 22,
+
+        /// <summary>
         /// The configuration of the automatic cleanup of a site's alarm history was saved.
         /// </summary>
         AlarmHistoryCleanupConfigurationUpdated = 50,
@@ -49,27 +109,27 @@ namespace RCWebViewDBLibrary.Components.AuditLogging
         /// <summary>
         /// Nodes were added to a navigation group.
         /// </summary>
-        NavigationGroupNodesAdded = 70,
+        NavigationGroupNodesAdded = 60,
 
         /// <summary>
         /// Nodes of a navigation group were changed.
         /// </summary>
-        NavigationGroupNodesUpdated = 71,
+        NavigationGroupNodesUpdated = 61,
 
         /// <summary>
         /// Nodes were deleted from a navigation group.
         /// </summary>
-        NavigationGroupNodesDeleted = 72,
+        NavigationGroupNodesDeleted = 62,
 
         /// <summary>
         /// A value was written to an object from a navigation group.
         /// </summary>
-        NavigationGroupObjectValueWritten = 73,
+        NavigationGroupObjectValueWritten = 63,
 
         /// <summary>
         /// Priorities of an object's priority array were relinquished from a navigation group.
         /// </summary>
-        NavigationGroupObjectPrioritiesRelinquished = 74,
+        NavigationGroupObjectPrioritiesRelinquished = 64,
 
         /// <summary>
         /// A navigation tree was changed: renamed, or its items edited.
