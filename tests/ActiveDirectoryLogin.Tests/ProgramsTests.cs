@@ -3,6 +3,7 @@ namespace ActiveDirectoryLogin.Tests
     using System;
     using System.IO;
     using System.Linq;
+    using System.Net.Http;
     using System.Security.Cryptography;
     using System.Text;
     using Mono.Data.Sqlite;
@@ -55,6 +56,53 @@ namespace ActiveDirectoryLogin.Tests
                 Assert.Equal("3/1/2024 10:30:00 AM", (string)page["Records"][1]["EntryDate"]);
                 Assert.Equal(2, ((JArray)page["Records"]).Count);
             }
+        }
+
+        [Fact]
+        public void TrendlogsAreListedAddedUpdatedAndDeleted()
+        {
+            int systemId = this.ArchivedSystem("TrendPlant", "CREATE TABLE [12MTL1] (ID INTEGER PRIMARY KEY AUTOINCREMENT, Timestamp DATETIME, [12AI1] REAL);"
+                + "INSERT INTO [12MTL1] (Timestamp, [12AI1]) VALUES ('2024-03-01 10:00:00', 20.5), ('2024-03-04 18:30:00', 21);"
+                + "INSERT INTO BACnet_Config (DataTable, Version, Active, ObjectName) VALUES ('12MTL1', '3', 1, 'Boiler trend');"
+                + "INSERT INTO BACnet_DOPR (BACnetConfigID, Mnemonic, ObjectName, Units) VALUES (1, '12AI1', 'Supply', 62);");
+            this.program.WriteDeviceData("{ 'systems': [ { 'id': " + systemId + ", 'devices': [ { 'instance': 12, 'name': 'Boiler panel', 'objects': [ "
+                + "{ 'mnemonic': '12AI1', 'name': 'Supply' }, { 'mnemonic': '12AI2', 'name': 'Return' }, "
+                + "{ 'mnemonic': '12MTL1', 'name': 'Boiler trend', 'properties': { 'points': [ '12AI1' ], 'interval': '00:15:00', 'enable': true } } ] } ] } ] }");
+            string system = "&systemId=" + systemId;
+            using (var browser = new Browser(this.program))
+            {
+                Assert.Equal(210, (int)browser.LogIn("engineer", "Engineer1")["code"]);
+                JObject list = browser.Json("Admin/GetTrendLogs?mne=12MTLS" + system);
+                JToken boiler = list["data"]["data"].Single();
+                Assert.Equal("Boiler trend", (string)boiler["name"]);
+                Assert.Equal("12AI1", (string)boiler["points"][0]["mne"]);
+                Assert.Equal(new[] { 2024, 2, 4 }, new[] { "y", "m", "dom" }.Select(part => (int)boiler["lastSample"]["date"][part]));
+
+                JObject added = Send(browser, HttpMethod.Post, "Admin/Trendlogs/", "siteId", "0", "systemId", systemId.ToString(), "mne", "12MTL", "name", "Chiller trend");
+                Assert.Equal("12MTL2", (string)added["data"]["mne"]);
+                Assert.Equal(522, (int)Send(browser, HttpMethod.Post, "Admin/Trendlogs/", "siteId", "0", "systemId", systemId.ToString(), "mne", "12MTL", "name", "Chiller trend")["errStatus"]);
+
+                var change = new JObject { ["12MTL2"] = new JObject { ["name"] = "Chiller trend", ["points"] = new JArray(new JObject { ["mne"] = "12AI1" }, new JObject { ["mne"] = "12AI2" }), ["interval"] = "00:05:00", ["length"] = "100" }.ToString() };
+                JObject updated = Send(browser, HttpMethod.Put, "Admin/Trendlogs/", "siteId", "0", "systemId", systemId.ToString(), "instanceData", change.ToString());
+                Assert.Equal(new[] { "12MTL2" }, updated["successful"].Select(mne => (string)mne));
+                JToken chiller = browser.Json("Admin/GetTrendLogs?mne=12MTL2&specificTrend=true" + system)["data"]["trend"];
+                Assert.Equal(new[] { "12AI1", "12AI2" }, chiller["points"].Select(point => (string)point["mne"]));
+                Assert.Equal("00:05:00", (string)chiller["interval"]);
+                Assert.Equal(100, (int)chiller["length"]);
+
+                JObject deleted = Send(browser, HttpMethod.Delete, "Admin/Trendlogs/", "siteId", "0", "systemId", systemId.ToString(), "instances", "12MTL2", "instances", "12MTL7");
+                Assert.Equal(new[] { "12MTL2" }, deleted["successful"].Select(mne => (string)mne));
+                Assert.Equal(512, (int)deleted["errors"]["12MTL7"]["errStatus"]);
+                Assert.Equal(new[] { "12MTL1" }, browser.Json("Admin/GetTrendLogs?mne=12MTLS" + system)["data"]["data"].Select(trendlog => (string)trendlog["mne"]));
+                Assert.Equal(3L, this.program.Sql("SELECT COUNT(*) FROM AuditLogEvent WHERE ActionReference IN (80, 81, 82)"));
+            }
+        }
+
+        private static JObject Send(Browser browser, HttpMethod method, string path, params string[] form)
+        {
+            var pairs = Enumerable.Range(0, form.Length / 2).Select(i => new System.Collections.Generic.KeyValuePair<string, string>(form[2 * i], form[(2 * i) + 1]));
+            string text = browser.Send(method, path, new FormUrlEncodedContent(pairs)).Content.ReadAsStringAsync().Result;
+            return JObject.Parse(text);
         }
 
         /// <summary>

@@ -14,7 +14,8 @@ CREATE TABLE Site (
     AuditPostEnabled BIT,
     AlarmApiBasePath NVARCHAR(512) COLLATE NOCASE,
     WatermarkEnabled BIT NOT NULL DEFAULT 0,
-    WatermarkFileId INT
+    WatermarkFileId INT,
+    UseLegacyEncoding BIT NOT NULL DEFAULT 1
 );
 
 CREATE TABLE Systems (

@@ -500,7 +500,7 @@ namespace ActiveDirectoryLogin.Controllers
                 new TrendlogEntry
                 {
                     Mnemonic = string.Format("1000MTL{0}", currentInstance - 1),
-                    Name = this.WebViewPlaceholderString,
+                    Name = WebViewPlaceholderString,
                     Archived = false,
                     Points = new TrendlogPoint[0],
                     Enabled = false,

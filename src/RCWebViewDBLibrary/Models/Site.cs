@@ -72,6 +72,13 @@ namespace RCWebViewDBLibrary.Models
         public int? WatermarkFileId { get; set; }
 
         /// <summary>
+        /// Whether the texts of the site's panels (names, descriptions, program code) are in the
+        /// panels' legacy single-byte encoding rather than UTF-8.
+        /// </summary>
+        [Column]
+        public bool UseLegacyEncoding { get; set; }
+
+        /// <summary>
         /// The base URL as written in links.
         /// </summary>
         public string BaseUrlDecoded

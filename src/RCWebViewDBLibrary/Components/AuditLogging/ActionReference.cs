@@ -160,5 +160,20 @@ namespace RCWebViewDBLibrary.Components.AuditLogging
         /// The value or command of a point was changed, or its priorities relinquished.
         /// </summary>
         PointChanged = 41,
+
+        /// <summary>
+        /// A trendlog was added to a device.
+        /// </summary>
+        TrendLogAdded = 80,
+
+        /// <summary>
+        /// A trendlog was updated.
+        /// </summary>
+        TrendLogUpdated = 81,
+
+        /// <summary>
+        /// A trendlog was deleted.
+        /// </summary>
+        TrendLogDeleted = 82,
     }
 }

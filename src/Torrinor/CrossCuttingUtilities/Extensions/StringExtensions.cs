@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Text;
 
 namespace Torrinor.CrossCuttingUtilities.Extensions
@@ -29,6 +30,36 @@ namespace Torrinor.CrossCuttingUtilities.Extensions
         public static byte[] GetBytes(this string value)
         {
             return Encoding.UTF8.GetBytes(value);
+        }
+
+        /// <summary>
+        /// The UTF-8 bytes of the string, one character each, as a panel that takes single-byte
+        /// text stores UTF-8 text: "é" gives "\u00C3\u00A9".
+        /// </summary>
+        public static string UnicodeToUTF8(this string value)
+        {
+            return value == null ? null : new string(Encoding.UTF8.GetBytes(value).Select(b => (char)b).ToArray());
+        }
+
+        /// <summary>
+        /// The text whose UTF-8 bytes the characters are (the reverse of UnicodeToUTF8); the string
+        /// itself when its characters are no UTF-8 bytes.
+        /// </summary>
+        public static string UTF8ToUnicode(this string value)
+        {
+            if (value == null || value.Any(c => c > 255))
+            {
+                return value;
+            }
+
+            try
+            {
+                return new UTF8Encoding(false, true).GetString(value.Select(c => (byte)c).ToArray());
+            }
+            catch (ArgumentException)
+            {
+                return value;
+            }
         }
     }
 }

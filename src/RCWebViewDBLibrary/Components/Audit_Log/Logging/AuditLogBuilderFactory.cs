@@ -104,5 +104,13 @@ namespace RCWebViewDBLibrary.Components.Audit_Log.Logging
         {
             return new PointChangedLogBuilder(databaseAccessor);
         }
+
+        /// <summary>
+        /// A builder of the audit log entries of changes of trendlogs.
+        /// </summary>
+        public ITrendLogLogBuilder GetTrendLogLogBuilder(IDatabaseAccessor databaseAccessor)
+        {
+            return new TrendLogLogBuilder(databaseAccessor);
+        }
     }
 }

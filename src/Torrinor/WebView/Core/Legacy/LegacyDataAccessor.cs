@@ -113,6 +113,22 @@ namespace Torrinor.WebView.Core.Legacy
         }
 
         /// <summary>
+        /// The id of the system's site; 0 for an unknown system.
+        /// </summary>
+        public static int GetSiteIdBySystem(int systemId)
+        {
+            return GeneralDBAccessor.GetSystem(systemId)?.SiteId ?? 0;
+        }
+
+        /// <summary>
+        /// Whether the system keeps an archive of its trendlogs.
+        /// </summary>
+        public static bool IsArchiveEnabled(int systemId)
+        {
+            return GeneralDBAccessor.GetSystem(systemId)?.ArchiveEnabled ?? false;
+        }
+
+        /// <summary>
         /// The path of the site with the id; "Admin" for the Admin site (id 0, no row).
         /// </summary>
         /// <param name="siteId">
