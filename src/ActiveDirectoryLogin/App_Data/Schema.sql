@@ -11,6 +11,10 @@ CREATE TABLE Site (
     CertificateThumbprint NVARCHAR(256) COLLATE NOCASE,
     BaseUrl NVARCHAR(512) COLLATE NOCASE,
     CustomHelpFile NVARCHAR(512) COLLATE NOCASE,
+    IsDefaultSite BIT NOT NULL DEFAULT 0,
+    ShowSiteName BIT NOT NULL DEFAULT 1,
+    BannerImageId INT,
+    LogoImageId INT,
     AuditPostEnabled BIT,
     AlarmApiBasePath NVARCHAR(512) COLLATE NOCASE,
     WatermarkEnabled BIT NOT NULL DEFAULT 0,
@@ -27,7 +31,8 @@ CREATE TABLE Systems (
     ArchiveName NVARCHAR(256) COLLATE NOCASE,
     ArchiveUser NVARCHAR(4000),
     ArchiveUserPwd NVARCHAR(4000),
-    ImagesPath NVARCHAR(1024) COLLATE NOCASE
+    ImagesPath NVARCHAR(1024) COLLATE NOCASE,
+    Protocol INT
 );
 
 -- Users of the Admin site have no site (SiteId NULL): the Admin site is no row of Site.

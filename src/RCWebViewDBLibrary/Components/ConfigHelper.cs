@@ -10,6 +10,16 @@ namespace RCWebViewDBLibrary.Components
     public class ConfigHelper
     {
         /// <summary>
+        /// The full path of the programming tool's INI file (appSettings "RCStudioINI", "~/" for
+        /// the application's folder); null when none is set.
+        /// </summary>
+        public static string GetRCStudioINI()
+        {
+            string path = ConfigurationManager.AppSettings["RCStudioINI"];
+            return path != null && path.StartsWith("~/") ? System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, path.Substring(2)) : path;
+        }
+
+        /// <summary>
         /// The full path of the programming tool's alarm file of the job (appSettings
         /// "RCStudioAlarmConfig", "~/" for the application's folder); null when none is set.
         /// </summary>

@@ -308,6 +308,17 @@ namespace RCWebViewDBLibrary.Database_Accessors
         public const string ProcessAbortedMessage = "Process aborted.";
 
         /// <summary>
+        /// Every system of every site.
+        /// </summary>
+        public static List<Systems> GetAllSystems()
+        {
+            using (IDatabaseAccessor db = new DatabaseAccessProvider().Get())
+            {
+                return db.GetTable<Systems>().OrderBy(system => system.SystemName).ToList();
+            }
+        }
+
+        /// <summary>
         /// The system with the id, or null.
         /// </summary>
         public static Systems GetSystem(int systemId)

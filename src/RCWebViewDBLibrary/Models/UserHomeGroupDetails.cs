@@ -11,7 +11,7 @@ namespace RCWebViewDBLibrary.Models
         public int SystemId { get; set; }
 
         /// <summary>
-        /// Gets or sets the mnemonic of the group the user lands on; null when none is set.
+        /// Gets or sets the mnemonic of the group the user lands on; empty when none is set.
         /// </summary>
         public string GroupRedirect { get; set; }
 

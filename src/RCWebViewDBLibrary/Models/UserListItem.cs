@@ -131,7 +131,7 @@ namespace RCWebViewDBLibrary.Models
         /// </summary>
         private static UserHomeGroupDetails GetGroupDetails(int? systemId, string groupMnemonic)
         {
-            var details = new UserHomeGroupDetails { SystemId = systemId ?? 0, GroupRedirect = groupMnemonic, DisplayName = string.Empty };
+            var details = new UserHomeGroupDetails { SystemId = systemId ?? 0, GroupRedirect = groupMnemonic ?? string.Empty, DisplayName = string.Empty };
             if (string.IsNullOrEmpty(groupMnemonic) || details.SystemId <= 0)
             {
                 return details;

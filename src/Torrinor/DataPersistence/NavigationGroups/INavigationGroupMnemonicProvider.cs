@@ -8,6 +8,17 @@ namespace Torrinor.DataPersistence.NavigationGroups
     public interface INavigationGroupMnemonicProvider
     {
         /// <summary>
+        /// The mnemonic of the navigation group with the name, or "-1" when there is no such group.
+        /// </summary>
+        /// <param name="navigationGroupName">
+        /// The name of the group; null for none.
+        /// </param>
+        /// <returns>
+        /// The mnemonic, or "-1".
+        /// </returns>
+        string GetMnemonic(string navigationGroupName);
+
+        /// <summary>
         /// The object the node shows (its linked object of index 0), or null.
         /// </summary>
         IAssociatedObjectData GetLinkedObject(long nodeId);

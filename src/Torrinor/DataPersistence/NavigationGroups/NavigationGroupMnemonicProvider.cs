@@ -24,6 +24,27 @@ namespace Torrinor.DataPersistence.NavigationGroups
             this.contextProvider = contextProvider;
         }
 
+        /// <summary>
+        /// The mnemonic of the navigation group with the name ("NavigationGroup" and its id), or
+        /// "-1" when the main database has no such group.
+        /// </summary>
+        /// <param name="navigationGroupName">
+        /// The name of the group; null for none.
+        /// </param>
+        /// <returns>
+        /// The mnemonic, or "-1".
+        /// </returns>
+        public string GetMnemonic(string navigationGroupName)
+        {
+            using (IDatabaseAccessor databaseAccessor = this.contextProvider.GetContext())
+            {
+                int? navigationGroupId = databaseAccessor.GetTable<NavigationGroup>().Where(group => group.Name == navigationGroupName).Select(group => (int?)group.Id).FirstOrDefault();
+                string mnemonic = string.Empty;
+                UserItemLoginInfo.GetNavGroupFromSettings(ref mnemonic, ref navigationGroupId);
+                return navigationGroupId == null ? "-1" : mnemonic;
+            }
+        }
+
         public IAssociatedObjectData GetLinkedObject(long nodeId)
         {
             using (IDatabaseAccessor databaseAccessor = this.contextProvider.GetContext())
