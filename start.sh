@@ -29,6 +29,14 @@ fi
 mono "$RUN/AppPoolServiceHost.exe" "$APPPOOL_URL" > "$RUN/apppool.log" 2>&1 &
 APPPOOL_PID=$!
 
+# The DescriptorManager service stand-in (stubs/DescriptorManager), at the address Web.config gives its endpoint.
+DESCRIPTORMANAGER_URL="$(sed -n 's/.*address="\([^"]*\)".*contract="DescriptorManager.IDescriptorManager".*/\1/p' "$APP/Web.config")"
+if [ ! -f "$RUN/DescriptorManagerHost.exe" ] || [ -n "$(find "$ROOT/stubs/DescriptorManager" -newer "$RUN/DescriptorManagerHost.exe" -name '*.cs' -print -quit)" ]; then
+    mcs -nologo -out:"$RUN/DescriptorManagerHost.exe" -r:System.ServiceModel.dll "$ROOT"/stubs/DescriptorManager/*.cs
+fi
+mono "$RUN/DescriptorManagerHost.exe" "$DESCRIPTORMANAGER_URL" > "$RUN/descriptormanager.log" 2>&1 &
+DESCRIPTORMANAGER_PID=$!
+
 cat > "$RUN/nginx.conf" <<CONF
 daemon off;
 worker_processes 1;
@@ -58,6 +66,6 @@ CONF
 
 fastcgi-mono-server4 --applications=/:"$APP" --socket=tcp:127.0.0.1:$FASTCGI_PORT --logfile="$RUN/fastcgi.log" --loglevels=Standard &
 FASTCGI_PID=$!
-trap 'kill $FASTCGI_PID $APPPOOL_PID 2>/dev/null; [ -f "$RUN/nginx.pid" ] && kill "$(cat "$RUN/nginx.pid")" 2>/dev/null; exit 0' INT TERM EXIT
+trap 'kill $FASTCGI_PID $APPPOOL_PID $DESCRIPTORMANAGER_PID 2>/dev/null; [ -f "$RUN/nginx.pid" ] && kill "$(cat "$RUN/nginx.pid")" 2>/dev/null; exit 0' INT TERM EXIT
 echo "Serving on http://127.0.0.1:$PORT/"
 nginx -c "$RUN/nginx.conf" -p "$RUN"

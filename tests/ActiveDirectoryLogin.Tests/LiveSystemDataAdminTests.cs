@@ -1,8 +1,10 @@
 namespace ActiveDirectoryLogin.Tests
 {
     using System;
+    using System.Collections.Generic;
     using System.IO;
     using System.Net;
+    using System.Net.Http;
     using System.Threading;
     using Newtonsoft.Json.Linq;
     using RCWebViewDBLibrary.Components.User_Passwords;
@@ -110,6 +112,57 @@ namespace ActiveDirectoryLogin.Tests
             Assert.Equal("0A0B", (string)this.browser.Json("Admin/RCP/SystemSend?systemId=1&dest=3&src=1&cmd=50&xl=4")["data"]);
             Assert.Equal(string.Empty, (string)this.browser.Json("Admin/RCP/SystemSend?systemId=1&dest=3&src=1&cmd=50&xl=5")["data"]);
             Assert.Equal(501, (int)this.browser.Json("Admin/RCP/SystemSend?systemId=9&cmd=50")["errStatus"]);
+        }
+
+        [Fact]
+        public void PointsReportsAreCreatedReadRenamedAndDeleted()
+        {
+            Assert.Equal(200, (int)this.browser.Post("Admin/PointReports/Create", "systemId", "1", "name", "Boiler points", "mne", "PRP2")["errStatus"]);
+            Assert.Equal(515, (int)this.browser.Post("Admin/PointReports/Create", "systemId", "1", "name", "Again", "mne", "PRP2")["errStatus"]);
+            JArray reports = (JArray)this.browser.Json("Admin/PointReports/Read?systemId=1")["data"];
+            Assert.Equal("WV_PLACEHOLDER", (string)reports[0]["Name"]);
+            Assert.Equal("Boiler points", (string)reports[1]["Name"]);
+
+            Assert.Equal(200, (int)this.Send(HttpMethod.Put, "Admin/PointReports/Update", "systemId", "1", "reports", "[{\"Mnemonic\":\"PRP2\",\"Name\":\"Pumps\",\"Security\":0}]")["errStatus"]);
+            Assert.Equal(514, (int)this.Send(HttpMethod.Put, "Admin/PointReports/Update", "systemId", "1", "reports", "[{\"Mnemonic\":\"PRP9\",\"Name\":\"None\"}]")["errStatus"]);
+            Assert.Equal("Pumps", (string)this.browser.Json("Admin/PointReports/Read?systemId=1")["data"][1]["Name"]);
+
+            Assert.Equal(200, (int)this.Send(HttpMethod.Delete, "Admin/PointReports/Delete", "systemId", "1", "instances", "PRP2")["errStatus"]);
+            Assert.Empty(this.browser.Json("Admin/PointReports/Read?systemId=1")["data"]);
+        }
+
+        [Fact]
+        public void APointsReportsPointsAreAddedReadChangedAndRemoved()
+        {
+            this.browser.Post("Admin/PointReports/Create", "systemId", "1", "name", "Boiler points", "mne", "PRP1");
+            Assert.Equal(200, (int)this.Send(HttpMethod.Put, "Admin/PointsReport/Update", "SystemId", "1", "Mnemonic", "PRP1", "ReportName", "Boiler points", "PointsMnemonics", "1001AV1", "PointsMnemonics", "1001BO2", "columnShow", "{}")["errStatus"]);
+            Assert.Equal(2, (int)this.browser.Json("Admin/PointsReport/?systemId=1&mne=PRP1")["data"]["pointCount"]);
+            JArray data = (JArray)this.browser.Json("Admin/PointsReport/GetData?systemId=1&mne=PRP1")["data"];
+            Assert.Equal("21.5", (string)data[0]["value"]["value"]);
+            Assert.Equal(0, (int)data[1]["value"]["value"]);
+
+            string pump = "[{\"mne\":\"1001BO2\",\"value\":{\"type\":\"binary\",\"value\":1},\"description\":\"\",\"autoManual\":1,\"changeMask\":6}]";
+            JObject saving = this.Send(HttpMethod.Put, "Admin/PointsReport/", "systemId", "1", "siteId", "1", "mne", "PRP1", "points", pump);
+            Assert.Equal(510, (int)saving["errStatus"]);
+            JObject saved = this.browser.Json("Admin/PointsReport/Status?systemId=1&mne=PRP1&processId=" + (string)saving["data"]["processId"]);
+            Assert.Equal(200, (int)saved["errStatus"]);
+            JToken changed = this.browser.Json("Admin/PointsReport/GetData?systemId=1&mne=PRP1")["data"][1];
+            Assert.Equal(1, (int)changed["value"]["value"]);
+            Assert.Equal(8, (int)changed["priority"]);
+
+            Assert.Equal(200, (int)this.Send(HttpMethod.Delete, "Admin/PointsReport", "SystemId", "1", "Mnemonic", "PRP1", "ReportName", "Boiler points", "PointsPositions", "1")["errStatus"]);
+            Assert.Equal("1001BO2", (string)this.browser.Json("Admin/PointsReport/?systemId=1&mne=PRP1")["data"]["pointList"][0]["mne"]);
+        }
+
+        private JObject Send(HttpMethod method, string path, params string[] form)
+        {
+            var pairs = new List<KeyValuePair<string, string>>();
+            for (int i = 0; i + 1 < form.Length; i += 2)
+            {
+                pairs.Add(new KeyValuePair<string, string>(form[i], form[i + 1]));
+            }
+
+            return JObject.Parse(this.browser.Send(method, path, new FormUrlEncodedContent(pairs)).Content.ReadAsStringAsync().Result);
         }
 
         private JObject BACnet(int service, params byte[] request)

@@ -130,5 +130,16 @@ namespace ActiveDirectoryLogin.Tests
             Assert.Equal(200, (int)InProcessProgram.Json("operator", "Plant", "/Plant/SystemAvailable?systemId=1")["errStatus"]);
             Assert.Equal(509, (int)InProcessProgram.Json("operator", "Plant", "/Plant/SystemAvailable?systemId=2")["errStatus"]);
         }
+
+        [Fact]
+        public void APointOfAGroupIsSetByHand()
+        {
+            string point = "{\"sourceMnemonic\":\"Group1\",\"mnemonic\":\"1001AV1\",\"value\":\"23\",\"manual\":1,\"changeMask\":6}";
+            Assert.Equal(200, (int)InProcessProgram.Json("operator", "Plant", "/Plant/1/UpdatePointValue", "PUT", "pointJson=" + Uri.EscapeDataString(point))["errStatus"]);
+
+            JToken zone = JObject.Parse(File.ReadAllText(Path.Combine(TestHttpContext.Folder, "App_Data", "DeviceService.json")))["systems"][0]["devices"][0]["objects"][0]["properties"];
+            Assert.Equal("23", (string)zone["value"]);
+            Assert.True((bool)zone["manual"]);
+        }
     }
 }

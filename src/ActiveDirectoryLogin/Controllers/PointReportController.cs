@@ -10,7 +10,7 @@ using System.Web.SessionState;
 using Autofac;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using RCWebViewDBLibrary.DescriptorManager;
+using ActiveDirectoryLogin.DescriptorManager;
 using RCWebViewDBLibrary.Models;
 using RCWebViewDBLibrary.Models.PointsReport;
 using RCWebViewDBLibrary.Utilities;

@@ -1,13 +1,12 @@
 using System.Collections.Concurrent;
 using System.Linq;
 using System.Web.Mvc;
-using ActiveDirectoryLogin.Components.IO;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using RCWebViewDBLibrary.Components.Audit_Log;
 using RCWebViewDBLibrary.Components.Audit_Log.Logging;
 using RCWebViewDBLibrary.Database_Accessors;
-using RCWebViewDBLibrary.DescriptorManager;
+using ActiveDirectoryLogin.DescriptorManager;
 using RCWebViewDBLibrary.Models;
 using Torrinor.BusinessDomains.Systems;
 using Torrinor.BusinessDomains.Users.Permissions;

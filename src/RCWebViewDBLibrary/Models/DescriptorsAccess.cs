@@ -59,5 +59,15 @@ namespace RCWebViewDBLibrary.Models
                 return db.GetTable<Descriptor>().Where(row => row.SystemId == this.systemId && row.Mne == mnemonic).Select(row => row.Name).FirstOrDefault() ?? string.Empty;
             }
         }
+
+        /// <summary>
+        /// The name of the device that holds the object, the number its mnemonic begins with;
+        /// empty when none is recorded.
+        /// </summary>
+        public string GetDeviceName(string mnemonic)
+        {
+            Match device = Regex.Match(mnemonic ?? string.Empty, @"^\d+");
+            return device.Success && int.TryParse(device.Value, out int number) ? GeneralDBAccessor.GetDeviceName(this.systemId, number) : string.Empty;
+        }
     }
 }

@@ -190,5 +190,25 @@ namespace RCWebViewDBLibrary.Components.AuditLogging
         /// A trendlog was deleted.
         /// </summary>
         TrendLogDeleted = 82,
+
+        /// <summary>
+        /// A points report was added.
+        /// </summary>
+        PointsReportAdded = 110,
+
+        /// <summary>
+        /// A points report was changed.
+        /// </summary>
+        PointsReportUpdated = 111,
+
+        /// <summary>
+        /// A points report was deleted.
+        /// </summary>
+        PointsReportDeleted = 112,
+
+        /// <summary>
+        /// A point was changed from a points report.
+        /// </summary>
+        PointsReportPointChanged = 113,
     }
 }

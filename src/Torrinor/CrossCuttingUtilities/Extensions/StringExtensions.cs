@@ -61,5 +61,13 @@ namespace Torrinor.CrossCuttingUtilities.Extensions
                 return value;
             }
         }
+
+        /// <summary>
+        /// Whether the text contains the value, compared as the comparison says.
+        /// </summary>
+        public static bool Contains(this string text, string value, StringComparison comparisonType)
+        {
+            return text.IndexOf(value, comparisonType) >= 0;
+        }
     }
 }

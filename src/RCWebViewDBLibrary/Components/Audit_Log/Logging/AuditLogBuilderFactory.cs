@@ -112,5 +112,21 @@ namespace RCWebViewDBLibrary.Components.Audit_Log.Logging
         {
             return new TrendLogLogBuilder(databaseAccessor);
         }
+
+        /// <summary>
+        /// A builder of the audit log entries of the points reports.
+        /// </summary>
+        public IPointReportsLogBuilder GetPointReportsLogBuilder(IDatabaseAccessor databaseAccessor)
+        {
+            return new PointReportsLogBuilder(databaseAccessor);
+        }
+
+        /// <summary>
+        /// A builder of the audit log entries of points changed from a points report.
+        /// </summary>
+        public IPointsReportLogBuilder GetPointsReportLogBuilder(IDatabaseAccessor databaseAccessor)
+        {
+            return new PointsReportLogBuilder(databaseAccessor);
+        }
     }
 }

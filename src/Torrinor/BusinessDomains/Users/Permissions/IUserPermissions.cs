@@ -186,5 +186,35 @@ namespace Torrinor.BusinessDomains.Users.Permissions
         /// The systems.
         /// </returns>
         ICollection<ISystemInfo> GetPermittedSystemsCollection();
+
+        /// <summary>
+        /// Whether the user's access level reaches the security level.
+        /// </summary>
+        /// <param name="securityLevel">
+        /// The access level asked for.
+        /// </param>
+        /// <returns>
+        /// True when reached.
+        /// </returns>
+        bool CanAccessSecurityLevel(int securityLevel);
+
+        /// <summary>
+        /// Whether the user may set points to manual or automatic.
+        /// </summary>
+        /// <returns>
+        /// True when permitted.
+        /// </returns>
+        bool CanEditAutoManual();
+
+        /// <summary>
+        /// Whether every permission bit of the mask is granted.
+        /// </summary>
+        /// <param name="permissionMask">
+        /// The permission bits.
+        /// </param>
+        /// <returns>
+        /// True when all are granted.
+        /// </returns>
+        bool PermissionEnabled(long permissionMask);
     }
 }

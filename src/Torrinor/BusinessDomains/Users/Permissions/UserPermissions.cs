@@ -51,6 +51,12 @@ namespace Torrinor.BusinessDomains.Users.Permissions
         private readonly int? autoLogoffTime;
 
         /// <summary>
+        /// The highest access level of the user's roles; every level for admin users and the
+        /// super admin.
+        /// </summary>
+        private readonly int accessLevel;
+
+        /// <summary>
         /// Initializes a new instance of the <see cref="UserPermissions"/> class with the
         /// permissions of the current request's user.
         /// </summary>
@@ -96,6 +102,7 @@ namespace Torrinor.BusinessDomains.Users.Permissions
             if (user.IsAdmin || isSuperAdmin)
             {
                 this.permissionMask = -1L;
+                this.accessLevel = int.MaxValue;
             }
             else
             {
@@ -103,6 +110,8 @@ namespace Torrinor.BusinessDomains.Users.Permissions
                 {
                     this.permissionMask |= ((long)(uint)role.RoleMask2 << 32) | (uint)role.RoleMask;
                 }
+
+                this.accessLevel = userRolesContext.GetAccessLevel(user.Id) ?? 0;
             }
 
             if (isAdminSiteUser)
@@ -361,6 +370,47 @@ namespace Torrinor.BusinessDomains.Users.Permissions
         public bool TrendlogsAdminPermission()
         {
             return this.HasBit((int)AllPermissions.TrendLogModify);
+        }
+
+        /// <summary>
+        /// Whether the user's access level reaches the security level.
+        /// </summary>
+        /// <param name="securityLevel">
+        /// The access level asked for.
+        /// </param>
+        /// <returns>
+        /// True when reached.
+        /// </returns>
+        public bool CanAccessSecurityLevel(int securityLevel)
+        {
+            return this.accessLevel >= securityLevel;
+        }
+
+        /// <summary>
+        /// Whether the user may set points to manual or automatic: any user but a site's public
+        /// user.
+        /// </summary>
+        /// <returns>
+        /// True when permitted.
+        /// </returns>
+        public bool CanEditAutoManual()
+        {
+            return this.UserId > 0 && !this.IsPublicUser;
+        }
+
+        /// <summary>
+        /// Whether every permission bit of the mask is granted (bits 0 to 31 of the roles'
+        /// RoleMask, 32 to 63 of their RoleMask2).
+        /// </summary>
+        /// <param name="permissionMask">
+        /// The permission bits.
+        /// </param>
+        /// <returns>
+        /// True when all are granted.
+        /// </returns>
+        public bool PermissionEnabled(long permissionMask)
+        {
+            return (this.permissionMask & permissionMask) == permissionMask;
         }
 
         /// <summary>
