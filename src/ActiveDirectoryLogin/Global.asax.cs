@@ -104,9 +104,10 @@ namespace ActiveDirectoryLogin
         }
 
         /// <summary>
-        /// Builds the new table outside the lock, so the live table is only held while entries are
-        /// copied in. A failure in the build leaves the live table untouched. Other workers are
-        /// then told to reload, and any failure here is ignored.
+        /// Builds the new table outside the lock first, so a failure in the build leaves the live
+        /// table untouched; then builds the live table again under the lock, with the routes'
+        /// names (copying the routes in would lose them). Other workers are then told to reload,
+        /// and any failure here is ignored.
         /// </summary>
         public static void RestartWebApp()
         {
@@ -116,11 +117,7 @@ namespace ActiveDirectoryLogin
                 RegisterRoutes(routes);
                 using (RouteTable.Routes.GetWriteLock())
                 {
-                    RouteTable.Routes.Clear();
-                    foreach (var route in routes)
-                    {
-                        RouteTable.Routes.Add(route);
-                    }
+                    RegisterRoutes(RouteTable.Routes);
                 }
 
                 appPoolClient.NotifyWorkers();

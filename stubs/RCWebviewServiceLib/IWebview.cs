@@ -52,5 +52,39 @@ namespace RCWebviewServiceLib
         /// The id of the system.
         /// </param>
         string GetActiveAlarms(int systemId);
+    
+        /// <summary>
+        /// Makes the service reach the system (again): the panels of the system with the id.
+        /// </summary>
+        /// <param name="systemId">
+        /// The id of the system.
+        /// </param>
+        /// <param name="error">
+        /// Receives why the system is not reached.
+        /// </param>
+        /// <returns>
+        /// True when the service reaches the system.
+        /// </returns>
+        bool ConnectSystem(int systemId, out string error);
+
+        /// <summary>
+        /// Makes the service forget the system.
+        /// </summary>
+        /// <param name="systemId">
+        /// The id of the system.
+        /// </param>
+        void DisconnectSystem(int systemId);
+    
+        /// <summary>
+        /// The objects of the system's panels as JSON: <c>[{device, deviceName, mnemonic, name,
+        /// objectType}]</c>.
+        /// </summary>
+        /// <param name="systemId">
+        /// The id of the system.
+        /// </param>
+        /// <returns>
+        /// The objects; none for a system the service does not reach.
+        /// </returns>
+        string GetObjectDescriptors(int systemId);
     }
 }

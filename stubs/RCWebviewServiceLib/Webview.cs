@@ -120,5 +120,81 @@ namespace RCWebviewServiceLib
                 return alarms.ToString();
             });
         }
+    
+        /// <summary>
+        /// Makes the simulated system with the id available; a system the data file does not
+        /// hold is added without devices.
+        /// </summary>
+        /// <param name="systemId">
+        /// The id of the system.
+        /// </param>
+        /// <param name="error">
+        /// Empty.
+        /// </param>
+        /// <returns>
+        /// True.
+        /// </returns>
+        public bool ConnectSystem(int systemId, out string error)
+        {
+            error = string.Empty;
+            SimulatedSystems.Write(state =>
+            {
+                SimulatedSystem system = state.FindSystem(systemId);
+                if (system == null)
+                {
+                    system = new SimulatedSystem { Id = systemId };
+                    state.Systems.Add(system);
+                }
+
+                system.Available = true;
+            });
+            return true;
+        }
+
+        /// <summary>
+        /// Takes the simulated system with the id, with its devices and alarms, out of the state.
+        /// </summary>
+        /// <param name="systemId">
+        /// The id of the system.
+        /// </param>
+        public void DisconnectSystem(int systemId)
+        {
+            SimulatedSystems.Write(state => state.Systems.RemoveAll(system => system.Id == systemId));
+        }
+    
+        /// <summary>
+        /// The objects of the simulated system's devices; an object's type is its "objectType"
+        /// property, null when it has none.
+        /// </summary>
+        /// <param name="systemId">
+        /// The id of the system.
+        /// </param>
+        /// <returns>
+        /// The objects as JSON.
+        /// </returns>
+        public string GetObjectDescriptors(int systemId)
+        {
+            return SimulatedSystems.Read(state =>
+            {
+                var objects = new Newtonsoft.Json.Linq.JArray();
+                SimulatedSystem system = state.FindSystem(systemId);
+                foreach (SimulatedDevice device in system?.Devices ?? new System.Collections.Generic.List<SimulatedDevice>())
+                {
+                    foreach (SimulatedObject item in device.Objects)
+                    {
+                        objects.Add(new Newtonsoft.Json.Linq.JObject
+                        {
+                            ["device"] = device.Instance,
+                            ["deviceName"] = device.Name,
+                            ["mnemonic"] = item.Mnemonic,
+                            ["name"] = item.Name,
+                            ["objectType"] = item.Get<int?>("objectType")
+                        });
+                    }
+                }
+
+                return objects.ToString();
+            });
+        }
     }
 }

@@ -14,7 +14,13 @@ CREATE TABLE Site (
     AuditPostEnabled BIT,
     AlarmApiBasePath NVARCHAR(512) COLLATE NOCASE,
     WatermarkEnabled BIT NOT NULL DEFAULT 0,
-    WatermarkFileId INT
+    WatermarkFileId INT,
+    SmtpServerAddress NVARCHAR(256) COLLATE NOCASE,
+    SmtpServerPort INT,
+    SmtpConnectionType INT,
+    SmtpSenderEmailAddress NVARCHAR(256) COLLATE NOCASE,
+    SmtpSenderUserName NVARCHAR(256) COLLATE NOCASE,
+    SmtpPassword NVARCHAR(4000)
 );
 
 CREATE TABLE Systems (
@@ -26,7 +32,12 @@ CREATE TABLE Systems (
     ArchiveName NVARCHAR(256) COLLATE NOCASE,
     ArchiveUser NVARCHAR(4000),
     ArchiveUserPwd NVARCHAR(4000),
-    ImagesPath NVARCHAR(1024) COLLATE NOCASE
+    ImagesPath NVARCHAR(1024) COLLATE NOCASE,
+    Login NVARCHAR(4000),
+    Password NVARCHAR(4000),
+    RemoteAccessSystemName NVARCHAR(256) COLLATE NOCASE,
+    RemoteAccessPassword NVARCHAR(4000),
+    AdvancedSettings NTEXT
 );
 
 -- Users of the Admin site have no site (SiteId NULL): the Admin site is no row of Site.

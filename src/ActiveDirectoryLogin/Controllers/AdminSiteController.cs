@@ -15,18 +15,17 @@ using Torrinor.WebView.WebApp;
 using Torrinor.BusinessDomains.Users.Permissions.Legacy;
 using RCWebViewDBLibrary.Database_Accessors.SiteSecurityOptions;
 using RCWebViewDBLibrary.Database_Accessors.Change_Approval;
-using RCWebViewDBLibrary.Database_Accessors.SiteActivityOptions;
 using RCWebViewDBLibrary.Database_Accessors;
 using RCWebViewDBLibrary.Components.Change_Approval;
 using RCWebViewDBLibrary.Components.Audit_Log.Logging;
 using ActiveDirectoryLogin.Components.Request_Validation;
 using ActiveDirectoryLogin.Components;
 using RCWebViewDBLibrary.Models.Smtp;
-using RCWebViewDBLibrary.Database_Accessors.Widget_Settings;
 using Torrinor.BusinessDomains.Users.Permissions;
 using Torrinor.BusinessDomains.Systems;
 using Torrinor.BusinessDomains.NavigationTrees;
 using ActiveDirectoryLogin.Models.Change_Approval;
+using HttpResponse = Torrinor.WebView.WebApp.Response.HttpResponse;
 
 // ReSharper disable InconsistentNaming
 

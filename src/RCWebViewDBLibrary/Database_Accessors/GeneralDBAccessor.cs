@@ -248,6 +248,17 @@ namespace RCWebViewDBLibrary.Database_Accessors
         }
 
         /// <summary>
+        /// The site's uploaded file with the encoded name, or null.
+        /// </summary>
+        public static UploadedFile GetUploadedFileWithEncodedName(int siteId, string encodedFileName)
+        {
+            using (IDatabaseAccessor db = new DatabaseAccessProvider().Get())
+            {
+                return db.GetTable<UploadedFile>().FirstOrDefault(file => file.SiteId == siteId && file.EncodedFileName == encodedFileName);
+            }
+        }
+
+        /// <summary>
         /// The user's settings on the site, or null.
         /// </summary>
         public static UserSettings GetUserSettingsInfo(int? siteId, int userId)

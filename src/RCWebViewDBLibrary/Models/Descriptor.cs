@@ -6,7 +6,7 @@ namespace RCWebViewDBLibrary.Models
     /// A descriptor of a panel object of a system, as the device service reported it.
     /// </summary>
     [Table(Name = "Descriptor")]
-    public partial class Descriptor
+    public partial class Descriptor : Torrinor.BusinessDomains.Descriptors.SimpleDescriptors.ISimpleDescriptor
     {
         [Column(IsPrimaryKey = true, IsDbGenerated = true)]
         public int Id { get; set; }

@@ -72,6 +72,34 @@ namespace RCWebViewDBLibrary.Models
         public int? WatermarkFileId { get; set; }
 
         /// <summary>
+        /// The SMTP server the site's mails are sent through; null when none is set.
+        /// </summary>
+        [Column]
+        public string SmtpServerAddress { get; set; }
+
+        [Column]
+        public int? SmtpServerPort { get; set; }
+
+        /// <summary>
+        /// How the connection to the SMTP server is secured (<c>Smtp.SmtpConnectionType</c>).
+        /// </summary>
+        [Column]
+        public int? SmtpConnectionType { get; set; }
+
+        [Column]
+        public string SmtpSenderEmailAddress { get; set; }
+
+        [Column]
+        public string SmtpSenderUserName { get; set; }
+
+        /// <summary>
+        /// The password of the SMTP login, encrypted (see <c>ArchiveCredentials</c>); null when
+        /// none is set.
+        /// </summary>
+        [Column]
+        public string SmtpPassword { get; set; }
+
+        /// <summary>
         /// The base URL as written in links.
         /// </summary>
         public string BaseUrlDecoded

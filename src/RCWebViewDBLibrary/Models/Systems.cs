@@ -49,6 +49,38 @@ namespace RCWebViewDBLibrary.Models
         public string ImagesPath { get; set; }
 
         /// <summary>
+        /// The login name the device service reaches the system's panels with, encrypted (see
+        /// <see cref="ArchiveCredentials"/>); null when none is set.
+        /// </summary>
+        [Column]
+        public string Login { get; set; }
+
+        /// <summary>
+        /// The password the device service reaches the system's panels with, encrypted; null when
+        /// none is set.
+        /// </summary>
+        [Column]
+        public string Password { get; set; }
+
+        /// <summary>
+        /// The name of the system for remote access; null when none is set.
+        /// </summary>
+        [Column]
+        public string RemoteAccessSystemName { get; set; }
+
+        /// <summary>
+        /// The password of the remote access, encrypted; null when none is set.
+        /// </summary>
+        [Column]
+        public string RemoteAccessPassword { get; set; }
+
+        /// <summary>
+        /// The advanced settings of the system, as JSON; null when none are set.
+        /// </summary>
+        [Column]
+        public string AdvancedSettings { get; set; }
+
+        /// <summary>
         /// The login name of the archive database in plain text; null when none is set.
         /// </summary>
         public string UnencryptedArchiveUser

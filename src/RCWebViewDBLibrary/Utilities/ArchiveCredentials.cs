@@ -32,5 +32,24 @@ namespace RCWebViewDBLibrary.Utilities
             byte[] plainBytes = ProtectedData.Unprotect(Convert.FromBase64String(storedValue), null, DataProtectionScope.LocalMachine);
             return Encoding.UTF8.GetString(plainBytes);
         }
+    
+        /// <summary>
+        /// The value encrypted for storing (DPAPI, machine scope, base64); null or empty as it is.
+        /// </summary>
+        /// <param name="plainValue">
+        /// The value in plain text.
+        /// </param>
+        /// <returns>
+        /// The stored form.
+        /// </returns>
+        public static string Encrypt(string plainValue)
+        {
+            if (string.IsNullOrEmpty(plainValue))
+            {
+                return plainValue;
+            }
+
+            return Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(plainValue), null, DataProtectionScope.LocalMachine));
+        }
     }
 }

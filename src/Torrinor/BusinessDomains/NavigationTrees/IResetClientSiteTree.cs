@@ -5,5 +5,13 @@ namespace Torrinor.BusinessDomains.NavigationTrees
     /// </summary>
     public interface IResetClientSiteTree
     {
+        /// <summary>
+        /// The trees of the site's clients are built again at their next read (after the site's
+        /// path changed, as they hold it).
+        /// </summary>
+        /// <param name="siteId">
+        /// The site.
+        /// </param>
+        void Reset(int siteId);
     }
 }

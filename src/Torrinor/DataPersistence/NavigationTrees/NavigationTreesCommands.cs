@@ -29,5 +29,17 @@ namespace Torrinor.DataPersistence.NavigationTrees
             var copy = new CachedTree(copyToTreeId, new NavigationTreesQueries(this.databaseContextProvider).GetTreeItems(copyFromTreeId));
             new NavigationTreeItemDatabaseWriter(this.databaseContextProvider).WriteTreeItems(copy);
         }
+
+        /// <summary>
+        /// Takes the site's client trees out of the job-data cache, where they are kept with the
+        /// site's path; the next read builds them again.
+        /// </summary>
+        /// <param name="siteId">
+        /// The site.
+        /// </param>
+        public void Reset(int siteId)
+        {
+            RCWebViewDBLibrary.Database_Accessors.JobDataAccessor.InsertSiteUserAdminTreeRecords(null, siteId);
+        }
     }
 }

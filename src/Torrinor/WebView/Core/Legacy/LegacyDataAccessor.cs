@@ -7,10 +7,13 @@ namespace Torrinor.WebView.Core.Legacy
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;
     using Torrinor.WebView.Core.Legacy.Async;
+    using Torrinor.BusinessDomains.Systems;
     using Torrinor.BusinessDomains.Users;
+    using Torrinor.BusinessDomains.Users.Permissions;
     using RCWebViewDBLibrary.Components.User_Passwords;
     using RCWebViewDBLibrary.Database_Accessors;
     using RCWebViewDBLibrary.Models;
+    using RCWebViewDBLibrary.Utilities;
 
     /// <summary>
     /// Reads and writes of the main database that the controllers share.
@@ -971,6 +974,706 @@ namespace Torrinor.WebView.Core.Legacy
             role.AccessLevel = roleData.Permissions?.AccessLevel;
             role.AutoLogoffTime = roleData.Permissions?.AutoLogoffTime;
             role.LoginInfo = JsonConvert.SerializeObject(roleData.LoginInfo ?? new RoleInfo());
+        }
+
+        /// <summary>
+        /// Adds a site.
+        /// </summary>
+        /// <param name="systemJobConfigurationFactory">
+        /// The system job configuration factory.
+        /// </param>
+        /// <param name="userInfoFactory">
+        /// The user info factory.
+        /// </param>
+        /// <param name="name">
+        /// The site's name.
+        /// </param>
+        /// <param name="urlName">
+        /// The site's path in the URL.
+        /// </param>
+        /// <param name="baseUrl">
+        /// The start of the site's URLs up to its path; empty for the requested host.
+        /// </param>
+        /// <param name="errMSG">
+        /// Receives the error message when the site is not added.
+        /// </param>
+        /// <param name="siteId">
+        /// The id of the new site; 0 when not added.
+        /// </param>
+        /// <returns>
+        /// 200 when added, 501 when a site has the path, 500 for an empty name or path or the
+        /// Admin site's path.
+        /// </returns>
+        public static int AddSite(ISystemJobConfigurationFactory systemJobConfigurationFactory, IUserInfoFactory userInfoFactory, string name, string urlName, string baseUrl, ref string errMSG, out int siteId)
+        {
+            siteId = 0;
+            if (string.IsNullOrWhiteSpace(name) || string.IsNullOrWhiteSpace(urlName) || string.Equals(urlName, "Admin", StringComparison.OrdinalIgnoreCase))
+            {
+                errMSG = "The site needs a name and a path.";
+                return 500;
+            }
+
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                if (databaseAccessor.GetTable<Site>().Any(site => site.Path == urlName))
+                {
+                    errMSG = "A site with the path already exists.";
+                    return 501;
+                }
+
+                var newSite = new Site { SiteName = name, Path = urlName, BaseUrl = baseUrl };
+                databaseAccessor.GetTable<Site>().InsertOnSubmit(newSite);
+                databaseAccessor.SubmitChanges();
+                siteId = newSite.Id;
+            }
+
+            JobDataAccessor.InsertSiteConfigRecords(systemJobConfigurationFactory, userInfoFactory, siteId);
+            return 200;
+        }
+
+        /// <summary>
+        /// Deletes a site with its systems, users, roles and settings.
+        /// </summary>
+        /// <param name="userInfoFactory">
+        /// The user info factory.
+        /// </param>
+        /// <param name="siteId">
+        /// The site.
+        /// </param>
+        /// <param name="errMSG">
+        /// Receives the error message when the site is not deleted.
+        /// </param>
+        /// <returns>
+        /// 200 when deleted, 502 when there is no such site, 500 when it could not be deleted.
+        /// </returns>
+        public static int DeleteSite(IUserInfoFactory userInfoFactory, int siteId, ref string errMSG)
+        {
+            if (LegacyDataAccessor.GetSite(siteId) == null)
+            {
+                errMSG = "Site does not exist.";
+                return 502;
+            }
+
+            try
+            {
+                foreach (int systemId in LegacyDataAccessor.GetSystemIdList(siteId))
+                {
+                    LegacyDataAccessor.DeleteSystem(userInfoFactory, ref errMSG, systemId);
+                }
+
+                using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+                {
+                    foreach (int userId in databaseAccessor.GetTable<Users>().Where(user => user.SiteId == siteId).Select(user => user.Id).ToList())
+                    {
+                        Users deletedUser;
+                        LegacyDataAccessor.DeleteUser(userId, ref errMSG, out deletedUser);
+                    }
+
+                    foreach (int roleId in databaseAccessor.GetTable<Role>().Where(role => role.SiteId == siteId).Select(role => role.Id).ToList())
+                    {
+                        Role deletedRole;
+                        LegacyDataAccessor.DeleteRole(roleId, ref errMSG, out deletedRole);
+                    }
+
+                    databaseAccessor.GetTable<SecurityOption>().DeleteAllOnSubmit(databaseAccessor.GetTable<SecurityOption>().Where(row => row.SiteId == siteId));
+                    databaseAccessor.GetTable<SiteCertificate>().DeleteAllOnSubmit(databaseAccessor.GetTable<SiteCertificate>().Where(row => row.SiteId == siteId));
+                    databaseAccessor.GetTable<UploadedFile>().DeleteAllOnSubmit(databaseAccessor.GetTable<UploadedFile>().Where(row => row.SiteId == siteId));
+                    databaseAccessor.GetTable<UserSettings>().DeleteAllOnSubmit(databaseAccessor.GetTable<UserSettings>().Where(row => row.SiteId == siteId));
+                    databaseAccessor.SubmitChanges();
+
+                    databaseAccessor.GetTable<Site>().DeleteAllOnSubmit(databaseAccessor.GetTable<Site>().Where(site => site.Id == siteId));
+                    databaseAccessor.SubmitChanges();
+                }
+
+                JobDataAccessor.InsertSiteUserAdminTreeRecords(userInfoFactory, siteId);
+                return 200;
+            }
+            catch (Exception exception)
+            {
+                GeneralDBAccessor.InsertException(exception);
+                errMSG = exception.Message;
+                return 500;
+            }
+        }
+
+        /// <summary>
+        /// The JSON of a site: <c>{id, name, urlName, baseUrl, defaultTheme, identityProvider,
+        /// customHelpFile, smtp: {serverAddress, serverEmailPort, theConnectionType,
+        /// senderEmailAddress, senderUserName}, securityConfig: {enforceChangeApproval,
+        /// changeApprovalMins, loginAttemptsLimit, lockoutOption}}</c>; passwords are left out.
+        /// An empty object when there is no such site.
+        /// </summary>
+        /// <param name="siteId">
+        /// The site.
+        /// </param>
+        /// <param name="rsaKeys">
+        /// The session's login key.
+        /// </param>
+        /// <returns>
+        /// The site JSON.
+        /// </returns>
+        public static JObject GetSiteJSON(int siteId, string rsaKeys)
+        {
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                Site site = databaseAccessor.GetTable<Site>().FirstOrDefault(row => row.Id == siteId);
+                if (site == null)
+                {
+                    return new JObject();
+                }
+
+                SecurityOption options = new RCWebViewDBLibrary.Database_Accessors.SiteSecurityOptions.SecurityOptionsAccessor(databaseAccessor, siteId).GetSecurityOptions();
+                return new JObject
+                {
+                    ["id"] = site.Id,
+                    ["name"] = site.SiteName,
+                    ["urlName"] = site.Path,
+                    ["baseUrl"] = site.BaseUrl,
+                    ["defaultTheme"] = site.DefaultTheme,
+                    ["identityProvider"] = site.IdentityProvider,
+                    ["customHelpFile"] = site.CustomHelpFile,
+                    ["smtp"] = new JObject
+                    {
+                        ["serverAddress"] = site.SmtpServerAddress,
+                        ["serverEmailPort"] = site.SmtpServerPort,
+                        ["theConnectionType"] = site.SmtpConnectionType ?? 0,
+                        ["senderEmailAddress"] = site.SmtpSenderEmailAddress,
+                        ["senderUserName"] = site.SmtpSenderUserName
+                    },
+                    ["securityConfig"] = new JObject
+                    {
+                        ["enforceChangeApproval"] = options.EnforceChangeApproval,
+                        ["changeApprovalMins"] = options.ChangeApprovalMins,
+                        ["loginAttemptsLimit"] = options.LoginAttemptsLimit,
+                        ["lockoutOption"] = options.LockoutOption
+                    }
+                };
+            }
+        }
+
+        /// <summary>
+        /// The sites by name: <c>{dataArray: [{id, name, urlName}], errStatus: 200, errMSG}</c>.
+        /// </summary>
+        /// <returns>
+        /// The sites JSON.
+        /// </returns>
+        public static JObject GetSitesJson()
+        {
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                return new JObject
+                {
+                    ["dataArray"] = new JArray(databaseAccessor.GetTable<Site>().OrderBy(site => site.SiteName).ToList()
+                        .Select(site => new JObject { ["id"] = site.Id, ["name"] = site.SiteName, ["urlName"] = site.Path })),
+                    ["errStatus"] = 200,
+                    ["errMSG"] = "Success"
+                };
+            }
+        }
+
+        /// <summary>
+        /// The uploaded file with the id, or null.
+        /// </summary>
+        /// <param name="fileId">
+        /// The id of the file.
+        /// </param>
+        /// <returns>
+        /// The file or null.
+        /// </returns>
+        public static UploadedFile GetUploadedFile(int fileId)
+        {
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                return databaseAccessor.GetTable<UploadedFile>().FirstOrDefault(file => file.Id == fileId);
+            }
+        }
+
+        /// <summary>
+        /// The site's files uploaded to the folder: <c>[{id, fileName, encodedName}]</c>.
+        /// </summary>
+        /// <param name="siteId">
+        /// The site.
+        /// </param>
+        /// <param name="directory">
+        /// The folder.
+        /// </param>
+        /// <returns>
+        /// The files.
+        /// </returns>
+        public static JArray GetUploadedImagesJSON(int siteId, string directory)
+        {
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                return new JArray(databaseAccessor.GetTable<UploadedFile>().Where(file => file.SiteId == siteId).OrderBy(file => file.Id).ToList()
+                    .Where(file => System.IO.File.Exists(System.IO.Path.Combine(directory, file.EncodedFileName)))
+                    .Select(file => new JObject { ["id"] = file.Id, ["fileName"] = file.FileName, ["encodedName"] = file.EncodedFileName }));
+            }
+        }
+
+        /// <summary>
+        /// The site's help files uploaded to the folder: <c>{helpFiles: [{id, fileName,
+        /// encodedName}], errStatus: 200, errMSG}</c>.
+        /// </summary>
+        /// <param name="userInfoFactory">
+        /// The user info factory.
+        /// </param>
+        /// <param name="siteId">
+        /// The site.
+        /// </param>
+        /// <param name="directory">
+        /// The folder.
+        /// </param>
+        /// <returns>
+        /// The help files JSON.
+        /// </returns>
+        public static JObject GetUploadedFilesJSON(IUserInfoFactory userInfoFactory, int siteId, string directory)
+        {
+            return new JObject
+            {
+                ["helpFiles"] = LegacyDataAccessor.GetUploadedImagesJSON(siteId, directory),
+                ["errStatus"] = 200,
+                ["errMSG"] = "Success"
+            };
+        }
+
+        /// <summary>
+        /// The name of the system, or null.
+        /// </summary>
+        /// <param name="systemId">
+        /// The id of the system.
+        /// </param>
+        /// <returns>
+        /// The name or null.
+        /// </returns>
+        public static string GetSystemName(int systemId)
+        {
+            return GeneralDBAccessor.GetSystemName(systemId);
+        }
+
+        /// <summary>
+        /// The site of the system; 0 when there is no such system.
+        /// </summary>
+        /// <param name="systemId">
+        /// The id of the system.
+        /// </param>
+        /// <returns>
+        /// The site id.
+        /// </returns>
+        public static int GetSiteIdBySystem(int systemId)
+        {
+            return GeneralDBAccessor.GetSystem(systemId)?.SiteId ?? 0;
+        }
+
+        /// <summary>
+        /// Adds a system to a site and has the device service reach it; the user who adds it gets
+        /// it among the systems singled out for the user, when it has such. The system JSON:
+        /// <c>{siteId, name, jobDirectory, login, pass, remoteAccessSystemName,
+        /// remoteAccessPassword, archive: {enabled, serverName, dbName, username, pass},
+        /// advanced: {...}}</c> with the secrets in plain text.
+        /// </summary>
+        /// <param name="systemJobConfigurationFactory">
+        /// The system job configuration factory.
+        /// </param>
+        /// <param name="userInfoFactory">
+        /// The user info factory.
+        /// </param>
+        /// <param name="systemJson">
+        /// The system JSON.
+        /// </param>
+        /// <param name="statusError">
+        /// Receives why the system was added but not reached, so it is to be deleted again.
+        /// </param>
+        /// <param name="errMSG">
+        /// Receives the error message.
+        /// </param>
+        /// <param name="userPermissions">
+        /// The permissions of the user who adds the system.
+        /// </param>
+        /// <param name="processId">
+        /// The id of the operation, checked for an abort.
+        /// </param>
+        /// <param name="newSystemId">
+        /// The id of the new system; 0 when not added.
+        /// </param>
+        /// <returns>
+        /// 200 when added and reached, 504 when there is no such site, 501 when the site has a
+        /// system of the name, 500 for an empty name, 509 when the service does not reach it.
+        /// </returns>
+        public static int AddSystem(ISystemJobConfigurationFactory systemJobConfigurationFactory, IUserInfoFactory userInfoFactory, JObject systemJson, ref string statusError, ref string errMSG, IUserPermissions userPermissions, string processId, out int newSystemId)
+        {
+            newSystemId = 0;
+            int siteId = LegacyUserJson.ToInt(systemJson["siteId"]) ?? 0;
+            string name = (string)systemJson["name"];
+            if (LegacyDataAccessor.GetSite(siteId) == null)
+            {
+                errMSG = "Site does not exist";
+                return 504;
+            }
+
+            if (string.IsNullOrWhiteSpace(name))
+            {
+                errMSG = "The system needs a name.";
+                return 500;
+            }
+
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                if (databaseAccessor.GetTable<Systems>().Any(system => system.SiteId == siteId && system.SystemName == name))
+                {
+                    errMSG = "System with name already exists";
+                    return 501;
+                }
+
+                var newSystem = new Systems { SiteId = siteId };
+                LegacyDataAccessor.ApplySystemJson(newSystem, systemJson, systemJson["archive"] as JObject, systemJson["advanced"] as JObject);
+                databaseAccessor.GetTable<Systems>().InsertOnSubmit(newSystem);
+                databaseAccessor.SubmitChanges();
+                newSystemId = newSystem.Id;
+
+                int userId = userPermissions.UserId;
+                if (databaseAccessor.GetTable<UserSystemAccess>().Any(access => access.UserId == userId && access.SiteId == siteId))
+                {
+                    databaseAccessor.GetTable<UserSystemAccess>().InsertOnSubmit(new UserSystemAccess { UserId = userId, SystemId = newSystemId, SiteId = siteId });
+                    databaseAccessor.SubmitChanges();
+                }
+            }
+
+            GeneralDBAccessor.ExceptionIfAsyncStatusAborted(processId);
+            if (!LegacyDataAccessor.ConnectSystem(systemJobConfigurationFactory, newSystemId, processId, ref statusError))
+            {
+                errMSG = statusError;
+                return 509;
+            }
+
+            errMSG = "Success.";
+            return 200;
+        }
+
+        /// <summary>
+        /// Writes the properties, archive settings and advanced settings of the body onto the
+        /// system and has the device service reach it again: <c>{systemId, properties: {name,
+        /// jobDirectory, login, pass, remoteAccessSystemName, remoteAccessPassword}, archive:
+        /// {...}, advanced: {...}}</c>, secrets in plain text, those left out kept.
+        /// </summary>
+        /// <param name="systemJobConfigurationFactory">
+        /// The system job configuration factory.
+        /// </param>
+        /// <param name="body">
+        /// The body.
+        /// </param>
+        /// <param name="errMSG">
+        /// Receives the error message.
+        /// </param>
+        /// <param name="processId">
+        /// The id of the operation, checked for an abort.
+        /// </param>
+        /// <returns>
+        /// 200 when saved, 505 when there is no such system, 501 when the site has another system
+        /// of the name, 509 when the service does not reach it.
+        /// </returns>
+        public static int UpdateSystem(ISystemJobConfigurationFactory systemJobConfigurationFactory, JObject body, ref string errMSG, string processId)
+        {
+            int systemId = LegacyUserJson.ToInt(body["systemId"]) ?? 0;
+            JObject properties = body["properties"] as JObject ?? new JObject();
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                Systems system = databaseAccessor.GetTable<Systems>().FirstOrDefault(row => row.Id == systemId);
+                if (system == null)
+                {
+                    errMSG = "System does not exist.";
+                    return 505;
+                }
+
+                string name = (string)properties["name"];
+                if (name != null && databaseAccessor.GetTable<Systems>().Any(other => other.SiteId == system.SiteId && other.Id != systemId && other.SystemName == name))
+                {
+                    errMSG = "System with name already exists";
+                    return 501;
+                }
+
+                LegacyDataAccessor.ApplySystemJson(system, properties, body["archive"] as JObject, body["advanced"] as JObject);
+                databaseAccessor.SubmitChanges();
+            }
+
+            return LegacyDataAccessor.ConnectSystem(systemJobConfigurationFactory, systemId, processId, ref errMSG) ? 200 : 509;
+        }
+
+        /// <summary>
+        /// Writes the archive settings onto the system: <c>{enabled, serverName, dbName, username,
+        /// pass}</c>, the password in plain text and kept when empty.
+        /// </summary>
+        /// <param name="systemId">
+        /// The id of the system.
+        /// </param>
+        /// <param name="archiveSettings">
+        /// The settings.
+        /// </param>
+        /// <param name="errMSG">
+        /// Receives the error message.
+        /// </param>
+        /// <returns>
+        /// 200 when saved, 505 when there is no such system.
+        /// </returns>
+        public static int UpdateSystemsArchiveSettings(int systemId, JObject archiveSettings, out string errMSG)
+        {
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                Systems system = databaseAccessor.GetTable<Systems>().FirstOrDefault(row => row.Id == systemId);
+                if (system == null)
+                {
+                    errMSG = "System does not exist.";
+                    return 505;
+                }
+
+                LegacyDataAccessor.ApplySystemJson(system, new JObject(), archiveSettings, null);
+                databaseAccessor.SubmitChanges();
+                errMSG = "Success.";
+                return 200;
+            }
+        }
+
+        /// <summary>
+        /// Deletes the system with its descriptors and assignments; the device service forgets it.
+        /// </summary>
+        /// <param name="userInfoFactory">
+        /// The user info factory.
+        /// </param>
+        /// <param name="errMSG">
+        /// Receives the error message.
+        /// </param>
+        /// <param name="systemId">
+        /// The id of the system.
+        /// </param>
+        /// <returns>
+        /// 200 when deleted, 505 when there is no such system.
+        /// </returns>
+        public static int DeleteSystem(IUserInfoFactory userInfoFactory, ref string errMSG, int systemId)
+        {
+            int siteId;
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                Systems system = databaseAccessor.GetTable<Systems>().FirstOrDefault(row => row.Id == systemId);
+                if (system == null)
+                {
+                    errMSG = "System does not exist.";
+                    return 505;
+                }
+
+                siteId = system.SiteId;
+                databaseAccessor.GetTable<UserSystemAccess>().DeleteAllOnSubmit(databaseAccessor.GetTable<UserSystemAccess>().Where(row => row.SystemId == systemId));
+                databaseAccessor.GetTable<Descriptor>().DeleteAllOnSubmit(databaseAccessor.GetTable<Descriptor>().Where(row => row.SystemId == systemId));
+                databaseAccessor.SubmitChanges();
+                databaseAccessor.GetTable<Systems>().DeleteOnSubmit(system);
+                databaseAccessor.SubmitChanges();
+            }
+
+            new RCWebviewServiceLib.Webview().DisconnectSystem(systemId);
+            JobDataAccessor.InsertSiteUserAdminTreeRecords(userInfoFactory, siteId);
+            return 200;
+        }
+
+        /// <summary>
+        /// The JSON of a system: <c>{id, siteId, properties: {name, jobDirectory,
+        /// remoteAccessSystemName}, archive: {enabled, serverName, dbName, username}, advanced:
+        /// {...}}</c>, secrets left out; "{}" when there is no such system.
+        /// </summary>
+        /// <param name="systemId">
+        /// The id of the system.
+        /// </param>
+        /// <returns>
+        /// The system JSON.
+        /// </returns>
+        public static string GetSystemJSON(int systemId)
+        {
+            Systems system = GeneralDBAccessor.GetSystem(systemId);
+            if (system == null)
+            {
+                return "{}";
+            }
+
+            return new JObject
+            {
+                ["id"] = system.Id,
+                ["siteId"] = system.SiteId,
+                ["properties"] = new JObject
+                {
+                    ["name"] = system.SystemName,
+                    ["jobDirectory"] = new Torrinor.BusinessDomains.Systems.SystemJobConfiguration(system.ImagesPath).JobDirectory,
+                    ["remoteAccessSystemName"] = system.RemoteAccessSystemName
+                },
+                ["archive"] = new JObject
+                {
+                    ["enabled"] = system.ArchiveEnabled,
+                    ["serverName"] = system.ArchiveServerName,
+                    ["dbName"] = system.ArchiveName,
+                    ["username"] = system.UnencryptedArchiveUser
+                },
+                ["advanced"] = string.IsNullOrEmpty(system.AdvancedSettings) ? new JObject() : JObject.Parse(system.AdvancedSettings)
+            }.ToString();
+        }
+
+        /// <summary>
+        /// The JSON of a system (see <see cref="GetSystemJSON(int)"/>) with the status of the
+        /// operation that saved it.
+        /// </summary>
+        /// <param name="systemId">
+        /// The id of the system.
+        /// </param>
+        /// <param name="status">
+        /// The status.
+        /// </param>
+        /// <returns>
+        /// The system JSON with "errStatus".
+        /// </returns>
+        public static string GetSystemJSON(int systemId, int status)
+        {
+            JObject systemJson = JObject.Parse(LegacyDataAccessor.GetSystemJSON(systemId));
+            systemJson["errStatus"] = status;
+            return systemJson.ToString();
+        }
+
+        /// <summary>
+        /// Has the device service reach the system, then loads its descriptors.
+        /// </summary>
+        private static bool ConnectSystem(ISystemJobConfigurationFactory systemJobConfigurationFactory, int systemId, string processId, ref string errMSG)
+        {
+            if (!new RCWebviewServiceLib.Webview().ConnectSystem(systemId, out string error))
+            {
+                errMSG = error;
+                return false;
+            }
+
+            GeneralDBAccessor.ExceptionIfAsyncStatusAborted(processId);
+            new RCWebViewDBLibrary.Database_Accessors.Descriptors.DescriptorsData().UpdateDescriptors(systemJobConfigurationFactory.GetJobConfiguration(systemId), processId);
+            return true;
+        }
+
+        /// <summary>
+        /// Writes the fields given onto the system: the properties, the archive settings and the
+        /// advanced settings; secrets encrypted, empty secrets kept.
+        /// </summary>
+        private static void ApplySystemJson(Systems system, JObject properties, JObject archive, JObject advanced)
+        {
+            if (properties["name"] != null)
+            {
+                system.SystemName = (string)properties["name"];
+            }
+
+            string jobDirectory = (string)properties["jobDirectory"];
+            if (!string.IsNullOrEmpty(jobDirectory))
+            {
+                char separator = jobDirectory.Contains("\\") ? '\\' : '/';
+                system.ImagesPath = jobDirectory.TrimEnd('\\', '/') + separator + "pic";
+            }
+
+            if (properties["remoteAccessSystemName"] != null)
+            {
+                system.RemoteAccessSystemName = (string)properties["remoteAccessSystemName"];
+            }
+
+            system.Login = LegacyDataAccessor.EncryptedOrKept(properties["login"], system.Login);
+            system.Password = LegacyDataAccessor.EncryptedOrKept(properties["pass"], system.Password);
+            system.RemoteAccessPassword = LegacyDataAccessor.EncryptedOrKept(properties["remoteAccessPassword"], system.RemoteAccessPassword);
+
+            if (archive != null)
+            {
+                system.ArchiveEnabled = LegacyUserJson.ToBool(archive["enabled"]) ?? system.ArchiveEnabled;
+                system.ArchiveServerName = (string)archive["serverName"] ?? system.ArchiveServerName;
+                system.ArchiveName = (string)archive["dbName"] ?? system.ArchiveName;
+                system.ArchiveUser = archive["username"] != null ? ArchiveCredentials.Encrypt((string)archive["username"]) : system.ArchiveUser;
+                system.ArchiveUserPwd = LegacyDataAccessor.EncryptedOrKept(archive["pass"], system.ArchiveUserPwd);
+            }
+
+            if (advanced != null)
+            {
+                system.AdvancedSettings = advanced.ToString(Formatting.None);
+            }
+        }
+
+        /// <summary>
+        /// The secret encrypted for storing; the stored one when none (or an empty one) is given.
+        /// </summary>
+        private static string EncryptedOrKept(JToken secret, string stored)
+        {
+            string value = (string)secret;
+            return string.IsNullOrEmpty(value) ? stored : ArchiveCredentials.Encrypt(value);
+        }
+
+        /// <summary>
+        /// The results of the operation's add-system tasks (see <see cref="GetTestConnectionTasks"/>).
+        /// </summary>
+        /// <param name="processId">
+        /// The id of the operation.
+        /// </param>
+        /// <returns>
+        /// The results, or null.
+        /// </returns>
+        public static List<AddSystemResult> GetAddSystemTasks(string processId)
+        {
+            return LegacyDataAccessor.GetTasks<AddSystemResult>(processId);
+        }
+
+        /// <summary>
+        /// Writes the result of an add-system task to its status row.
+        /// </summary>
+        /// <param name="taskId">
+        /// The id of the task's row.
+        /// </param>
+        /// <param name="result">
+        /// The result.
+        /// </param>
+        public static void UpdateAddSystem(int taskId, AddSystemResult result)
+        {
+            LegacyDataAccessor.UpdateTestConnection(taskId, result);
+        }
+
+        /// <summary>
+        /// The results of the operation's save-system tasks (see <see cref="GetTestConnectionTasks"/>).
+        /// </summary>
+        /// <param name="processId">
+        /// The id of the operation.
+        /// </param>
+        /// <returns>
+        /// The results, or null.
+        /// </returns>
+        public static List<SaveSystemResult> GetSaveSystemTasks(string processId)
+        {
+            return LegacyDataAccessor.GetTasks<SaveSystemResult>(processId);
+        }
+
+        /// <summary>
+        /// Writes the result of a save-system task to its status row.
+        /// </summary>
+        /// <param name="taskId">
+        /// The id of the task's row.
+        /// </param>
+        /// <param name="result">
+        /// The result.
+        /// </param>
+        public static void UpdateSaveSystem(int taskId, SaveSystemResult result)
+        {
+            LegacyDataAccessor.UpdateTestConnection(taskId, result);
+        }
+
+        /// <summary>
+        /// The results of the operation's tasks, in the order they were created; a task still
+        /// running has status 510. Null when the operation has no tasks.
+        /// </summary>
+        private static List<T> GetTasks<T>(string processId)
+            where T : TestConnectionResult, new()
+        {
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                List<string> results = databaseAccessor.GetTable<AsyncStatus>()
+                    .Where(status => status.ProcessId == processId)
+                    .OrderBy(status => status.TaskId)
+                    .Select(status => status.Result)
+                    .ToList();
+
+                return results.Count == 0
+                    ? null
+                    : results.Select(result => result == null ? new T { Status = 510, Error = "In progress" } : JsonConvert.DeserializeObject<T>(result)).ToList();
+            }
         }
 
         /// <summary>
