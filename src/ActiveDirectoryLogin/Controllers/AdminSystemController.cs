@@ -6,7 +6,6 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Web.Mvc;
 using RCWebViewDBLibrary;
-using RCWebViewDBLibrary.Database_Accessors.Descriptors;
 using RCWebViewDBLibrary.Components.Object_Selection.Views;
 using RCWebViewDBLibrary.Components.Object_Selection.User_Home_Groups;
 using Torrinor.MvcInfrastructure;

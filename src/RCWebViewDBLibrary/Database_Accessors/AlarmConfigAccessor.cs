@@ -5,40 +5,44 @@ namespace RCWebViewDBLibrary.Database_Accessors
     using RCWebViewDBLibrary.Models;
 
     /// <summary>
-    /// The alarm configuration of a site: its alarm priorities and alarm types.
+    /// The alarm configuration of the sites: their alarm priorities and types.
     /// </summary>
     public static class AlarmConfigAccessor
     {
         /// <summary>
-        /// The alarm priorities of the site, by number: <c>[{number, name}]</c>.
+        /// The alarm configuration of the site, by number:
+        /// {priorities: [{number, name}], types: [{number, name, defaultPriority}]}.
         /// </summary>
-        public static JArray GetAlarmPriorities(int siteId)
+        /// <param name="siteId">The site id.</param>
+        /// <returns>The JSON of the configuration.</returns>
+        public static string GetAlarmConfig(int siteId)
         {
-            using (IDatabaseAccessor db = new DatabaseAccessProvider().Get())
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
             {
-                return new JArray((from config in db.GetTable<AlarmConfig>()
-                                   join priority in db.GetTable<AlarmConfigPriority>() on config.Id equals priority.AlarmConfigId
-                                   where config.SiteId == siteId
-                                   orderby priority.PriorityNumber
-                                   select new { priority.PriorityNumber, priority.Name }).ToList()
-                    .Select(priority => new JObject { ["number"] = priority.PriorityNumber, ["name"] = priority.Name }));
+                IQueryable<int> configs = databaseAccessor.GetTable<AlarmConfig>().Where(config => config.SiteId == siteId).Select(config => config.Id);
+                var priorities = databaseAccessor.GetTable<AlarmConfigPriority>().Where(priority => configs.Contains(priority.AlarmConfigId)).OrderBy(priority => priority.PriorityNumber).ToList()
+                    .Select(priority => new JObject { ["number"] = priority.PriorityNumber, ["name"] = priority.Name });
+                var types = databaseAccessor.GetTable<AlarmConfigType>().Where(type => configs.Contains(type.AlarmConfigId)).OrderBy(type => type.TypeNumber).ToList()
+                    .Select(type => new JObject { ["number"] = type.TypeNumber, ["name"] = type.Name, ["defaultPriority"] = type.DefaultPriority });
+
+                return new JObject { ["priorities"] = new JArray(priorities), ["types"] = new JArray(types) }.ToString();
             }
+        }
+    
+        /// <summary>
+        /// The alarm priorities of the site, by number: [{number, name}].
+        /// </summary>
+        public static JToken GetAlarmPriorities(int siteId)
+        {
+            return JObject.Parse(AlarmConfigAccessor.GetAlarmConfig(siteId))["priorities"];
         }
 
         /// <summary>
-        /// The alarm types of the site, by number: <c>[{number, name, defaultPriority}]</c>.
+        /// The alarm types of the site, by number: [{number, name, defaultPriority}].
         /// </summary>
-        public static JArray GetAlarmTypes(int siteId)
+        public static JToken GetAlarmTypes(int siteId)
         {
-            using (IDatabaseAccessor db = new DatabaseAccessProvider().Get())
-            {
-                return new JArray((from config in db.GetTable<AlarmConfig>()
-                                   join type in db.GetTable<AlarmConfigType>() on config.Id equals type.AlarmConfigId
-                                   where config.SiteId == siteId
-                                   orderby type.TypeNumber
-                                   select new { type.TypeNumber, type.Name, type.DefaultPriority }).ToList()
-                    .Select(type => new JObject { ["number"] = type.TypeNumber, ["name"] = type.Name, ["defaultPriority"] = type.DefaultPriority }));
-            }
+            return JObject.Parse(AlarmConfigAccessor.GetAlarmConfig(siteId))["types"];
         }
     }
 }

@@ -10,6 +10,7 @@ namespace Torrinor.WebView.Core.Legacy
     using Torrinor.BusinessDomains.Systems;
     using Torrinor.BusinessDomains.Users;
     using Torrinor.BusinessDomains.Users.Permissions;
+    using Torrinor.DataPersistence.CachedJobData;
     using RCWebViewDBLibrary.Components.User_Passwords;
     using RCWebViewDBLibrary.Database_Accessors;
     using RCWebViewDBLibrary.Models;
@@ -722,8 +723,8 @@ namespace Torrinor.WebView.Core.Legacy
         }
 
         /// <summary>
-        /// The navigation groups of the site: their ids, names and mnemonics ("NavigationGroup"
-        /// and the id), as home groups to choose.
+        /// The navigation groups of the site: their ids, names, mnemonics ("NavigationGroup" and
+        /// the id) and background images, as home groups to choose and for their administration.
         /// </summary>
         /// <param name="siteId">
         /// The site.
@@ -736,7 +737,7 @@ namespace Torrinor.WebView.Core.Legacy
             using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
             {
                 return new JArray(databaseAccessor.GetTable<NavigationGroup>().Where(group => group.SiteId == siteId).OrderBy(group => group.Id).ToList()
-                    .Select(group => new JObject { ["id"] = group.Id, ["name"] = group.Name, ["mnemonic"] = "NavigationGroup" + group.Id }));
+                    .Select(group => new JObject { ["id"] = group.Id, ["name"] = group.Name, ["mnemonic"] = "NavigationGroup" + group.Id, ["graphicFile"] = group.GraphicFile }));
             }
         }
 
@@ -1172,24 +1173,7 @@ namespace Torrinor.WebView.Core.Legacy
         }
 
         /// <summary>
-        /// The uploaded file with the id, or null.
-        /// </summary>
-        /// <param name="fileId">
-        /// The id of the file.
-        /// </param>
-        /// <returns>
-        /// The file or null.
-        /// </returns>
-        public static UploadedFile GetUploadedFile(int fileId)
-        {
-            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
-            {
-                return databaseAccessor.GetTable<UploadedFile>().FirstOrDefault(file => file.Id == fileId);
-            }
-        }
-
-        /// <summary>
-        /// The site's files uploaded to the folder: <c>[{id, fileName, encodedName}]</c>.
+        /// The site's images uploaded to the folder (see <see cref="GetUploadedFilesJSON"/>).
         /// </summary>
         /// <param name="siteId">
         /// The site.
@@ -1198,56 +1182,11 @@ namespace Torrinor.WebView.Core.Legacy
         /// The folder.
         /// </param>
         /// <returns>
-        /// The files.
+        /// The images.
         /// </returns>
         public static JArray GetUploadedImagesJSON(int siteId, string directory)
         {
-            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
-            {
-                return new JArray(databaseAccessor.GetTable<UploadedFile>().Where(file => file.SiteId == siteId).OrderBy(file => file.Id).ToList()
-                    .Where(file => System.IO.File.Exists(System.IO.Path.Combine(directory, file.EncodedFileName)))
-                    .Select(file => new JObject { ["id"] = file.Id, ["fileName"] = file.FileName, ["encodedName"] = file.EncodedFileName }));
-            }
-        }
-
-        /// <summary>
-        /// The site's help files uploaded to the folder: <c>{helpFiles: [{id, fileName,
-        /// encodedName}], errStatus: 200, errMSG}</c>.
-        /// </summary>
-        /// <param name="userInfoFactory">
-        /// The user info factory.
-        /// </param>
-        /// <param name="siteId">
-        /// The site.
-        /// </param>
-        /// <param name="directory">
-        /// The folder.
-        /// </param>
-        /// <returns>
-        /// The help files JSON.
-        /// </returns>
-        public static JObject GetUploadedFilesJSON(IUserInfoFactory userInfoFactory, int siteId, string directory)
-        {
-            return new JObject
-            {
-                ["helpFiles"] = LegacyDataAccessor.GetUploadedImagesJSON(siteId, directory),
-                ["errStatus"] = 200,
-                ["errMSG"] = "Success"
-            };
-        }
-
-        /// <summary>
-        /// The name of the system, or null.
-        /// </summary>
-        /// <param name="systemId">
-        /// The id of the system.
-        /// </param>
-        /// <returns>
-        /// The name or null.
-        /// </returns>
-        public static string GetSystemName(int systemId)
-        {
-            return GeneralDBAccessor.GetSystemName(systemId);
+            return LegacyDataAccessor.GetUploadedFilesJSON(null, siteId, directory);
         }
 
         /// <summary>
@@ -1544,7 +1483,7 @@ namespace Torrinor.WebView.Core.Legacy
             }
 
             GeneralDBAccessor.ExceptionIfAsyncStatusAborted(processId);
-            new RCWebViewDBLibrary.Database_Accessors.Descriptors.DescriptorsData().UpdateDescriptors(systemJobConfigurationFactory.GetJobConfiguration(systemId), processId);
+            new DescriptorsData().UpdateDescriptors(systemJobConfigurationFactory.GetJobConfiguration(systemId), processId);
             return true;
         }
 
@@ -1761,25 +1700,23 @@ namespace Torrinor.WebView.Core.Legacy
         /// </returns>
         public static List<TestConnectionResult> GetTestConnectionTasks(string processId)
         {
-            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
-            {
-                List<string> results = databaseAccessor.GetTable<AsyncStatus>()
-                    .Where(status => status.ProcessId == processId)
-                    .OrderBy(status => status.TaskId)
-                    .Select(status => status.Result)
-                    .ToList();
+            return LegacyDataAccessor.GetTaskResults(processId, () => new TestConnectionResult { Status = 510, Error = "In progress" });
+        }
 
-                if (results.Count == 0)
-                {
-                    return null;
-                }
-
-                return results
-                    .Select(result => result == null
-                        ? new TestConnectionResult { Status = 510, Error = "In progress" }
-                        : JsonConvert.DeserializeObject<TestConnectionResult>(result))
-                    .ToList();
-            }
+        /// <summary>
+        /// The results of the operation's tasks that build JSON documents in the background, in
+        /// the order they were created; a task still running has status 510. Null when the
+        /// operation has no tasks.
+        /// </summary>
+        /// <param name="processId">
+        /// The id of the operation.
+        /// </param>
+        /// <returns>
+        /// The results, or null.
+        /// </returns>
+        public static List<DescriptorLoadResult> GetDescriptorLoadTasks(string processId)
+        {
+            return LegacyDataAccessor.GetTaskResults(processId, () => new DescriptorLoadResult { Status = 510 });
         }
 
         /// <summary>
@@ -1793,6 +1730,183 @@ namespace Torrinor.WebView.Core.Legacy
         /// </param>
         public static void UpdateTestConnection(int taskId, TestConnectionResult result)
         {
+            LegacyDataAccessor.UpdateTaskResult(taskId, result);
+        }
+
+        /// <summary>
+        /// Writes the result of a task that builds a JSON document to its status row.
+        /// </summary>
+        /// <param name="taskId">
+        /// The id of the task's row.
+        /// </param>
+        /// <param name="result">
+        /// The result.
+        /// </param>
+        public static void UpdateDescriptorLoad(int taskId, DescriptorLoadResult result)
+        {
+            LegacyDataAccessor.UpdateTaskResult(taskId, result);
+        }
+
+        /// <summary>
+        /// Reads the cached data of the kind for its owner (a system, site, user or enterprise
+        /// schedule id) from the job-data cache.
+        /// </summary>
+        /// <param name="id">
+        /// The id of the owner.
+        /// </param>
+        /// <param name="dataType">
+        /// The kind of data.
+        /// </param>
+        /// <param name="data">
+        /// Receives the cached data when there is any.
+        /// </param>
+        /// <returns>
+        /// 200 when the cache holds the data, 404 when it does not.
+        /// </returns>
+        public static int GetJobDataRecord(int id, JobDataType dataType, ref string data)
+        {
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                JobData record = databaseAccessor.GetTable<JobData>().FirstOrDefault(row => row.Id == id && row.DataType == (int)dataType);
+                if (record == null)
+                {
+                    return 404;
+                }
+
+                data = record.Data;
+                return 200;
+            }
+        }
+
+        /// <summary>
+        /// The uploaded file with the id, or null.
+        /// </summary>
+        /// <param name="fileId">
+        /// The id of the file.
+        /// </param>
+        /// <returns>
+        /// The file or null.
+        /// </returns>
+        public static UploadedFile GetUploadedFile(int fileId)
+        {
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                return databaseAccessor.GetTable<UploadedFile>().FirstOrDefault(file => file.Id == fileId);
+            }
+        }
+
+        /// <summary>
+        /// The name of the system, or null.
+        /// </summary>
+        /// <param name="systemId">
+        /// The id of the system.
+        /// </param>
+        /// <returns>
+        /// The name or null.
+        /// </returns>
+        public static string GetSystemName(int systemId)
+        {
+            return GeneralDBAccessor.GetSystemName(systemId);
+        }
+
+        /// <summary>
+        /// The systems of the site, by id.
+        /// </summary>
+        /// <param name="siteId">
+        /// The site id.
+        /// </param>
+        /// <returns>
+        /// The systems by id.
+        /// </returns>
+        public static Dictionary<int, Systems> GetSystemsDictionary(int siteId)
+        {
+            return LegacyDataAccessor.GetSystemList(siteId).ToDictionary(system => system.Id);
+        }
+
+        /// <summary>
+        /// The names of the systems of the site with the path, by id; none for an unknown site.
+        /// </summary>
+        /// <param name="sitePath">
+        /// The site path of the URL.
+        /// </param>
+        /// <returns>
+        /// The system names by id.
+        /// </returns>
+        public static Dictionary<int, string> GetSystems(string sitePath)
+        {
+            return LegacyDataAccessor.GetSystemList(LegacyDataAccessor.GetSiteIdByPath(sitePath)).ToDictionary(system => system.Id, system => system.SystemName);
+        }
+
+        /// <summary>
+        /// Whether the system's panels speak BACnet (<see cref="Systems.Protocol"/> 1).
+        /// </summary>
+        /// <param name="systemId">
+        /// The id of the system.
+        /// </param>
+        /// <returns>
+        /// True for a BACnet system.
+        /// </returns>
+        public static bool IsSystemBACnetProtocol(int systemId)
+        {
+            return GeneralDBAccessor.GetSystem(systemId)?.Protocol == 1;
+        }
+
+        /// <summary>
+        /// The sites a user of the site may move to, with their systems: every site for a user of
+        /// the Admin site (0), else the user's own site. Each entry holds the site's name, path
+        /// and id, and its systems' names and ids.
+        /// </summary>
+        /// <param name="siteId">
+        /// The user's site id; 0 for the Admin site.
+        /// </param>
+        /// <returns>
+        /// The sites.
+        /// </returns>
+        public static JArray GetSiteMapArray(int siteId)
+        {
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                var siteMap = new JArray();
+                foreach (Site site in databaseAccessor.GetTable<Site>().Where(site => siteId == 0 || site.Id == siteId).OrderBy(site => site.SiteName).ToList())
+                {
+                    var systems = new JArray(databaseAccessor.GetTable<Systems>().Where(system => system.SiteId == site.Id).OrderBy(system => system.SystemName).ToList()
+                        .Select(system => new JObject { ["name"] = system.SystemName, ["id"] = system.Id }));
+                    siteMap.Add(new JObject { ["siteName"] = site.SiteName, ["path"] = site.Path, ["id"] = site.Id, ["systems"] = systems });
+                }
+
+                return siteMap;
+            }
+        }
+
+        /// <summary>
+        /// The results of the operation's tasks, in the order they were created, read from their
+        /// status rows as JSON; a task still running gives the running result. Null when the
+        /// operation has no tasks.
+        /// </summary>
+        private static List<T> GetTaskResults<T>(string processId, Func<T> running)
+        {
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                List<string> results = databaseAccessor.GetTable<AsyncStatus>()
+                    .Where(status => status.ProcessId == processId)
+                    .OrderBy(status => status.TaskId)
+                    .Select(status => status.Result)
+                    .ToList();
+
+                if (results.Count == 0)
+                {
+                    return null;
+                }
+
+                return results.Select(result => result == null ? running() : JsonConvert.DeserializeObject<T>(result)).ToList();
+            }
+        }
+
+        /// <summary>
+        /// Writes the result of a task to its status row as JSON.
+        /// </summary>
+        private static void UpdateTaskResult(int taskId, object result)
+        {
             using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
             {
                 AsyncStatus status = databaseAccessor.GetTable<AsyncStatus>().FirstOrDefault(row => row.TaskId == taskId);
@@ -1801,6 +1915,178 @@ namespace Torrinor.WebView.Core.Legacy
                     status.Result = JsonConvert.SerializeObject(result);
                     databaseAccessor.SubmitChanges();
                 }
+            }
+        }
+
+        /// <summary>
+        /// The navigation groups of the site.
+        /// </summary>
+        public static List<NavigationGroup> GetNavGroupList(int siteId)
+        {
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                return databaseAccessor.GetTable<NavigationGroup>().Where(group => group.SiteId == siteId).ToList();
+            }
+        }
+
+        /// <summary>
+        /// Adds a navigation group to the site with the background image.
+        /// </summary>
+        /// <param name="userInfoFactory">
+        /// The user info factory.
+        /// </param>
+        /// <param name="siteId">
+        /// The site.
+        /// </param>
+        /// <param name="name">
+        /// The name of the group.
+        /// </param>
+        /// <param name="graphicFile">
+        /// The encoded name of the background image in ~/Uploads/NavGroup.
+        /// </param>
+        /// <param name="errMSG">
+        /// Receives the error message when the group is not added.
+        /// </param>
+        /// <param name="id">
+        /// The id of the new group; 0 when not added.
+        /// </param>
+        /// <returns>
+        /// 200 when added, 502 when there is no such site.
+        /// </returns>
+        public static int AddNavGroup(IUserInfoFactory userInfoFactory, int siteId, string name, string graphicFile, ref string errMSG, out int id)
+        {
+            id = 0;
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                if (!databaseAccessor.GetTable<Site>().Any(site => site.Id == siteId))
+                {
+                    errMSG = "Site does not exist.";
+                    return 502;
+                }
+
+                var navigationGroup = new NavigationGroup { SiteId = siteId, Name = name, GraphicFile = graphicFile, Guid = Guid.NewGuid().ToString() };
+                databaseAccessor.GetTable<NavigationGroup>().InsertOnSubmit(navigationGroup);
+                databaseAccessor.SubmitChanges();
+                id = navigationGroup.Id;
+                return 200;
+            }
+        }
+
+        /// <summary>
+        /// Renames the navigation group and sets its background image; a new background gives the
+        /// group a new GUID.
+        /// </summary>
+        /// <param name="userInfoFactory">
+        /// The user info factory.
+        /// </param>
+        /// <param name="navGroupId">
+        /// The group.
+        /// </param>
+        /// <param name="navGroupName">
+        /// The new name.
+        /// </param>
+        /// <param name="navGroupImage">
+        /// The encoded name of the background image in ~/Uploads/NavGroup.
+        /// </param>
+        /// <param name="siteId">
+        /// The group's site; 0 when there is no such group.
+        /// </param>
+        /// <returns>
+        /// "errStatus" (200 when updated, 502 when there is no such group) and "errMSG".
+        /// </returns>
+        public static JObject UpdateNavGroupProperties(IUserInfoFactory userInfoFactory, int navGroupId, string navGroupName, string navGroupImage, out int siteId)
+        {
+            siteId = 0;
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                NavigationGroup navigationGroup = databaseAccessor.GetTable<NavigationGroup>().FirstOrDefault(group => group.Id == navGroupId);
+                if (navigationGroup == null)
+                {
+                    return new JObject { ["errStatus"] = 502, ["errMSG"] = "Nav Group does not exist." };
+                }
+
+                siteId = navigationGroup.SiteId;
+                navigationGroup.Name = navGroupName;
+                if (navigationGroup.GraphicFile != navGroupImage)
+                {
+                    navigationGroup.GraphicFile = navGroupImage;
+                    navigationGroup.Guid = Guid.NewGuid().ToString();
+                }
+
+                databaseAccessor.SubmitChanges();
+                return new JObject { ["errStatus"] = 200, ["errMSG"] = "Success." };
+            }
+        }
+
+        /// <summary>
+        /// Deletes the navigation group of the site with its nodes and their objects.
+        /// </summary>
+        /// <param name="userInfoFactory">
+        /// The user info factory.
+        /// </param>
+        /// <param name="siteId">
+        /// The site.
+        /// </param>
+        /// <param name="navGroupId">
+        /// The group.
+        /// </param>
+        /// <param name="errMSG">
+        /// Receives the error message when the group is not deleted.
+        /// </param>
+        /// <param name="deletedName">
+        /// The name of the deleted group; null when not deleted.
+        /// </param>
+        /// <returns>
+        /// 200 when deleted, 502 when the site has no such group.
+        /// </returns>
+        public static int DeleteNavGroup(IUserInfoFactory userInfoFactory, int siteId, int navGroupId, ref string errMSG, out string deletedName)
+        {
+            deletedName = null;
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                NavigationGroup navigationGroup = databaseAccessor.GetTable<NavigationGroup>().FirstOrDefault(group => group.Id == navGroupId && group.SiteId == siteId);
+                if (navigationGroup == null)
+                {
+                    errMSG = "Nav Group does not exist.";
+                    return 502;
+                }
+
+                var nodes = databaseAccessor.GetTable<NavigationGroupNode>().Where(node => node.NavigationGroupId == navGroupId);
+                var linkedObjects = databaseAccessor.GetTable<NavigationGroupAssociatedObject>();
+                var clickDestinations = databaseAccessor.GetTable<NavigationGroupClickDestination>();
+                linkedObjects.DeleteAllOnSubmit(linkedObjects.Where(row => nodes.Any(node => node.Id == row.NavigationGroupNodeId)));
+                clickDestinations.DeleteAllOnSubmit(clickDestinations.Where(row => nodes.Any(node => node.Id == row.NavigationGroupNodeId)));
+                databaseAccessor.GetTable<NavigationGroupNode>().DeleteAllOnSubmit(nodes);
+                databaseAccessor.GetTable<NavigationGroup>().DeleteOnSubmit(navigationGroup);
+                databaseAccessor.SubmitChanges();
+                deletedName = navigationGroup.Name;
+                return 200;
+            }
+        }
+
+        /// <summary>
+        /// The files uploaded for the site that are kept in the folder: their ids, uploaded names
+        /// ("fileName") and the names they are stored under ("encodedFileName").
+        /// </summary>
+        /// <param name="userInfoFactory">
+        /// The user info factory.
+        /// </param>
+        /// <param name="siteId">
+        /// The site.
+        /// </param>
+        /// <param name="directory">
+        /// The folder.
+        /// </param>
+        /// <returns>
+        /// The files, in the order they were uploaded.
+        /// </returns>
+        public static JArray GetUploadedFilesJSON(IUserInfoFactory userInfoFactory, int siteId, string directory)
+        {
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                return new JArray(databaseAccessor.GetTable<UploadedFile>().Where(file => file.SiteId == siteId).OrderBy(file => file.Id).ToList()
+                    .Where(file => System.IO.File.Exists(System.IO.Path.Combine(directory, file.EncodedFileName)))
+                    .Select(file => new JObject { ["id"] = file.Id, ["fileName"] = file.FileName, ["encodedFileName"] = file.EncodedFileName }));
             }
         }
 

@@ -12,9 +12,9 @@ namespace Torrinor.WebView.Core.Legacy.FileUtils
     using RCWebViewDBLibrary.Models;
 
     /// <summary>
-    /// Keeps the files uploaded for a site in a folder of the application: each under a new
-    /// encoded name (a GUID and the file's extension), with an UploadedFile row that gives its
-    /// original name.
+    /// Keeps the files uploaded for a site in one folder: each is stored under a new encoded name
+    /// (a GUID with the file's extension) and recorded as an UploadedFile row with the name it
+    /// was uploaded with.
     /// </summary>
     public class FileUpload
     {
@@ -22,14 +22,11 @@ namespace Torrinor.WebView.Core.Legacy.FileUtils
 
         private readonly string directory;
 
-        /// <summary>
-        /// Initializes a new instance of the <see cref="FileUpload"/> class.
-        /// </summary>
         /// <param name="siteId">
-        /// The site the files are uploaded for.
+        /// The site the files belong to.
         /// </param>
         /// <param name="directory">
-        /// The folder the files are kept in.
+        /// The folder the files are stored in.
         /// </param>
         public FileUpload(int siteId, string directory)
         {
@@ -38,133 +35,137 @@ namespace Torrinor.WebView.Core.Legacy.FileUtils
         }
 
         /// <summary>
-        /// Keeps the file as it is.
+        /// Stores the file as it was uploaded.
         /// </summary>
         /// <returns>
-        /// The encoded name it is kept under; null when not kept.
+        /// The encoded name the file is stored under; empty when it was not stored (status 504).
         /// </returns>
-        public string SaveFile(HttpPostedFileBase file, ref int status, ref string errMSG)
+        public string SaveFile(HttpPostedFileBase file, ref int status, ref string errMsg)
         {
-            try
-            {
-                string encodedFileName = Guid.NewGuid().ToString("N") + Path.GetExtension(file.FileName);
-                Directory.CreateDirectory(this.directory);
-                file.SaveAs(Path.Combine(this.directory, encodedFileName));
-                this.Insert(file.FileName, encodedFileName);
-
-                status = 200;
-                errMSG = "Success.";
-                return encodedFileName;
-            }
-            catch (Exception exception)
-            {
-                LegacyDataAccessor.InsertException(exception);
-                status = 500;
-                errMSG = exception.Message;
-                return null;
-            }
+            return this.Save(file.FileName, Path.GetExtension(file.FileName), path => file.SaveAs(path), ref status, ref errMsg)?.EncodedFileName ?? string.Empty;
         }
 
         /// <summary>
-        /// Keeps the image scaled to the width and height as a PNG file, keeping its aspect
-        /// ratio: to fit both when both are given, else to the one given (the other 0).
+        /// Stores the image as a PNG scaled to the width (height 0), to the height (width 0), or to
+        /// fit within both.
         /// </summary>
         /// <returns>
-        /// <c>{encodeFileName, id}</c>: the encoded name and the id of its UploadedFile row; empty
-        /// values when not kept.
+        /// "encodeFileName", the name it is stored under, and "id", its UploadedFile row; both null
+        /// when it was not stored (status 504).
         /// </returns>
-        public JObject SaveResizedImage(HttpPostedFileBase file, int width, int height, ref int status, ref string errMSG)
+        public JObject SaveResizedImage(HttpPostedFileBase file, int width, int height, ref int status, ref string errMsg)
+        {
+            UploadedFile saved = this.Save(file.FileName, ".png", path =>
+            {
+                using (var image = new Bitmap(file.InputStream))
+                {
+                    bool byWidth = height == 0 || (width != 0 && image.Width * height > image.Height * width);
+                    using (Bitmap resized = ImageResizer.ResizeImage(image, byWidth ? width : height, byWidth ? "width" : "height"))
+                    {
+                        resized.Save(path, ImageFormat.Png);
+                    }
+                }
+            }, ref status, ref errMsg);
+
+            return new JObject { ["encodeFileName"] = saved?.EncodedFileName, ["id"] = saved?.Id };
+        }
+
+        /// <summary>
+        /// Deletes the site's uploaded file with the id and its record.
+        /// </summary>
+        /// <returns>
+        /// 200 when deleted, 502 when the site has no such file, 504 when deleting failed.
+        /// </returns>
+        public int DeleteFile(int fileId, ref string errMsg)
         {
             try
             {
-                using (var image = (Bitmap)Image.FromStream(file.InputStream))
+                using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
                 {
-                    bool byWidth = height <= 0 || (width > 0 && (double)image.Width / width > (double)image.Height / height);
-                    using (Bitmap resized = ImageResizer.ResizeImage(ResultBitmap: image, ntargetWidthOrHeight: byWidth ? width : height, strType: byWidth ? "width" : "height"))
+                    UploadedFile uploadedFile = databaseAccessor.GetTable<UploadedFile>().FirstOrDefault(file => file.Id == fileId && file.SiteId == this.siteId);
+                    if (uploadedFile == null)
                     {
-                        string encodedFileName = Guid.NewGuid().ToString("N") + ".png";
-                        Directory.CreateDirectory(this.directory);
-                        resized.Save(Path.Combine(this.directory, encodedFileName), ImageFormat.Png);
-                        UploadedFile uploadedFile = this.Insert(file.FileName, encodedFileName);
-
-                        status = 200;
-                        errMSG = "Success.";
-                        return new JObject { ["encodeFileName"] = encodedFileName, ["id"] = uploadedFile.Id };
+                        errMsg = "File does not exist.";
+                        return 502;
                     }
+
+                    File.Delete(Path.Combine(this.directory, uploadedFile.EncodedFileName));
+                    databaseAccessor.GetTable<UploadedFile>().DeleteOnSubmit(uploadedFile);
+                    databaseAccessor.SubmitChanges();
+                    return 200;
                 }
             }
             catch (Exception exception)
             {
-                LegacyDataAccessor.InsertException(exception);
-                status = 500;
-                errMSG = exception.Message;
-                return new JObject { ["encodeFileName"] = string.Empty, ["id"] = 0 };
+                GeneralDBAccessor.InsertException(exception);
+                errMsg = exception.Message;
+                return 504;
             }
         }
 
         /// <summary>
-        /// Deletes the site's file with the id of its UploadedFile row.
-        /// </summary>
-        /// <returns>
-        /// 200 when deleted, 502 when the site has no such file.
-        /// </returns>
-        public int DeleteFile(int fileId, ref string errMSG)
-        {
-            return this.Delete(file => file.Id == fileId, ref errMSG, false);
-        }
-
-        /// <summary>
-        /// Deletes the site's file with the encoded name.
+        /// Deletes the site's uploaded file with the encoded name and its record, or only its
+        /// record.
         /// </summary>
         /// <param name="encodedFileName">
-        /// The encoded name.
+        /// The name the file is stored under.
         /// </param>
-        /// <param name="errMSG">
+        /// <param name="errMsg">
         /// Receives the error message when not deleted.
         /// </param>
         /// <param name="keepFile">
-        /// True to delete only its UploadedFile row and keep the file in the folder.
+        /// True to delete only the record and keep the file in the folder.
         /// </param>
         /// <returns>
-        /// 200 when deleted, 502 when the site has no such file.
+        /// 200 when deleted, 502 when the site has no such file, 504 when deleting failed.
         /// </returns>
-        public int DeleteFile(string encodedFileName, ref string errMSG, bool keepFile)
+        public int DeleteFile(string encodedFileName, ref string errMsg, bool keepFile)
         {
-            return this.Delete(file => file.EncodedFileName == encodedFileName, ref errMSG, keepFile);
-        }
+            UploadedFile uploadedFile = GeneralDBAccessor.GetUploadedFileWithEncodedName(this.siteId, encodedFileName);
+            if (uploadedFile == null || !keepFile)
+            {
+                return this.DeleteFile(uploadedFile?.Id ?? 0, ref errMsg);
+            }
 
-        private int Delete(System.Linq.Expressions.Expression<Func<UploadedFile, bool>> match, ref string errMSG, bool keepFile)
-        {
             using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
             {
-                UploadedFile uploadedFile = databaseAccessor.GetTable<UploadedFile>().Where(file => file.SiteId == this.siteId).FirstOrDefault(match);
-                if (uploadedFile == null)
-                {
-                    errMSG = "File does not exist.";
-                    return 502;
-                }
-
-                databaseAccessor.GetTable<UploadedFile>().DeleteOnSubmit(uploadedFile);
+                databaseAccessor.GetTable<UploadedFile>().DeleteAllOnSubmit(databaseAccessor.GetTable<UploadedFile>().Where(file => file.Id == uploadedFile.Id));
                 databaseAccessor.SubmitChanges();
-
-                string path = Path.Combine(this.directory, uploadedFile.EncodedFileName);
-                if (!keepFile && File.Exists(path))
-                {
-                    File.Delete(path);
-                }
-
                 return 200;
             }
         }
 
-        private UploadedFile Insert(string fileName, string encodedFileName)
+        /// <summary>
+        /// Writes the file under a new encoded name with the extension and records it; null when
+        /// that failed.
+        /// </summary>
+        private UploadedFile Save(string fileName, string extension, Action<string> write, ref int status, ref string errMsg)
         {
-            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            try
             {
-                var uploadedFile = new UploadedFile { SiteId = this.siteId, FileName = Path.GetFileName(fileName), EncodedFileName = encodedFileName };
-                databaseAccessor.GetTable<UploadedFile>().InsertOnSubmit(uploadedFile);
-                databaseAccessor.SubmitChanges();
+                var uploadedFile = new UploadedFile
+                {
+                    SiteId = this.siteId,
+                    FileName = Path.GetFileName(fileName),
+                    EncodedFileName = Guid.NewGuid() + extension.ToLowerInvariant()
+                };
+
+                Directory.CreateDirectory(this.directory);
+                write(Path.Combine(this.directory, uploadedFile.EncodedFileName));
+                using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+                {
+                    databaseAccessor.GetTable<UploadedFile>().InsertOnSubmit(uploadedFile);
+                    databaseAccessor.SubmitChanges();
+                }
+
                 return uploadedFile;
+            }
+            catch (Exception exception)
+            {
+                GeneralDBAccessor.InsertException(exception);
+                status = 504;
+                errMsg = exception.Message;
+                return null;
             }
         }
     }
