@@ -24,7 +24,8 @@ CREATE TABLE Site (
     SmtpConnectionType INT,
     SmtpSenderEmailAddress NVARCHAR(256) COLLATE NOCASE,
     SmtpSenderUserName NVARCHAR(256) COLLATE NOCASE,
-    SmtpPassword NVARCHAR(4000)
+    SmtpPassword NVARCHAR(4000),
+    UseLegacyEncoding BIT NOT NULL DEFAULT 1
 );
 
 CREATE TABLE Systems (
