@@ -1198,20 +1198,6 @@ namespace Torrinor.WebView.Core.Legacy
         }
 
         /// <summary>
-        /// The site of the system; 0 when there is no such system.
-        /// </summary>
-        /// <param name="systemId">
-        /// The id of the system.
-        /// </param>
-        /// <returns>
-        /// The site id.
-        /// </returns>
-        public static int GetSiteIdBySystem(int systemId)
-        {
-            return GeneralDBAccessor.GetSystem(systemId)?.SiteId ?? 0;
-        }
-
-        /// <summary>
         /// Adds a system to a site and has the device service reach it; the user who adds it gets
         /// it among the systems singled out for the user, when it has such. The system JSON:
         /// <c>{siteId, name, jobDirectory, login, pass, remoteAccessSystemName,
