@@ -14,6 +14,8 @@
 //   DATEADD(ms | day, n, d)                 -> d moved by n (DateTime.AddMinutes)
 //   DATEPART(HOUR | MINUTE | SECOND | MILLISECOND, d)   -> that part of d (DateTime.TimeOfDay)
 //   LEN(s)                                  -> length(s)   (string.Length)
+//   ... OUTER APPLY (SELECT TOP (1) c, ... FROM r) AS [t] ...   -> each [t].[c] of the statement
+//                                              -> (SELECT c FROM r LIMIT 1)   (GroupBy(...).First())
 // Date and time values are text in the form Mono.Data.Sqlite writes DateTime parameters in
 // ("yyyy-MM-dd HH:mm:ss" with up to seven trimmed fraction digits), so text comparison orders them.
 
@@ -194,6 +196,7 @@ namespace Stubs.SqlServer
             RewriteFunctions(nodes);
             RewriteSystemTablesAndBits(nodes);
             RewriteTop(nodes);
+            RewriteOuterApply(nodes);
             RewritePlus(nodes, parameters);
         }
 
@@ -383,6 +386,60 @@ namespace Stubs.SqlServer
                 }
 
                 nodes.Insert(end, new Node(Kind.Raw, " LIMIT " + limit));
+            }
+        }
+
+        private static void RewriteOuterApply(List<Node> nodes)
+        {
+            for (int i = 0; i < nodes.Count; i++)
+            {
+                int apply = NextSolid(nodes, i + 1);
+                int group = NextSolid(nodes, apply + 1);
+                int alias = NextSolid(nodes, NextSolid(nodes, group + 1) + 1);
+                if (!IsWord(nodes[i], "OUTER") || alias >= nodes.Count || !IsWord(nodes[apply], "APPLY") || nodes[group].Kind != Kind.Group)
+                {
+                    continue;
+                }
+
+                // The applied SELECT's columns by name (its alias, else its last name part), each
+                // with its expression; the rest (FROM ... LIMIT 1) stays with every column.
+                List<Node> select = nodes[group].Children;
+                int from = select.FindIndex(n => IsWord(n, "FROM"));
+                string rest = Render(select.GetRange(from, select.Count - from));
+                var columns = new Dictionary<string, string>();
+                int start = NextSolid(select, select.FindIndex(n => IsWord(n, "SELECT")) + 1);
+                for (int k = start; k <= from; k++)
+                {
+                    if (k == from || IsSymbol(select[k], ","))
+                    {
+                        List<Node> item = select.GetRange(start, k - start);
+                        int asWord = item.FindLastIndex(n => IsWord(n, "AS"));
+                        Node name = item.Last(n => n.Kind == Kind.Name);
+                        columns[name.Text] = Render(asWord < 0 ? item : item.GetRange(0, asWord)).Trim();
+                        start = k + 1;
+                    }
+                }
+
+                string table = nodes[alias].Text;
+                nodes.RemoveRange(i, alias + 1 - i);
+                ReplaceAppliedColumns(nodes, table, columns, rest);
+                i--;
+            }
+        }
+
+        private static void ReplaceAppliedColumns(List<Node> nodes, string table, Dictionary<string, string> columns, string rest)
+        {
+            for (int i = 0; i < nodes.Count; i++)
+            {
+                if (nodes[i].Kind == Kind.Group)
+                {
+                    ReplaceAppliedColumns(nodes[i].Children, table, columns, rest);
+                }
+                else if (nodes[i].Kind == Kind.Name && nodes[i].Text == table && i + 2 < nodes.Count && IsSymbol(nodes[i + 1], ".") && columns.ContainsKey(nodes[i + 2].Text))
+                {
+                    nodes[i] = new Node(Kind.Raw, "(SELECT " + columns[nodes[i + 2].Text] + " " + rest + ")");
+                    nodes.RemoveRange(i + 1, 2);
+                }
             }
         }
 

@@ -9,6 +9,7 @@ namespace ActiveDirectoryLogin.Tests
     using System.Linq;
     using System.Net.Http;
     using System.Security.Cryptography.X509Certificates;
+    using System.Text;
     using Newtonsoft.Json.Linq;
     using RCWebViewDBLibrary.Components.User_Passwords;
     using Xunit;
@@ -65,6 +66,66 @@ namespace ActiveDirectoryLogin.Tests
             this.browser.Send(HttpMethod.Delete, "Admin/" + gallery + "/DeleteFileFromGallery?fileId=" + fileId).EnsureSuccessStatusCode();
             Assert.Equal(builtIn, ((JArray)this.browser.Json("Admin/" + gallery + "/GetFilesForGallery?siteId=" + this.siteId)["data"]).Count);
             Assert.Equal(DBNull.Value, this.program.Sql(usedFile, this.siteId));
+        }
+
+        [Fact]
+        public void AlarmNotificationRulesAreAddedUpdatedFilteredAndDeleted()
+        {
+            long system = (long)this.program.Sql("INSERT INTO Systems (SiteId, SystemName) VALUES (@p0, 'Vault'); SELECT last_insert_rowid()", this.siteId);
+            long role = (long)this.program.Sql("INSERT INTO Role (SiteId, Name, RoleMask) VALUES (@p0, 'Guards', 0); SELECT last_insert_rowid()", this.siteId);
+            long user = (long)this.program.Sql("INSERT INTO Users (UserID, Name, SiteId) VALUES ('keeper', 'Night Keeper', @p0); SELECT last_insert_rowid()", this.siteId);
+            string rules = "Admin/AlarmNotification/Rules?siteId=" + this.siteId;
+            Assert.Equal(200, (int)this.browser.Post(rules)["errStatus"]);
+            JObject rule = (JObject)JArray.Parse(this.browser.Text(rules)).Single();
+            Assert.Equal(254, (int)rule["Days"]);
+
+            string update = "{ \"Id\": " + rule["Id"] + ", \"Days\": 3, \"AllSystems\": false, \"AlarmTypes\": [ { \"Type\": 2 } ], \"SystemsAssigned\": [ " + system + " ], \"Destinations\": [ { \"Type\": \"User\", \"Id\": " + user + " }, { \"Type\": \"Role\", \"Id\": " + role + " }, { \"Type\": \"Email\", \"DisplayName\": \"desk@museum.example\" } ] }";
+            this.browser.Send(HttpMethod.Put, "Admin/AlarmNotification/Rules/" + rule["Id"], new StringContent(update, Encoding.UTF8, "application/json")).EnsureSuccessStatusCode();
+            rule = (JObject)JArray.Parse(this.browser.Text(rules + "&filter=" + Uri.EscapeDataString("{ \"destinations\": { \"type\": \"Email\", \"displayName\": \"DESK@museum.example\" } }"))).Single();
+            Assert.Equal(new[] { "Guards", "Night Keeper", "desk@museum.example" }, rule["Destinations"].Select(destination => (string)destination["DisplayName"]));
+            Assert.Equal(2, (int)rule["AlarmTypes"].Single()["Type"]);
+            Assert.Empty(JArray.Parse(this.browser.Text(rules + "&filter=" + Uri.EscapeDataString("{ \"systemsAssigned\": { \"id\": " + (system + 1) + " } }"))));
+            Assert.Equal(3, this.browser.Json("Admin/AlarmNotification/UserFilterData?siteId=" + this.siteId)["data"].Count());
+            Assert.Equal("Vault", (string)this.browser.Json("Admin/AlarmNotification/SystemFilterData?siteId=" + this.siteId)["data"].Single()["Name"]);
+
+            this.browser.Send(HttpMethod.Delete, "Admin/AlarmNotification/Rules/" + rule["Id"]).EnsureSuccessStatusCode();
+            Assert.Empty(JArray.Parse(this.browser.Text(rules)));
+            Assert.Equal(0L, this.program.Sql("SELECT (SELECT COUNT(*) FROM UserAlarmRule) + (SELECT COUNT(*) FROM EmailAlarmRule) + (SELECT COUNT(*) FROM AlarmRuleSystem)"));
+            Assert.Equal(3L, this.program.Sql("SELECT COUNT(*) FROM AuditLogEvent WHERE ActionReference = 18"));
+        }
+
+        [Fact]
+        public void ReportTemplatesAreAddedReadUpdatedAndDeleted()
+        {
+            JObject added = this.browser.Post("Admin/ReportTemplates", "siteId", this.siteId.ToString(), "name", "Weekend");
+            int templateId = (int)added["ID"];
+            Assert.Equal(0x7FF, (int)this.browser.Json("Admin/ReportTemplate?templateId=" + templateId)["data"]["ColumnMask"]);
+
+            var update = new FormUrlEncodedContent(new Dictionary<string, string> { ["templateId"] = templateId.ToString(), ["useLogo"] = "false", ["useLocation"] = "true", ["columnMask"] = "5", ["location"] = "Lobby", ["templateName"] = "Weekends" });
+            this.browser.Send(HttpMethod.Put, "Admin/ReportTemplate", update).EnsureSuccessStatusCode();
+            JObject read = (JObject)this.browser.Json("Admin/ReportTemplate?templateId=" + templateId)["data"];
+            Assert.Equal(new object[] { "Weekends", 5, true, "Lobby" }, new object[] { (string)read["Name"], (int)read["ColumnMask"], (bool)read["UseLocation"], (string)read["Location"] });
+            Assert.Equal("Weekends", (string)this.browser.Json("Admin/ReportTemplates?siteId=" + this.siteId)["ResponseData"].Single()["Name"]);
+
+            this.browser.Send(HttpMethod.Delete, "Admin/ReportTemplates?templateIds=" + templateId).EnsureSuccessStatusCode();
+            Assert.Equal(502, (int)this.browser.Json("Admin/ReportTemplate?templateId=" + templateId)["errStatus"]);
+            Assert.Equal(3L, this.program.Sql("SELECT COUNT(*) FROM AuditLogEvent e JOIN AuditLogMnemonic m ON m.Id = e.MnemonicId WHERE e.ActionReference IN (90, 91, 92) AND m.Name LIKE 'Weekend%'"));
+        }
+
+        [Fact]
+        public void EditsNeedTheirPermission()
+        {
+            this.program.Sql("INSERT INTO Role (SiteId, Name, RoleMask) SELECT 0, 'Visitors', 2 WHERE NOT EXISTS (SELECT 1 FROM Role WHERE Name = 'Visitors')");
+            this.program.Sql("INSERT INTO Users (UserID, LoginPasswordHash) SELECT 'visitor', @p0 WHERE NOT EXISTS (SELECT 1 FROM Users WHERE UserID = 'visitor')", new LoginPasswordEncrypter("Visitor1").Hash);
+            this.program.Sql("INSERT OR IGNORE INTO UserRole (UserId, RoleId) SELECT u.Id, r.Id FROM Users u, Role r WHERE u.UserID = 'visitor' AND r.Name = 'Visitors'");
+            using (var visitor = new Browser(this.program))
+            {
+                Assert.Equal(210, (int)visitor.LogIn("visitor", "Visitor1")["code"]);
+                Assert.Equal(506, (int)visitor.Post("Admin/AlarmNotification/Rules?siteId=" + this.siteId)["errStatus"]);
+                Assert.Equal(506, (int)visitor.Post("Admin/ReportTemplates", "siteId", this.siteId.ToString(), "name", "Mine")["errStatus"]);
+            }
+
+            Assert.Equal(0L, this.program.Sql("SELECT COUNT(*) FROM AlarmNotificationRule WHERE SiteId = @p0", this.siteId));
         }
 
         [Fact]

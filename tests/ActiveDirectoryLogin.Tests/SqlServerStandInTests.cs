@@ -46,6 +46,14 @@ namespace ActiveDirectoryLogin.Tests
         }
 
         [Fact]
+        public void GroupsGiveTheirFirstRow()
+        {
+            this.AddSiteWithSystems("South", "Boiler", "Pump", "Boiler");
+
+            Assert.Equal(new[] { "Boiler:1", "Pump:2" }, this.db.GetTable<Systems>().GroupBy(s => s.SystemName).Select(g => g.First()).ToList().OrderBy(s => s.Id).Select(s => s.SystemName + ":" + s.Id).ToArray());
+        }
+
+        [Fact]
         public void StringsAreJoinedNotAdded()
         {
             this.AddSiteWithSystems("North", "Chiller");

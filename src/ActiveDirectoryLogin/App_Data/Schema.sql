@@ -418,3 +418,42 @@ CREATE TABLE ScheduleTree (
     ScheduleId INT NOT NULL REFERENCES Schedule (Id),
     EnterpriseScheduleId INT NOT NULL REFERENCES EnterpriseSchedule (Id)
 );
+
+-- Alarm notification rules (area admincontent): which alarms of a site are mailed, when, and to whom.
+CREATE TABLE AlarmNotificationRule (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    SiteId INT NOT NULL,
+    Days TINYINT NOT NULL DEFAULT 0,
+    AllSystems BIT NOT NULL DEFAULT 1,
+    EnableHTML BIT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE AlarmTypeRule (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    AlarmNotificationRuleId INT NOT NULL REFERENCES AlarmNotificationRule (Id),
+    AlarmType INT NOT NULL
+);
+
+CREATE TABLE AlarmRuleSystem (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    AlarmNotificationRuleId INT NOT NULL REFERENCES AlarmNotificationRule (Id),
+    SystemId INT NOT NULL
+);
+
+CREATE TABLE UserAlarmRule (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    AlarmNotificationRuleId INT NOT NULL REFERENCES AlarmNotificationRule (Id),
+    UserId INT NOT NULL
+);
+
+CREATE TABLE RoleAlarmRule (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    AlarmNotificationRuleId INT NOT NULL REFERENCES AlarmNotificationRule (Id),
+    RoleId INT NOT NULL
+);
+
+CREATE TABLE EmailAlarmRule (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    AlarmNotificationRuleId INT NOT NULL REFERENCES AlarmNotificationRule (Id),
+    Email NVARCHAR(320) NOT NULL COLLATE NOCASE
+);

@@ -38,5 +38,9 @@ namespace RCWebViewDBLibrary.Models
         public Table<AHACReportTemplate> AHACReportTemplates => this.GetTable<AHACReportTemplate>();
 
         public Table<FileStorage> FileStorages => this.GetTable<FileStorage>();
+
+        public Table<AlarmNotificationRule> AlarmNotificationRules => this.GetTable<AlarmNotificationRule>();
+
+        public Table<AlarmTypeRule> AlarmTypeRules => this.GetTable<AlarmTypeRule>();
     }
 }

@@ -82,6 +82,11 @@ namespace RCWebViewDBLibrary.Components.AuditLogging
         SiteDeleted = 17,
 
         /// <summary>
+        /// The alarm notification rules of a site were changed.
+        /// </summary>
+        AlarmDistributionUpdated = 18,
+
+        /// <summary>
         /// A system was added.
         /// </summary>
         SystemAdded = 20,

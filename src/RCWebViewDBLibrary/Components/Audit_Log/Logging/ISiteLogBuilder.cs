@@ -25,5 +25,10 @@ namespace RCWebViewDBLibrary.Components.Audit_Log.Logging
         /// The site was deleted.
         /// </summary>
         void Deleted(int siteId, string siteName);
+
+        /// <summary>
+        /// The alarm notification rules of the site were changed.
+        /// </summary>
+        void AlarmDistributionUpdated(int siteId);
     }
 }

@@ -37,6 +37,14 @@ namespace RCWebViewDBLibrary.Components.Audit_Log.Logging
             this.StartSiteEntry(ActionReference.SiteDeleted, siteId, siteName).Message = "Site deleted";
         }
 
+        /// <summary>
+        /// The alarm notification rules of the site were changed.
+        /// </summary>
+        public void AlarmDistributionUpdated(int siteId)
+        {
+            this.StartSiteEntry(ActionReference.AlarmDistributionUpdated, siteId, null).Message = "Alarm notification rules updated";
+        }
+
         private LogEntry StartSiteEntry(ActionReference action, int siteId, string siteName)
         {
             LogEntry entry = this.StartEntry((int)action);
