@@ -114,6 +114,22 @@ namespace Torrinor.WebView.Core.Legacy
         }
 
         /// <summary>
+        /// The id of the system's site; 0 for an unknown system.
+        /// </summary>
+        public static int GetSiteIdBySystem(int systemId)
+        {
+            return GeneralDBAccessor.GetSystem(systemId)?.SiteId ?? 0;
+        }
+
+        /// <summary>
+        /// Whether the system keeps an archive of its trendlogs.
+        /// </summary>
+        public static bool IsArchiveEnabled(int systemId)
+        {
+            return GeneralDBAccessor.GetSystem(systemId)?.ArchiveEnabled ?? false;
+        }
+
+        /// <summary>
         /// The path of the site with the id; "Admin" for the Admin site (id 0, no row).
         /// </summary>
         /// <param name="siteId">
@@ -1134,6 +1150,42 @@ namespace Torrinor.WebView.Core.Legacy
 
                 data = record.Data;
                 return 200;
+            }
+        }
+
+        /// <summary>
+        /// The id of the system's site; 0 when there is no such system.
+        /// </summary>
+        /// <param name="systemId">
+        /// The id of the system.
+        /// </param>
+        /// <returns>
+        /// The site id or 0.
+        /// </returns>
+        public static int GetSiteIdBySystem(int systemId)
+        {
+            return GeneralDBAccessor.GetSiteIdBySystem(systemId);
+        }
+
+        /// <summary>
+        /// The system of the site with the path that has the name (compared as the database
+        /// collates), or null.
+        /// </summary>
+        /// <param name="sitePath">
+        /// The site path of the URL.
+        /// </param>
+        /// <param name="systemName">
+        /// The name of the system.
+        /// </param>
+        /// <returns>
+        /// The system or null.
+        /// </returns>
+        public static Systems GetSystemByPath(string sitePath, string systemName)
+        {
+            int siteId = LegacyDataAccessor.GetSiteIdByPath(sitePath);
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                return databaseAccessor.GetTable<Systems>().FirstOrDefault(system => system.SiteId == siteId && system.SystemName == systemName);
             }
         }
 
