@@ -1154,20 +1154,6 @@ namespace Torrinor.WebView.Core.Legacy
         }
 
         /// <summary>
-        /// The id of the system's site; 0 when there is no such system.
-        /// </summary>
-        /// <param name="systemId">
-        /// The id of the system.
-        /// </param>
-        /// <returns>
-        /// The site id or 0.
-        /// </returns>
-        public static int GetSiteIdBySystem(int systemId)
-        {
-            return GeneralDBAccessor.GetSiteIdBySystem(systemId);
-        }
-
-        /// <summary>
         /// The system of the site with the path that has the name (compared as the database
         /// collates), or null.
         /// </summary>
