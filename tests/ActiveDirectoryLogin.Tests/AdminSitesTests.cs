@@ -83,7 +83,7 @@ namespace ActiveDirectoryLogin.Tests
         }
 
         [Fact]
-        public void ABannerImageIsUploadedScaledAndListed()
+        public void ABannerImageIsUploadedScaledListedAndDeleted()
         {
             int site = this.NewSite("Quay");
             using (Browser browser = this.LogIn())
@@ -102,6 +102,9 @@ namespace ActiveDirectoryLogin.Tests
                 {
                     Assert.Equal(new Size(240, 60), stored.Size);
                 }
+
+                Assert.Equal(200, (int)Body(browser.Send(HttpMethod.Delete, "Admin/Site/UploadedImages", Form("siteId", site, "fileId", saved["imageId"])))["errStatus"]);
+                Assert.Equal(0, (int)browser.Json("Admin/Site/UploadedImages?siteId=" + site)["itemCount"]);
             }
         }
 

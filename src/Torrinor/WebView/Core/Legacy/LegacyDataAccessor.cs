@@ -117,6 +117,14 @@ namespace Torrinor.WebView.Core.Legacy
         }
 
         /// <summary>
+        /// The id of the system's site; 0 for an unknown system.
+        /// </summary>
+        public static int GetSiteIdBySystem(int systemId)
+        {
+            return GeneralDBAccessor.GetSystem(systemId)?.SiteId ?? 0;
+        }
+
+        /// <summary>
         /// Whether the system keeps an archive of its trendlogs.
         /// </summary>
         public static bool IsArchiveEnabled(int systemId)
@@ -1770,20 +1778,6 @@ namespace Torrinor.WebView.Core.Legacy
                 data = record.Data;
                 return 200;
             }
-        }
-
-        /// <summary>
-        /// The id of the system's site; 0 when there is no such system.
-        /// </summary>
-        /// <param name="systemId">
-        /// The id of the system.
-        /// </param>
-        /// <returns>
-        /// The site id or 0.
-        /// </returns>
-        public static int GetSiteIdBySystem(int systemId)
-        {
-            return GeneralDBAccessor.GetSiteIdBySystem(systemId);
         }
 
         /// <summary>
