@@ -19,6 +19,12 @@ CREATE TABLE Site (
     AlarmApiBasePath NVARCHAR(512) COLLATE NOCASE,
     WatermarkEnabled BIT NOT NULL DEFAULT 0,
     WatermarkFileId INT,
+    SmtpServerAddress NVARCHAR(256) COLLATE NOCASE,
+    SmtpServerPort INT,
+    SmtpConnectionType INT,
+    SmtpSenderEmailAddress NVARCHAR(256) COLLATE NOCASE,
+    SmtpSenderUserName NVARCHAR(256) COLLATE NOCASE,
+    SmtpPassword NVARCHAR(4000),
     UseLegacyEncoding BIT NOT NULL DEFAULT 1
 );
 
@@ -32,6 +38,11 @@ CREATE TABLE Systems (
     ArchiveUser NVARCHAR(4000),
     ArchiveUserPwd NVARCHAR(4000),
     ImagesPath NVARCHAR(1024) COLLATE NOCASE,
+    Login NVARCHAR(4000),
+    Password NVARCHAR(4000),
+    RemoteAccessSystemName NVARCHAR(256) COLLATE NOCASE,
+    RemoteAccessPassword NVARCHAR(4000),
+    AdvancedSettings NTEXT,
     Protocol INT
 );
 
@@ -418,4 +429,43 @@ CREATE TABLE ScheduleTree (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
     ScheduleId INT NOT NULL REFERENCES Schedule (Id),
     EnterpriseScheduleId INT NOT NULL REFERENCES EnterpriseSchedule (Id)
+);
+
+-- Alarm notification rules (area admincontent): which alarms of a site are mailed, when, and to whom.
+CREATE TABLE AlarmNotificationRule (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    SiteId INT NOT NULL,
+    Days TINYINT NOT NULL DEFAULT 0,
+    AllSystems BIT NOT NULL DEFAULT 1,
+    EnableHTML BIT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE AlarmTypeRule (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    AlarmNotificationRuleId INT NOT NULL REFERENCES AlarmNotificationRule (Id),
+    AlarmType INT NOT NULL
+);
+
+CREATE TABLE AlarmRuleSystem (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    AlarmNotificationRuleId INT NOT NULL REFERENCES AlarmNotificationRule (Id),
+    SystemId INT NOT NULL
+);
+
+CREATE TABLE UserAlarmRule (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    AlarmNotificationRuleId INT NOT NULL REFERENCES AlarmNotificationRule (Id),
+    UserId INT NOT NULL
+);
+
+CREATE TABLE RoleAlarmRule (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    AlarmNotificationRuleId INT NOT NULL REFERENCES AlarmNotificationRule (Id),
+    RoleId INT NOT NULL
+);
+
+CREATE TABLE EmailAlarmRule (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    AlarmNotificationRuleId INT NOT NULL REFERENCES AlarmNotificationRule (Id),
+    Email NVARCHAR(320) NOT NULL COLLATE NOCASE
 );
