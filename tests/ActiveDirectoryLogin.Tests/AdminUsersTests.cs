@@ -109,9 +109,11 @@ namespace ActiveDirectoryLogin.Tests
                 Assert.Equal(501, (int)browser.Json("Admin/Role/CheckName?siteId=" + site + "&roleName=stevedores")["errStatus"]);
 
                 Assert.Equal(200, (int)Body(browser.Send(HttpMethod.Put, "Admin/Roles", Form("siteId", site, "roleId", role, "roleMask", 1 << 15, "roleMask2", 0, "roleName", "Dockers")))["errStatus"]);
+                Assert.Equal(200, (int)Body(browser.Send(HttpMethod.Put, "Admin/Role/permissions", Form("roleId", role, "roleMask", 1 << 15, "roleMask2", 4, "roleName", "Dockers", "extraPermission", "{\"accessLevel\":2}")))["errStatus"]);
                 JObject read = browser.Json("Admin/Role?id=" + role);
                 Assert.Equal("Dockers", (string)read["roleName"]);
                 Assert.Equal(2, (int)read["permissions"]["AccessLevel"]);
+                Assert.Equal(4, (int)read["roleMask2"]);
                 Assert.Equal(1L, this.program.Sql("SELECT COUNT(*) FROM AuditLogEvent e JOIN AuditLogMnemonic m ON m.Id = e.MnemonicId WHERE e.ActionReference = 11 AND m.Mnemonic = 'Dockers'"));
 
                 this.program.Sql("INSERT INTO Users (UserID, SiteId) VALUES ('docker', @p0)", site);

@@ -86,11 +86,11 @@ namespace RCWebViewDBLibrary.Models
         }
 
         /// <summary>
-        /// Gets the after-hours report template the role gives, by id; null when none.
+        /// Gets the name of the after-hours report template the role gives; null when none.
         /// </summary>
         public string AfterHoursReportTemplate
         {
-            get { return this.RoleInfo.AhacReportTemplateId?.ToString(); }
+            get { return UserListItem.GetReportTemplateName(this.RoleInfo.AhacReportTemplateId); }
         }
 
         /// <summary>

@@ -26,7 +26,7 @@ namespace RCWebViewDBLibrary.Models
             this.HomeGroupDetails = UserListItem.GetGroupDetails(this.LoginInfo.SystemRedirect, this.LoginInfo.SystemGroupMnemonic);
             this.MyControlGroupDetails = UserListItem.GetGroupDetails(this.LoginInfo.MyControlSystemRedirect, this.LoginInfo.MyControlGroupMnemonic);
             this.TreeName = UserListItem.GetTreeName(this.LoginInfo.NavTree);
-            this.ReportTemplateName = this.LoginInfo.AhacReportTemplateId?.ToString();
+            this.ReportTemplateName = UserListItem.GetReportTemplateName(this.LoginInfo.AhacReportTemplateId);
             this.HomeGroup = this.HomeGroupDetails.DisplayName != string.Empty ? this.HomeGroupDetails.DisplayName : UserListItem.GetNavGroupName(this.LoginInfo.NavGroup);
             this.MyControlGroup = this.MyControlGroupDetails.DisplayName;
         }
@@ -103,6 +103,17 @@ namespace RCWebViewDBLibrary.Models
             using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
             {
                 return databaseAccessor.GetTable<NavigationTree>().Where(tree => tree.Id == treeId).Select(tree => tree.Name).FirstOrDefault();
+            }
+        }
+
+        /// <summary>
+        /// The name of the after-hours report template with the id; null when there is none.
+        /// </summary>
+        internal static string GetReportTemplateName(int? templateId)
+        {
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                return databaseAccessor.GetTable<AHACReportTemplate>().Where(template => template.Id == templateId).Select(template => template.Name).FirstOrDefault();
             }
         }
 
