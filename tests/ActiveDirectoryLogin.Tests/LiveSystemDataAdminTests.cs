@@ -34,7 +34,7 @@ namespace ActiveDirectoryLogin.Tests
             program.Sql("DELETE FROM Descriptor");
             program.Sql("INSERT INTO Descriptor (SystemId, Mne, Name, ControllerName, BACnetDeviceNumber) VALUES (1, '1001AV1', 'Zone temp', 'Panel 1', 1001), (1, '1002BO1', 'Pump', 'Panel 2', 1002)");
             program.Sql("DELETE FROM SecurityOption");
-            program.WriteDeviceData(@"{ ""systems"": [ { ""id"": 1, ""properties"": { ""customUnits"": ""kPa,ppm"" }, ""devices"": [ { ""instance"": 1001, ""name"": ""Panel 1"", ""objects"": [
+            program.WriteDeviceData(@"{ ""systems"": [ { ""id"": 1, ""properties"": { ""customUnits"": ""kPa,ppm"" }, ""devices"": [ { ""instance"": 1001, ""name"": ""Panel 1"", ""properties"": { ""model"": ""Model 7"" }, ""objects"": [
                 { ""mnemonic"": ""1001AV1"", ""name"": ""Zone temp"", ""properties"": { ""value"": ""21.5"" } },
                 { ""mnemonic"": ""1001BO2"", ""name"": ""Pump"", ""properties"": { ""value"": ""0"", ""relinquishDefault"": ""0"", ""priorityArray"": [null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null] } } ] } ] } ] }");
             this.browser = new Browser(program);
@@ -154,6 +154,47 @@ namespace ActiveDirectoryLogin.Tests
             Assert.Equal("1001BO2", (string)this.browser.Json("Admin/PointsReport/?systemId=1&mne=PRP1")["data"]["pointList"][0]["mne"]);
         }
 
+        [Fact]
+        public void PanelFilesAreBackedUpListedAndRestored()
+        {
+            this.program.Sql("UPDATE Systems SET ImagesPath = @p0 WHERE Id = 1", this.job + "\\pic");
+            JObject backup = this.Send(HttpMethod.Put, "Admin/PanelFile/backup", "userId", "1", "systemId", "1", "needsBundling", "false", "devices", "1001", "filename", "boiler");
+            Assert.Equal(200, (int)this.PollUntilDone("Admin/PanelFile/backup/status?systemId=1&userId=1&processId=" + (string)backup["processId"])["errStatus"]);
+            Assert.True(File.Exists(Path.Combine(this.job, "pan", "boiler.pan")));
+
+            JObject files = this.browser.Json("Admin/PanelFile?systemId=1");
+            Assert.Equal("Model 7", (string)files["panelFiles"][0]["deviceModel"]);
+            Assert.Equal("boiler", (string)files["lastSavedPanelFile"][0]["lastSavedFilename"]);
+
+            string data = Path.Combine(this.program.ApplicationFolder, "App_Data", "DeviceService.json");
+            File.WriteAllText(data, File.ReadAllText(data).Replace("21.5", "30"));
+            JObject restore = this.Send(HttpMethod.Put, "Admin/PanelFile/restore", "userId", "1", "systemId", "1", "devices", "1001");
+            Assert.Equal(200, (int)this.PollUntilDone("Admin/PanelFile/restore/status?systemId=1&userId=1&processId=" + (string)restore["processId"])["errStatus"]);
+            Assert.Contains("21.5", File.ReadAllText(data));
+            Assert.Equal("restore", (string)this.browser.Json("Admin/PanelFile/Log?systemId=1")["type"]);
+        }
+
+        private JObject Poll(string start, string status)
+        {
+            JObject started = this.browser.Json(start);
+            Assert.Equal(510, (int)started["errStatus"]);
+            JObject polled = this.PollUntilDone(status + "?processId=" + (string)started["processId"]);
+            Assert.Equal(200, (int)polled["errStatus"]);
+            return polled;
+        }
+
+        private JObject PollUntilDone(string status)
+        {
+            JObject polled = this.browser.Json(status);
+            for (int attempt = 0; attempt < 50 && (int)polled["errStatus"] == 510; attempt++)
+            {
+                Thread.Sleep(200);
+                polled = this.browser.Json(status);
+            }
+
+            return polled;
+        }
+
         private JObject Send(HttpMethod method, string path, params string[] form)
         {
             var pairs = new List<KeyValuePair<string, string>>();
@@ -168,25 +209,6 @@ namespace ActiveDirectoryLogin.Tests
         private JObject BACnet(int service, params byte[] request)
         {
             return this.browser.Json("Admin/BACnet/query?type=0&systemId=1&service=" + service + "&ASDU=" + Uri.EscapeDataString(Convert.ToBase64String(request)));
-        }
-
-        private JObject Poll(string start, string status)
-        {
-            JObject started = this.browser.Json(start);
-            Assert.Equal(510, (int)started["errStatus"]);
-            for (int attempt = 0; attempt < 50; attempt++)
-            {
-                JObject polled = this.browser.Json(status + "?processId=" + (string)started["processId"]);
-                if ((int)polled["errStatus"] != 510)
-                {
-                    Assert.Equal(200, (int)polled["errStatus"]);
-                    return polled;
-                }
-
-                Thread.Sleep(200);
-            }
-
-            throw new TimeoutException(start + " was not built.");
         }
     }
 }

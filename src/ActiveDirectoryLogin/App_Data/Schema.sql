@@ -469,3 +469,27 @@ CREATE TABLE EmailAlarmRule (
     AlarmNotificationRuleId INT NOT NULL REFERENCES AlarmNotificationRule (Id),
     Email NVARCHAR(320) NOT NULL COLLATE NOCASE
 );
+
+-- Live system data (area live): the panel files of the systems' devices.
+CREATE TABLE SavedPanelFile (
+    SystemId INT NOT NULL REFERENCES Systems (Id),
+    Device INT NOT NULL,
+    Filename NVARCHAR(256) NOT NULL,
+    Saved DATETIME,
+    PRIMARY KEY (SystemId, Device)
+);
+
+CREATE TABLE PanelFileLoggedResult (
+    SystemId INT PRIMARY KEY REFERENCES Systems (Id),
+    Result NTEXT NOT NULL
+);
+
+CREATE TABLE AutoNetworkBackupPreference (
+    SystemId INT PRIMARY KEY REFERENCES Systems (Id),
+    FilenamePrefix NVARCHAR(256),
+    Enabled BIT NOT NULL DEFAULT 0,
+    Type INT NOT NULL DEFAULT 0,
+    DayOfWeek INT NOT NULL DEFAULT 0,
+    DayOfMonth INT NOT NULL DEFAULT 0,
+    Time BIGINT NOT NULL DEFAULT 0
+);

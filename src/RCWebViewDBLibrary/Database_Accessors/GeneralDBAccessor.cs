@@ -338,6 +338,62 @@ namespace RCWebViewDBLibrary.Database_Accessors
         }
 
         /// <summary>
+        /// The automatic backup preferences of the system, or null when none are saved.
+        /// </summary>
+        public static AutoNetworkBackupPreference GetAutoNetworkBackupPreferences(int systemId)
+        {
+            using (IDatabaseAccessor db = new DatabaseAccessProvider().Get())
+            {
+                return db.GetTable<AutoNetworkBackupPreference>().FirstOrDefault(preference => preference.SystemId == systemId);
+            }
+        }
+
+        /// <summary>
+        /// Saves the automatic backup preferences of the system: 200, or 501 for an unknown system.
+        /// </summary>
+        public static void UpdateAutoNetworkBackupPreferences(int systemId, AutoNetworkBackupPreference preference, out int errorCode, out string errorMessage)
+        {
+            using (IDatabaseAccessor db = new DatabaseAccessProvider().Get())
+            {
+                if (!db.GetTable<Systems>().Any(system => system.Id == systemId))
+                {
+                    errorCode = 501;
+                    errorMessage = "System does not exist.";
+                    return;
+                }
+
+                db.GetTable<AutoNetworkBackupPreference>().DeleteAllOnSubmit(db.GetTable<AutoNetworkBackupPreference>().Where(saved => saved.SystemId == systemId));
+                preference.SystemId = systemId;
+                db.GetTable<AutoNetworkBackupPreference>().InsertOnSubmit(preference);
+                db.SubmitChanges();
+                errorCode = 200;
+                errorMessage = "Success";
+            }
+        }
+
+        /// <summary>
+        /// The result of the system's last backup or restore of panel files (JSON), or null.
+        /// </summary>
+        public static string GetLastLoggedResult(int systemId)
+        {
+            using (IDatabaseAccessor db = new DatabaseAccessProvider().Get())
+            {
+                return db.GetTable<PanelFileLoggedResult>().Where(result => result.SystemId == systemId).Select(result => result.Result).FirstOrDefault();
+            }
+        }
+
+        /// <summary>
+        /// The panel files the system's devices were last backed up to, by device.
+        /// </summary>
+        public static List<SavedPanelFile> GetSystemsLastSavedPanelFileList(int systemId)
+        {
+            using (IDatabaseAccessor db = new DatabaseAccessProvider().Get())
+            {
+                return db.GetTable<SavedPanelFile>().Where(saved => saved.SystemId == systemId).OrderBy(saved => saved.Device).ToList();
+            }
+        }
+
+        /// <summary>
         /// Every system of every site.
         /// </summary>
         public static List<Systems> GetAllSystems()

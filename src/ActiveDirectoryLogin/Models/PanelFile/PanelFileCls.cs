@@ -89,8 +89,7 @@ namespace ActiveDirectoryLogin.Models.PanelFile
         public void LoadMetaData()
         {
             // From https://stackoverflow.com/questions/4025073/activator-createinstance-for-com-type
-            Type comType = Type.GetTypeFromCLSID(new Guid("0AB39FA4-7D11-40D0-B567-412BB0F0263C"));
-            RCWebviewServiceLib.PanelFile panelFile = (RCWebviewServiceLib.PanelFile)Activator.CreateInstance(comType);
+            RCWebviewServiceLib.PanelFile panelFile = new RCWebviewServiceLib.PanelFile();
             IsGood = panelFile.Open(this.fullpath);
             if (IsGood)
             {

@@ -197,6 +197,26 @@ namespace RCWebViewDBLibrary.Components.AuditLogging
         TrendLogDeleted = 82,
 
         /// <summary>
+        /// A device was backed up to a panel file.
+        /// </summary>
+        PanelFileBackedUp = 70,
+
+        /// <summary>
+        /// A backup of a device to a panel file failed.
+        /// </summary>
+        PanelFileBackupFailed = 71,
+
+        /// <summary>
+        /// A device was restored from a panel file.
+        /// </summary>
+        PanelFileRestored = 72,
+
+        /// <summary>
+        /// A restore of a device from a panel file failed.
+        /// </summary>
+        PanelFileRestoreFailed = 73,
+
+        /// <summary>
         /// A points report was added.
         /// </summary>
         PointsReportAdded = 110,

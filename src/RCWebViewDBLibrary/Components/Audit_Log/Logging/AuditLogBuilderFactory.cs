@@ -128,5 +128,13 @@ namespace RCWebViewDBLibrary.Components.Audit_Log.Logging
         {
             return new PointsReportLogBuilder(databaseAccessor);
         }
+
+        /// <summary>
+        /// A builder of the audit log entries of panel file backups and restores.
+        /// </summary>
+        public IPanelFileLogBuilder GetPanelFileLogBuilder(IDatabaseAccessor databaseAccessor)
+        {
+            return new PanelFileLogBuilder(databaseAccessor);
+        }
     }
 }

@@ -216,5 +216,13 @@ namespace Torrinor.BusinessDomains.Users.Permissions
         /// True when all are granted.
         /// </returns>
         bool PermissionEnabled(long permissionMask);
+
+        /// <summary>
+        /// Whether a backup may overwrite an existing panel file.
+        /// </summary>
+        /// <returns>
+        /// True when permitted.
+        /// </returns>
+        bool PanFileOverwritePermissions();
     }
 }

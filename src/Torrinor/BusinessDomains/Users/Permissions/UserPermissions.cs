@@ -399,6 +399,18 @@ namespace Torrinor.BusinessDomains.Users.Permissions
         }
 
         /// <summary>
+        /// Whether a backup may overwrite an existing panel file: with the permission to restore
+        /// panel files (<see cref="AllPermissions.PanelFileRestore"/>).
+        /// </summary>
+        /// <returns>
+        /// True when permitted.
+        /// </returns>
+        public bool PanFileOverwritePermissions()
+        {
+            return this.HasBit((int)AllPermissions.PanelFileRestore);
+        }
+
+        /// <summary>
         /// Whether every permission bit of the mask is granted (bits 0 to 31 of the roles'
         /// RoleMask, 32 to 63 of their RoleMask2).
         /// </summary>
