@@ -89,8 +89,7 @@ namespace RCWebviewServiceLib
         /// </summary>
         public bool CheckDescriptor(string name, int systemId)
         {
-            return SimulatedSystems.Read(state => state.FindSystem(systemId)?.Devices.SelectMany(device => device.Objects)
-                .All(item => !string.Equals(item.Name, name, StringComparison.OrdinalIgnoreCase) || string.Equals(item.Mnemonic, this.Mne, StringComparison.OrdinalIgnoreCase)) ?? true);
+            return Webview.IsNameFree(systemId, name, this.Mne);
         }
 
         /// <summary>

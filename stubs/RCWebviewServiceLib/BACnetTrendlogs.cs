@@ -5,7 +5,6 @@
 // "dbMemUsed", "nvMemTotal", "nvMemUsed").
 
 using System.Linq;
-using Newtonsoft.Json.Linq;
 
 namespace RCWebviewServiceLib
 {
@@ -27,8 +26,7 @@ namespace RCWebviewServiceLib
         public string ErrorCodes { get; internal set; } = string.Empty;
 
         /// <summary>
-        /// Gets a value indicating whether this read loaded the worksheet from the device (the
-        /// first since the service started, or one asked to reload).
+        /// Gets a value indicating whether the worksheet has been loaded from the device.
         /// </summary>
         public bool FirstLoad { get; internal set; }
 
@@ -61,19 +59,14 @@ namespace RCWebviewServiceLib
         /// </summary>
         internal void ReadDevice(SimulatedDevice device, string kind)
         {
-            this.IsGood = true;
+            this.IsGood = this.FirstLoad = true;
             this.DeviceType = device.DeviceType;
-            this.MaxObjects = Get(device, "max" + kind, this.Trendlogs.Count);
-            this.unsupported = Get(device, "unsupportedProperties", new int[0]);
-            this.DBMemTotal = Get(device, "dbMemTotal", 0u);
-            this.DBMemUsed = Get(device, "dbMemUsed", 0u);
-            this.NVMemTotal = Get(device, "nvMemTotal", 0u);
-            this.NVMemUsed = Get(device, "nvMemUsed", 0u);
-        }
-
-        private static T Get<T>(SimulatedDevice device, string property, T fallback)
-        {
-            return device.Properties.TryGetValue(property, out JToken value) && value.Type != JTokenType.Null ? value.ToObject<T>() : fallback;
+            this.MaxObjects = Webview.DeviceProperty(device, "max" + kind, this.Trendlogs.Count);
+            this.unsupported = Webview.DeviceProperty(device, "unsupportedProperties", new int[0]);
+            this.DBMemTotal = Webview.DeviceProperty(device, "dbMemTotal", 0u);
+            this.DBMemUsed = Webview.DeviceProperty(device, "dbMemUsed", 0u);
+            this.NVMemTotal = Webview.DeviceProperty(device, "nvMemTotal", 0u);
+            this.NVMemUsed = Webview.DeviceProperty(device, "nvMemUsed", 0u);
         }
     }
 }

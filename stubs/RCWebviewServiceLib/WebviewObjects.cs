@@ -4,6 +4,7 @@
 using System;
 using System.Linq;
 using System.Text.RegularExpressions;
+using Newtonsoft.Json.Linq;
 
 namespace RCWebviewServiceLib
 {
@@ -85,6 +86,23 @@ namespace RCWebviewServiceLib
                 SimulatedDevice found = Webview.FindDevice(state, systemId, (uint)device, out string error) ?? throw new InvalidOperationException(error);
                 return new WVBACnetDevice { DeviceType = found.DeviceType, IsBACnetOnly = found.Properties.TryGetValue("bacnetOnly", out var only) && (bool)only };
             });
+        }
+
+        /// <summary>
+        /// Whether no object of the system but the one with the mnemonic has the name.
+        /// </summary>
+        internal static bool IsNameFree(int systemId, string name, string mnemonic)
+        {
+            return SimulatedSystems.Read(state => state.FindSystem(systemId)?.Devices.SelectMany(device => device.Objects)
+                .All(item => !string.Equals(item.Name, name, StringComparison.OrdinalIgnoreCase) || string.Equals(item.Mnemonic, mnemonic, StringComparison.OrdinalIgnoreCase)) ?? true);
+        }
+
+        /// <summary>
+        /// The device's property, or the fallback when it has none.
+        /// </summary>
+        internal static T DeviceProperty<T>(SimulatedDevice device, string property, T fallback)
+        {
+            return device.Properties.TryGetValue(property, out JToken value) && value.Type != JTokenType.Null ? value.ToObject<T>() : fallback;
         }
 
         /// <summary>

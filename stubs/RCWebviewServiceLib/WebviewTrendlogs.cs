@@ -3,7 +3,6 @@
 // BACnetTrendlog.cs and BACnetTrendlogs.cs for what their property bags hold).
 
 using System;
-using System.Collections.Concurrent;
 using System.Linq;
 
 namespace RCWebviewServiceLib
@@ -14,24 +13,19 @@ namespace RCWebviewServiceLib
     public partial class Webview
     {
         /// <summary>
-        /// The worksheets ("system/device kind") read since the service started.
-        /// </summary>
-        private static readonly ConcurrentDictionary<string, bool> LoadedWorksheets = new ConcurrentDictionary<string, bool>();
-
-        /// <summary>
         /// The multi-point trendlogs of the device that the mnemonic begins with ("12MTLS").
         /// </summary>
         public BACnetMTLs GetBACnetMTLs(int systemId, string mnemonic, string guid)
         {
-            return Webview.ReadTrendlogs<BACnetMTLs, MTLCollection, BACnetMTL>(systemId, mnemonic, "MTL", false);
+            return Webview.ReadTrendlogs<BACnetMTLs, MTLCollection, BACnetMTL>(systemId, mnemonic, "MTL");
         }
 
         /// <summary>
-        /// The multi-point trendlogs of the device, loaded from the device again when asked.
+        /// The multi-point trendlogs of the device, read at once (so does every read here).
         /// </summary>
         public BACnetMTLs GetBACnetMTLsSynchronously(int systemId, string mnemonic, string guid, bool reload)
         {
-            return Webview.ReadTrendlogs<BACnetMTLs, MTLCollection, BACnetMTL>(systemId, mnemonic, "MTL", reload);
+            return Webview.ReadTrendlogs<BACnetMTLs, MTLCollection, BACnetMTL>(systemId, mnemonic, "MTL");
         }
 
         public BACnetMTL GetBACnetMTL(int systemId, string mnemonic)
@@ -50,12 +44,12 @@ namespace RCWebviewServiceLib
 
         public BACnetSTLs GetBACnetSTLs(int systemId, string mnemonic, string guid)
         {
-            return Webview.ReadTrendlogs<BACnetSTLs, STLCollection, BACnetSTL>(systemId, mnemonic, "STL", false);
+            return Webview.ReadTrendlogs<BACnetSTLs, STLCollection, BACnetSTL>(systemId, mnemonic, "STL");
         }
 
         public BACnetSTLs GetBACnetSTLsSynchronously(int systemId, string mnemonic, string guid, bool reload)
         {
-            return Webview.ReadTrendlogs<BACnetSTLs, STLCollection, BACnetSTL>(systemId, mnemonic, "STL", reload);
+            return Webview.ReadTrendlogs<BACnetSTLs, STLCollection, BACnetSTL>(systemId, mnemonic, "STL");
         }
 
         public BACnetSTL GetBACnetSTL(int systemId, string mnemonic)
@@ -68,7 +62,7 @@ namespace RCWebviewServiceLib
             Webview.WriteTrendlog(systemId, mnemonic, trendlog);
         }
 
-        private static TWorksheet ReadTrendlogs<TWorksheet, TCollection, TTrendlog>(int systemId, string mnemonic, string kind, bool reload)
+        private static TWorksheet ReadTrendlogs<TWorksheet, TCollection, TTrendlog>(int systemId, string mnemonic, string kind)
             where TWorksheet : BACnetTrendlogs<TCollection, TTrendlog>, new()
             where TCollection : OneBasedCollection<TTrendlog>, new()
             where TTrendlog : BACnetTrendlog, new()
@@ -93,7 +87,6 @@ namespace RCWebviewServiceLib
                     }
 
                     worksheet.ReadDevice(device, kind);
-                    worksheet.FirstLoad = Webview.LoadedWorksheets.TryAdd(systemId + "/" + number + kind, true) || reload;
                 }
 
                 return worksheet;

@@ -419,3 +419,42 @@ CREATE TABLE ScheduleTree (
     ScheduleId INT NOT NULL REFERENCES Schedule (Id),
     EnterpriseScheduleId INT NOT NULL REFERENCES EnterpriseSchedule (Id)
 );
+
+-- Programs (area programs): the program editor's preferences and colours of each user (colour
+-- row 1 holds the defaults), and the points each user watches in a program of a system.
+CREATE TABLE ProgramColour (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    Normal INT NOT NULL,
+    Comments INT NOT NULL,
+    Statements INT NOT NULL,
+    Functions INT NOT NULL,
+    LineNumbers INT NOT NULL,
+    AlarmText INT NOT NULL,
+    Inputs INT NOT NULL,
+    Outputs INT NOT NULL,
+    ValuesAndArrays INT NOT NULL,
+    OtherObjects INT NOT NULL,
+    Background INT NOT NULL,
+    PresentValues INT NOT NULL
+);
+
+INSERT INTO ProgramColour (Id, Normal, Comments, Statements, Functions, LineNumbers, AlarmText, Inputs, Outputs, ValuesAndArrays, OtherObjects, Background, PresentValues)
+VALUES (1, 0, 32768, 255, 8388736, 8421504, 16711680, 32896, 8388608, 128, 8421376, 16777215, 16744448);
+
+CREATE TABLE ProgramPreference (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    UserId INT NOT NULL UNIQUE REFERENCES Users (Id),
+    FontSize INT NOT NULL,
+    FontStyleMask INT NOT NULL DEFAULT 0,
+    ColourPreferenceId INT NOT NULL REFERENCES ProgramColour (Id),
+    AutoComplete BIT NOT NULL DEFAULT 1,
+    SyntaxHighlighting BIT NOT NULL DEFAULT 1
+);
+
+CREATE TABLE CBASWatchPoint (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    SystemId INT NOT NULL REFERENCES Systems (Id),
+    UserId INT NOT NULL REFERENCES Users (Id),
+    ProgramMnemonic NVARCHAR(64) NOT NULL COLLATE NOCASE,
+    PointMnemonic NVARCHAR(256) NOT NULL COLLATE NOCASE
+);

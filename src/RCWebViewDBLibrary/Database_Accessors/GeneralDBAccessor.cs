@@ -2,6 +2,7 @@ namespace RCWebViewDBLibrary.Database_Accessors
 {
     using System;
     using System.Collections.Generic;
+    using System.Data.Linq;
     using System.Linq;
     using RCWebViewDBLibrary.Database_Accessors.SiteSecurityOptions;
     using RCWebViewDBLibrary.Models;
@@ -368,6 +369,152 @@ namespace RCWebViewDBLibrary.Database_Accessors
             using (IDatabaseAccessor db = new DatabaseAccessProvider().Get())
             {
                 return db.GetTable<DefaultPreference>().FirstOrDefault();
+            }
+        }
+
+        /// <summary>
+        /// Whether the system exists.
+        /// </summary>
+        public static bool CheckForSystem(int systemId)
+        {
+            return GeneralDBAccessor.GetSystem(systemId) != null;
+        }
+
+        /// <summary>
+        /// The descriptor of the system's object, or null.
+        /// </summary>
+        public static Descriptor GetDescriptor(int systemId, string mnemonic)
+        {
+            using (IDatabaseAccessor db = new DatabaseAccessProvider().Get())
+            {
+                return db.GetTable<Descriptor>().FirstOrDefault(descriptor => descriptor.SystemId == systemId && descriptor.Mne == mnemonic);
+            }
+        }
+
+        /// <summary>
+        /// The points the user watches in the program of the system, in the order they were added.
+        /// </summary>
+        public static List<string> GetUserCBASWatchList(int systemId, int userId, string programMnemonic)
+        {
+            using (IDatabaseAccessor db = new DatabaseAccessProvider().Get())
+            {
+                return db.GetTable<CBASWatchPoint>()
+                    .Where(point => point.SystemId == systemId && point.UserId == userId && point.ProgramMnemonic == programMnemonic)
+                    .OrderBy(point => point.Id)
+                    .Select(point => point.PointMnemonic)
+                    .ToList();
+            }
+        }
+
+        /// <summary>
+        /// Adds the point to the user's watch list of the program, unless it is on it already.
+        /// </summary>
+        public static void AddUserCBASWatchList(int systemId, int userId, string programMnemonic, string pointMnemonic)
+        {
+            using (IDatabaseAccessor db = new DatabaseAccessProvider().Get())
+            {
+                if (!db.GetTable<CBASWatchPoint>().Any(point => point.SystemId == systemId && point.UserId == userId && point.ProgramMnemonic == programMnemonic && point.PointMnemonic == pointMnemonic))
+                {
+                    db.GetTable<CBASWatchPoint>().InsertOnSubmit(new CBASWatchPoint { SystemId = systemId, UserId = userId, ProgramMnemonic = programMnemonic, PointMnemonic = pointMnemonic });
+                    db.SubmitChanges();
+                }
+            }
+        }
+
+        public static void RemoveCBASWatchPoint(int systemId, int userId, string programMnemonic, string pointMnemonic)
+        {
+            using (IDatabaseAccessor db = new DatabaseAccessProvider().Get())
+            {
+                Table<CBASWatchPoint> points = db.GetTable<CBASWatchPoint>();
+                points.DeleteAllOnSubmit(points.Where(point => point.SystemId == systemId && point.UserId == userId && point.ProgramMnemonic == programMnemonic && point.PointMnemonic == pointMnemonic));
+                db.SubmitChanges();
+            }
+        }
+
+        /// <summary>
+        /// The user's program editor preferences, or null when the user has none.
+        /// </summary>
+        public static ProgramPreference GetUserProgramPreferences(int userId)
+        {
+            using (IDatabaseAccessor db = new DatabaseAccessProvider().Get())
+            {
+                return db.GetTable<ProgramPreference>().FirstOrDefault(preference => preference.UserId == userId);
+            }
+        }
+
+        /// <summary>
+        /// The program editor colours with the id, or null.
+        /// </summary>
+        public static ProgramColour GetProgramColours(int id)
+        {
+            using (IDatabaseAccessor db = new DatabaseAccessProvider().Get())
+            {
+                return db.GetTable<ProgramColour>().FirstOrDefault(colour => colour.Id == id);
+            }
+        }
+
+        /// <summary>
+        /// Writes the colours over the row with the id, or into a new row for the id -1; returns the
+        /// row's id, 0 when it cannot be written.
+        /// </summary>
+        public static int UpdateProgramColours(ProgramColour colours, int id, out int errorCode, out string errorMessage)
+        {
+            using (IDatabaseAccessor db = new DatabaseAccessProvider().Get())
+            {
+                ProgramColour row = id == -1 ? new ProgramColour() : db.GetTable<ProgramColour>().FirstOrDefault(colour => colour.Id == id);
+                if (row == null)
+                {
+                    errorCode = 518;
+                    errorMessage = "Colour preferences " + id + " do not exist.";
+                    return 0;
+                }
+
+                if (id == -1)
+                {
+                    db.GetTable<ProgramColour>().InsertOnSubmit(row);
+                }
+
+                row.Normal = colours.Normal;
+                row.Comments = colours.Comments;
+                row.Statements = colours.Statements;
+                row.Functions = colours.Functions;
+                row.LineNumbers = colours.LineNumbers;
+                row.AlarmText = colours.AlarmText;
+                row.Inputs = colours.Inputs;
+                row.Outputs = colours.Outputs;
+                row.ValuesAndArrays = colours.ValuesAndArrays;
+                row.OtherObjects = colours.OtherObjects;
+                row.Background = colours.Background;
+                row.PresentValues = colours.PresentValues;
+                db.SubmitChanges();
+                errorCode = 200;
+                errorMessage = "Success";
+                return row.Id;
+            }
+        }
+
+        /// <summary>
+        /// Writes the user's program editor preferences, over the user's row or into a new one.
+        /// </summary>
+        public static void UpdateProgramPreferences(int userId, ProgramPreference preference, out int errorCode, out string errorMessage)
+        {
+            using (IDatabaseAccessor db = new DatabaseAccessProvider().Get())
+            {
+                ProgramPreference row = db.GetTable<ProgramPreference>().FirstOrDefault(existing => existing.UserId == userId);
+                if (row == null)
+                {
+                    row = new ProgramPreference { UserId = userId };
+                    db.GetTable<ProgramPreference>().InsertOnSubmit(row);
+                }
+
+                row.FontSize = preference.FontSize;
+                row.FontStyleMask = preference.FontStyleMask;
+                row.ColourPreferenceId = preference.ColourPreferenceId;
+                row.AutoComplete = preference.AutoComplete;
+                row.SyntaxHighlighting = preference.SyntaxHighlighting;
+                db.SubmitChanges();
+                errorCode = 200;
+                errorMessage = "Success";
             }
         }
     }

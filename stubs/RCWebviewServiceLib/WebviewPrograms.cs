@@ -1,0 +1,251 @@
+// Part of the stand-in for the device service (see Webview.cs): the members that read and write
+// the programs of the simulated devices (objects "<device>PRG<n>", see CBASCode.cs and
+// CBASProg.cs) and report the points of programs. Writes happen at once; a status read that names
+// an operation (a guid or process id) reports it as saving until its write has been made.
+
+using System;
+using System.Collections.Concurrent;
+using System.Linq;
+
+namespace RCWebviewServiceLib
+{
+    /// <summary>
+    /// The device service: programs.
+    /// </summary>
+    public partial class Webview
+    {
+        /// <summary>
+        /// The writes made, by operation id (and by "operation/program" for code sent to several
+        /// programs), with what became of each.
+        /// </summary>
+        private static readonly ConcurrentDictionary<string, SendMultipleStatus> Writes = new ConcurrentDictionary<string, SendMultipleStatus>();
+
+        /// <summary>
+        /// The program's code; read for an operation, its state until the operation has written.
+        /// </summary>
+        public CBASCode GetCBASCode(int systemId, string mnemonic, string guid)
+        {
+            var code = new CBASCode { Mne = mnemonic, State = Webview.Written(guid) ? PointWSState.PointWSState_Idle : PointWSState.PointWSState_Saving };
+            return code.State == PointWSState.PointWSState_Saving ? code : this.GetCBASCodeSynchronously(systemId, mnemonic, guid, false);
+        }
+
+        /// <summary>
+        /// The program's code, read at once (so does every read here).
+        /// </summary>
+        public CBASCode GetCBASCodeSynchronously(int systemId, string mnemonic, string guid, bool reload)
+        {
+            var code = new CBASCode { Mne = mnemonic };
+            SimulatedSystems.Read(state =>
+            {
+                SimulatedObject item = Webview.FindProgram(state, systemId, mnemonic, out string error);
+                code.IsGood = item != null;
+                code.ErrorCodes = error ?? string.Empty;
+                if (item != null)
+                {
+                    code.Read(item);
+                }
+
+                return code;
+            });
+            return code;
+        }
+
+        /// <summary>
+        /// Writes the code to the program (for the operation its Guid names).
+        /// </summary>
+        public void SetCBASCode(int systemId, string mnemonic, CBASCode code)
+        {
+            SimulatedSystems.Write(state =>
+            {
+                SimulatedObject item = Webview.FindProgram(state, systemId, mnemonic, out string error);
+                code.IsGood = item != null;
+                code.ErrorCodes = error ?? string.Empty;
+                if (item != null)
+                {
+                    code.Write(item);
+                }
+            });
+            Webview.Writes[code.Guid ?? string.Empty] = new SendMultipleStatus { Mne = mnemonic };
+        }
+
+        /// <summary>
+        /// Writes the code to each program of the statuses (made on its device when missing).
+        /// </summary>
+        public void SetCBASCodeMultiple(int systemId, string mnemonic, CBASCode code, SMStatusCollection statuses)
+        {
+            SimulatedSystems.Write(state =>
+            {
+                foreach (SendMultipleStatus status in statuses.Items)
+                {
+                    Webview.ParseMnemonic(status.Mne, out uint number, out _, out _);
+                    SimulatedDevice device = Webview.FindDevice(state, systemId, number, out string error);
+                    SimulatedObject item = device?.Objects.FirstOrDefault(candidate => string.Equals(candidate.Mnemonic, status.Mne, StringComparison.OrdinalIgnoreCase));
+                    if (device != null && item == null)
+                    {
+                        item = new SimulatedObject { Mnemonic = status.Mne };
+                        device.Objects.Add(item);
+                    }
+
+                    if (item != null)
+                    {
+                        code.Write(item);
+                    }
+
+                    Webview.Writes[status.processId + "/" + status.Mne] = new SendMultipleStatus
+                    {
+                        Mne = status.Mne,
+                        device = (int)number,
+                        State = item == null ? PointWSState.PointWSState_Error : PointWSState.PointWSState_Idle,
+                        Error = error ?? string.Empty,
+                        ErrorCodes = error ?? string.Empty
+                    };
+                }
+            });
+        }
+
+        /// <summary>
+        /// What became of the code sent to each program of the statuses.
+        /// </summary>
+        public SMStatusCollection GetCBASProgramMultipleStatus(int systemId, string mnemonic, SMStatusCollection statuses)
+        {
+            var result = new SMStatusCollection();
+            foreach (SendMultipleStatus status in statuses.Items)
+            {
+                Webview.ParseMnemonic(status.Mne, out uint number, out _, out _);
+                result.Add(Webview.Writes.TryGetValue(status.processId + "/" + status.Mne, out SendMultipleStatus written)
+                    ? written
+                    : new SendMultipleStatus { Mne = status.Mne, processId = status.processId, device = (int)number, State = PointWSState.PointWSState_Saving });
+            }
+
+            return result;
+        }
+
+        /// <summary>
+        /// The programs of the device the mnemonic begins with ("12PRGS"); read for an operation,
+        /// its state until the operation has written.
+        /// </summary>
+        public CBASProgs GetCBASProgs(int systemId, string mnemonic, string guid)
+        {
+            return Webview.Written(guid) ? this.GetCBASProgsSynchronously(systemId, mnemonic, guid, false) : new CBASProgs { IsGood = true, State = PointWSState.PointWSState_Saving };
+        }
+
+        public CBASProgs GetCBASProgsSynchronously(int systemId, string mnemonic, string guid, bool reload)
+        {
+            var programs = new CBASProgs();
+            SimulatedSystems.Read(state =>
+            {
+                Webview.ParseMnemonic(mnemonic, out uint number, out _, out _);
+                SimulatedDevice device = Webview.FindDevice(state, systemId, number, out string error);
+                programs.ErrorCodes = error ?? string.Empty;
+                if (device != null)
+                {
+                    programs.Read(device);
+                }
+
+                return programs;
+            });
+            return programs;
+        }
+
+        /// <summary>
+        /// Writes the programs of the worksheet (made on the device when missing).
+        /// </summary>
+        public void SetCBASProgs(int systemId, string mnemonic, CBASProgs programs)
+        {
+            SimulatedSystems.Write(state =>
+            {
+                Webview.ParseMnemonic(mnemonic, out uint number, out _, out _);
+                SimulatedDevice device = Webview.FindDevice(state, systemId, number, out string error);
+                programs.IsGood = device != null;
+                programs.ErrorCodes = error ?? string.Empty;
+                foreach (CBASProg program in device == null ? Enumerable.Empty<CBASProg>() : programs.CBASPrograms.Items)
+                {
+                    SimulatedObject item = device.Objects.FirstOrDefault(candidate => string.Equals(candidate.Mnemonic, program.Mne, StringComparison.OrdinalIgnoreCase));
+                    if (item == null)
+                    {
+                        item = new SimulatedObject { Mnemonic = program.Mne };
+                        device.Objects.Add(item);
+                    }
+
+                    program.Write(item);
+                }
+            });
+            Webview.Writes[programs.Guid ?? string.Empty] = new SendMultipleStatus { Mne = mnemonic };
+        }
+
+        /// <summary>
+        /// Stops tracing the program's lines; false and why when it cannot be reached.
+        /// </summary>
+        public bool ClearCBASTrace(int systemId, string mnemonic, out string result)
+        {
+            string error = null;
+            bool cleared = SimulatedSystems.Write(state =>
+            {
+                SimulatedObject item = Webview.FindProgram(state, systemId, mnemonic, out error);
+                item?.Set("traces", new bool[item.Get("code", new string[0]).Length]);
+                return item != null;
+            });
+            result = error ?? "Success";
+            return cleared;
+        }
+
+        /// <summary>
+        /// The system's time, in seconds since 1970 (UTC); throws when the system cannot be reached.
+        /// </summary>
+        public long GetSystemTime(int systemId)
+        {
+            SimulatedSystem system = SimulatedSystems.Read(state => state.FindSystem(systemId));
+            if (system == null || !system.Available)
+            {
+                throw new InvalidOperationException("The device service cannot reach system " + systemId + ".");
+            }
+
+            return DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+        }
+
+        /// <summary>
+        /// Reads the points (by mnemonic; "12AI1:85" is the present value of 12AI1) of the report
+        /// that the key names.
+        /// </summary>
+        public void GetPointsReport(int systemId, string key, ref PRPointCollection points)
+        {
+            var report = new PRPointCollection();
+            SimulatedSystems.Read(state =>
+            {
+                SimulatedSystem system = state.FindSystem(systemId);
+                foreach (PRPoint asked in points.Items)
+                {
+                    string mnemonic = asked.Mne.Split(':')[0];
+                    SimulatedObject item = system != null && system.Available ? system.FindObject(mnemonic) : null;
+                    Webview.ParseMnemonic(mnemonic, out _, out string type, out _);
+                    var point = new PRPoint { Mne = asked.Mne, State = item == null ? 4 : 1, Error = item == null ? "Object " + mnemonic + " cannot be reached." : string.Empty };
+                    point.ObjectType = type.Length == 2 && "IOV".Contains(type[1]) ? (type[0] == 'A' ? "analog" : type[0] == 'B' ? "binary" : type[0] == 'M' ? "multi-state" : type) : type;
+                    point.Value = item?.Get<string>("value");
+                    point.Unit = item?.Get<string>("units");
+                    foreach (string text in item?.Get("stateTexts", new string[0]) ?? new string[0])
+                    {
+                        point.Values.Add(new PRPointValue { Name = text });
+                    }
+
+                    report.Add(point);
+                }
+
+                return report;
+            });
+            points = report;
+        }
+
+        private static bool Written(string guid)
+        {
+            return string.IsNullOrEmpty(guid) || Webview.Writes.ContainsKey(guid);
+        }
+
+        private static SimulatedObject FindProgram(SimulatedState state, int systemId, string mnemonic, out string error)
+        {
+            Webview.ParseMnemonic(mnemonic, out uint number, out _, out _);
+            SimulatedObject item = Webview.FindDevice(state, systemId, number, out error)?.Objects.FirstOrDefault(candidate => string.Equals(candidate.Mnemonic, mnemonic, StringComparison.OrdinalIgnoreCase));
+            error = item == null ? error ?? "Program " + mnemonic + " is not on system " + systemId + "." : null;
+            return item;
+        }
+    }
+}
