@@ -1154,6 +1154,28 @@ namespace Torrinor.WebView.Core.Legacy
         }
 
         /// <summary>
+        /// The system of the site with the path that has the name (compared as the database
+        /// collates), or null.
+        /// </summary>
+        /// <param name="sitePath">
+        /// The site path of the URL.
+        /// </param>
+        /// <param name="systemName">
+        /// The name of the system.
+        /// </param>
+        /// <returns>
+        /// The system or null.
+        /// </returns>
+        public static Systems GetSystemByPath(string sitePath, string systemName)
+        {
+            int siteId = LegacyDataAccessor.GetSiteIdByPath(sitePath);
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                return databaseAccessor.GetTable<Systems>().FirstOrDefault(system => system.SiteId == siteId && system.SystemName == systemName);
+            }
+        }
+
+        /// <summary>
         /// The uploaded file with the id, or null.
         /// </summary>
         /// <param name="fileId">
