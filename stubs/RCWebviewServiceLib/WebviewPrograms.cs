@@ -1,7 +1,8 @@
 // Part of the stand-in for the device service (see Webview.cs): the members that read and write
 // the programs of the simulated devices (objects "<device>PRG<n>", see CBASCode.cs and
-// CBASProg.cs) and report the points of programs. Writes happen at once; a status read that names
-// an operation (a guid or process id) reports it as saving until its write has been made.
+// CBASProg.cs) and report the points of programs. A device takes a second to store what it is
+// sent: a status read that names an operation (a guid or process id) reports it as saving until
+// then.
 
 using System;
 using System.Collections.Concurrent;
@@ -15,10 +16,15 @@ namespace RCWebviewServiceLib
     public partial class Webview
     {
         /// <summary>
-        /// The writes made, by operation id (and by "operation/program" for code sent to several
-        /// programs), with what became of each.
+        /// The time a device takes to store what it is sent.
         /// </summary>
-        private static readonly ConcurrentDictionary<string, SendMultipleStatus> Writes = new ConcurrentDictionary<string, SendMultipleStatus>();
+        private static readonly TimeSpan StoreTime = TimeSpan.FromSeconds(1);
+
+        /// <summary>
+        /// The writes made, by operation id (and by "operation/program" for code sent to several
+        /// programs), with what became of each and when it is stored.
+        /// </summary>
+        private static readonly ConcurrentDictionary<string, Tuple<SendMultipleStatus, DateTime>> Writes = new ConcurrentDictionary<string, Tuple<SendMultipleStatus, DateTime>>();
 
         /// <summary>
         /// The program's code; read for an operation, its state until the operation has written.
@@ -65,7 +71,7 @@ namespace RCWebviewServiceLib
                     code.Write(item);
                 }
             });
-            Webview.Writes[code.Guid ?? string.Empty] = new SendMultipleStatus { Mne = mnemonic };
+            Webview.Wrote(code.Guid, new SendMultipleStatus { Mne = mnemonic });
         }
 
         /// <summary>
@@ -91,14 +97,14 @@ namespace RCWebviewServiceLib
                         code.Write(item);
                     }
 
-                    Webview.Writes[status.processId + "/" + status.Mne] = new SendMultipleStatus
+                    Webview.Wrote(status.processId + "/" + status.Mne, new SendMultipleStatus
                     {
                         Mne = status.Mne,
                         device = (int)number,
                         State = item == null ? PointWSState.PointWSState_Error : PointWSState.PointWSState_Idle,
                         Error = error ?? string.Empty,
                         ErrorCodes = error ?? string.Empty
-                    };
+                    });
                 }
             });
         }
@@ -112,8 +118,9 @@ namespace RCWebviewServiceLib
             foreach (SendMultipleStatus status in statuses.Items)
             {
                 Webview.ParseMnemonic(status.Mne, out uint number, out _, out _);
-                result.Add(Webview.Writes.TryGetValue(status.processId + "/" + status.Mne, out SendMultipleStatus written)
-                    ? written
+                string operation = status.processId + "/" + status.Mne;
+                result.Add(Webview.Written(operation)
+                    ? Webview.Writes[operation].Item1
                     : new SendMultipleStatus { Mne = status.Mne, processId = status.processId, device = (int)number, State = PointWSState.PointWSState_Saving });
             }
 
@@ -170,7 +177,7 @@ namespace RCWebviewServiceLib
                     program.Write(item);
                 }
             });
-            Webview.Writes[programs.Guid ?? string.Empty] = new SendMultipleStatus { Mne = mnemonic };
+            Webview.Wrote(programs.Guid, new SendMultipleStatus { Mne = mnemonic });
         }
 
         /// <summary>
@@ -210,10 +217,11 @@ namespace RCWebviewServiceLib
         public void GetPointsReport(int systemId, string key, ref PRPointCollection points)
         {
             var report = new PRPointCollection();
+            PRPointCollection asking = points;
             SimulatedSystems.Read(state =>
             {
                 SimulatedSystem system = state.FindSystem(systemId);
-                foreach (PRPoint asked in points.Items)
+                foreach (PRPoint asked in asking.Items)
                 {
                     string mnemonic = asked.Mne.Split(':')[0];
                     SimulatedObject item = system != null && system.Available ? system.FindObject(mnemonic) : null;
@@ -235,9 +243,17 @@ namespace RCWebviewServiceLib
             points = report;
         }
 
-        private static bool Written(string guid)
+        private static void Wrote(string operation, SendMultipleStatus status)
         {
-            return string.IsNullOrEmpty(guid) || Webview.Writes.ContainsKey(guid);
+            Webview.Writes[operation ?? string.Empty] = Tuple.Create(status, DateTime.UtcNow + Webview.StoreTime);
+        }
+
+        /// <summary>
+        /// Whether the operation's write is stored (always for a read that names no operation).
+        /// </summary>
+        private static bool Written(string operation)
+        {
+            return string.IsNullOrEmpty(operation) || (Webview.Writes.TryGetValue(operation, out var write) && write.Item2 <= DateTime.UtcNow);
         }
 
         private static SimulatedObject FindProgram(SimulatedState state, int systemId, string mnemonic, out string error)

@@ -21,6 +21,15 @@ namespace Stubs.SqlServer
         private string connectionString = string.Empty;
 
         /// <summary>
+        /// The functions of the main database that the program's queries call (dbo.ExpandDigits),
+        /// given to SQLite for every connection.
+        /// </summary>
+        static SqlServerStandInConnection()
+        {
+            SqliteFunction.RegisterFunction(typeof(ExpandDigitsFunction));
+        }
+
+        /// <summary>
         /// Creates a connection without a connection string.
         /// </summary>
         public SqlServerStandInConnection()

@@ -4,6 +4,7 @@
 //   SELECT [DISTINCT] TOP (n) ...           -> SELECT [DISTINCT] ... LIMIT n   (also in sub-selects)
 //   SELECT TOP n ...                        -> SELECT ... LIMIT n   (the archive queries of Models/RCArchive)
 //   sys.tables                              -> the tables of sqlite_master
+//   [dbo].name                              -> name   (the database's functions, see ExpandDigitsFunction)
 //   x = 'True' | 'False'                    -> x = 1 | 0   (the text SQL Server converts to a BIT)
 //   IF cond BEGIN statements END            -> split by TrySplitIf; the command runs statements if cond holds
 //   a statement, a blank line, SELECT ...   -> a statement; SELECT ...   (SCOPE_IDENTITY after INSERT)
@@ -320,6 +321,11 @@ namespace Stubs.SqlServer
         {
             for (int i = 0; i < nodes.Count; i++)
             {
+                if ((IsWord(nodes[i], "dbo") || (nodes[i].Kind == Kind.Name && nodes[i].Text.Equals("[dbo]", StringComparison.OrdinalIgnoreCase))) && i + 1 < nodes.Count && IsSymbol(nodes[i + 1], "."))
+                {
+                    nodes.RemoveRange(i, 2);
+                }
+
                 if (IsWord(nodes[i], "sys") && i + 2 < nodes.Count && IsSymbol(nodes[i + 1], ".") && IsWord(nodes[i + 2], "tables"))
                 {
                     nodes[i] = new Node(Kind.Raw, "(SELECT name FROM sqlite_master WHERE type = 'table')");

@@ -98,6 +98,134 @@ namespace ActiveDirectoryLogin.Tests
             }
         }
 
+        [Fact]
+        public void AProgramWorksheetListsAddsAndUpdatesPrograms()
+        {
+            string system = "&systemId=" + this.ProgramSystem("WorksheetPlant");
+            using (var browser = this.LogIn())
+            {
+                JObject worksheet = browser.Json("Admin/ProgramsWorksheet?device=12" + system);
+                Assert.Equal("Boiler logic", (string)worksheet["data"].Single()["name"]);
+                Assert.Equal(48, (int)worksheet["data"].Single()["size"]);
+
+                Assert.Equal(200, (int)Send(browser, HttpMethod.Post, "Admin/ProgramsWorksheet?device=12&siteId=0&instance=-1&name=Chiller%20logic" + system)["errStatus"]);
+                string update = new JArray(new JObject { ["mne"] = "12PRG2", ["name"] = "Chiller logic", ["description"] = "Runs the chiller", ["run"] = true, ["autoManual"] = 1 }).ToString();
+                JObject pending = Send(browser, HttpMethod.Put, "Admin/ProgramsWorksheet?device=12&siteId=0" + system, "programs", update);
+                Assert.Equal(200, (int)Poll(browser, "Admin/ProgramsWorksheet/status?processId=" + pending["processId"])["errStatus"]);
+
+                JToken chiller = browser.Json("Admin/ProgramsWorksheet?device=12" + system)["data"].Single(program => (string)program["mne"] == "12PRG2");
+                Assert.Equal("Runs the chiller", (string)chiller["description"]);
+                Assert.True((bool)chiller["run"]);
+            }
+        }
+
+        [Fact]
+        public void ProgramCodeIsReadCompiledSentAndRenumbered()
+        {
+            string system = "&systemId=" + this.ProgramSystem("CodePlant");
+            using (var browser = this.LogIn())
+            {
+                JObject code = browser.Json("Admin/Program?device=12&instance=1&descriptors=false&inlineValues=true" + system);
+                Assert.Equal("20 12BO1 = 0", (string)code["programLines"][1]);
+                Assert.Equal("21.5", (string)code["inlineValues"]["12AI1"]["value"]["value"]);
+                Assert.Equal("1", (string)code["inlineValues"]["X"]["value"]["value"]);
+
+                JObject sent = Send(browser, HttpMethod.Put, "Admin/Program?device=12&instance=1&siteId=0" + system, "programLines", "10 12BO1 = 1", "programLines", "20 GOTO 10");
+                Assert.Equal("Success 26 bytes", (string)Poll(browser, "Admin/Program/status?processId=" + sent["processId"])["errMSG"]);
+                Assert.Equal("20 GOTO 10", (string)browser.Json("Admin/Program?device=12&instance=1&descriptors=false" + system)["programLines"][1]);
+
+                JObject wrong = Send(browser, HttpMethod.Put, "Admin/Program?device=12&instance=1&siteId=0" + system, "programLines", "10 GOTO 99");
+                JObject compiled = Poll(browser, "Admin/Program/status?processId=" + wrong["processId"]);
+                Assert.Equal(515, (int)compiled["errStatus"]);
+                Assert.Equal("Line 1: there is no line 99 to go to.", (string)compiled["compilerMsgs"].Single());
+
+                JObject multiple = Send(browser, HttpMethod.Put, "Admin/SendMultipleProgram?device=12&instance=1&siteId=0" + system, "programLines", "10 END", "devices", "13", "devices", "14");
+                JObject sentToDevices = Poll(browser, "Admin/SendMultipleProgram/status?processId=" + multiple["processId"]);
+                Assert.Equal(new[] { 200, 508 }, sentToDevices["devices"].Select(device => (int)device["errStatus"]));
+                Assert.Equal("10 END", (string)browser.Json("Admin/Program?device=13&instance=1&descriptors=false" + system)["programLines"].Single());
+
+                JObject renumbered = Send(browser, HttpMethod.Put, "Admin/RenumberProgram?" + system, "programLines", "5 GOTO 7", "programLines", "7 END");
+                Assert.Equal(new[] { "10 GOTO 20", "20 END" }, renumbered["programLines"].Select(line => (string)line));
+
+                Assert.Equal(508, (int)browser.Json("Admin/Program?device=12&instance=9&descriptors=false" + system)["errStatus"]);
+            }
+        }
+
+        [Fact]
+        public void WatchListsPreferencesFilesAndObjectSearchesServeTheEditor()
+        {
+            string jobFolder = Path.Combine(Path.GetTempPath(), "rcwebview-job-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(jobFolder, "bas"));
+            int systemId = this.ProgramSystem("EditorPlant", Path.Combine(jobFolder, "pictures"));
+            string user = "&systemId=" + systemId + "&userId=" + this.program.Sql("SELECT Id FROM Users WHERE UserID = 'engineer'");
+            this.program.Sql("INSERT INTO Descriptor (SystemId, SystemName, Mne, Name, ObjectType, BACnetDeviceNumber) VALUES (@p0, 'Archived', '12PRG1', 'Boiler logic', 29, 12)", systemId);
+            using (var browser = this.LogIn())
+            {
+                JObject watched = Send(browser, HttpMethod.Put, "Admin/ProgramWatchList?programMnemonic=12PRG1&pointMnemonic=12BO1" + user);
+                Assert.Equal(1, (int)watched["watches"].Single(watch => (string)watch["mne"] == "12BO1")["value"]["value"]);
+                Assert.Equal(new[] { "X", "12BO1" }, browser.Json("Admin/ProgramWatches?programMnemonic=12PRG1" + user)["watches"].Select(watch => (string)watch["mne"]));
+                Assert.Equal(new[] { "X" }, Send(browser, HttpMethod.Delete, "Admin/ProgramWatchList?programMnemonic=12PRG1&pointMnemonics=12BO1" + user)["watches"].Select(watch => (string)watch["mne"]));
+
+                JObject options = (JObject)browser.Json("Admin/ProgramPreferences?" + user)["userOptions"];
+                Assert.Equal(12, (int)options["fontSize"]);
+                options["fontSize"] = 14;
+                options["bold"] = true;
+                options["colours"]["background"] = "#202020";
+                Assert.Equal(200, (int)Send(browser, HttpMethod.Put, "Admin/ProgramPreferences?" + user, "userOptions", options.ToString())["errStatus"]);
+                JObject saved = (JObject)browser.Json("Admin/ProgramPreferences?" + user)["userOptions"];
+                Assert.Equal(new object[] { 14, true, "#202020" }, new object[] { (int)saved["fontSize"], (bool)saved["bold"], (string)saved["colours"]["background"] });
+
+                Assert.Equal(200, (int)Send(browser, HttpMethod.Put, "Admin/ProgramFile?fileName=boiler.bas" + user, "programLines", "10 END")["errStatus"]);
+                Assert.Equal("10 END", (string)browser.Json("Admin/ProgramFile?filePath=" + Uri.EscapeDataString(Path.Combine(jobFolder, "bas", "boiler.bas")))["programLines"].Single());
+
+                HttpResponseMessage found = browser.Get("Admin/Program/objects?rangeLow=0&rangeHigh=9&siteId=0&searchParam=boiler&objectTypes=%5B%22Programs%22%5D&systems=" + Uri.EscapeDataString("[{\"sysId\":" + systemId + "}]"));
+                Assert.Equal("12PRG1", (string)JObject.Parse(found.Content.ReadAsStringAsync().Result)["dataArray"].Single()["pointMnemonic"]);
+                Assert.Equal("0-9/1", found.Content.Headers.GetValues("Content-Range").Single());
+            }
+
+            Directory.Delete(jobFolder, true);
+        }
+
+        private Browser LogIn()
+        {
+            var browser = new Browser(this.program);
+            Assert.Equal(210, (int)browser.LogIn("engineer", "Engineer1")["code"]);
+            return browser;
+        }
+
+        /// <summary>
+        /// A system of a new site whose device 12 holds a program and points; device 13 is empty.
+        /// </summary>
+        private int ProgramSystem(string site, string imagesPath = null)
+        {
+            this.program.Sql("INSERT INTO Site (SiteName, Path) VALUES (@p0, @p0)", site);
+            this.program.Sql("INSERT INTO Systems (SiteId, SystemName, ImagesPath) SELECT Id, 'Plant', @p1 FROM Site WHERE Path = @p0", site, imagesPath);
+            int systemId = Convert.ToInt32(this.program.Sql("SELECT MAX(Id) FROM Systems"));
+            this.program.WriteDeviceData("{ 'systems': [ { 'id': " + systemId + ", 'devices': [ { 'instance': 12, 'objects': [ "
+                + "{ 'mnemonic': '12AI1', 'name': 'Supply', 'properties': { 'value': '21.5', 'units': 'degC' } }, "
+                + "{ 'mnemonic': '12BO1', 'name': 'Pump', 'properties': { 'value': 'On', 'stateTexts': [ 'Off', 'On' ] } }, "
+                + "{ 'mnemonic': '12PRG1', 'name': 'Boiler logic', 'properties': { 'code': [ '10 IF 12AI1 > 20 THEN 30', '20 12BO1 = 0', '30 END' ], 'locals': { 'X': '1' } } } ] }, "
+                + "{ 'instance': 13 } ] } ] }");
+            return systemId;
+        }
+
+        /// <summary>
+        /// The status of a background operation once it is no longer in progress (510).
+        /// </summary>
+        private static JObject Poll(Browser browser, string path)
+        {
+            for (int attempt = 0; ; attempt++)
+            {
+                JObject status = browser.Json(path);
+                if ((int)status["errStatus"] != 510 || attempt == 50)
+                {
+                    return status;
+                }
+
+                System.Threading.Thread.Sleep(200);
+            }
+        }
+
         private static JObject Send(Browser browser, HttpMethod method, string path, params string[] form)
         {
             var pairs = Enumerable.Range(0, form.Length / 2).Select(i => new System.Collections.Generic.KeyValuePair<string, string>(form[2 * i], form[(2 * i) + 1]));

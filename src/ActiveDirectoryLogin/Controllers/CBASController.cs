@@ -12,8 +12,6 @@ using System.Threading.Tasks;
 using ActiveDirectoryLogin.Models;
 using ActiveDirectoryLogin.Models.CBAS;
 using ActiveDirectoryLogin.Models.QueryClasses;
-using ActiveDirectoryLogin.Models.TabsAndWidgets;
-using NavigationTrees.Core.Navigation_Tree;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Torrinor.BusinessDomains.Systems;
@@ -22,24 +20,6 @@ using Torrinor.WebView.Core.Legacy;
 using Torrinor.WebView.Core.Legacy.Async;
 using Torrinor.WebView.Core.Legacy.BACnetUtilities;
 using Torrinor.WebView.Core.Legacy.SystemTree;
-using RCWebView.Core.Legacy;
-using RCWebView.Core.Legacy.DaVinci.Http.Response;
-using RCWebView.Core.Legacy.DaVinci.PanelFile;
-using RCWebView.Core.Legacy.DaVinci.SystemStatus;
-using RCWebView.Core.Legacy.DTOs;
-using RCWebView.Core.Legacy.Enums.BACnet;
-using RCWebView.Core.Legacy.Services;
-using RCWebView.Core.Legacy.Services.Caching;
-using RCWebView.Core.Legacy.Services.Configuration;
-using RCWebView.Core.Legacy.Services.Configuration.RCA;
-using RCWebView.Core.Legacy.Services.Logging;
-using RCWebView.Core.Legacy.Services.Logging.Popups;
-using RCWebView.Core.Legacy.Services.Logging.Popups.Models;
-using RCWebView.Core.Legacy.Services.Messaging;
-using RCWebView.Core.Legacy.Services.StringEncoding;
-using RCWebView.Core.Legacy.Util.Extensions;
-using RCWebView.Core.Legacy.ValueObjects;
-using RCWebView.Core.Legacy.ViewOnlyPoints;
 using RCWebViewDBLibrary;
 using RCWebViewDBLibrary.Components;
 using RCWebViewDBLibrary.Components.Audit_Log.Logging;
@@ -450,7 +430,7 @@ namespace ActiveDirectoryLogin.Controllers
                 ProgramObjectQuery filteredEntities = new ProgramObjectQuery(rangeLow, rangeHigh, siteId, deviceNumber);
                 filteredEntities.BuildPredicates(searchParam, systems, objectTypes, bacnetOnly);
 
-                List<BasicSearchObject> filteredObjects = filteredEntities.GetFilteredObjects();
+                List<ObjectSelectionResult> filteredObjects = filteredEntities.GetFilteredObjects();
                 JArray objectArray = JArray.FromObject(filteredObjects.ToArray());
                 JObject returnObjects = new JObject();
 
@@ -781,6 +761,8 @@ namespace ActiveDirectoryLogin.Controllers
                 string text = string.Empty;
                 UserProgramPreferences userProgramPreferences = JsonConvert.DeserializeObject<UserProgramPreferences>(userOptions);
                 userProgramPreferences.SetProgramPreferences(userId, out errorStatus, out text);
+                jobject["errMSG"] = text;
+                jobject["errStatus"] = errorStatus;
             }
             catch (Exception exception)
             {

@@ -3,6 +3,7 @@ namespace RCWebViewDBLibrary.Models
     using System.Data;
     using System.Data.Linq;
     using System.Data.Linq.Mapping;
+    using System.Reflection;
     using RCWebViewDBLibrary.Database_Accessors;
 
     /// <summary>
@@ -38,5 +39,15 @@ namespace RCWebViewDBLibrary.Models
         public Table<AHACReportTemplate> AHACReportTemplates => this.GetTable<AHACReportTemplate>();
 
         public Table<FileStorage> FileStorages => this.GetTable<FileStorage>();
+
+        /// <summary>
+        /// The database's function that pads every run of digits in the text to the width with
+        /// the character ("AI2", 7, '0' gives "AI0000002"), so that names sort by their numbers.
+        /// </summary>
+        [Function(Name = "dbo.ExpandDigits", IsComposable = true)]
+        public string ExpandDigits(string text, int width, char pad)
+        {
+            return (string)this.ExecuteMethodCall(this, (MethodInfo)MethodBase.GetCurrentMethod(), text, width, pad).ReturnValue;
+        }
     }
 }

@@ -49,5 +49,28 @@ namespace RCWebViewDBLibrary.Models
         /// </summary>
         [Column]
         public int? BACnetDeviceNumber { get; set; }
+
+        /// <summary>
+        /// The mnemonic of the RCP panel that holds the object; null for a BACnet object.
+        /// </summary>
+        [Column]
+        public string RCPPanelMne { get; set; }
+
+        /// <summary>
+        /// Whether the device that holds the object is another maker's.
+        /// </summary>
+        [Column]
+        public bool ThirdParty { get; set; }
+
+        /// <summary>
+        /// The name and the mnemonic, which object searches look in; the database makes it.
+        /// </summary>
+        [Column(IsDbGenerated = true, AutoSync = AutoSync.Never, UpdateCheck = UpdateCheck.Never)]
+        public string CombinedName { get; private set; }
+
+        public bool IsDescriptorThirdParty()
+        {
+            return this.ThirdParty;
+        }
     }
 }

@@ -1,10 +1,8 @@
 using Newtonsoft.Json;
 using RCWebViewDBLibrary;
 using RCWebViewDBLibrary.Components.SecurityCertificates;
-using RCWebViewDBLibrary.Components.Signing;
 using RCWebViewDBLibrary.Components.WindowsCertificates;
 using RCWebViewDBLibrary.Models;
-using RCWebViewDBLibrary.Serialization_Entities;
 using RCWebviewServiceLib;
 using Torrinor.CrossCuttingUtilities.Extensions;
 using System;

@@ -2,7 +2,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Collections.Generic;
 using RCWebViewDBLibrary.Models;
-using Torrinor.WebView.Core.EmsObjectModeler;
 using Newtonsoft.Json.Linq;
 
 namespace ActiveDirectoryLogin.Models.QueryClasses

@@ -190,5 +190,30 @@ namespace RCWebViewDBLibrary.Components.AuditLogging
         /// A trendlog was deleted.
         /// </summary>
         TrendLogDeleted = 82,
+
+        /// <summary>
+        /// A program was added to a device.
+        /// </summary>
+        ProgramAdded = 83,
+
+        /// <summary>
+        /// A program (its code or its settings) was updated.
+        /// </summary>
+        ProgramUpdated = 84,
+
+        /// <summary>
+        /// A program was deleted.
+        /// </summary>
+        ProgramDeleted = 85,
+
+        /// <summary>
+        /// A program's code was sent to the program of another device.
+        /// </summary>
+        ProgramSentToDevice = 86,
+
+        /// <summary>
+        /// A program's code could not be sent to the program of another device.
+        /// </summary>
+        ProgramSendToDeviceFailed = 87,
     }
 }

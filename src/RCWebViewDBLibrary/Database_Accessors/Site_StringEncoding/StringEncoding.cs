@@ -6,7 +6,7 @@ namespace RCWebViewDBLibrary.Database_Accessors.Site_StringEncoding
     /// <summary>
     /// The encoding of the texts of a system's panels, as its site sets it.
     /// </summary>
-    public class StringEncoding
+    public class StringEncoding : IStringEncoding
     {
         private readonly IDatabaseAccessor databaseAccessor;
 

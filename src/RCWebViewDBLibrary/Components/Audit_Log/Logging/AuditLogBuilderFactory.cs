@@ -112,5 +112,13 @@ namespace RCWebViewDBLibrary.Components.Audit_Log.Logging
         {
             return new TrendLogLogBuilder(databaseAccessor);
         }
+
+        /// <summary>
+        /// A builder of the audit log entries of changes of programs.
+        /// </summary>
+        public ICBASLogBuilder GetCBASLogBuilder(IDatabaseAccessor databaseAccessor)
+        {
+            return new CBASLogBuilder(databaseAccessor);
+        }
     }
 }

@@ -1123,6 +1123,104 @@ namespace Torrinor.WebView.Core.Legacy
         }
 
         /// <summary>
+        /// Makes the status rows of the operation's worksheet writes, each holding its write as it
+        /// starts (in progress) and the reason given for it, and sets their task ids.
+        /// </summary>
+        public static void CreateAsynStatus(ref List<WorksheetOperationResult> tasks, string processId, string reason = "")
+        {
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                tasks.ForEach(task => task.ChangeReason = reason);
+                var rows = tasks.Select(task => new AsyncStatus { ProcessId = processId, Data = JsonConvert.SerializeObject(task), Reason = reason }).ToList();
+                databaseAccessor.GetTable<AsyncStatus>().InsertAllOnSubmit(rows);
+                databaseAccessor.SubmitChanges();
+
+                for (int index = 0; index < rows.Count; index++)
+                {
+                    tasks[index].TaskId = rows[index].TaskId;
+                }
+            }
+        }
+
+        /// <summary>
+        /// The result of the operation's (first) worksheet write, as it started while it still
+        /// runs; null when the operation has no task.
+        /// </summary>
+        public static WorksheetOperationResult GetWorksheetOperationsTask(string processId)
+        {
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                AsyncStatus status = databaseAccessor.GetTable<AsyncStatus>().Where(row => row.ProcessId == processId).OrderBy(row => row.TaskId).FirstOrDefault();
+                if (status == null)
+                {
+                    return null;
+                }
+
+                WorksheetOperationResult result = JsonConvert.DeserializeObject<WorksheetOperationResult>(status.Result ?? status.Data);
+                result.TaskId = status.TaskId;
+                result.ChangeReason = result.ChangeReason ?? status.Reason;
+                return result;
+            }
+        }
+
+        /// <summary>
+        /// Writes the result of a worksheet write to its status row; compiler messages are kept
+        /// as a JSON array in its Data.
+        /// </summary>
+        public static void UpdateWorksheetResult(int taskId, WorksheetOperationResult result)
+        {
+            if (result.CompilerErrors != null)
+            {
+                result.Data = JsonConvert.SerializeObject(result.CompilerErrors);
+            }
+
+            LegacyDataAccessor.UpdateTaskResult(taskId, result);
+        }
+
+        /// <summary>
+        /// The progress of the program code the operation sends to several devices; null when the
+        /// operation has no task.
+        /// </summary>
+        public static CBASSendMultipleResult GetSendProgramMultipleTask(string processId)
+        {
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                string result = databaseAccessor.GetTable<AsyncStatus>().Where(row => row.ProcessId == processId).Select(row => row.Result).FirstOrDefault();
+                return result == null ? null : JsonConvert.DeserializeObject<CBASSendMultipleResult>(result);
+            }
+        }
+
+        /// <summary>
+        /// The names of the system's objects on the device (and of its RCP objects) whose type
+        /// (OBJECT_TYPE) is among the types, or with ofTypes false is not: {mnemonic: name}.
+        /// </summary>
+        public static JObject GetDescriptorMapForCBAS(int systemId, int device, List<int> objectTypes, bool ofTypes = true)
+        {
+            var map = new JObject();
+            foreach (Descriptor descriptor in LegacyDataAccessor.GetDescriptorsForCBAS(systemId, device, objectTypes, ofTypes))
+            {
+                map[descriptor.Mne] = descriptor.Name;
+            }
+
+            return map;
+        }
+
+        /// <summary>
+        /// The mnemonics of the system's objects on the device (and of its RCP objects) of the
+        /// types, by name.
+        /// </summary>
+        public static Dictionary<string, string> GetDescriptorMnemonicMapForCBAS(int systemId, int device, List<int> objectTypes)
+        {
+            var map = new Dictionary<string, string>();
+            foreach (Descriptor descriptor in LegacyDataAccessor.GetDescriptorsForCBAS(systemId, device, objectTypes, true))
+            {
+                map[descriptor.Name] = descriptor.Mne;
+            }
+
+            return map;
+        }
+
+        /// <summary>
         /// Reads the cached data of the kind for its owner (a system, site, user or enterprise
         /// schedule id) from the job-data cache.
         /// </summary>
@@ -1272,6 +1370,19 @@ namespace Torrinor.WebView.Core.Legacy
                 }
 
                 return siteMap;
+            }
+        }
+
+        private static List<Descriptor> GetDescriptorsForCBAS(int systemId, int device, List<int> objectTypes, bool ofTypes)
+        {
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                return databaseAccessor.GetTable<Descriptor>()
+                    .Where(row => row.SystemId == systemId && (row.BACnetDeviceNumber == device || row.BACnetDeviceNumber == null) && row.ObjectType != null && row.Mne != null && row.Name != null)
+                    .OrderBy(row => row.Name)
+                    .ToList()
+                    .Where(row => objectTypes.Contains(row.ObjectType.Value) == ofTypes)
+                    .ToList();
             }
         }
 

@@ -1,7 +1,10 @@
 namespace Torrinor.WebView.Core.Legacy.BACnetUtilities
 {
+    using System.Collections.Generic;
+
     /// <summary>
-    /// The numbers of BACnet services (ASHRAE 135, clause 21).
+    /// The numbers of BACnet services (ASHRAE 135, clause 21), and the object types of the
+    /// descriptors the program editor offers by kind.
     /// </summary>
     public static class BACnetEnums
     {
@@ -62,5 +65,22 @@ namespace Torrinor.WebView.Core.Legacy.BACnetUtilities
             /// </summary>
             UTCTimeSynchronization = 9
         }
+
+        /// <summary>
+        /// The object types (OBJECT_TYPE codes of the descriptors) of the BACnet inputs.
+        /// </summary>
+        public static List<int> DescriptorInputTypes { get; } = new List<int> { 1, 4, 11 };
+
+        public static List<int> DescriptorOutputTypes { get; } = new List<int> { 2, 5, 12, 39 };
+
+        public static List<int> DescriptorValueTypes { get; } = new List<int> { 3, 6, 13 };
+
+        public static List<int> DescriptorScheduleTypes { get; } = new List<int> { 16 };
+
+        public static List<int> DescriptorLoopTypes { get; } = new List<int> { 10 };
+
+        public static List<int> DescriptorArrayTypes { get; } = new List<int> { 28 };
+
+        public static List<int> DescriptorCalendarTypes { get; } = new List<int> { 7 };
     }
 }

@@ -63,6 +63,19 @@ namespace Torrinor.WebView.Core.Legacy.SystemTree
             }
         }
 
+        /// <summary>
+        /// The system's tree (see the overload) for a view of the devices by the property of
+        /// their template; the descriptors it is built from record no device properties, so every
+        /// device of the system is listed.
+        /// </summary>
+        /// <param name="systemId">The id of the system.</param>
+        /// <param name="buildSystemNode">Whether the system's node holds the devices.</param>
+        /// <param name="systemTemplateProperty">The number of the devices' template property.</param>
+        public List<SystemTreeNode> GetSystemTree(int systemId, bool buildSystemNode, int systemTemplateProperty)
+        {
+            return this.GetSystemTree(systemId, buildSystemNode);
+        }
+
         private static SystemTreeNode BuildSystemNode(IDatabaseAccessor databaseAccessor, Systems system)
         {
             var node = new SystemTreeNode { Id = "system" + system.Id, Name = system.SystemName, Type = "system", SystemId = system.Id };
