@@ -28,5 +28,21 @@ namespace RCWebViewDBLibrary.Database_Accessors
                 return new JObject { ["priorities"] = new JArray(priorities), ["types"] = new JArray(types) }.ToString();
             }
         }
+    
+        /// <summary>
+        /// The alarm priorities of the site, by number: [{number, name}].
+        /// </summary>
+        public static JToken GetAlarmPriorities(int siteId)
+        {
+            return JObject.Parse(AlarmConfigAccessor.GetAlarmConfig(siteId))["priorities"];
+        }
+
+        /// <summary>
+        /// The alarm types of the site, by number: [{number, name, defaultPriority}].
+        /// </summary>
+        public static JToken GetAlarmTypes(int siteId)
+        {
+            return JObject.Parse(AlarmConfigAccessor.GetAlarmConfig(siteId))["types"];
+        }
     }
 }

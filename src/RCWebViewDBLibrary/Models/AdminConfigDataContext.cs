@@ -40,6 +40,10 @@ namespace RCWebViewDBLibrary.Models
 
         public Table<FileStorage> FileStorages => this.GetTable<FileStorage>();
 
+        public Table<AlarmNotificationRule> AlarmNotificationRules => this.GetTable<AlarmNotificationRule>();
+
+        public Table<AlarmTypeRule> AlarmTypeRules => this.GetTable<AlarmTypeRule>();
+
         /// <summary>
         /// The database's function that pads every run of digits in the text to the width with
         /// the character ("AI2", 7, '0' gives "AI0000002"), so that names sort by their numbers.
