@@ -1,10 +1,9 @@
-// Part of the stand-in for the device service (see Webview.cs): the COM class PRPointCollection,
-// the points of a points report, counted from 1.
+// Part of the stand-in for the device service (see Webview.cs): the points of a points report.
 
 namespace RCWebviewServiceLib
 {
     /// <summary>
-    /// The points of a points report, counted from 1.
+    /// Points of a points report, from 1.
     /// </summary>
     public class PRPointCollection : OneBasedCollection<PRPoint>
     {

@@ -1,6 +1,6 @@
 // Part of the stand-in for the device service (see Webview.cs): the members that read and write
 // the programs of the simulated devices (objects "<device>PRG<n>", see CBASCode.cs and
-// CBASProg.cs) and report the points of programs. A device takes a second to store what it is
+// CBASProg.cs). A device takes a second to store what it is
 // sent: a status read that names an operation (a guid or process id) reports it as saving until
 // then.
 
@@ -208,39 +208,6 @@ namespace RCWebviewServiceLib
             }
 
             return DateTimeOffset.UtcNow.ToUnixTimeSeconds();
-        }
-
-        /// <summary>
-        /// Reads the points (by mnemonic; "12AI1:85" is the present value of 12AI1) of the report
-        /// that the key names.
-        /// </summary>
-        public void GetPointsReport(int systemId, string key, ref PRPointCollection points)
-        {
-            var report = new PRPointCollection();
-            PRPointCollection asking = points;
-            SimulatedSystems.Read(state =>
-            {
-                SimulatedSystem system = state.FindSystem(systemId);
-                foreach (PRPoint asked in asking.Items)
-                {
-                    string mnemonic = asked.Mne.Split(':')[0];
-                    SimulatedObject item = system != null && system.Available ? system.FindObject(mnemonic) : null;
-                    Webview.ParseMnemonic(mnemonic, out _, out string type, out _);
-                    var point = new PRPoint { Mne = asked.Mne, State = item == null ? 4 : 1, Error = item == null ? "Object " + mnemonic + " cannot be reached." : string.Empty };
-                    point.ObjectType = type.Length == 2 && "IOV".Contains(type[1]) ? (type[0] == 'A' ? "analog" : type[0] == 'B' ? "binary" : type[0] == 'M' ? "multi-state" : type) : type;
-                    point.Value = item?.Get<string>("value");
-                    point.Unit = item?.Get<string>("units");
-                    foreach (string text in item?.Get("stateTexts", new string[0]) ?? new string[0])
-                    {
-                        point.Values.Add(new PRPointValue { Name = text });
-                    }
-
-                    report.Add(point);
-                }
-
-                return report;
-            });
-            points = report;
         }
 
         private static void Wrote(string operation, SendMultipleStatus status)

@@ -203,7 +203,7 @@ namespace ActiveDirectoryLogin.Tests
             int systemId = Convert.ToInt32(this.program.Sql("SELECT MAX(Id) FROM Systems"));
             this.program.WriteDeviceData("{ 'systems': [ { 'id': " + systemId + ", 'devices': [ { 'instance': 12, 'objects': [ "
                 + "{ 'mnemonic': '12AI1', 'name': 'Supply', 'properties': { 'value': '21.5', 'units': 'degC' } }, "
-                + "{ 'mnemonic': '12BO1', 'name': 'Pump', 'properties': { 'value': 'On', 'stateTexts': [ 'Off', 'On' ] } }, "
+                + "{ 'mnemonic': '12BO1', 'name': 'Pump', 'properties': { 'value': 'On', 'stateText': [ 'Off', 'On' ] } }, "
                 + "{ 'mnemonic': '12PRG1', 'name': 'Boiler logic', 'properties': { 'code': [ '10 IF 12AI1 > 20 THEN 30', '20 12BO1 = 0', '30 END' ], 'locals': { 'X': '1' } } } ] }, "
                 + "{ 'instance': 13 } ] } ] }");
             return systemId;

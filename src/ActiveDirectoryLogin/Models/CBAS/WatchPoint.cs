@@ -119,7 +119,7 @@ namespace ActiveDirectoryLogin.Models.CBAS
             Units = units.Count > 0 ? units.ToArray() : null;
             string errorMessage = string.Empty;
             int status = 0;
-            switch (livePoint.State)
+            switch ((int)livePoint.State)
             {
                 case StateLoading:
                 case StateSaving:

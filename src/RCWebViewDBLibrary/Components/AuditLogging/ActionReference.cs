@@ -220,5 +220,25 @@ namespace RCWebViewDBLibrary.Components.AuditLogging
         /// A program's code could not be sent to the program of another device.
         /// </summary>
         ProgramSendToDeviceFailed = 87,
+
+        /// <summary>
+        /// A points report was added.
+        /// </summary>
+        PointsReportAdded = 110,
+
+        /// <summary>
+        /// A points report was changed.
+        /// </summary>
+        PointsReportUpdated = 111,
+
+        /// <summary>
+        /// A points report was deleted.
+        /// </summary>
+        PointsReportDeleted = 112,
+
+        /// <summary>
+        /// A point was changed from a points report.
+        /// </summary>
+        PointsReportPointChanged = 113,
     }
 }
