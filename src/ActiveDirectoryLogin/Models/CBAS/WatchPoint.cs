@@ -1,6 +1,7 @@
 using Newtonsoft.Json;
 using RCWebViewDBLibrary.Models;
 using RCWebviewServiceLib;
+using PRPoint = RCWebviewServiceLib.PRPoint;
 using Torrinor.WebView.Core.Legacy;
 using System;
 using System.Collections.Generic;
