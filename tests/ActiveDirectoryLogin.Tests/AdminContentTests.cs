@@ -94,6 +94,50 @@ namespace ActiveDirectoryLogin.Tests
             Assert.Equal(3L, this.program.Sql("SELECT COUNT(*) FROM AuditLogEvent WHERE ActionReference = 18"));
         }
 
+        /// <summary>
+        /// An enterprise schedule over two schedule objects of a panel (one of another data type)
+        /// and a calendar: its tree saved, validated, its permissions set, its dormant exceptions
+        /// cleaned up on the panel, then deleted.
+        /// </summary>
+        [Fact]
+        public void EnterpriseSchedulesAreAdministered()
+        {
+            long system = (long)this.program.Sql("INSERT INTO Systems (SiteId, SystemName) VALUES (@p0, 'Clocks'); SELECT last_insert_rowid()", this.siteId);
+            long user = (long)this.program.Sql("INSERT INTO Users (UserID, SiteId) VALUES ('porter', @p0); SELECT last_insert_rowid()", this.siteId);
+            this.program.WriteDeviceData("{ \"systems\": [ { \"id\": " + system + ", \"devices\": [ { \"instance\": 1001, \"objects\": [ { \"mnemonic\": \"1001SCH1\", \"properties\": { \"scheduleDataType\": 9, \"exceptionSchedule\": [ { \"date\": \"2020-01-01\" }, { \"date\": \"2999-01-01\" } ] } }, { \"mnemonic\": \"1001SCH2\", \"properties\": { \"scheduleDataType\": 4 } }, { \"mnemonic\": \"1001CAL1\" } ] } ] } ] }");
+            string site = this.siteId.ToString();
+            int id = (int)this.browser.Post("Admin/Schedules", "SiteId", site, "Name", "Opening hours", "DataType", "9")["id"];
+            Assert.Equal(200, (int)this.browser.Post("Admin/Schedule/Properties", "params", "{ \"entId\": " + id + ", \"currency\": \"EUR\" }")["errStatus"]);
+
+            string tree = "[ { \"systemId\": " + system + ", \"mnemonic\": \"1001SCH1\", \"name\": \"Lobby\", \"schedules\": [ { \"systemId\": " + system + ", \"mnemonic\": \"1001SCH2\", \"name\": \"Hall\" }, { \"systemId\": " + system + ", \"mnemonic\": \"1001CAL1\" } ] } ]";
+            JObject saving = this.browser.Post("Admin/ScheduleTree", "siteId", site, "changeReason", "New wing", "params", "{ \"entId\": " + id + ", \"siteId\": " + site + ", \"esDataType\": 9, \"scheduleTree\": " + tree + " }");
+            JObject saved = this.Poll("Admin/ScheduleTree/Status?processId=" + saving["processId"], answer => answer);
+            Assert.Equal(new[] { "Hall", "1001CAL1" }, saved["scheduleTree"].Single()["schedules"].Select(node => (string)node["name"]));
+            Assert.Equal("EUR", (string)this.browser.Json("Admin/ScheduleTree?siteId=" + site + "&enterpriseScheduleId=" + id)["properties"]["currency"]);
+
+            JObject validating = this.browser.Post("Admin/Schedule/DataType", "params", "{ \"esDataType\": 9, \"entId\": " + id + ", \"schedules\": [ { \"systemId\": " + system + ", \"bacnetID\": \"1001SCH1\" }, { \"systemId\": " + system + ", \"bacnetID\": \"1001SCH2\" } ] }");
+            JObject validated = this.Poll("Admin/Schedule/DataType/Status?processId=" + validating["progress"]["processId"], answer => (JObject)answer["progress"]);
+            Assert.Equal("1001SCH2", (string)validated["results"].Single()["ScheduleMne"]);
+
+            int lobby = (int)saved["scheduleTree"].Single()["id"];
+            var permission = new FormUrlEncodedContent(new Dictionary<string, string> { ["userIds"] = user.ToString(), ["enterpriseSchedule"] = id.ToString(), ["scheduleIds"] = lobby.ToString() });
+            this.browser.Send(HttpMethod.Put, "Admin/SchedulesPermission", permission).EnsureSuccessStatusCode();
+            JArray permitted = (JArray)this.browser.Json("Admin/SchedulesPermission?userId=" + user + "&enterpriseScheduleId=" + id)["schedules"];
+            Assert.Equal(new[] { lobby }, permitted.Where(schedule => (bool)schedule["permitted"]).Select(schedule => (int)schedule["id"]));
+            JObject check = this.browser.Post("Admin/ValidateScheduleTree", "params", "{ \"siteId\": " + site + ", \"entId\": " + id + ", \"scheduleTree\": [] }");
+            Assert.Equal("porter", (string)check["users"].Single()["name"]);
+
+            JObject cleaning = this.browser.Post("Admin/CleanupSchedulesForEnterpriseSchedule?enterpriseScheduleId=" + id + "&daysOfDormancy=0");
+            Assert.Equal(2, (int)cleaning["progress"]["outOf"]);
+            Assert.Equal(200, (int)this.Poll("Admin/CleanupSchedulesForEnterpriseSchedule/Status?processId=" + cleaning["progress"]["processId"], answer => (JObject)answer["progress"])["progress"]["errStatus"]);
+            Assert.Contains("2999-01-01", File.ReadAllText(Path.Combine(this.program.ApplicationFolder, "App_Data", "DeviceService.json")));
+            Assert.DoesNotContain("2020-01-01", File.ReadAllText(Path.Combine(this.program.ApplicationFolder, "App_Data", "DeviceService.json")));
+
+            var delete = new FormUrlEncodedContent(new Dictionary<string, string> { ["params"] = "{ \"ids\": [" + id + "], \"siteId\": " + site + " }" });
+            Assert.Empty(JObject.Parse(this.browser.Send(HttpMethod.Delete, "Admin/Schedules", delete).Content.ReadAsStringAsync().Result)["dataArray"]);
+            Assert.Equal(4L, this.program.Sql("SELECT COUNT(*) FROM AuditLogEvent WHERE ActionReference BETWEEN 84 AND 87"));
+        }
+
         [Fact]
         public void ReportTemplatesAreAddedReadUpdatedAndDeleted()
         {
@@ -175,6 +219,25 @@ namespace ActiveDirectoryLogin.Tests
             HttpResponseMessage deleted = this.browser.Send(HttpMethod.Delete, "Admin/NavGroupGraphicFiles?siteId=" + this.siteId + "&fileId=" + (int)file["id"]);
             Assert.Equal(200, (int)JObject.Parse(deleted.Content.ReadAsStringAsync().Result)["errStatus"]);
             Assert.False(File.Exists(Path.Combine(this.program.ApplicationFolder, "Uploads", "NavGroup", graphic)));
+        }
+
+        /// <summary>
+        /// The answer of the status URL once the part the selector picks no longer says 510 (in
+        /// progress).
+        /// </summary>
+        private JObject Poll(string path, Func<JObject, JObject> status)
+        {
+            DateTime deadline = DateTime.UtcNow.AddSeconds(30);
+            while (true)
+            {
+                JObject answer = this.browser.Json(path);
+                if ((int)status(answer)["errStatus"] != 510 || DateTime.UtcNow > deadline)
+                {
+                    return answer;
+                }
+
+                System.Threading.Thread.Sleep(200);
+            }
         }
 
         private JObject Upload(string path, string fileName, int width, int height)

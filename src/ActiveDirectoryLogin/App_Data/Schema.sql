@@ -405,19 +405,31 @@ CREATE TABLE SiteCertificate (
 
 CREATE TABLE EnterpriseSchedule (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
-    SiteId INT NOT NULL REFERENCES Site (Id)
+    SiteId INT NOT NULL REFERENCES Site (Id),
+    Name NVARCHAR(256) NOT NULL DEFAULT '' COLLATE NOCASE,
+    DataType INT,
+    CleanupEnabled BIT NOT NULL DEFAULT 0,
+    CleanupDaysDormant INT NOT NULL DEFAULT 0,
+    CleanupTime NVARCHAR(16),
+    Currency NVARCHAR(16),
+    MinuteIncrement INT NOT NULL DEFAULT 1,
+    ApprovalRequired BIT NOT NULL DEFAULT 0,
+    Colours NTEXT,
+    DefaultColours NTEXT
 );
 
 CREATE TABLE Schedule (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
     SystemId INT REFERENCES Systems (Id),
-    ScheduleBacnetMne NVARCHAR(256) COLLATE NOCASE
+    ScheduleBacnetMne NVARCHAR(256) COLLATE NOCASE,
+    Label NVARCHAR(256) COLLATE NOCASE
 );
 
 CREATE TABLE ScheduleTree (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
     ScheduleId INT NOT NULL REFERENCES Schedule (Id),
-    EnterpriseScheduleId INT NOT NULL REFERENCES EnterpriseSchedule (Id)
+    EnterpriseScheduleId INT NOT NULL REFERENCES EnterpriseSchedule (Id),
+    ParentId INT
 );
 
 -- Alarm notification rules (area admincontent): which alarms of a site are mailed, when, and to whom.
@@ -457,4 +469,50 @@ CREATE TABLE EmailAlarmRule (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
     AlarmNotificationRuleId INT NOT NULL REFERENCES AlarmNotificationRule (Id),
     Email NVARCHAR(320) NOT NULL COLLATE NOCASE
+);
+
+-- Enterprise schedules (area admincontent): events on schedules with their times and values, the
+-- queue of schedules to write to their controllers, schedules in blocks, and who may change which
+-- schedule.
+CREATE TABLE Event (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    OriginatingScheduleId INT
+);
+
+CREATE TABLE ScheduleEvent (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    ScheduleId INT NOT NULL REFERENCES Schedule (Id),
+    EventId INT NOT NULL REFERENCES Event (Id)
+);
+
+CREATE TABLE EventTimeValue (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    EventId INT NOT NULL REFERENCES Event (Id),
+    Time NVARCHAR(32),
+    Value NVARCHAR(256)
+);
+
+CREATE TABLE EnterpriseScheduleQueue (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    ScheduleId INT NOT NULL REFERENCES Schedule (Id),
+    Status INT NOT NULL DEFAULT 202,
+    Error NTEXT
+);
+
+CREATE TABLE ScheduleBlockMap (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    BlockId INT NOT NULL,
+    ScheduleId INT NOT NULL REFERENCES Schedule (Id)
+);
+
+CREATE TABLE UserSchedulePermission (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    UserId INT NOT NULL REFERENCES Users (Id),
+    ScheduleId INT NOT NULL REFERENCES Schedule (Id)
+);
+
+CREATE TABLE RoleSchedulePermission (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    RoleId INT NOT NULL REFERENCES Role (Id),
+    ScheduleId INT NOT NULL REFERENCES Schedule (Id)
 );

@@ -30,6 +30,20 @@ namespace RCWebViewDBLibrary.Database_Accessors
         }
 
         /// <summary>
+        /// The schedule objects of the system: their mnemonics and names, by mnemonic.
+        /// </summary>
+        /// <param name="systemId">The id of the system.</param>
+        /// <returns>The JSON array of the schedules.</returns>
+        public string GetSystemSchedules(int systemId)
+        {
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                return new JArray(databaseAccessor.GetTable<Descriptor>().Where(row => row.SystemId == systemId && row.ObjectType == (int)OBJECT_TYPE.SCHEDULE).OrderBy(row => row.Mne).ToList()
+                    .Select(row => new JObject { ["systemId"] = systemId, ["mnemonic"] = row.Mne, ["name"] = row.Name })).ToString();
+            }
+        }
+
+        /// <summary>
         /// The devices of the system that hold described objects, by BACnet device number, with
         /// the names of their controllers (empty when none is known).
         /// </summary>

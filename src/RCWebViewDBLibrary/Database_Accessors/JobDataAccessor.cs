@@ -95,6 +95,21 @@ namespace RCWebViewDBLibrary.Database_Accessors
             JobDataAccessor.Remove((int)JobDataType.EsScheduleTree);
         }
 
+        /// <summary>
+        /// The schedule tree of the enterprise schedule changed: its cached record is renewed.
+        /// </summary>
+        /// <param name="enterpriseScheduleId">
+        /// The enterprise schedule.
+        /// </param>
+        public static void InsertEnterpriseScheduleTreeJobDataRecord(int enterpriseScheduleId)
+        {
+            using (IDatabaseAccessor db = new DatabaseAccessProvider().Get())
+            {
+                db.GetTable<JobData>().DeleteAllOnSubmit(db.GetTable<JobData>().Where(record => record.Id == enterpriseScheduleId && record.DataType == (int)JobDataType.EsScheduleTree));
+                db.SubmitChanges();
+            }
+        }
+
         private static void Remove(int dataType)
         {
             using (IDatabaseAccessor db = new DatabaseAccessProvider().Get())

@@ -42,5 +42,9 @@ namespace RCWebViewDBLibrary.Models
         public Table<AlarmNotificationRule> AlarmNotificationRules => this.GetTable<AlarmNotificationRule>();
 
         public Table<AlarmTypeRule> AlarmTypeRules => this.GetTable<AlarmTypeRule>();
+
+        public Table<Event> Events => this.GetTable<Event>();
+
+        public Table<EnterpriseScheduleQueue> EnterpriseScheduleQueues => this.GetTable<EnterpriseScheduleQueue>();
     }
 }

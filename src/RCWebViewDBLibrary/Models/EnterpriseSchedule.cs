@@ -12,6 +12,51 @@ namespace RCWebViewDBLibrary.Models
         public int Id { get; set; }
 
         [Column]
-        public int SiteId { get; set; }
+        public int? SiteId { get; set; }
+
+        [Column(CanBeNull = false)]
+        public string Name { get; set; }
+
+        /// <summary>
+        /// The BACnet data type of the values its schedules take (9: enumerated).
+        /// </summary>
+        [Column]
+        public int? DataType { get; set; }
+
+        /// <summary>
+        /// Whether events dormant for CleanupDaysDormant days are cleaned up at CleanupTime.
+        /// </summary>
+        [Column]
+        public bool CleanupEnabled { get; set; }
+
+        [Column]
+        public int CleanupDaysDormant { get; set; }
+
+        [Column]
+        public string CleanupTime { get; set; }
+
+        [Column]
+        public string Currency { get; set; }
+
+        [Column]
+        public int MinuteIncrement { get; set; }
+
+        /// <summary>
+        /// Whether changes of its schedules need a second user's approval.
+        /// </summary>
+        [Column]
+        public bool ApprovalRequired { get; set; }
+
+        /// <summary>
+        /// The colours of its values: a JSON object, colour by value.
+        /// </summary>
+        [Column]
+        public string Colours { get; set; }
+
+        /// <summary>
+        /// The colours offered for its values: a JSON array.
+        /// </summary>
+        [Column]
+        public string DefaultColours { get; set; }
     }
 }

@@ -19,5 +19,11 @@ namespace RCWebViewDBLibrary.Models
         /// </summary>
         [Column]
         public string ScheduleBacnetMne { get; set; }
+
+        /// <summary>
+        /// The name the schedule is shown with.
+        /// </summary>
+        [Column]
+        public string Label { get; set; }
     }
 }

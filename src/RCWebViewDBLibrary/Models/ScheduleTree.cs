@@ -16,5 +16,11 @@ namespace RCWebViewDBLibrary.Models
 
         [Column]
         public int EnterpriseScheduleId { get; set; }
+
+        /// <summary>
+        /// The row of the schedule this one is placed under in the tree; null at the root.
+        /// </summary>
+        [Column]
+        public int? ParentId { get; set; }
     }
 }

@@ -195,5 +195,35 @@ namespace RCWebViewDBLibrary.Components.AuditLogging
         /// A trendlog was deleted.
         /// </summary>
         TrendLogDeleted = 82,
+
+        /// <summary>
+        /// An enterprise schedule was added.
+        /// </summary>
+        EnterpriseScheduleAdded = 84,
+
+        /// <summary>
+        /// The properties of an enterprise schedule were changed.
+        /// </summary>
+        EnterpriseSchedulePropertiesUpdated = 85,
+
+        /// <summary>
+        /// The schedule tree of an enterprise schedule was saved.
+        /// </summary>
+        EnterpriseScheduleTreeUpdated = 86,
+
+        /// <summary>
+        /// An enterprise schedule was deleted.
+        /// </summary>
+        EnterpriseScheduleDeleted = 87,
+
+        /// <summary>
+        /// A schedule was taken out of a block.
+        /// </summary>
+        ScheduleRemovedFromBlock = 88,
+
+        /// <summary>
+        /// A schedule could not be taken out of a block.
+        /// </summary>
+        ScheduleRemovedFromBlockError = 89,
     }
 }

@@ -112,5 +112,21 @@ namespace RCWebViewDBLibrary.Components.Audit_Log.Logging
         {
             return new TrendLogLogBuilder(databaseAccessor);
         }
+
+        /// <summary>
+        /// A builder of the audit log entries of the administration of enterprise schedules.
+        /// </summary>
+        public Torrinor.WebView.Core.Legacy.EnterpriseSchedules.Logging.IESAdminLogBuilder GetESAdminLogBuilder(IDatabaseAccessor databaseAccessor)
+        {
+            return new Torrinor.WebView.Core.Legacy.EnterpriseSchedules.Logging.ESAdminLogBuilder(databaseAccessor);
+        }
+
+        /// <summary>
+        /// A builder of the audit log entries of schedules put into and taken out of blocks.
+        /// </summary>
+        public Torrinor.WebView.Core.Legacy.EnterpriseSchedules.Logging.IESBlockScheduleUpdateLogBuilder GetESBlockScheduleUpdateLogBuilder(IDatabaseAccessor databaseAccessor)
+        {
+            return new Torrinor.WebView.Core.Legacy.EnterpriseSchedules.Logging.ESBlockScheduleUpdateLogBuilder(databaseAccessor);
+        }
     }
 }

@@ -7,6 +7,8 @@ namespace Torrinor.WebView.Core.Legacy
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;
     using Torrinor.WebView.Core.Legacy.Async;
+    using Torrinor.WebView.Core.Legacy.EnterpriseSchedules;
+    using Torrinor.WebView.Core.Legacy.EnterpriseSchedules.Async;
     using Torrinor.BusinessDomains.Users;
     using Torrinor.DataPersistence.CachedJobData;
     using RCWebViewDBLibrary.Components.User_Passwords;
@@ -1485,6 +1487,249 @@ namespace Torrinor.WebView.Core.Legacy
                     .Where(file => System.IO.File.Exists(System.IO.Path.Combine(directory, file.EncodedFileName)))
                     .Select(file => new JObject { ["id"] = file.Id, ["fileName"] = file.FileName, ["encodedFileName"] = file.EncodedFileName }));
             }
+        }
+
+        /// <summary>
+        /// Creates the status rows of an asynchronous operation, one per item, and gives each
+        /// item the id of its row as "TaskId".
+        /// </summary>
+        /// <param name="items">
+        /// The items, JSON objects; each is the data of its row.
+        /// </param>
+        /// <param name="processId">
+        /// The id the browser polls the operation by.
+        /// </param>
+        /// <param name="reason">
+        /// The reason given for the operation.
+        /// </param>
+        public static void CreateAsynStatus(ref JArray items, string processId, string reason = "")
+        {
+            var tasks = items.Select(item => new CreateSystemSave(item.ToString(Formatting.None))).ToList();
+            LegacyDataAccessor.CreateAsynStatus(ref tasks, processId, reason);
+            for (int index = 0; index < tasks.Count; index++)
+            {
+                items[index]["TaskId"] = tasks[index].TaskId;
+            }
+        }
+
+        /// <summary>
+        /// The results of the tasks on the schedules of an enterprise schedule (validations,
+        /// resets, cleanups); a task still running has status 510. Null when there are none.
+        /// </summary>
+        public static List<ScheduleTreeValidationResult> GetSchedValidationTasks(string processId)
+        {
+            return LegacyDataAccessor.GetTaskResults(processId, () => new ScheduleTreeValidationResult { Status = 510 });
+        }
+
+        /// <summary>
+        /// Writes the result of a task on a schedule to its status row.
+        /// </summary>
+        public static void UpdateValidateSchedule(int taskId, ScheduleTreeValidationResult result)
+        {
+            LegacyDataAccessor.UpdateTaskResult(taskId, result);
+        }
+
+        /// <summary>
+        /// The results of the saves of schedule trees; a save still running has status 510. Null
+        /// when there are none.
+        /// </summary>
+        public static List<SaveESResult> GetESSaveTasks(string processId)
+        {
+            return LegacyDataAccessor.GetTaskResults(processId, () => new SaveESResult { Status = 510 });
+        }
+
+        /// <summary>
+        /// Writes the result of the save of a schedule tree to its status row.
+        /// </summary>
+        public static void UpdateSaveESSchedule(int taskId, SaveESResult result)
+        {
+            LegacyDataAccessor.UpdateTaskResult(taskId, result);
+        }
+
+        /// <summary>
+        /// The enterprise schedule with the id, or null.
+        /// </summary>
+        public static EnterpriseSchedule GetEnterpriseSchedule(int enterpriseScheduleId)
+        {
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                return databaseAccessor.GetTable<EnterpriseSchedule>().FirstOrDefault(enterpriseSchedule => enterpriseSchedule.Id == enterpriseScheduleId);
+            }
+        }
+
+        /// <summary>
+        /// The enterprise schedules of the site, by name: "dataArray" of their ids, names and data
+        /// types.
+        /// </summary>
+        public static JObject GetEnterpriseSchedulesJSON(int siteId)
+        {
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                return new JObject
+                {
+                    ["dataArray"] = new JArray(databaseAccessor.GetTable<EnterpriseSchedule>().Where(enterpriseSchedule => enterpriseSchedule.SiteId == siteId).OrderBy(enterpriseSchedule => enterpriseSchedule.Name).ToList()
+                        .Select(enterpriseSchedule => new JObject { ["id"] = enterpriseSchedule.Id, ["name"] = enterpriseSchedule.Name, ["esDataType"] = enterpriseSchedule.DataType ?? 9 }))
+                };
+            }
+        }
+
+        /// <summary>
+        /// Adds an enterprise schedule to the site.
+        /// </summary>
+        /// <param name="userInfoFactory">The user info factory.</param>
+        /// <param name="userId">The user who adds it.</param>
+        /// <param name="data">The new enterprise schedule.</param>
+        /// <param name="errMSG">Receives the error message when it is not added.</param>
+        /// <param name="id">The id of the new enterprise schedule; 0 when not added.</param>
+        /// <returns>200 when added, 500 when it has no name, 501 when the site has one of that name, 502 when there is no such site.</returns>
+        public static int AddEnterpriseSchedule(IUserInfoFactory userInfoFactory, int userId, ClientSideEnterpriseScheduleData data, out string errMSG, out int id)
+        {
+            id = 0;
+            errMSG = string.Empty;
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                if (!databaseAccessor.GetTable<Site>().Any(site => site.Id == data.SiteId))
+                {
+                    errMSG = "Site does not exist.";
+                    return 502;
+                }
+
+                if (string.IsNullOrWhiteSpace(data.Name))
+                {
+                    errMSG = "The enterprise schedule has no name.";
+                    return 500;
+                }
+
+                if (databaseAccessor.GetTable<EnterpriseSchedule>().Any(enterpriseSchedule => enterpriseSchedule.SiteId == data.SiteId && enterpriseSchedule.Name == data.Name))
+                {
+                    errMSG = "Enterprise schedule already exists.";
+                    return 501;
+                }
+
+                var added = new EnterpriseSchedule
+                {
+                    SiteId = data.SiteId,
+                    Name = data.Name,
+                    DataType = data.DataType ?? 9,
+                    CleanupEnabled = data.CleanupEnabled,
+                    CleanupDaysDormant = data.CleanupDaysDormant,
+                    CleanupTime = data.CleanupTime,
+                    Currency = data.Currency,
+                    MinuteIncrement = data.MinuteIncrement,
+                    ApprovalRequired = data.ApprovalRequired,
+                    Colours = data.Colours,
+                    DefaultColours = data.DefaultColours
+                };
+                databaseAccessor.GetTable<EnterpriseSchedule>().InsertOnSubmit(added);
+                databaseAccessor.SubmitChanges();
+                id = added.Id;
+                return 200;
+            }
+        }
+
+        /// <summary>
+        /// Sets the properties the parameters give ("esName", "cleanupEnabled",
+        /// "cleanupDaysDormant", "cleanupTime", "currency", "minuteIncrement", "approvalRequired",
+        /// "colours", "defaultColours") on the enterprise schedule "entId".
+        /// </summary>
+        /// <returns>200 when updated, 502 when there is no such enterprise schedule.</returns>
+        public static int UpdateEnterpriseSchedule(IUserInfoFactory userInfoFactory, JObject parameters, ref string errMSG)
+        {
+            int id = (int)parameters["entId"];
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                EnterpriseSchedule enterpriseSchedule = databaseAccessor.GetTable<EnterpriseSchedule>().FirstOrDefault(row => row.Id == id);
+                if (enterpriseSchedule == null)
+                {
+                    errMSG = "Schedule does not exist";
+                    return 502;
+                }
+
+                enterpriseSchedule.Name = (string)parameters["esName"] ?? enterpriseSchedule.Name;
+                enterpriseSchedule.CleanupEnabled = (bool?)parameters["cleanupEnabled"] ?? enterpriseSchedule.CleanupEnabled;
+                enterpriseSchedule.CleanupDaysDormant = (int?)parameters["cleanupDaysDormant"] ?? enterpriseSchedule.CleanupDaysDormant;
+                enterpriseSchedule.CleanupTime = (string)parameters["cleanupTime"] ?? enterpriseSchedule.CleanupTime;
+                enterpriseSchedule.Currency = (string)parameters["currency"] ?? enterpriseSchedule.Currency;
+                enterpriseSchedule.MinuteIncrement = (int?)parameters["minuteIncrement"] ?? enterpriseSchedule.MinuteIncrement;
+                enterpriseSchedule.ApprovalRequired = (bool?)parameters["approvalRequired"] ?? enterpriseSchedule.ApprovalRequired;
+                enterpriseSchedule.Colours = parameters["colours"]?.ToString(Formatting.None) ?? enterpriseSchedule.Colours;
+                enterpriseSchedule.DefaultColours = parameters["defaultColours"]?.ToString(Formatting.None) ?? enterpriseSchedule.DefaultColours;
+                databaseAccessor.SubmitChanges();
+                return 200;
+            }
+        }
+
+        /// <summary>
+        /// Deletes the enterprise schedule.
+        /// </summary>
+        /// <param name="userInfoFactory">The user info factory.</param>
+        /// <param name="enterpriseScheduleId">The enterprise schedule.</param>
+        /// <param name="errMSG">Receives the error message when it is not deleted.</param>
+        /// <param name="enterpriseSchedule">The deleted enterprise schedule; null when not deleted.</param>
+        /// <param name="deleteScheduleTree">Whether its schedule tree is deleted with it (else a tree keeps it).</param>
+        /// <returns>200 when deleted, 502 when there is no such enterprise schedule, 503 when its tree keeps it.</returns>
+        public static int DeleteEnterpriseSchedule(IUserInfoFactory userInfoFactory, int enterpriseScheduleId, ref string errMSG, out EnterpriseSchedule enterpriseSchedule, bool deleteScheduleTree)
+        {
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                enterpriseSchedule = databaseAccessor.GetTable<EnterpriseSchedule>().FirstOrDefault(row => row.Id == enterpriseScheduleId);
+                var trees = databaseAccessor.GetTable<ScheduleTree>().Where(tree => tree.EnterpriseScheduleId == enterpriseScheduleId);
+                if (enterpriseSchedule == null)
+                {
+                    errMSG = "Schedule does not exist";
+                    return 502;
+                }
+
+                if (!deleteScheduleTree && trees.Any())
+                {
+                    errMSG = "The enterprise schedule has schedules.";
+                    enterpriseSchedule = null;
+                    return 503;
+                }
+
+                databaseAccessor.GetTable<ScheduleTree>().DeleteAllOnSubmit(trees);
+                databaseAccessor.SubmitChanges();
+                databaseAccessor.GetTable<EnterpriseSchedule>().DeleteOnSubmit(enterpriseSchedule);
+                databaseAccessor.SubmitChanges();
+                return 200;
+            }
+        }
+
+        /// <summary>
+        /// The colours offered for the enterprise schedule's values; empty when none were given.
+        /// </summary>
+        public static JArray GetESDefaultColours(int enterpriseScheduleId)
+        {
+            string colours = LegacyDataAccessor.GetEnterpriseSchedule(enterpriseScheduleId)?.DefaultColours;
+            return string.IsNullOrEmpty(colours) ? new JArray() : JArray.Parse(colours);
+        }
+
+        /// <summary>
+        /// Sets "colours", the colours of the enterprise schedule's values (colour by value), on
+        /// the properties.
+        /// </summary>
+        public static void GetColourValues(int enterpriseScheduleId, ref JObject properties)
+        {
+            string colours = LegacyDataAccessor.GetEnterpriseSchedule(enterpriseScheduleId)?.Colours;
+            properties["colours"] = string.IsNullOrEmpty(colours) ? new JObject() : JObject.Parse(colours);
+        }
+
+        /// <summary>
+        /// The id of the system's schedule with the mnemonic; -1 when there is none.
+        /// </summary>
+        public static int GetScheduleIdBySystemAndMnemonic(int systemId, string mnemonic)
+        {
+            return EnterpriseSchedulerDBAccessor.GetSchedId(mnemonic, systemId);
+        }
+
+        /// <summary>
+        /// The name of the user with the id (the login name when he has none); null when there is
+        /// no such user.
+        /// </summary>
+        public static string GetUserDisplayName(int userId)
+        {
+            Users user = LegacyDataAccessor.GetUser(userId);
+            return string.IsNullOrEmpty(user?.Name) ? user?.UserID : user.Name;
         }
 
         /// <summary>

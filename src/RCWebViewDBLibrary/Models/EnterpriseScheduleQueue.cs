@@ -1,0 +1,26 @@
+namespace RCWebViewDBLibrary.Models
+{
+    using System.Data.Linq.Mapping;
+
+    /// <summary>
+    /// A schedule waiting to be written to its controller, with the status of the last attempt.
+    /// </summary>
+    [Table(Name = "EnterpriseScheduleQueue")]
+    public partial class EnterpriseScheduleQueue
+    {
+        [Column(IsPrimaryKey = true, IsDbGenerated = true)]
+        public int Id { get; set; }
+
+        [Column]
+        public int ScheduleId { get; set; }
+
+        /// <summary>
+        /// 200 when written, 202 while waiting, else the error status.
+        /// </summary>
+        [Column]
+        public int Status { get; set; }
+
+        [Column]
+        public string Error { get; set; }
+    }
+}

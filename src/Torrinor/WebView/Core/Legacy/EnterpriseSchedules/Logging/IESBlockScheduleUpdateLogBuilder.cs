@@ -1,0 +1,15 @@
+namespace Torrinor.WebView.Core.Legacy.EnterpriseSchedules.Logging
+{
+    using RCWebViewDBLibrary.Components.Audit_Log.Logging;
+
+    /// <summary>
+    /// Builds the audit log entries of schedules put into and taken out of the blocks of
+    /// enterprise schedules.
+    /// </summary>
+    public interface IESBlockScheduleUpdateLogBuilder : IAuditLogBuilder
+    {
+        void ScheduleRemovedFromBlock(int systemId, string mnemonic, string changeReason);
+
+        void ScheduleRemovedFromBlockError(int systemId, string mnemonic, string error, string changeReason);
+    }
+}
