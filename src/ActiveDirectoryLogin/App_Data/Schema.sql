@@ -19,6 +19,12 @@ CREATE TABLE Site (
     AlarmApiBasePath NVARCHAR(512) COLLATE NOCASE,
     WatermarkEnabled BIT NOT NULL DEFAULT 0,
     WatermarkFileId INT,
+    SmtpServerAddress NVARCHAR(256) COLLATE NOCASE,
+    SmtpServerPort INT,
+    SmtpConnectionType INT,
+    SmtpSenderEmailAddress NVARCHAR(256) COLLATE NOCASE,
+    SmtpSenderUserName NVARCHAR(256) COLLATE NOCASE,
+    SmtpPassword NVARCHAR(4000),
     UseLegacyEncoding BIT NOT NULL DEFAULT 1
 );
 
@@ -32,6 +38,11 @@ CREATE TABLE Systems (
     ArchiveUser NVARCHAR(4000),
     ArchiveUserPwd NVARCHAR(4000),
     ImagesPath NVARCHAR(1024) COLLATE NOCASE,
+    Login NVARCHAR(4000),
+    Password NVARCHAR(4000),
+    RemoteAccessSystemName NVARCHAR(256) COLLATE NOCASE,
+    RemoteAccessPassword NVARCHAR(4000),
+    AdvancedSettings NTEXT,
     Protocol INT
 );
 

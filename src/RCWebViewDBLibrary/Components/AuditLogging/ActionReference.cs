@@ -225,5 +225,25 @@ namespace RCWebViewDBLibrary.Components.AuditLogging
         /// A schedule could not be taken out of a block.
         /// </summary>
         ScheduleRemovedFromBlockError = 89,
+
+        /// <summary>
+        /// A points report was added.
+        /// </summary>
+        PointsReportAdded = 110,
+
+        /// <summary>
+        /// A points report was changed.
+        /// </summary>
+        PointsReportUpdated = 111,
+
+        /// <summary>
+        /// A points report was deleted.
+        /// </summary>
+        PointsReportDeleted = 112,
+
+        /// <summary>
+        /// A point was changed from a points report.
+        /// </summary>
+        PointsReportPointChanged = 113,
     }
 }

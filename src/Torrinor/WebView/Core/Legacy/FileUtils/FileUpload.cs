@@ -104,6 +104,38 @@ namespace Torrinor.WebView.Core.Legacy.FileUtils
         }
 
         /// <summary>
+        /// Deletes the site's uploaded file with the encoded name and its record, or only its
+        /// record.
+        /// </summary>
+        /// <param name="encodedFileName">
+        /// The name the file is stored under.
+        /// </param>
+        /// <param name="errMsg">
+        /// Receives the error message when not deleted.
+        /// </param>
+        /// <param name="keepFile">
+        /// True to delete only the record and keep the file in the folder.
+        /// </param>
+        /// <returns>
+        /// 200 when deleted, 502 when the site has no such file, 504 when deleting failed.
+        /// </returns>
+        public int DeleteFile(string encodedFileName, ref string errMsg, bool keepFile)
+        {
+            UploadedFile uploadedFile = GeneralDBAccessor.GetUploadedFileWithEncodedName(this.siteId, encodedFileName);
+            if (uploadedFile == null || !keepFile)
+            {
+                return this.DeleteFile(uploadedFile?.Id ?? 0, ref errMsg);
+            }
+
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                databaseAccessor.GetTable<UploadedFile>().DeleteAllOnSubmit(databaseAccessor.GetTable<UploadedFile>().Where(file => file.Id == uploadedFile.Id));
+                databaseAccessor.SubmitChanges();
+                return 200;
+            }
+        }
+
+        /// <summary>
         /// Writes the file under a new encoded name with the extension and records it; null when
         /// that failed.
         /// </summary>
