@@ -44,6 +44,10 @@ namespace RCWebViewDBLibrary.Models
 
         public Table<AlarmTypeRule> AlarmTypeRules => this.GetTable<AlarmTypeRule>();
 
+        public Table<Event> Events => this.GetTable<Event>();
+
+        public Table<EnterpriseScheduleQueue> EnterpriseScheduleQueues => this.GetTable<EnterpriseScheduleQueue>();
+
         /// <summary>
         /// The database's function that pads every run of digits in the text to the width with
         /// the character ("AI2", 7, '0' gives "AI0000002"), so that names sort by their numbers.
