@@ -295,7 +295,10 @@ CREATE TABLE Descriptor (
     Name NVARCHAR(256) COLLATE NOCASE,
     ObjectType INT,
     ControllerName NVARCHAR(256) COLLATE NOCASE,
-    BACnetDeviceNumber INT
+    BACnetDeviceNumber INT,
+    RCPPanelMne NVARCHAR(64) COLLATE NOCASE,
+    ThirdParty BIT NOT NULL DEFAULT 0,
+    CombinedName NVARCHAR(520) GENERATED ALWAYS AS (COALESCE(Name, '') || ' ' || COALESCE(Mne, '')) VIRTUAL
 );
 
 -- Alarms (area alarms): the alarm history of the systems, the actions alarms ask for, the sites'
@@ -416,19 +419,31 @@ CREATE TABLE SiteCertificate (
 
 CREATE TABLE EnterpriseSchedule (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
-    SiteId INT NOT NULL REFERENCES Site (Id)
+    SiteId INT NOT NULL REFERENCES Site (Id),
+    Name NVARCHAR(256) NOT NULL DEFAULT '' COLLATE NOCASE,
+    DataType INT,
+    CleanupEnabled BIT NOT NULL DEFAULT 0,
+    CleanupDaysDormant INT NOT NULL DEFAULT 0,
+    CleanupTime NVARCHAR(16),
+    Currency NVARCHAR(16),
+    MinuteIncrement INT NOT NULL DEFAULT 1,
+    ApprovalRequired BIT NOT NULL DEFAULT 0,
+    Colours NTEXT,
+    DefaultColours NTEXT
 );
 
 CREATE TABLE Schedule (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
     SystemId INT REFERENCES Systems (Id),
-    ScheduleBacnetMne NVARCHAR(256) COLLATE NOCASE
+    ScheduleBacnetMne NVARCHAR(256) COLLATE NOCASE,
+    Label NVARCHAR(256) COLLATE NOCASE
 );
 
 CREATE TABLE ScheduleTree (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
     ScheduleId INT NOT NULL REFERENCES Schedule (Id),
-    EnterpriseScheduleId INT NOT NULL REFERENCES EnterpriseSchedule (Id)
+    EnterpriseScheduleId INT NOT NULL REFERENCES EnterpriseSchedule (Id),
+    ParentId INT
 );
 
 -- Alarm notification rules (area admincontent): which alarms of a site are mailed, when, and to whom.
@@ -468,6 +483,91 @@ CREATE TABLE EmailAlarmRule (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
     AlarmNotificationRuleId INT NOT NULL REFERENCES AlarmNotificationRule (Id),
     Email NVARCHAR(320) NOT NULL COLLATE NOCASE
+);
+
+-- Enterprise schedules (area admincontent): events on schedules with their times and values, the
+-- queue of schedules to write to their controllers, schedules in blocks, and who may change which
+-- schedule.
+CREATE TABLE Event (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    OriginatingScheduleId INT
+);
+
+CREATE TABLE ScheduleEvent (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    ScheduleId INT NOT NULL REFERENCES Schedule (Id),
+    EventId INT NOT NULL REFERENCES Event (Id)
+);
+
+CREATE TABLE EventTimeValue (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    EventId INT NOT NULL REFERENCES Event (Id),
+    Time NVARCHAR(32),
+    Value NVARCHAR(256)
+);
+
+CREATE TABLE EnterpriseScheduleQueue (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    ScheduleId INT NOT NULL REFERENCES Schedule (Id),
+    Status INT NOT NULL DEFAULT 202,
+    Error NTEXT
+);
+
+CREATE TABLE ScheduleBlockMap (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    BlockId INT NOT NULL,
+    ScheduleId INT NOT NULL REFERENCES Schedule (Id)
+);
+
+CREATE TABLE UserSchedulePermission (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    UserId INT NOT NULL REFERENCES Users (Id),
+    ScheduleId INT NOT NULL REFERENCES Schedule (Id)
+);
+
+CREATE TABLE RoleSchedulePermission (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    RoleId INT NOT NULL REFERENCES Role (Id),
+    ScheduleId INT NOT NULL REFERENCES Schedule (Id)
+);
+
+-- Programs (area programs): the program editor's preferences and colours of each user (colour
+-- row 1 holds the defaults), and the points each user watches in a program of a system.
+CREATE TABLE ProgramColour (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    Normal INT NOT NULL,
+    Comments INT NOT NULL,
+    Statements INT NOT NULL,
+    Functions INT NOT NULL,
+    LineNumbers INT NOT NULL,
+    AlarmText INT NOT NULL,
+    Inputs INT NOT NULL,
+    Outputs INT NOT NULL,
+    ValuesAndArrays INT NOT NULL,
+    OtherObjects INT NOT NULL,
+    Background INT NOT NULL,
+    PresentValues INT NOT NULL
+);
+
+INSERT INTO ProgramColour (Id, Normal, Comments, Statements, Functions, LineNumbers, AlarmText, Inputs, Outputs, ValuesAndArrays, OtherObjects, Background, PresentValues)
+VALUES (1, 0, 32768, 255, 8388736, 8421504, 16711680, 32896, 8388608, 128, 8421376, 16777215, 16744448);
+
+CREATE TABLE ProgramPreference (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    UserId INT NOT NULL UNIQUE REFERENCES Users (Id),
+    FontSize INT NOT NULL,
+    FontStyleMask INT NOT NULL DEFAULT 0,
+    ColourPreferenceId INT NOT NULL REFERENCES ProgramColour (Id),
+    AutoComplete BIT NOT NULL DEFAULT 1,
+    SyntaxHighlighting BIT NOT NULL DEFAULT 1
+);
+
+CREATE TABLE CBASWatchPoint (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    SystemId INT NOT NULL REFERENCES Systems (Id),
+    UserId INT NOT NULL REFERENCES Users (Id),
+    ProgramMnemonic NVARCHAR(64) NOT NULL COLLATE NOCASE,
+    PointMnemonic NVARCHAR(256) NOT NULL COLLATE NOCASE
 );
 
 -- Live system data (area live): the panel files of the systems' devices.

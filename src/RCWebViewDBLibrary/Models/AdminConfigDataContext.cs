@@ -3,6 +3,7 @@ namespace RCWebViewDBLibrary.Models
     using System.Data;
     using System.Data.Linq;
     using System.Data.Linq.Mapping;
+    using System.Reflection;
     using RCWebViewDBLibrary.Database_Accessors;
 
     /// <summary>
@@ -42,5 +43,19 @@ namespace RCWebViewDBLibrary.Models
         public Table<AlarmNotificationRule> AlarmNotificationRules => this.GetTable<AlarmNotificationRule>();
 
         public Table<AlarmTypeRule> AlarmTypeRules => this.GetTable<AlarmTypeRule>();
+
+        public Table<Event> Events => this.GetTable<Event>();
+
+        public Table<EnterpriseScheduleQueue> EnterpriseScheduleQueues => this.GetTable<EnterpriseScheduleQueue>();
+
+        /// <summary>
+        /// The database's function that pads every run of digits in the text to the width with
+        /// the character ("AI2", 7, '0' gives "AI0000002"), so that names sort by their numbers.
+        /// </summary>
+        [Function(Name = "dbo.ExpandDigits", IsComposable = true)]
+        public string ExpandDigits(string text, int width, char pad)
+        {
+            return (string)this.ExecuteMethodCall(this, (MethodInfo)MethodBase.GetCurrentMethod(), text, width, pad).ReturnValue;
+        }
     }
 }

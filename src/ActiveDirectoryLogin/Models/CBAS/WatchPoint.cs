@@ -1,6 +1,7 @@
 using Newtonsoft.Json;
 using RCWebViewDBLibrary.Models;
 using RCWebviewServiceLib;
+using PRPoint = RCWebviewServiceLib.PRPoint;
 using Torrinor.WebView.Core.Legacy;
 using System;
 using System.Collections.Generic;
@@ -119,7 +120,7 @@ namespace ActiveDirectoryLogin.Models.CBAS
             Units = units.Count > 0 ? units.ToArray() : null;
             string errorMessage = string.Empty;
             int status = 0;
-            switch (livePoint.State)
+            switch ((int)livePoint.State)
             {
                 case StateLoading:
                 case StateSaving:

@@ -217,6 +217,61 @@ namespace RCWebViewDBLibrary.Components.AuditLogging
         PanelFileRestoreFailed = 73,
 
         /// <summary>
+        /// An enterprise schedule was added.
+        /// </summary>
+        EnterpriseScheduleAdded = 84,
+
+        /// <summary>
+        /// The properties of an enterprise schedule were changed.
+        /// </summary>
+        EnterpriseSchedulePropertiesUpdated = 85,
+
+        /// <summary>
+        /// The schedule tree of an enterprise schedule was saved.
+        /// </summary>
+        EnterpriseScheduleTreeUpdated = 86,
+
+        /// <summary>
+        /// An enterprise schedule was deleted.
+        /// </summary>
+        EnterpriseScheduleDeleted = 87,
+
+        /// <summary>
+        /// A schedule was taken out of a block.
+        /// </summary>
+        ScheduleRemovedFromBlock = 88,
+
+        /// <summary>
+        /// A schedule could not be taken out of a block.
+        /// </summary>
+        ScheduleRemovedFromBlockError = 89,
+
+        /// <summary>
+        /// A program was added to a device.
+        /// </summary>
+        ProgramAdded = 120,
+
+        /// <summary>
+        /// A program (its code or its settings) was updated.
+        /// </summary>
+        ProgramUpdated = 121,
+
+        /// <summary>
+        /// A program was deleted.
+        /// </summary>
+        ProgramDeleted = 122,
+
+        /// <summary>
+        /// A program's code was sent to the program of another device.
+        /// </summary>
+        ProgramSentToDevice = 123,
+
+        /// <summary>
+        /// A program's code could not be sent to the program of another device.
+        /// </summary>
+        ProgramSendToDeviceFailed = 124,
+
+        /// <summary>
         /// A points report was added.
         /// </summary>
         PointsReportAdded = 110,
