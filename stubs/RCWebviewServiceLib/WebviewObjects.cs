@@ -122,7 +122,7 @@ namespace RCWebviewServiceLib
         /// </summary>
         internal static bool ParseMnemonic(string mnemonic, out uint device, out string type, out int instance)
         {
-            Match match = Regex.Match(mnemonic ?? string.Empty, @"^(\d+)([A-Za-z]+)(\d*)$");
+            Match match = Regex.Match(mnemonic ?? string.Empty, @"^(\d+)([A-Za-z-]+)(\d*)$");
             device = match.Success ? uint.Parse(match.Groups[1].Value) : 0;
             type = match.Groups[2].Value.ToUpperInvariant();
             instance = match.Groups[3].Value.Length > 0 ? int.Parse(match.Groups[3].Value) : -1;

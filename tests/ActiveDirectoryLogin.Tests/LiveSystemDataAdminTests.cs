@@ -36,6 +36,7 @@ namespace ActiveDirectoryLogin.Tests
             program.Sql("DELETE FROM SecurityOption");
             program.WriteDeviceData(@"{ ""systems"": [ { ""id"": 1, ""properties"": { ""customUnits"": ""kPa,ppm"" }, ""devices"": [ { ""instance"": 1001, ""name"": ""Panel 1"", ""properties"": { ""model"": ""Model 7"" }, ""objects"": [
                 { ""mnemonic"": ""1001AV1"", ""name"": ""Zone temp"", ""properties"": { ""value"": ""21.5"" } },
+                { ""mnemonic"": ""1001NOT-CLS1"", ""name"": ""Critical"", ""properties"": { ""alarmPriority"": 1 } },
                 { ""mnemonic"": ""1001BO2"", ""name"": ""Pump"", ""properties"": { ""value"": ""0"", ""relinquishDefault"": ""0"", ""priorityArray"": [null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null] } } ] } ] } ] }");
             this.browser = new Browser(program);
             Assert.Equal(210, (int)this.browser.LogIn("livedata", "Livedata1")["code"]);
@@ -172,6 +173,25 @@ namespace ActiveDirectoryLogin.Tests
             Assert.Equal(200, (int)this.PollUntilDone("Admin/PanelFile/restore/status?systemId=1&userId=1&processId=" + (string)restore["processId"])["errStatus"]);
             Assert.Contains("21.5", File.ReadAllText(data));
             Assert.Equal("restore", (string)this.browser.Json("Admin/PanelFile/Log?systemId=1")["type"]);
+        }
+
+        [Fact]
+        public void NotificationClassesAreListedAddedUpdatedAndDeleted()
+        {
+            Assert.Equal("Critical", (string)this.browser.Json("Admin/NotificationClass?systemId=1&mne=1001NOT-CLSS")["data"]["data"][0]["name"]);
+
+            JObject added = this.browser.Post("Admin/NotificationClass", "systemId", "1", "instance", "4", "mne", "1001NOT-CLSS", "name", "Boiler room");
+            Assert.Equal(200, (int)added["errStatus"]);
+            Assert.Equal("1001NOT-CLS4", (string)added["notificationClass"]["mne"]);
+
+            JObject update = this.Send(HttpMethod.Put, "Admin/NotificationClass", "systemId", "1", "mne", "1001NOT-CLSS", "data", "[{\"mne\":\"1001NOT-CLS1\",\"name\":\"Critical alarms\",\"alarmPriority\":{\"toAlarmPriority\":3}}]");
+            Assert.Equal(200, (int)this.PollUntilDone("Admin/NotificationClass/status?processId=" + (string)update["processId"])["errStatus"]);
+            JToken critical = this.browser.Json("Admin/NotificationClass?systemId=1&mne=1001NOT-CLSS")["data"]["data"][0];
+            Assert.Equal("Critical alarms", (string)critical["name"]);
+            Assert.Equal(3, (int)critical["alarmPriority"]["toAlarmPriority"]);
+
+            Assert.Equal(200, (int)this.Send(HttpMethod.Delete, "Admin/NotificationClass", "systemId", "1", "mne", "1001NOT-CLS4")["errStatus"]);
+            Assert.Single(this.browser.Json("Admin/NotificationClass?systemId=1&mne=1001NOT-CLSS")["data"]["data"]);
         }
 
         private JObject Poll(string start, string status)

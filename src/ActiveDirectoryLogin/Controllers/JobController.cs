@@ -4,6 +4,7 @@ using Torrinor.DataPersistence.CachedJobData;
 using Torrinor.MvcInfrastructure;
 using Torrinor.WebView.Core.Legacy;
 using Torrinor.WebView.Core.Legacy.Async;
+using Torrinor.WebView.Core.Legacy.EnterpriseSchedules.Logging;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using RCWebViewDBLibrary.Components.File_System;

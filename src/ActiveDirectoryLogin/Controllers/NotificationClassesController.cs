@@ -16,10 +16,6 @@ using RCWebViewDBLibrary.Database_Accessors;
 using RCWebViewDBLibrary.Models;
 
 using Torrinor.BusinessDomains.Users.Permissions;
-using Torrinor.CrossCuttingUtilities.Caching;
-using Torrinor.CrossCuttingUtilities.CrossCuttingServices.Abstract;
-using Torrinor.CrossCuttingUtilities.CrossCuttingServices.Instance;
-using Torrinor.CrossCuttingUtilities.CrossCuttingServices.Provider;
 using Torrinor.CrossCuttingUtilities.Extensions;
 using Torrinor.MvcInfrastructure;
 using Torrinor.WebView.Core.Legacy;
@@ -49,16 +45,14 @@ namespace ActiveDirectoryLogin.Controllers
             // The new object's mnemonic is built as device, "NOT-CLS", instance, for example
             // device 12 and instance 4 give "12NOT-CLS4".
             var tempMne = string.Format("{0}{1}{2}", device, "NOT-CLS", instance);
-            Webview server = (Webview)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("D8A5AED4-9D62-4640-AD93-AD3804B219D8")));
+            Webview server = new Webview();
             string fullDescriptor = string.Empty;
             if (server.CreateObject(systemId, tempMne, name, out fullDescriptor) == true)
             {
                 DescriptorsAccess da = new DescriptorsAccess(systemId);
                 var siteId = LegacyDataAccessor.GetSiteIdBySystem(systemId);
                 da.AddDescriptor(fullDescriptor, name, true);
-                // This reads back the object named by the mne argument, not tempMne, and its
-                // success decides the reply even though the create call already succeeded.
-                var not = server.GetBACnetNOTCLS(systemId, mne);
+                var not = server.GetBACnetNOTCLS(systemId, tempMne);
                 if (not.IsGood == true)
                 {
                     var data = BuildNotificationObject(not, systemId, siteId);
@@ -84,7 +78,7 @@ namespace ActiveDirectoryLogin.Controllers
             // digits.
             var device = parts.Length > 0 ? Convert.ToUInt32(parts[0]) : 0;
             var type = parts.Length > 1 ? parts[1] : string.Empty;
-            Webview server = (Webview)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("D8A5AED4-9D62-4640-AD93-AD3804B219D8")));
+            Webview server = new Webview();
             string fullDescriptor = string.Empty;
             // The local descriptor and the audit entry are removed only after the device delete
             // succeeds.
@@ -155,7 +149,7 @@ namespace ActiveDirectoryLogin.Controllers
                     LegacyDataAccessor.AbortAsyncStatus(processId);
                 }
                 bool complete = false;
-                Webview server = (Webview)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("D8A5AED4-9D62-4640-AD93-AD3804B219D8")));
+                Webview server = new Webview();
 
                 WorksheetOperationResult task = LegacyDataAccessor.GetWorksheetOperationsTask(processId);
                 if (task != null)
@@ -166,9 +160,9 @@ namespace ActiveDirectoryLogin.Controllers
                     if (task.Status == (int)ErrorStatusCodes.ErrorWorksheetLoaded)
                     {
                         BACnetNOTCLS bacnstatus = server.GetBACnetNOTCLSs(task.SystemId, task.WorksheetMne, processId);
-                        // Loading or Ready after a save is treated as the save having finished, so
+                        // Loading or Idle after a save is treated as the save having finished, so
                         // the changed descriptors are stored and audited only at this point.
-                        if ((bacnstatus.State == PointWSState.PointWSState_Loading) || (bacnstatus.State == PointWSState.PointWSState_Ready))
+                        if ((bacnstatus.State == PointWSState.PointWSState_Loading) || (bacnstatus.State == PointWSState.PointWSState_Idle))
                         {
                             result = CreateUpdateResult(ErrorNotificationClass.ErrorNotificationClass_Success, "Success", task.NotificationResults);
                             UpdateDescriptorsAudit(task.NotificationDescriptors, task.SystemId, CurrentUser.Id);
@@ -533,7 +527,7 @@ namespace ActiveDirectoryLogin.Controllers
 
                 try
                 {
-                    Webview server = (Webview)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("D8A5AED4-9D62-4640-AD93-AD3804B219D8")));
+                    Webview server = new Webview();
                     // All notification classes of a device are read through one mnemonic built
                     // from the device number, for example device 12 gives "12NOT-CLSS".
                     string notclsMne = string.Format("{0}NOT-CLSS", device);
@@ -658,7 +652,7 @@ namespace ActiveDirectoryLogin.Controllers
                 string errorMsg = string.Empty;
 
                 var bnots = JArray.Parse(data);
-                Webview server = (Webview)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("D8A5AED4-9D62-4640-AD93-AD3804B219D8")));
+                Webview server = new Webview();
 
                 var useLegacyEncoding = true;
 
@@ -738,10 +732,10 @@ namespace ActiveDirectoryLogin.Controllers
                             // destinations.
                             if (!(bool)jo["destinations"].IsNullOrEmpty())
                             {
-                                var destinations = (AlarmConfigDestinationArray)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("E85B5D87-16EE-469C-A771-4FCC945ABC51")));
+                                var destinations = new AlarmConfigDestinationArray();
                                 foreach (JObject jd in (JArray)jo["destinations"])
                                 {
-                                    var destination = (AlarmConfigDestination)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("44931D58-BFA6-419E-BEA4-214A4D7E440D")));
+                                    var destination = new AlarmConfigDestination();
                                     // A destination with no type defaults to broadcast-all, which
                                     // needs no location.
                                     var type = ((bool)jd["type"].IsNullOrEmpty()) ? DestinationBroadcastAll : (int)jd["type"];
@@ -794,10 +788,10 @@ namespace ActiveDirectoryLogin.Controllers
                             // in full.
                             if (!(bool)jo["emails"].IsNullOrEmpty())
                             {
-                                var emails = (AlarmConfigEmailArray)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("A61FD38E-7241-4048-9ACD-93836D1C1ACC")));
+                                var emails = new AlarmConfigEmailArray();
                                 foreach (JObject je in (JArray)jo["emails"])
                                 {
-                                    var email = (AlarmConfigEmail)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("FAC28DAD-25DA-4515-B5B5-0557806008AF")));
+                                    var email = new AlarmConfigEmail();
                                     email.EmailAddress = ((bool)je["address"].IsNullOrEmpty()) ? string.Empty : (string)je["address"];
                                     var days = ((bool)je["days"].IsNullOrEmpty()) ? (byte)254 : (byte)je["days"];
                                     email.Days = days;

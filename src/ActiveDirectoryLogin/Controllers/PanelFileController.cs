@@ -6,6 +6,7 @@ using Torrinor.BusinessDomains.Systems;
 using Torrinor.BusinessDomains.Users.Permissions;
 using Torrinor.MvcInfrastructure;
 using Torrinor.WebView.Core.Legacy;
+using Torrinor.WebView.Core.Legacy.EnterpriseSchedules.Logging;
 using Torrinor.WebView.Core.Legacy.PanelFile;
 using Torrinor.WebView.Core.Legacy.SystemTree;
 using System;

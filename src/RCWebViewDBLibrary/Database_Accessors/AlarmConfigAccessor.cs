@@ -44,5 +44,21 @@ namespace RCWebViewDBLibrary.Database_Accessors
         {
             return JObject.Parse(AlarmConfigAccessor.GetAlarmConfig(siteId))["types"];
         }
+
+        /// <summary>
+        /// The name of the site's alarm type with the number; the number when it has no name.
+        /// </summary>
+        /// <param name="siteId">The site id.</param>
+        /// <param name="alarmType">The alarm type's number.</param>
+        /// <returns>The name.</returns>
+        public static string GetAlarmTypeName(int siteId, int alarmType)
+        {
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                IQueryable<int> configs = databaseAccessor.GetTable<AlarmConfig>().Where(config => config.SiteId == siteId).Select(config => config.Id);
+                return databaseAccessor.GetTable<AlarmConfigType>().Where(type => configs.Contains(type.AlarmConfigId) && type.TypeNumber == alarmType).Select(type => type.Name).FirstOrDefault()
+                    ?? alarmType.ToString();
+            }
+        }
     }
 }

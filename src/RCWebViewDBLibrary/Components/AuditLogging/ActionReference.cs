@@ -290,5 +290,20 @@ namespace RCWebViewDBLibrary.Components.AuditLogging
         /// A point was changed from a points report.
         /// </summary>
         PointsReportPointChanged = 113,
+
+        /// <summary>
+        /// A notification class was added to a device.
+        /// </summary>
+        NotificationClassAdded = 114,
+
+        /// <summary>
+        /// A notification class was changed.
+        /// </summary>
+        NotificationClassUpdated = 115,
+
+        /// <summary>
+        /// A notification class was deleted.
+        /// </summary>
+        NotificationClassDeleted = 116,
     }
 }

@@ -160,5 +160,13 @@ namespace RCWebViewDBLibrary.Components.Audit_Log.Logging
         {
             return new PanelFileLogBuilder(databaseAccessor);
         }
+
+        /// <summary>
+        /// A builder of the audit log entries of notification classes.
+        /// </summary>
+        public INotificationClassesLogBuilder GetNotificationClassesLogBuilder(IDatabaseAccessor databaseAccessor)
+        {
+            return new NotificationClassesLogBuilder(databaseAccessor);
+        }
     }
 }

@@ -1,6 +1,7 @@
 namespace Torrinor.WebView.Core.Legacy.Async
 {
     using System.Collections.Generic;
+    using Newtonsoft.Json.Linq;
 
     /// <summary>
     /// The result of a background write of a worksheet (or of one object of it) to a device, kept
@@ -43,6 +44,27 @@ namespace Torrinor.WebView.Core.Legacy.Async
         /// done.
         /// </summary>
         public Dictionary<string, DescriptorObject> Descriptors { get; set; } = new Dictionary<string, DescriptorObject>();
+
+        /// <summary>
+        /// Gets or sets the result of each notification class of a notification-class worksheet
+        /// write.
+        /// </summary>
+        public JArray NotificationResults { get; set; }
+
+        /// <summary>
+        /// Gets or sets the names of the notification classes the write changed, by mnemonic.
+        /// </summary>
+        public Dictionary<string, string> NotificationDescriptors { get; set; }
+
+        /// <summary>
+        /// Keeps the changed names and the per-class results of a notification-class worksheet
+        /// write.
+        /// </summary>
+        public void SetNOTCLSData(Dictionary<string, string> notificationDescriptors, JArray notificationResults)
+        {
+            this.NotificationDescriptors = notificationDescriptors;
+            this.NotificationResults = notificationResults;
+        }
 
         /// <summary>
         /// The name of an object, and whether it is a BACnet object.
