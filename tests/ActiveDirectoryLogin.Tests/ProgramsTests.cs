@@ -263,3 +263,73 @@ namespace ActiveDirectoryLogin.Tests
         }
     }
 }
+
+namespace ActiveDirectoryLogin.Tests
+{
+    using System;
+    using System.IO;
+    using System.Security.Cryptography;
+    using System.Text;
+    using Mono.Data.Sqlite;
+    using Newtonsoft.Json.Linq;
+    using RCWebViewDBLibrary.Database_Accessors;
+    using RCWebViewDBLibrary.Models;
+    using Xunit;
+
+    /// <summary>
+    /// The trendlog archive of a site's system as its logged-in user reaches it (behind the
+    /// licence check, in process).
+    /// </summary>
+    public class ProgramsSiteTests
+    {
+        public ProgramsSiteTests()
+        {
+            string folder = Path.Combine(Path.GetDirectoryName(TestDatabase.Create()), "Archives");
+            Directory.CreateDirectory(folder);
+            using (var connection = new SqliteConnection("Data Source=" + Path.Combine(folder, "PlantArchive.db")))
+            {
+                connection.Open();
+                using (SqliteCommand command = connection.CreateCommand())
+                {
+                    command.CommandText = File.ReadAllText(Path.Combine(TestHttpContext.Folder, "ArchiveSchema.sql"))
+                        + "CREATE TABLE [12RT1] (ID INTEGER PRIMARY KEY AUTOINCREMENT, Timestamp DATETIME, [12BO1] NVARCHAR(16), TimeChange INT, StatusFlags VARBINARY);"
+                        + "INSERT INTO [12RT1] (Timestamp, [12BO1]) VALUES ('2024-03-01 08:00:00', 'On'), ('2024-03-01 17:00:00', 'Off'), ('2024-03-02 08:00:00', 'On');"
+                        + "INSERT INTO Config_RCP (PanelID, ObjectID, Active, Version, TLName, Point1, LastUpdate) VALUES ('12', 'RT1', 1, '3', 'Pump runtime', '12BO1', '2024-03-02 08:00:00');";
+                    command.ExecuteNonQuery();
+                }
+            }
+
+            using (IDatabaseAccessor db = new DatabaseAccessProvider().Get())
+            {
+                var site = new Site { SiteName = "Plant", Path = "Plant" };
+                db.GetTable<Site>().InsertOnSubmit(site);
+                db.SubmitChanges();
+                var user = new Users { UserID = "operator", SiteId = site.Id };
+                var role = new Role { SiteId = site.Id, Name = "Operators", RoleMask = 3 };
+                db.GetTable<Systems>().InsertOnSubmit(new Systems { SiteId = site.Id, SystemName = "Boilers", ArchiveEnabled = true, ArchiveServerName = "archives", ArchiveName = "PlantArchive", ArchiveUser = Protect("reader"), ArchiveUserPwd = Protect("Reader1") });
+                db.GetTable<Users>().InsertOnSubmit(user);
+                db.GetTable<Role>().InsertOnSubmit(role);
+                db.SubmitChanges();
+                db.GetTable<UserRole>().InsertOnSubmit(new UserRole { UserId = user.Id, RoleId = role.Id });
+                db.SubmitChanges();
+            }
+
+            InProcessProgram.Start();
+        }
+
+        [Fact]
+        public void ARuntimeArchiveGivesAPageOfItsRecordsFromItsFirstRecord()
+        {
+            JObject runtime = InProcessProgram.Json("operator", "Plant", "/Plant/1/RCArchive/GetPagedRuntimeData?strMne=12RT1&dateStart=2024-03-01%2012:00:00&dateEnd=2024-03-03&sampleSize=10");
+            Assert.Equal("Pump runtime", (string)runtime["TLName"]);
+            Assert.Equal("3/1/2024 8:00:00 AM", (string)runtime["DateFirst"]);
+            Assert.Equal(new[] { "Off", "On" }, new[] { (string)runtime["Records"][0]["EntryValue"], (string)runtime["Records"][1]["EntryValue"] });
+            Assert.Equal(2, ((JArray)runtime["Records"]).Count);
+        }
+
+        private static string Protect(string text)
+        {
+            return Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(text), null, DataProtectionScope.LocalMachine));
+        }
+    }
+}
