@@ -510,7 +510,9 @@ CREATE TABLE EnterpriseScheduleQueue (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
     ScheduleId INT NOT NULL REFERENCES Schedule (Id),
     Status INT NOT NULL DEFAULT 202,
-    Error NTEXT
+    Error NTEXT,
+    BACNetErrorClass INT,
+    BACNetErrorCode INT
 );
 
 CREATE TABLE ScheduleBlockMap (

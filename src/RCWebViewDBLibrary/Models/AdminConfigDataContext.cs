@@ -48,6 +48,10 @@ namespace RCWebViewDBLibrary.Models
 
         public Table<EnterpriseScheduleQueue> EnterpriseScheduleQueues => this.GetTable<EnterpriseScheduleQueue>();
 
+        public Table<EnterpriseSchedule> EnterpriseSchedules => this.GetTable<EnterpriseSchedule>();
+
+        public Table<ScheduleTree> ScheduleTrees => this.GetTable<ScheduleTree>();
+
         /// <summary>
         /// The database's function that pads every run of digits in the text to the width with
         /// the character ("AI2", 7, '0' gives "AI0000002"), so that names sort by their numbers.

@@ -22,5 +22,17 @@ namespace RCWebViewDBLibrary.Models
 
         [Column]
         public string Error { get; set; }
+
+        /// <summary>
+        /// The class of the BACnet error the controller answered the write with (status 508).
+        /// </summary>
+        [Column]
+        public int? BACNetErrorClass { get; set; }
+
+        /// <summary>
+        /// The code of the BACnet error the controller answered the write with (status 508).
+        /// </summary>
+        [Column]
+        public int? BACNetErrorCode { get; set; }
     }
 }
