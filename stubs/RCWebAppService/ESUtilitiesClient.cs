@@ -2,7 +2,11 @@
 // "NetNamedPipeBinding_IESUtilities"), whose proxy class is not part of the program. The service
 // does its work in the web application's own process here: this class does it itself, with only
 // the members the program calls. An enterprise schedule's cleanup runs in the background, one task
-// per schedule in the async-status rows of its process id, as the status polls read them.
+// per schedule in the async-status rows of its process id, as the status polls read them. Saving
+// an enterprise schedule's events to its controllers writes each schedule's events to its schedule
+// object of the simulated systems (one-day and dated events as "exceptionSchedule" entries, weekly
+// events into the seven days, Monday first, of "weeklySchedule") and records the outcome in the
+// schedule's queue entry: 200, or 508 with the BACnet error object/unknown-object (1, 31).
 
 namespace Torrinor.WebView.Core.Legacy.RCWebAppService
 {
@@ -17,11 +21,12 @@ namespace Torrinor.WebView.Core.Legacy.RCWebAppService
     using Torrinor.WebView.Core.Legacy.Async;
     using Torrinor.WebView.Core.Legacy.EnterpriseSchedules;
     using Torrinor.WebView.Core.Legacy.EnterpriseSchedules.Async;
+    using Torrinor.WebView.Core.Legacy.EnterpriseSchedules.Utilities;
 
     /// <summary>
     /// The client of the web application's service.
     /// </summary>
-    public class ESUtilitiesClient
+    public class ESUtilitiesClient : IDisposable
     {
         /// <summary>
         /// Initializes a new instance of the <see cref="ESUtilitiesClient"/> class.
@@ -97,6 +102,57 @@ namespace Torrinor.WebView.Core.Legacy.RCWebAppService
                 errors = results.Where(result => result.ErrorIndicator)
                     .Select(result => new CleanupError { scheduleMne = result.ScheduleMne, systemId = result.SystemId, error = result.Error }).ToArray()
             };
+        }
+
+        /// <summary>
+        /// Writes the events of the enterprise schedule's schedules given to their schedule objects.
+        /// </summary>
+        public void SaveEventsToController(int[] scheduleIds, int enterpriseScheduleId)
+        {
+            List<EnterpriseScheduleEvent> events = EnterpriseSchedulerDBAccessor.GetAllEventsInEnterpriseSchedule(enterpriseScheduleId);
+            foreach (int scheduleId in scheduleIds.Distinct())
+            {
+                Schedule schedule = EnterpriseSchedulerDBAccessor.GetScheduleById(scheduleId);
+                List<EnterpriseScheduleEvent> onSchedule = events.Where(item => item.Schedules.Contains(scheduleId)).ToList();
+                bool written = schedule != null && SimulatedSystems.Write(state =>
+                {
+                    SimulatedSystem system = state.FindSystem(schedule.SystemId ?? 0);
+                    SimulatedObject item = system != null && system.Available ? system.FindObject(schedule.ScheduleBacnetMne) : null;
+                    item?.Set("exceptionSchedule", onSchedule.Where(scheduleEvent => scheduleEvent.Rp.Type != 1).OrderBy(scheduleEvent => scheduleEvent.Priority)
+                        .Select(scheduleEvent => new { eventId = scheduleEvent.Id, name = scheduleEvent.Name, date = scheduleEvent.Start, endDate = scheduleEvent.End, priority = scheduleEvent.Priority, timeValues = scheduleEvent.Tvs.List }));
+                    item?.Set("weeklySchedule", Enumerable.Range(1, 7).Select(day => onSchedule.Where(scheduleEvent => scheduleEvent.Rp.Type == 1 && scheduleEvent.Rp.Days.Contains(day))
+                        .SelectMany(scheduleEvent => scheduleEvent.Tvs.List).OrderBy(time => time.Time)));
+                    return item != null;
+                });
+
+                EnterpriseSchedulerDBAccessor.SetScheduleToPending(scheduleId);
+                EnterpriseSchedulerDBAccessor.SetQueueEntryStatus(scheduleId, written ? 200 : 508, written ? null : "Schedule " + schedule?.ScheduleBacnetMne + " cannot be reached.");
+                if (!written)
+                {
+                    ESUtilitiesClient.SetQueueEntryBACnetError(scheduleId, 1, 31);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The client holds no connection: the service runs in this process.
+        /// </summary>
+        public void Dispose()
+        {
+        }
+
+        private static void SetQueueEntryBACnetError(int scheduleId, int errorClass, int errorCode)
+        {
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                foreach (EnterpriseScheduleQueue entry in databaseAccessor.GetTable<EnterpriseScheduleQueue>().Where(queued => queued.ScheduleId == scheduleId))
+                {
+                    entry.BACNetErrorClass = errorClass;
+                    entry.BACNetErrorCode = errorCode;
+                }
+
+                databaseAccessor.SubmitChanges();
+            }
         }
 
         private static ScheduleTreeValidationResult Cleanup(Schedule schedule, int dataType, int daysOfDormancy)

@@ -186,6 +186,45 @@ namespace ActiveDirectoryLogin.Tests
             Directory.Delete(jobFolder, true);
         }
 
+        [Fact]
+        public void EnterpriseScheduleEventsAreSavedQueuedSentAndReported()
+        {
+            int[] ids = this.EnterpriseSchedule("QueuePlant");
+            string entId = ids[0].ToString(), office = ids[1].ToString(), site = "siteId=" + ids[3];
+            using (var browser = this.LogIn())
+            {
+                var lateWork = new JObject { ["eventId"] = "t1", ["action"] = "new", ["name"] = "Late work", ["start"] = "2030-01-07", ["end"] = "2030-01-08", ["rp"] = new JObject { ["type"] = 0 },
+                    ["tvs"] = new JObject { ["list"] = new JArray(new JObject { ["time"] = "18:00", ["value"] = "1" }, new JObject { ["time"] = "22:00", ["value"] = "0" }) }, ["schedules"] = new JArray(ids[1], ids[2]) };
+                JObject saved = Send(browser, HttpMethod.Post, "Admin/EnterpriseSchedules/" + entId + "?siteId=0&reason=Tenant", "postData", new JObject { ["id"] = ids[1], ["isBlockGroup"] = false, ["events"] = new JArray(lateWork) }.ToString());
+                int eventId = (int)saved["newEventIds"].Single();
+
+                JArray queue = null;
+                for (int attempt = 0; attempt < 50 && (queue == null || queue.Count < 2 || queue.Any(entry => (int)entry["status"] == 202)); attempt++)
+                {
+                    System.Threading.Thread.Sleep(200);
+                    queue = JArray.Parse(browser.Text("Admin/ESQueue/GetQueue?count=10&" + site));
+                }
+
+                Assert.Equal(new[] { "Ghost:508", "Office:200" }, queue.Select(entry => entry["label"] + ":" + entry["status"]));
+                Assert.Equal(2, (int)browser.Json("Admin/ESQueue/TotalCount?" + site)["totalCount"]);
+                Assert.Contains("\"eventId\": " + eventId, File.ReadAllText(Path.Combine(this.program.ApplicationFolder, "App_Data", "DeviceService.json")));
+                HttpResponseMessage export = browser.Send(HttpMethod.Post, "Admin/ESQueue/Export", new FormUrlEncodedContent(new[] { new System.Collections.Generic.KeyValuePair<string, string>("siteId", ids[3].ToString()) }));
+                Assert.Equal("\uFEFFSchedule,Status,Details\r\nGhost,508,1: 31\r\nOffice,200,\r\n", Encoding.UTF8.GetString(export.Content.ReadAsByteArrayAsync().Result).Replace("\n", "\r\n").Replace("\r\r", "\r"));
+                Assert.True(browser.Send(HttpMethod.Put, "Admin/ESQueue/RetrySchedules?" + site).IsSuccessStatusCode);
+
+                JObject schedule = browser.Json("Admin/Schedule/" + entId + "?blockId=" + office + "&viewRange=" + Uri.EscapeDataString("{\"start\": 1893456000, \"end\": 1896134400}"));
+                Assert.Equal("Late work", (string)schedule["events"].Single()["name"]);
+                var overlapping = new JObject { ["eventId"] = "t2", ["start"] = "2030-01-08", ["end"] = "2030-01-08", ["rp"] = new JObject { ["type"] = 0 },
+                    ["tvs"] = new JObject { ["list"] = new JArray(new JObject { ["time"] = "19:00", ["value"] = "1" }, new JObject { ["time"] = "20:00", ["value"] = "0" }) }, ["schedules"] = new JArray(ids[1]) };
+                JObject validated = Send(browser, HttpMethod.Post, "Admin/EnterpriseSchedules/OverlappingEvents/" + entId, "postData", new JObject { ["id"] = ids[1], ["isBlockGroup"] = false, ["events"] = new JArray(overlapping) }.ToString());
+                Assert.Equal(519, (int)validated["status"]);
+
+                JObject table = browser.Json("Admin/TenantReportTable?scheduleId=" + office + "&periodStart=01/01/2030&periodEnd=31/01/2030&showFutureEvents=true");
+                Assert.Equal(new[] { "2030-01-07", "2030-01-08" }, table["rows"].Select(row => (string)row["date"]));
+                Assert.Equal(20.0, (double)table["totalCost"]);
+            }
+        }
+
         private Browser LogIn()
         {
             var browser = new Browser(this.program);
@@ -207,6 +246,24 @@ namespace ActiveDirectoryLogin.Tests
                 + "{ 'mnemonic': '12PRG1', 'name': 'Boiler logic', 'properties': { 'code': [ '10 IF 12AI1 > 20 THEN 30', '20 12BO1 = 0', '30 END' ], 'locals': { 'X': '1' } } } ] }, "
                 + "{ 'instance': 13 } ] } ] }");
             return systemId;
+        }
+
+        /// <summary>
+        /// An enterprise schedule of a new site over the schedules Office (12SCH1, 2.5 an hour)
+        /// and Ghost (12SCH9, not on the device); ids: the enterprise schedule, Office, Ghost, site.
+        /// </summary>
+        private int[] EnterpriseSchedule(string site)
+        {
+            this.program.Sql("INSERT INTO Site (SiteName, Path) VALUES (@p0, @p0)", site);
+            int siteId = Convert.ToInt32(this.program.Sql("SELECT Id FROM Site WHERE Path = @p0", site));
+            this.program.Sql("INSERT INTO Systems (SiteId, SystemName) VALUES (@p0, 'Plant')", siteId);
+            int systemId = Convert.ToInt32(this.program.Sql("SELECT MAX(Id) FROM Systems"));
+            this.program.Sql("INSERT INTO EnterpriseSchedule (SiteId, Name, DataType, Currency) VALUES (@p0, 'Tenants', 1, 'EUR')", siteId);
+            int entId = Convert.ToInt32(this.program.Sql("SELECT MAX(Id) FROM EnterpriseSchedule"));
+            this.program.Sql("INSERT INTO Schedule (SystemId, ScheduleBacnetMne, Label, Rate) VALUES (@p0, '12SCH1', 'Office', 2.5), (@p0, '12SCH9', 'Ghost', 0)", systemId);
+            this.program.Sql("INSERT INTO ScheduleTree (ScheduleId, EnterpriseScheduleId) SELECT Id, @p0 FROM Schedule WHERE SystemId = @p1", entId, systemId);
+            this.program.WriteDeviceData("{ 'systems': [ { 'id': " + systemId + ", 'devices': [ { 'instance': 12, 'objects': [ { 'mnemonic': '12SCH1', 'name': 'Office hours', 'properties': { 'scheduleDataType': 1 } } ] } ] } ] }");
+            return new[] { entId, Convert.ToInt32(this.program.Sql("SELECT Id FROM Schedule WHERE Label = 'Office' AND SystemId = @p0", systemId)), Convert.ToInt32(this.program.Sql("SELECT Id FROM Schedule WHERE Label = 'Ghost' AND SystemId = @p0", systemId)), siteId };
         }
 
         /// <summary>
@@ -268,6 +325,7 @@ namespace ActiveDirectoryLogin.Tests
 {
     using System;
     using System.IO;
+    using System.Linq;
     using System.Security.Cryptography;
     using System.Text;
     using Mono.Data.Sqlite;
@@ -325,6 +383,31 @@ namespace ActiveDirectoryLogin.Tests
             Assert.Equal("3/1/2024 8:00:00 AM", (string)runtime["DateFirst"]);
             Assert.Equal(new[] { "Off", "On" }, new[] { (string)runtime["Records"][0]["EntryValue"], (string)runtime["Records"][1]["EntryValue"] });
             Assert.Equal(2, ((JArray)runtime["Records"]).Count);
+        }
+
+        [Fact]
+        public void TheFacilityManagerReportSumsTheHoursAndCostsOfTheSitesSchedules()
+        {
+            using (IDatabaseAccessor db = new DatabaseAccessProvider().Get())
+            {
+                var enterpriseSchedule = new EnterpriseSchedule { SiteId = 1, Name = "Tenants", Currency = "EUR" };
+                var schedule = new Schedule { SystemId = 1, ScheduleBacnetMne = "12SCH1", Label = "Office", Rate = 3 };
+                var lateWork = new Event { Name = "Late work", StartDate = "2030-01-07", EndDate = "2030-01-13", RecurrenceType = 1, Days = "1,3", Priority = 16 };
+                db.GetTable<EnterpriseSchedule>().InsertOnSubmit(enterpriseSchedule);
+                db.GetTable<Schedule>().InsertOnSubmit(schedule);
+                db.GetTable<Event>().InsertOnSubmit(lateWork);
+                db.SubmitChanges();
+                lateWork.EnterpriseScheduleId = enterpriseSchedule.Id;
+                db.GetTable<ScheduleTree>().InsertOnSubmit(new ScheduleTree { ScheduleId = schedule.Id, EnterpriseScheduleId = enterpriseSchedule.Id });
+                db.GetTable<ScheduleEvent>().InsertOnSubmit(new ScheduleEvent { ScheduleId = schedule.Id, EventId = lateWork.Id });
+                db.GetTable<EventTimeValue>().InsertAllOnSubmit(new[] { new EventTimeValue { EventId = lateWork.Id, Time = "17:00", Value = "1" }, new EventTimeValue { EventId = lateWork.Id, Time = "19:30", Value = "0" } });
+                db.SubmitChanges();
+            }
+
+            JObject report = InProcessProgram.Json("operator", "Plant", "/Plant/FacilityManagerReport?periodStart=01/01/2030&periodEnd=31/01/2030");
+            JToken office = report["enterpriseSchedules"].Single()["schedules"].Single();
+            Assert.Equal(new object[] { "Office", 5.0, 15.0 }, new object[] { (string)office["label"], (double)office["hours"], (double)office["cost"] });
+            Assert.Equal(200, (int)InProcessProgram.Json("operator", "Plant", "/Plant/FacilityManagerGeneral")["errStatus"]);
         }
 
         private static string Protect(string text)

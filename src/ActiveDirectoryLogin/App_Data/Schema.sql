@@ -429,14 +429,17 @@ CREATE TABLE EnterpriseSchedule (
     MinuteIncrement INT NOT NULL DEFAULT 1,
     ApprovalRequired BIT NOT NULL DEFAULT 0,
     Colours NTEXT,
-    DefaultColours NTEXT
+    DefaultColours NTEXT,
+    AutoCalculateType INT,
+    StateValues NTEXT
 );
 
 CREATE TABLE Schedule (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
     SystemId INT REFERENCES Systems (Id),
     ScheduleBacnetMne NVARCHAR(256) COLLATE NOCASE,
-    Label NVARCHAR(256) COLLATE NOCASE
+    Label NVARCHAR(256) COLLATE NOCASE,
+    Rate REAL NOT NULL DEFAULT 0
 );
 
 CREATE TABLE ScheduleTree (
@@ -490,7 +493,15 @@ CREATE TABLE EmailAlarmRule (
 -- schedule.
 CREATE TABLE Event (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
-    OriginatingScheduleId INT
+    OriginatingScheduleId INT,
+    EnterpriseScheduleId INT NOT NULL DEFAULT 0,
+    Name NVARCHAR(256) COLLATE NOCASE,
+    StartDate NVARCHAR(10),
+    EndDate NVARCHAR(10),
+    RecurrenceType INT NOT NULL DEFAULT 0,
+    Days NVARCHAR(16),
+    Priority INT NOT NULL DEFAULT 16,
+    GroupId INT
 );
 
 CREATE TABLE ScheduleEvent (
@@ -570,4 +581,24 @@ CREATE TABLE CBASWatchPoint (
     UserId INT NOT NULL REFERENCES Users (Id),
     ProgramMnemonic NVARCHAR(64) NOT NULL COLLATE NOCASE,
     PointMnemonic NVARCHAR(256) NOT NULL COLLATE NOCASE
+);
+
+-- Enterprise schedules (area programs): the blocks an event was made for, and the after-hours
+-- requests that events of a schedule make.
+CREATE TABLE EventBlockMap (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    EventId INT NOT NULL REFERENCES Event (Id),
+    BlockId INT NOT NULL
+);
+
+CREATE TABLE AHACRequest (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    EventId INT NOT NULL REFERENCES Event (Id),
+    ScheduleId INT NOT NULL REFERENCES Schedule (Id),
+    EnterpriseScheduleId INT NOT NULL,
+    UserId INT,
+    UserName NVARCHAR(256) COLLATE NOCASE,
+    RequestTime DATETIME NOT NULL,
+    Status INT NOT NULL DEFAULT 0,
+    Url NVARCHAR(1024)
 );

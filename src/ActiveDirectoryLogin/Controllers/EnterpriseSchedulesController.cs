@@ -10,15 +10,10 @@ using System.Threading.Tasks;
 using System.Web;
 using System.Web.Mvc;
 using ActiveDirectoryLogin.Models.Enterprise_Schedules_Utilities;
-using AuditLogging.Core;
-using AuditLogging.Core.Events;
 using Torrinor.BusinessDomains.Users.Permissions;
-using CrossCuttingServices;
-using DescriptorsCore.Actions;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Torrinor.WebView.Core.Legacy;
-using RCWebView.Web.ViewModels;
 using RCWebViewDBLibrary.Components;
 using RCWebViewDBLibrary.Components.Audit_Log.Logging;
 using RCWebViewDBLibrary.Database_Accessors;
@@ -137,7 +132,7 @@ namespace ActiveDirectoryLogin.Controllers
                 {
                     var jobData = string.Empty;
 
-                    if ( LegacyDataAccessor.GetJobDataRecord(enterpriseId, CachedJobData.JobDataType.EsScheduleTree, ref jobData) == (int)StatusCode.Success_200)
+                    if ( LegacyDataAccessor.GetJobDataRecord(enterpriseId, Torrinor.DataPersistence.CachedJobData.JobDataType.EsScheduleTree, ref jobData) == (int)StatusCode.Success_200)
                     {
                         returnResult = JObject.Parse(jobData);
                     }

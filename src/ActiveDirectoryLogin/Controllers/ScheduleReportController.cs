@@ -82,7 +82,7 @@ namespace ActiveDirectoryLogin.Controllers
             Newtonsoft.Json.Linq.JObject result = new Newtonsoft.Json.Linq.JObject();
             Encoding encoding = Encoding.UTF8;
 
-            result = GetEnterpriseScheduleReportGeneralData(scheduleId, blockId, LegacyDataAccessor.GetUser(userService.GetCurrentUser().Id)?.AfterHoursReportTemplateId(appUrl.SiteId));
+            result = GetEnterpriseScheduleReportGeneralData(scheduleId, blockId, LegacyDataAccessor.GetUser(userService.GetCurrentUser().Id)?.AfterHoursReportTemplateId);
             return new FileStreamResult(new MemoryStream(encoding.GetBytes(result.ToString())), "application/json");
         }
 

@@ -58,5 +58,18 @@ namespace RCWebViewDBLibrary.Models
         /// </summary>
         [Column]
         public string DefaultColours { get; set; }
+
+        /// <summary>
+        /// How the events' costs are worked out (0 none, 1 from the schedules' hourly rates).
+        /// </summary>
+        [Column]
+        public int? AutoCalculateType { get; set; }
+
+        /// <summary>
+        /// The texts of the states of a multi-state enterprise schedule (data type 2), as a JSON
+        /// array.
+        /// </summary>
+        [Column]
+        public string StateValues { get; set; }
     }
 }

@@ -252,6 +252,21 @@ namespace RCWebViewDBLibrary.Components.AuditLogging
         ProgramSendToDeviceFailed = 124,
 
         /// <summary>
+        /// The events of an enterprise schedule were saved.
+        /// </summary>
+        EnterpriseScheduleEventsUpdated = 125,
+
+        /// <summary>
+        /// A schedule was left out of an enterprise schedule's save: the user may not change it.
+        /// </summary>
+        ScheduleUpdateRefused = 126,
+
+        /// <summary>
+        /// An enterprise schedule's events could not be saved to a schedule.
+        /// </summary>
+        ScheduleUpdatedWithErrors = 127,
+
+        /// <summary>
         /// A points report was added.
         /// </summary>
         PointsReportAdded = 110,

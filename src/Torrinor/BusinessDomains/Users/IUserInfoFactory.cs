@@ -50,5 +50,10 @@ namespace Torrinor.BusinessDomains.Users
         /// The settings, or null when there is no identity.
         /// </returns>
         IUserSettings GetUserSettings(IUserIdentity userIdentity);
+
+        /// <summary>
+        /// The schedules of the enterprise schedules the user may change; null without a user.
+        /// </summary>
+        IUserSchedulePermissions GetSchedulePermissions(IUserIdentity userIdentity);
     }
 }

@@ -138,6 +138,23 @@ namespace RCWebViewDBLibrary.Components.Audit_Log.Logging
         }
 
         /// <summary>
+        /// A builder of the audit log entries of saves of the events of enterprise schedules.
+        /// </summary>
+        public Torrinor.WebView.Core.Legacy.EnterpriseSchedules.Logging.IESLogBuilder GetESLogBuilder(IDatabaseAccessor databaseAccessor)
+        {
+            return new Torrinor.WebView.Core.Legacy.EnterpriseSchedules.Logging.ESLogBuilder(databaseAccessor);
+        }
+
+        /// <summary>
+        /// A builder of the audit log entries of schedules an enterprise schedule's events could
+        /// not be saved to.
+        /// </summary>
+        public Torrinor.WebView.Core.Legacy.EnterpriseSchedules.Logging.IESScheduleUpdateLogBuilder GetESScheduleUpdateLogBuilder(IDatabaseAccessor databaseAccessor)
+        {
+            return new Torrinor.WebView.Core.Legacy.EnterpriseSchedules.Logging.ESScheduleUpdateLogBuilder(databaseAccessor);
+        }
+
+        /// <summary>
         /// A builder of the audit log entries of the points reports.
         /// </summary>
         public IPointReportsLogBuilder GetPointReportsLogBuilder(IDatabaseAccessor databaseAccessor)

@@ -95,6 +95,11 @@ namespace Torrinor.WebApp.BootStrapper.Users
         /// <returns>
         /// The settings or null.
         /// </returns>
+        public IUserSchedulePermissions GetSchedulePermissions(IUserIdentity userIdentity)
+        {
+            return userIdentity == null ? null : new UserSchedulePermissions(this.databaseAccessorProvider, userIdentity.Id, this.GetPermissions(userIdentity.Id));
+        }
+
         public IUserSettings GetUserSettings(IUserIdentity userIdentity)
         {
             if (userIdentity == null)

@@ -7,6 +7,7 @@ namespace Torrinor.WebView.Core.Legacy
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;
     using Torrinor.WebView.Core.Legacy.Async;
+    using Torrinor.WebView.Core.Legacy.EnterpriseSchedules.Utilities;
     using Torrinor.WebView.Core.Legacy.EnterpriseSchedules;
     using Torrinor.WebView.Core.Legacy.EnterpriseSchedules.Async;
     using Torrinor.BusinessDomains.Systems;
@@ -2265,6 +2266,37 @@ namespace Torrinor.WebView.Core.Legacy
         public static void UpdateValidateSchedule(int taskId, ScheduleTreeValidationResult result)
         {
             LegacyDataAccessor.UpdateTaskResult(taskId, result);
+        }
+
+        /// <summary>
+        /// Writes the result of a task on a schedule of an enterprise schedule to its status row.
+        /// </summary>
+        public static void UpdateValidateSchedule(int taskId, EnterpriseScheduleResult result)
+        {
+            LegacyDataAccessor.UpdateTaskResult(taskId, result);
+        }
+
+        /// <summary>
+        /// Makes the status rows of the operation's tasks on schedules of an enterprise schedule,
+        /// with the user, address and reason of the request, and sets their task ids.
+        /// </summary>
+        public static void CreateAsynStatus(ref List<CreateESSave> tasks, string processId, int userId, string ipAddress, string reason)
+        {
+            var saves = tasks.Select(task => new CreateSystemSave(JsonConvert.SerializeObject(new { task.ScheduleId, userId, ipAddress }))).ToList();
+            LegacyDataAccessor.CreateAsynStatus(ref saves, processId, reason);
+            for (int index = 0; index < tasks.Count; index++)
+            {
+                tasks[index].TaskId = saves[index].TaskId;
+            }
+        }
+
+        /// <summary>
+        /// The results of the operation's tasks on schedules of an enterprise schedule; a task
+        /// still running has status 510. Null when the operation has no tasks.
+        /// </summary>
+        public static List<EnterpriseScheduleResult> GetEnterpriseSchedTasks(string processId)
+        {
+            return LegacyDataAccessor.GetTaskResults(processId, () => new EnterpriseScheduleResult { Status = 510 });
         }
 
         /// <summary>

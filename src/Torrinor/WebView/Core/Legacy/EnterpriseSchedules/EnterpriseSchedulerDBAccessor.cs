@@ -12,7 +12,7 @@ namespace Torrinor.WebView.Core.Legacy.EnterpriseSchedules
     /// schedules, events, queue entries and schedule permissions. A schedule of a tree whose
     /// object is a calendar (type CAL, as in "1001CAL1") counts as a calendar.
     /// </summary>
-    public static class EnterpriseSchedulerDBAccessor
+    public static partial class EnterpriseSchedulerDBAccessor
     {
         private static readonly Regex CalendarMnemonic = new Regex(@"^\d+CAL\d+$", RegexOptions.IgnoreCase);
 

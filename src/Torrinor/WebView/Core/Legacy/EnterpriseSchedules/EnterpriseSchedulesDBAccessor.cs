@@ -43,6 +43,29 @@ namespace Torrinor.WebView.Core.Legacy.EnterpriseSchedules
         /// <summary>
         /// The enterprise schedule whose tree holds the schedule; null when none does.
         /// </summary>
+        /// <summary>
+        /// The schedules of the enterprise schedule's tree as a flat list, each with its parent
+        /// ("parentId", null at the root): those visible, or all when none is given.
+        /// </summary>
+        public static List<JObject> BuildFlatScheduleTree(int enterpriseScheduleId, ISet<int> visibleSchedules)
+        {
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                var nodes = (from tree in databaseAccessor.GetTable<ScheduleTree>()
+                             join schedule in databaseAccessor.GetTable<Schedule>() on tree.ScheduleId equals schedule.Id
+                             where tree.EnterpriseScheduleId == enterpriseScheduleId
+                             orderby tree.Id
+                             select new { tree, schedule }).ToList();
+                return nodes.Where(node => visibleSchedules == null || visibleSchedules.Count == 0 || visibleSchedules.Contains(node.schedule.Id))
+                    .Select(node =>
+                    {
+                        JObject item = EnterpriseSchedulerDBAccessor.ScheduleJson(node.schedule, true);
+                        item["parentId"] = nodes.Where(parent => parent.tree.Id == node.tree.ParentId).Select(parent => (int?)parent.schedule.Id).FirstOrDefault();
+                        return item;
+                    }).ToList();
+            }
+        }
+
         public static EnterpriseSchedule GetEnterpriseScheduleByScheduleId(int scheduleId)
         {
             using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())

@@ -12,7 +12,7 @@ namespace Torrinor.WebView.Core.Legacy.EnterpriseSchedules
     /// The schedules of an enterprise schedule: its schedule tree in the database, and its
     /// schedule objects on the panels, reached through the device service.
     /// </summary>
-    public class SchedulesManager
+    public partial class SchedulesManager
     {
         private readonly IUserPermissions userPermissions;
 
