@@ -583,6 +583,30 @@ CREATE TABLE CBASWatchPoint (
     PointMnemonic NVARCHAR(256) NOT NULL COLLATE NOCASE
 );
 
+-- Live system data (area live): the panel files of the systems' devices.
+CREATE TABLE SavedPanelFile (
+    SystemId INT NOT NULL REFERENCES Systems (Id),
+    Device INT NOT NULL,
+    Filename NVARCHAR(256) NOT NULL,
+    Saved DATETIME,
+    PRIMARY KEY (SystemId, Device)
+);
+
+CREATE TABLE PanelFileLoggedResult (
+    SystemId INT PRIMARY KEY REFERENCES Systems (Id),
+    Result NTEXT NOT NULL
+);
+
+CREATE TABLE AutoNetworkBackupPreference (
+    SystemId INT PRIMARY KEY REFERENCES Systems (Id),
+    FilenamePrefix NVARCHAR(256),
+    Enabled BIT NOT NULL DEFAULT 0,
+    Type INT NOT NULL DEFAULT 0,
+    DayOfWeek INT NOT NULL DEFAULT 0,
+    DayOfMonth INT NOT NULL DEFAULT 0,
+    Time BIGINT NOT NULL DEFAULT 0
+);
+
 -- Enterprise schedules (area programs): the blocks an event was made for, and the after-hours
 -- requests that events of a schedule make.
 CREATE TABLE EventBlockMap (
