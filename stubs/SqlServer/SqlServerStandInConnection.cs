@@ -21,6 +21,14 @@ namespace Stubs.SqlServer
         private string connectionString = string.Empty;
 
         /// <summary>
+        /// Gives the connections the main database's functions.
+        /// </summary>
+        static SqlServerStandInConnection()
+        {
+            SqliteFunction.RegisterFunction(typeof(ExpandDigitsFunction));
+        }
+
+        /// <summary>
         /// Creates a connection without a connection string.
         /// </summary>
         public SqlServerStandInConnection()

@@ -14,6 +14,7 @@
 //   DATEADD(ms | day, n, d)                 -> d moved by n (DateTime.AddMinutes)
 //   DATEPART(HOUR | MINUTE | SECOND | MILLISECOND, d)   -> that part of d (DateTime.TimeOfDay)
 //   LEN(s)                                  -> length(s)   (string.Length)
+//   [dbo].[f](...)                          -> f(...)   (the database's functions: ExpandDigitsFunction)
 //   ... OUTER APPLY (SELECT TOP (1) c, ... FROM r) AS [t] ...   -> each [t].[c] of the statement
 //                                              -> (SELECT c FROM r LIMIT 1)   (GroupBy(...).First())
 // Date and time values are text in the form Mono.Data.Sqlite writes DateTime parameters in
@@ -194,6 +195,7 @@ namespace Stubs.SqlServer
             }
 
             RewriteFunctions(nodes);
+            RewriteDatabaseFunctions(nodes);
             RewriteSystemTablesAndBits(nodes);
             RewriteTop(nodes);
             RewriteOuterApply(nodes);
@@ -234,6 +236,19 @@ namespace Stubs.SqlServer
 
                 nodes[i] = replacement;
                 nodes.RemoveAt(i + 1);
+            }
+        }
+
+        private static void RewriteDatabaseFunctions(List<Node> nodes)
+        {
+            for (int i = 0; i + 3 < nodes.Count; i++)
+            {
+                if (nodes[i].Kind == Kind.Name && nodes[i].Text.Equals("[dbo]", StringComparison.OrdinalIgnoreCase) && IsSymbol(nodes[i + 1], ".")
+                    && nodes[i + 2].Kind == Kind.Name && nodes[i + 3].Kind == Kind.Group)
+                {
+                    nodes[i] = new Node(Kind.Word, nodes[i + 2].Text.Trim('[', ']'));
+                    nodes.RemoveRange(i + 1, 2);
+                }
             }
         }
 

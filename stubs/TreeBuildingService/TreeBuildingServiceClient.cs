@@ -2,13 +2,16 @@
 // part of the program. It keeps the service's tree builder sessions in this process: a session
 // edits its own copy of a stored navigation tree (read through the cached tree factory), which
 // is written to the database when the session saves it and read again when it discards its
-// changes. Sessions that are not used or kept alive for 20 minutes end.
+// changes. Sessions that are not used or kept alive for 20 minutes end. A deleted tree ends its
+// sessions; a deleted custom icon is taken off the items that show it.
 
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using RCWebViewDBLibrary.Database_Accessors;
+using RCWebViewDBLibrary.Models;
 
 namespace Torrinor.BusinessDomains.NavigationTrees.TreeBuildingService
 {
@@ -52,6 +55,48 @@ namespace Torrinor.BusinessDomains.NavigationTrees.TreeBuildingService
             string sessionId = Guid.NewGuid().ToString();
             Sessions[sessionId] = new TreeBuilderSession { Tree = this.cachedTreeFactory.Create(treeId), LastUsed = DateTime.UtcNow };
             return sessionId;
+        }
+
+        /// <summary>
+        /// A tree was added: its sessions read its (empty) stored tree when they start, so there
+        /// is nothing to prepare.
+        /// </summary>
+        public void AddNewTree(int treeId)
+        {
+        }
+
+        /// <summary>
+        /// A tree was deleted: its sessions end.
+        /// </summary>
+        public void DeleteTree(int treeId)
+        {
+            foreach (var ended in Sessions.Where(session => session.Value.Tree.TreeId == treeId).ToList())
+            {
+                Sessions.TryRemove(ended.Key, out _);
+            }
+        }
+
+        /// <summary>
+        /// A custom icon was deleted: the items that show it, stored and in sessions, show none.
+        /// </summary>
+        public void OnCustomIconDeleted(int iconId)
+        {
+            foreach (TreeItemDataContract item in Sessions.Values.SelectMany(session => session.Tree.Items).Where(item => item.IconId == iconId))
+            {
+                item.IconId = null;
+                item.IconFileName = null;
+            }
+
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                foreach (NavigationTreeItem item in databaseAccessor.GetTable<NavigationTreeItem>().Where(item => item.IconId == iconId))
+                {
+                    item.IconId = null;
+                    item.IconFileName = null;
+                }
+
+                databaseAccessor.SubmitChanges();
+            }
         }
 
         /// <summary>

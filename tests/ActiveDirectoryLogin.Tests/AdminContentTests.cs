@@ -195,6 +195,43 @@ namespace ActiveDirectoryLogin.Tests
         }
 
         [Fact]
+        public void NavigationTreesAreCreatedRenamedAndDeletedWithTheirIcons()
+        {
+            JObject added = this.browser.Post("Admin/Trees", "siteId", this.siteId.ToString(), "name", "Main");
+            Assert.Equal(200, (int)added["status"]);
+            int treeId = (int)added["treeId"];
+            var rename = new FormUrlEncodedContent(new Dictionary<string, string> { ["navTreeId"] = treeId.ToString(), ["newTreeName"] = "Galleries" });
+            Assert.Equal(200, (int)JObject.Parse(this.browser.Send(HttpMethod.Put, "Admin/RenameTree", rename).Content.ReadAsStringAsync().Result)["errStatus"]);
+            Assert.Equal("Galleries", (string)this.browser.Json("Admin/Trees?siteId=" + this.siteId)["dataArray"].Single()["name"]);
+
+            JObject icon = this.Upload("Admin/Uploader/NavIcon?siteId=" + this.siteId, "star.png", 72, 36);
+            int iconId = (int)icon["iconId"];
+            this.program.Sql("INSERT INTO NavigationTreeItem (NavigationTreeId, ItemId, Position, DisplayName, IconId) VALUES (@p0, 'star', 0, 'Star', @p1)", treeId, iconId);
+            Assert.Equal((string)icon["guid"], (string)this.browser.Json("Admin/Tree/Icons?siteId=" + this.siteId)["iconFiles"].Single()["encodedFileName"]);
+            Assert.Equal(200, (int)this.browser.Post("Admin/Tree/Icons", "siteId", this.siteId.ToString(), "fileId", iconId.ToString())["errStatus"]);
+            Assert.Equal(0, (int)this.browser.Json("Admin/Tree/Icons?siteId=" + this.siteId)["itemCount"]);
+            Assert.Equal(DBNull.Value, this.program.Sql("SELECT IconId FROM NavigationTreeItem WHERE NavigationTreeId = @p0", treeId));
+
+            var delete = new FormUrlEncodedContent(new Dictionary<string, string> { ["params"] = "{ \"treeNames\": [" + treeId + "], \"siteId\": " + this.siteId + " }" });
+            Assert.Empty(JObject.Parse(this.browser.Send(HttpMethod.Delete, "Admin/Trees", delete).Content.ReadAsStringAsync().Result)["dataArray"]);
+            Assert.Equal(0L, this.program.Sql("SELECT COUNT(*) FROM NavigationTreeItem WHERE NavigationTreeId = @p0", treeId));
+            Assert.Equal(3L, this.program.Sql("SELECT COUNT(*) FROM AuditLogEvent WHERE ActionReference IN (30, 31, 32)"));
+        }
+
+        [Fact]
+        public void TreeObjectsAreSearchedAndPagedByName()
+        {
+            long system = (long)this.program.Sql("INSERT INTO Systems (SiteId, SystemName) VALUES (@p0, 'Wings'); SELECT last_insert_rowid()", this.siteId);
+            this.program.Sql("INSERT INTO Descriptor (SystemId, SystemName, Mne, Name, ObjectType, BACnetDeviceNumber) VALUES (@p0, 'Wings', '5SCH10', 'Hours 10', 16, 5), (@p0, 'Wings', '5SCH2', 'Hours 2', 16, 5), (@p0, 'Wings', '5AV1', 'Hours 1', 3, 5)", system);
+            string query = "Admin/tree/objects?rangeLow=0&rangeHigh=9&siteId=" + this.siteId + "&searchParam=hours&objectTypes=" + Uri.EscapeDataString("[\"Schedules\"]") + "&systems=" + Uri.EscapeDataString("[{\"sysId\":" + system + "}]");
+
+            JObject objects = this.browser.Json(query);
+            Assert.Equal(2, (int)objects["totalCount"]);
+            Assert.Equal(new[] { "5SCH2", "5SCH10" }, objects["dataArray"].Select(item => (string)item["pointMnemonic"]));
+            Assert.Equal(5, (int)this.browser.Json("Admin/tree/devices?systemId=" + system)["devices"].Single()["deviceNumber"]);
+        }
+
+        [Fact]
         public void NavigationGroupsAreCreatedUpdatedAndDeletedWithTheirGraphicFiles()
         {
             JObject uploaded = this.Upload("Admin/Uploader/NavGroup?siteId=" + this.siteId, "plan.png", 64, 48);

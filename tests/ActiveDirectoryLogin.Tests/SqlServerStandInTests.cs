@@ -54,6 +54,14 @@ namespace ActiveDirectoryLogin.Tests
         }
 
         [Fact]
+        public void DatabaseFunctionsRun()
+        {
+            this.AddSiteWithSystems("Centre", "AI10", "AI2");
+
+            Assert.Equal(new[] { "AI2", "AI10" }, this.db.GetTable<Systems>().OrderBy(s => this.db.Database.ExpandDigits(s.SystemName, 7, '0')).Select(s => s.SystemName).ToArray());
+        }
+
+        [Fact]
         public void StringsAreJoinedNotAdded()
         {
             this.AddSiteWithSystems("North", "Chiller");

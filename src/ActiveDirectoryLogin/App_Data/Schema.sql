@@ -295,7 +295,10 @@ CREATE TABLE Descriptor (
     Name NVARCHAR(256) COLLATE NOCASE,
     ObjectType INT,
     ControllerName NVARCHAR(256) COLLATE NOCASE,
-    BACnetDeviceNumber INT
+    BACnetDeviceNumber INT,
+    RCPPanelMne NVARCHAR(256) COLLATE NOCASE,
+    ThirdParty BIT NOT NULL DEFAULT 0,
+    CombinedName NVARCHAR(520) GENERATED ALWAYS AS (COALESCE(Name, '') || ' ' || COALESCE(Mne, '')) VIRTUAL
 );
 
 -- Alarms (area alarms): the alarm history of the systems, the actions alarms ask for, the sites'

@@ -1,5 +1,3 @@
-using Torrinor.BusinessDomains.IoC;
-using Torrinor.BusinessDomains.Locations.LocationService;
 using Torrinor.MvcInfrastructure;
 using System;
 using System.IO;
@@ -9,11 +7,9 @@ using System.Text;
 using System.Web.Mvc;
 using Torrinor.BusinessDomains.Users.Permissions;
 using Newtonsoft.Json;
-using Torrinor.BaseClasses;
 using System.Threading.Tasks;
 using System.Web;
 using AutoMapper.Configuration;
-using Torrinor.BusinessDomains.AlarmHistory.HistoryService;
 using Torrinor.WebView.Core.Legacy;
 using RCWebViewDBLibrary.Database_Accessors;
 using Torrinor.BusinessDomains.NavigationTrees.TreeBuildingService;
@@ -23,7 +19,7 @@ namespace ActiveDirectoryLogin.Controllers
     [SessionState(System.Web.SessionState.SessionStateBehavior.ReadOnly)]
     public class AdminTreeController : BaseController
     {
-        [HttpPost]
+        [HttpDelete]
         [SiteSystemAccessFilter]
         [UserPermissionAuthorize(AllPermissions.ManageNavigationTrees)]
         public ActionResult DeleteTrees()
@@ -189,7 +185,7 @@ namespace ActiveDirectoryLogin.Controllers
             return GetTrees(siteId);
         }
 
-        [HttpPut]
+        [HttpPost]
         [SiteSystemAccessFilter]
         [UserPermissionAuthorize(AllPermissions.ManageNavigationTrees)]
         public ActionResult Trees(int siteId, string name)

@@ -400,5 +400,16 @@ namespace RCWebViewDBLibrary.Database_Accessors
                 return db.GetTable<DefaultPreference>().FirstOrDefault();
             }
         }
+
+        /// <summary>
+        /// The name of the navigation tree, or null.
+        /// </summary>
+        public static string GetNavTreeName(int navTreeId)
+        {
+            using (IDatabaseAccessor db = new DatabaseAccessProvider().Get())
+            {
+                return db.GetTable<NavigationTree>().Where(tree => tree.Id == navTreeId).Select(tree => tree.Name).FirstOrDefault();
+            }
+        }
     }
 }

@@ -46,5 +46,15 @@ namespace RCWebViewDBLibrary.Models
         public Table<Event> Events => this.GetTable<Event>();
 
         public Table<EnterpriseScheduleQueue> EnterpriseScheduleQueues => this.GetTable<EnterpriseScheduleQueue>();
+
+        /// <summary>
+        /// The text with each run of digits padded with the padding to the length, so that texts
+        /// with numbers sort by those numbers ("AI2" before "AI10"): the database's function.
+        /// </summary>
+        [Function(Name = "dbo.ExpandDigits", IsComposable = true)]
+        public string ExpandDigits(string value, int length, char padding)
+        {
+            return (string)this.ExecuteMethodCall(this, (System.Reflection.MethodInfo)System.Reflection.MethodBase.GetCurrentMethod(), value, length, padding).ReturnValue;
+        }
     }
 }

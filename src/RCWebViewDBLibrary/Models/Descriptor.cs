@@ -49,5 +49,31 @@ namespace RCWebViewDBLibrary.Models
         /// </summary>
         [Column]
         public int? BACnetDeviceNumber { get; set; }
+
+        /// <summary>
+        /// The mnemonic of the RCP panel that holds the object; null for BACnet objects.
+        /// </summary>
+        [Column]
+        public string RCPPanelMne { get; set; }
+
+        /// <summary>
+        /// Whether the object is on a device of another maker.
+        /// </summary>
+        [Column]
+        public bool ThirdParty { get; set; }
+
+        /// <summary>
+        /// The name and the mnemonic, which object searches look in (computed by the database).
+        /// </summary>
+        [Column(IsDbGenerated = true, AutoSync = AutoSync.Never, UpdateCheck = UpdateCheck.Never)]
+        public string CombinedName { get; set; }
+
+        /// <summary>
+        /// Whether the object is on a device of another maker.
+        /// </summary>
+        public bool IsDescriptorThirdParty()
+        {
+            return this.ThirdParty;
+        }
     }
 }

@@ -142,6 +142,16 @@ namespace RCWebViewDBLibrary.Components.AuditLogging
         NavigationTreeUpdated = 31,
 
         /// <summary>
+        /// A navigation tree was added.
+        /// </summary>
+        NavigationTreeAdded = 30,
+
+        /// <summary>
+        /// A navigation tree was deleted.
+        /// </summary>
+        NavigationTreeDeleted = 32,
+
+        /// <summary>
         /// A navigation group was added.
         /// </summary>
         NavigationGroupAdded = 35,

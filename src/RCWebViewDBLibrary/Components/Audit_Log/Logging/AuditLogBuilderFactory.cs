@@ -1,6 +1,7 @@
 namespace RCWebViewDBLibrary.Components.Audit_Log.Logging
 {
     using RCWebViewDBLibrary.Database_Accessors;
+    using RCWebViewDBLibrary.Database_Accessors.Audit_Logging;
 
     /// <summary>
     /// Creates the audit log builder of each kind of action, each over the database accessor
@@ -143,6 +144,14 @@ namespace RCWebViewDBLibrary.Components.Audit_Log.Logging
         public IPointsReportLogBuilder GetPointsReportLogBuilder(IDatabaseAccessor databaseAccessor)
         {
             return new PointsReportLogBuilder(databaseAccessor);
+        }
+
+        /// <summary>
+        /// A builder of the audit log entries of changes of navigation trees.
+        /// </summary>
+        public INavigationTreeLogBuilder GetNavigationTreeLogBuilder(IDatabaseAccessor databaseAccessor)
+        {
+            return new NavigationTreeLogBuilder(databaseAccessor, new NavigationTreeAccessor(databaseAccessor));
         }
     }
 }

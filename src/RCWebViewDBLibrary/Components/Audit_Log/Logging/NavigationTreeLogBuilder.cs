@@ -39,5 +39,27 @@ namespace RCWebViewDBLibrary.Components.Audit_Log.Logging
             this.navigationTrees.NameObject(entry, navTreeId);
             entry.Message = "Navigation tree updated";
         }
+
+        /// <summary>
+        /// The navigation tree was added.
+        /// </summary>
+        public void Added(int navTreeId)
+        {
+            LogEntry entry = this.StartEntry((int)ActionReference.NavigationTreeAdded);
+            this.navigationTrees.NameObject(entry, navTreeId);
+            entry.Message = "Navigation tree added";
+        }
+
+        /// <summary>
+        /// The navigation tree was deleted; its row is gone, so its site and name are given.
+        /// </summary>
+        public void Deleted(int siteId, int navTreeId, string navTreeName)
+        {
+            LogEntry entry = this.StartEntry((int)ActionReference.NavigationTreeDeleted);
+            entry.Mnemonic = navTreeName ?? string.Empty;
+            entry.PointName = navTreeName ?? string.Empty;
+            entry.SiteId = siteId;
+            entry.Message = "Navigation tree deleted";
+        }
     }
 }

@@ -2360,6 +2360,154 @@ namespace Torrinor.WebView.Core.Legacy
         }
 
         /// <summary>
+        /// The navigation trees of the site: their ids and names.
+        /// </summary>
+        public static JArray GetSiteTreesJSON(int siteId)
+        {
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                return new JArray(databaseAccessor.GetTable<NavigationTree>().Where(tree => tree.SiteId == siteId).ToList()
+                    .Select(tree => new JObject { ["id"] = tree.Id, ["name"] = tree.Name }));
+            }
+        }
+
+        /// <summary>
+        /// Adds an empty navigation tree to the site.
+        /// </summary>
+        /// <param name="userInfoFactory">The user info factory.</param>
+        /// <param name="siteId">The site.</param>
+        /// <param name="name">The name of the tree.</param>
+        /// <param name="errMSG">Receives the error message when the tree is not added.</param>
+        /// <param name="treeId">The id of the new tree; 0 when not added.</param>
+        /// <returns>200 when added, 500 when it has no name, 501 when the site has a tree of that name, 502 when there is no such site.</returns>
+        public static int AddTree(IUserInfoFactory userInfoFactory, int siteId, string name, ref string errMSG, out int treeId)
+        {
+            treeId = 0;
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                int status = LegacyDataAccessor.CheckTreeName(databaseAccessor, siteId, name, ref errMSG);
+                if (status != 200)
+                {
+                    return status;
+                }
+
+                var tree = new NavigationTree { SiteId = siteId, Name = name };
+                databaseAccessor.GetTable<NavigationTree>().InsertOnSubmit(tree);
+                databaseAccessor.SubmitChanges();
+                treeId = tree.Id;
+                return 200;
+            }
+        }
+
+        /// <summary>
+        /// Renames the navigation tree.
+        /// </summary>
+        /// <returns>"errStatus" (200 when renamed, 500 for no name, 501 when its site has a tree of that name, 502 when there is no such tree) and "errMSG".</returns>
+        public static JObject RenameTree(IUserInfoFactory userInfoFactory, int navTreeId, string newTreeName)
+        {
+            string errMSG = "Success.";
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                NavigationTree tree = databaseAccessor.GetTable<NavigationTree>().FirstOrDefault(row => row.Id == navTreeId);
+                int status = tree == null ? 502 : LegacyDataAccessor.CheckTreeName(databaseAccessor, tree.SiteId, newTreeName, ref errMSG);
+                if (status == 200)
+                {
+                    tree.Name = newTreeName;
+                    databaseAccessor.SubmitChanges();
+                }
+
+                return new JObject { ["errStatus"] = status, ["errMSG"] = tree == null ? "Tree does not exist." : errMSG };
+            }
+        }
+
+        /// <summary>
+        /// Deletes the site's navigation tree with its items.
+        /// </summary>
+        /// <returns>200 when deleted, 502 when the site has no such tree.</returns>
+        public static int DeleteTree(IUserInfoFactory userInfoFactory, int siteId, int navTreeId, ref string errMSG)
+        {
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                NavigationTree tree = databaseAccessor.GetTable<NavigationTree>().FirstOrDefault(row => row.Id == navTreeId && row.SiteId == siteId);
+                if (tree == null)
+                {
+                    errMSG = "Tree does not exist.";
+                    return 502;
+                }
+
+                var items = databaseAccessor.GetTable<NavigationTreeItem>();
+                items.DeleteAllOnSubmit(items.Where(item => item.NavigationTreeId == navTreeId));
+                databaseAccessor.SubmitChanges();
+                databaseAccessor.GetTable<NavigationTree>().DeleteOnSubmit(tree);
+                databaseAccessor.SubmitChanges();
+                return 200;
+            }
+        }
+
+        /// <summary>
+        /// The icons navigation tree items can show: the site's uploaded icons kept in the folder
+        /// ("id", "fileName", "encodedFileName", "custom" true), then the default icons of the
+        /// default folder ("fileName", "custom" false).
+        /// </summary>
+        public static JArray GetUploadedIconsJSON(int siteId, string uploadDirectory, string defaultDirectory)
+        {
+            JArray icons = LegacyDataAccessor.GetUploadedFilesJSON(null, siteId, uploadDirectory);
+            foreach (JObject icon in icons)
+            {
+                icon["custom"] = true;
+            }
+
+            foreach (string file in System.IO.Directory.Exists(defaultDirectory) ? System.IO.Directory.GetFiles(defaultDirectory).OrderBy(path => path) : Enumerable.Empty<string>())
+            {
+                icons.Add(new JObject { ["fileName"] = System.IO.Path.GetFileName(file), ["custom"] = false });
+            }
+
+            return icons;
+        }
+
+        /// <summary>
+        /// The devices of the system (by BACnet device number, with the names of their
+        /// controllers): "devices" of "deviceNumber" and "name".
+        /// </summary>
+        public static JObject GetDevicesForSystem(int systemId)
+        {
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                return new JObject
+                {
+                    ["devices"] = new JArray(DescriptorsData.GetDevices(databaseAccessor, systemId).Select(device => new JObject { ["deviceNumber"] = device.Device, ["name"] = device.Name }))
+                };
+            }
+        }
+
+        /// <summary>
+        /// 200 when the site exists and has no tree of the name, which is not empty; else the
+        /// status (502, 500, 501) with its message.
+        /// </summary>
+        private static int CheckTreeName(IDatabaseAccessor databaseAccessor, int siteId, string name, ref string errMSG)
+        {
+            if (!databaseAccessor.GetTable<Site>().Any(site => site.Id == siteId))
+            {
+                errMSG = "Site does not exist.";
+                return 502;
+            }
+
+            if (string.IsNullOrWhiteSpace(name))
+            {
+                errMSG = "The tree has no name.";
+                return 500;
+            }
+
+            if (databaseAccessor.GetTable<NavigationTree>().Any(tree => tree.SiteId == siteId && tree.Name == name))
+            {
+                errMSG = "Tree already exists.";
+                return 501;
+            }
+
+            return 200;
+        }
+
+        /// <summary>
         /// The user with the id when userId is positive, else the user of the site (0 for the Admin
         /// site) with the login name; null when there is none.
         /// </summary>

@@ -1,4 +1,4 @@
-namespace RCWebViewDBLibrary.Components.Object_Selection
+namespace RCWebViewDBLibrary.Components.Object_Selection.Views
 {
     using System.IO;
     using System.Linq;
