@@ -1,6 +1,7 @@
-// Part of the SQL Server stand-in (see TSqlRewriter.cs): the main database's scalar function
-// dbo.ExpandDigits, which SQLite gets as a function of the connection ("[dbo].[ExpandDigits](...)"
-// is rewritten to "ExpandDigits(...)").
+// Stand-in for SQL Server (see SqlServerStandInConnection.cs): the main database's scalar function
+// dbo.ExpandDigits(text, width, pad), which pads every run of digits in the text to the width with
+// the pad character ("AI2", 7, '0' gives "AI0000002") so that names sort by their numbers; given
+// to SQLite as ExpandDigits (TSqlRewriter drops the "dbo." of the call).
 
 using System;
 using System.Text.RegularExpressions;
@@ -9,18 +10,22 @@ using Mono.Data.Sqlite;
 namespace Stubs.SqlServer
 {
     /// <summary>
-    /// ExpandDigits(text, length, padding): the text with each run of digits padded on the left
-    /// with the padding character to the length, so that texts sort by their numbers.
+    /// The function ExpandDigits of the main database.
     /// </summary>
     [SqliteFunction(Name = "ExpandDigits", Arguments = 3, FuncType = FunctionType.Scalar)]
-    public class ExpandDigitsFunction : SqliteFunction
+    public sealed class ExpandDigitsFunction : SqliteFunction
     {
         public override object Invoke(object[] args)
         {
-            string text = args[0] as string;
-            int length = Convert.ToInt32(args[1]);
-            char padding = Convert.ToString(args[2])[0];
-            return text == null ? null : Regex.Replace(text, @"\d+", digits => digits.Value.PadLeft(length, padding));
+            if (args[0] == null || args[0] is DBNull)
+            {
+                return args[0];
+            }
+
+            int width = Convert.ToInt32(args[1]);
+            string pad = Convert.ToString(args[2]);
+            char padding = args[2] is string && pad.Length > 0 ? pad[0] : Convert.ToChar(Convert.ToInt32(args[2]));
+            return Regex.Replace(Convert.ToString(args[0]), @"\d+", digits => digits.Value.PadLeft(width, padding));
         }
     }
 }

@@ -21,7 +21,8 @@ namespace Stubs.SqlServer
         private string connectionString = string.Empty;
 
         /// <summary>
-        /// Gives the connections the main database's functions.
+        /// The functions of the main database that the program's queries call (dbo.ExpandDigits),
+        /// given to SQLite for every connection.
         /// </summary>
         static SqlServerStandInConnection()
         {

@@ -4,6 +4,7 @@
 //   SELECT [DISTINCT] TOP (n) ...           -> SELECT [DISTINCT] ... LIMIT n   (also in sub-selects)
 //   SELECT TOP n ...                        -> SELECT ... LIMIT n   (the archive queries of Models/RCArchive)
 //   sys.tables                              -> the tables of sqlite_master
+//   [dbo].name                              -> name   (the database's functions, see ExpandDigitsFunction)
 //   x = 'True' | 'False'                    -> x = 1 | 0   (the text SQL Server converts to a BIT)
 //   IF cond BEGIN statements END            -> split by TrySplitIf; the command runs statements if cond holds
 //   a statement, a blank line, SELECT ...   -> a statement; SELECT ...   (SCOPE_IDENTITY after INSERT)
@@ -14,7 +15,6 @@
 //   DATEADD(ms | day, n, d)                 -> d moved by n (DateTime.AddMinutes)
 //   DATEPART(HOUR | MINUTE | SECOND | MILLISECOND, d)   -> that part of d (DateTime.TimeOfDay)
 //   LEN(s)                                  -> length(s)   (string.Length)
-//   [dbo].[f](...)                          -> f(...)   (the database's functions: ExpandDigitsFunction)
 //   ... OUTER APPLY (SELECT TOP (1) c, ... FROM r) AS [t] ...   -> each [t].[c] of the statement
 //                                              -> (SELECT c FROM r LIMIT 1)   (GroupBy(...).First())
 // Date and time values are text in the form Mono.Data.Sqlite writes DateTime parameters in
@@ -195,7 +195,6 @@ namespace Stubs.SqlServer
             }
 
             RewriteFunctions(nodes);
-            RewriteDatabaseFunctions(nodes);
             RewriteSystemTablesAndBits(nodes);
             RewriteTop(nodes);
             RewriteOuterApply(nodes);
@@ -236,19 +235,6 @@ namespace Stubs.SqlServer
 
                 nodes[i] = replacement;
                 nodes.RemoveAt(i + 1);
-            }
-        }
-
-        private static void RewriteDatabaseFunctions(List<Node> nodes)
-        {
-            for (int i = 0; i + 3 < nodes.Count; i++)
-            {
-                if (nodes[i].Kind == Kind.Name && nodes[i].Text.Equals("[dbo]", StringComparison.OrdinalIgnoreCase) && IsSymbol(nodes[i + 1], ".")
-                    && nodes[i + 2].Kind == Kind.Name && nodes[i + 3].Kind == Kind.Group)
-                {
-                    nodes[i] = new Node(Kind.Word, nodes[i + 2].Text.Trim('[', ']'));
-                    nodes.RemoveRange(i + 1, 2);
-                }
             }
         }
 
@@ -338,6 +324,11 @@ namespace Stubs.SqlServer
         {
             for (int i = 0; i < nodes.Count; i++)
             {
+                if ((IsWord(nodes[i], "dbo") || (nodes[i].Kind == Kind.Name && nodes[i].Text.Equals("[dbo]", StringComparison.OrdinalIgnoreCase))) && i + 1 < nodes.Count && IsSymbol(nodes[i + 1], "."))
+                {
+                    nodes.RemoveRange(i, 2);
+                }
+
                 if (IsWord(nodes[i], "sys") && i + 2 < nodes.Count && IsSymbol(nodes[i + 1], ".") && IsWord(nodes[i + 2], "tables"))
                 {
                     nodes[i] = new Node(Kind.Raw, "(SELECT name FROM sqlite_master WHERE type = 'table')");

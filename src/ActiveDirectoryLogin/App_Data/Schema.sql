@@ -296,7 +296,7 @@ CREATE TABLE Descriptor (
     ObjectType INT,
     ControllerName NVARCHAR(256) COLLATE NOCASE,
     BACnetDeviceNumber INT,
-    RCPPanelMne NVARCHAR(256) COLLATE NOCASE,
+    RCPPanelMne NVARCHAR(64) COLLATE NOCASE,
     ThirdParty BIT NOT NULL DEFAULT 0,
     CombinedName NVARCHAR(520) GENERATED ALWAYS AS (COALESCE(Name, '') || ' ' || COALESCE(Mne, '')) VIRTUAL
 );
@@ -529,4 +529,67 @@ CREATE TABLE RoleSchedulePermission (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
     RoleId INT NOT NULL REFERENCES Role (Id),
     ScheduleId INT NOT NULL REFERENCES Schedule (Id)
+);
+
+-- Programs (area programs): the program editor's preferences and colours of each user (colour
+-- row 1 holds the defaults), and the points each user watches in a program of a system.
+CREATE TABLE ProgramColour (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    Normal INT NOT NULL,
+    Comments INT NOT NULL,
+    Statements INT NOT NULL,
+    Functions INT NOT NULL,
+    LineNumbers INT NOT NULL,
+    AlarmText INT NOT NULL,
+    Inputs INT NOT NULL,
+    Outputs INT NOT NULL,
+    ValuesAndArrays INT NOT NULL,
+    OtherObjects INT NOT NULL,
+    Background INT NOT NULL,
+    PresentValues INT NOT NULL
+);
+
+INSERT INTO ProgramColour (Id, Normal, Comments, Statements, Functions, LineNumbers, AlarmText, Inputs, Outputs, ValuesAndArrays, OtherObjects, Background, PresentValues)
+VALUES (1, 0, 32768, 255, 8388736, 8421504, 16711680, 32896, 8388608, 128, 8421376, 16777215, 16744448);
+
+CREATE TABLE ProgramPreference (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    UserId INT NOT NULL UNIQUE REFERENCES Users (Id),
+    FontSize INT NOT NULL,
+    FontStyleMask INT NOT NULL DEFAULT 0,
+    ColourPreferenceId INT NOT NULL REFERENCES ProgramColour (Id),
+    AutoComplete BIT NOT NULL DEFAULT 1,
+    SyntaxHighlighting BIT NOT NULL DEFAULT 1
+);
+
+CREATE TABLE CBASWatchPoint (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    SystemId INT NOT NULL REFERENCES Systems (Id),
+    UserId INT NOT NULL REFERENCES Users (Id),
+    ProgramMnemonic NVARCHAR(64) NOT NULL COLLATE NOCASE,
+    PointMnemonic NVARCHAR(256) NOT NULL COLLATE NOCASE
+);
+
+-- Live system data (area live): the panel files of the systems' devices.
+CREATE TABLE SavedPanelFile (
+    SystemId INT NOT NULL REFERENCES Systems (Id),
+    Device INT NOT NULL,
+    Filename NVARCHAR(256) NOT NULL,
+    Saved DATETIME,
+    PRIMARY KEY (SystemId, Device)
+);
+
+CREATE TABLE PanelFileLoggedResult (
+    SystemId INT PRIMARY KEY REFERENCES Systems (Id),
+    Result NTEXT NOT NULL
+);
+
+CREATE TABLE AutoNetworkBackupPreference (
+    SystemId INT PRIMARY KEY REFERENCES Systems (Id),
+    FilenamePrefix NVARCHAR(256),
+    Enabled BIT NOT NULL DEFAULT 0,
+    Type INT NOT NULL DEFAULT 0,
+    DayOfWeek INT NOT NULL DEFAULT 0,
+    DayOfMonth INT NOT NULL DEFAULT 0,
+    Time BIGINT NOT NULL DEFAULT 0
 );

@@ -3,6 +3,7 @@ namespace RCWebViewDBLibrary.Models
     using System.Data;
     using System.Data.Linq;
     using System.Data.Linq.Mapping;
+    using System.Reflection;
     using RCWebViewDBLibrary.Database_Accessors;
 
     /// <summary>
@@ -48,13 +49,13 @@ namespace RCWebViewDBLibrary.Models
         public Table<EnterpriseScheduleQueue> EnterpriseScheduleQueues => this.GetTable<EnterpriseScheduleQueue>();
 
         /// <summary>
-        /// The text with each run of digits padded with the padding to the length, so that texts
-        /// with numbers sort by those numbers ("AI2" before "AI10"): the database's function.
+        /// The database's function that pads every run of digits in the text to the width with
+        /// the character ("AI2", 7, '0' gives "AI0000002"), so that names sort by their numbers.
         /// </summary>
         [Function(Name = "dbo.ExpandDigits", IsComposable = true)]
-        public string ExpandDigits(string value, int length, char padding)
+        public string ExpandDigits(string text, int width, char pad)
         {
-            return (string)this.ExecuteMethodCall(this, (System.Reflection.MethodInfo)System.Reflection.MethodBase.GetCurrentMethod(), value, length, padding).ReturnValue;
+            return (string)this.ExecuteMethodCall(this, (MethodInfo)MethodBase.GetCurrentMethod(), text, width, pad).ReturnValue;
         }
     }
 }

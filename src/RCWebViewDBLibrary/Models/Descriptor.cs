@@ -51,26 +51,23 @@ namespace RCWebViewDBLibrary.Models
         public int? BACnetDeviceNumber { get; set; }
 
         /// <summary>
-        /// The mnemonic of the RCP panel that holds the object; null for BACnet objects.
+        /// The mnemonic of the RCP panel that holds the object; null for a BACnet object.
         /// </summary>
         [Column]
         public string RCPPanelMne { get; set; }
 
         /// <summary>
-        /// Whether the object is on a device of another maker.
+        /// Whether the device that holds the object is another maker's.
         /// </summary>
         [Column]
         public bool ThirdParty { get; set; }
 
         /// <summary>
-        /// The name and the mnemonic, which object searches look in (computed by the database).
+        /// The name and the mnemonic, which object searches look in; the database makes it.
         /// </summary>
         [Column(IsDbGenerated = true, AutoSync = AutoSync.Never, UpdateCheck = UpdateCheck.Never)]
-        public string CombinedName { get; set; }
+        public string CombinedName { get; private set; }
 
-        /// <summary>
-        /// Whether the object is on a device of another maker.
-        /// </summary>
         public bool IsDescriptorThirdParty()
         {
             return this.ThirdParty;

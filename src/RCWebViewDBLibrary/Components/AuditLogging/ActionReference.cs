@@ -207,6 +207,26 @@ namespace RCWebViewDBLibrary.Components.AuditLogging
         TrendLogDeleted = 82,
 
         /// <summary>
+        /// A device was backed up to a panel file.
+        /// </summary>
+        PanelFileBackedUp = 70,
+
+        /// <summary>
+        /// A backup of a device to a panel file failed.
+        /// </summary>
+        PanelFileBackupFailed = 71,
+
+        /// <summary>
+        /// A device was restored from a panel file.
+        /// </summary>
+        PanelFileRestored = 72,
+
+        /// <summary>
+        /// A restore of a device from a panel file failed.
+        /// </summary>
+        PanelFileRestoreFailed = 73,
+
+        /// <summary>
         /// An enterprise schedule was added.
         /// </summary>
         EnterpriseScheduleAdded = 84,
@@ -235,6 +255,31 @@ namespace RCWebViewDBLibrary.Components.AuditLogging
         /// A schedule could not be taken out of a block.
         /// </summary>
         ScheduleRemovedFromBlockError = 89,
+
+        /// <summary>
+        /// A program was added to a device.
+        /// </summary>
+        ProgramAdded = 120,
+
+        /// <summary>
+        /// A program (its code or its settings) was updated.
+        /// </summary>
+        ProgramUpdated = 121,
+
+        /// <summary>
+        /// A program was deleted.
+        /// </summary>
+        ProgramDeleted = 122,
+
+        /// <summary>
+        /// A program's code was sent to the program of another device.
+        /// </summary>
+        ProgramSentToDevice = 123,
+
+        /// <summary>
+        /// A program's code could not be sent to the program of another device.
+        /// </summary>
+        ProgramSendToDeviceFailed = 124,
 
         /// <summary>
         /// A points report was added.

@@ -131,6 +131,14 @@ namespace RCWebViewDBLibrary.Components.Audit_Log.Logging
         }
 
         /// <summary>
+        /// A builder of the audit log entries of changes of programs.
+        /// </summary>
+        public ICBASLogBuilder GetCBASLogBuilder(IDatabaseAccessor databaseAccessor)
+        {
+            return new CBASLogBuilder(databaseAccessor);
+        }
+
+        /// <summary>
         /// A builder of the audit log entries of the points reports.
         /// </summary>
         public IPointReportsLogBuilder GetPointReportsLogBuilder(IDatabaseAccessor databaseAccessor)
@@ -152,6 +160,14 @@ namespace RCWebViewDBLibrary.Components.Audit_Log.Logging
         public INavigationTreeLogBuilder GetNavigationTreeLogBuilder(IDatabaseAccessor databaseAccessor)
         {
             return new NavigationTreeLogBuilder(databaseAccessor, new NavigationTreeAccessor(databaseAccessor));
+        }
+
+        /// <summary>
+        /// A builder of the audit log entries of panel file backups and restores.
+        /// </summary>
+        public IPanelFileLogBuilder GetPanelFileLogBuilder(IDatabaseAccessor databaseAccessor)
+        {
+            return new PanelFileLogBuilder(databaseAccessor);
         }
     }
 }
