@@ -459,6 +459,17 @@ namespace RCWebViewDBLibrary.Database_Accessors
         }
 
         /// <summary>
+        /// The name of the navigation tree, or null.
+        /// </summary>
+        public static string GetNavTreeName(int navTreeId)
+        {
+            using (IDatabaseAccessor db = new DatabaseAccessProvider().Get())
+            {
+                return db.GetTable<NavigationTree>().Where(tree => tree.Id == navTreeId).Select(tree => tree.Name).FirstOrDefault();
+            }
+        }
+
+        /// <summary>
         /// Whether the system exists.
         /// </summary>
         public static bool CheckForSystem(int systemId)
