@@ -3,6 +3,7 @@ namespace ActiveDirectoryLogin.Tests
     using System;
     using System.Collections.Generic;
     using System.IO;
+    using System.Linq;
     using System.Net;
     using System.Net.Http;
     using System.Threading;
@@ -192,6 +193,31 @@ namespace ActiveDirectoryLogin.Tests
 
             Assert.Equal(200, (int)this.Send(HttpMethod.Delete, "Admin/NotificationClass", "systemId", "1", "mne", "1001NOT-CLS4")["errStatus"]);
             Assert.Single(this.browser.Json("Admin/NotificationClass?systemId=1&mne=1001NOT-CLSS")["data"]["data"]);
+        }
+
+        [Fact]
+        public void BlocksAreCreatedListedChangedAndDeleted()
+        {
+            this.program.Sql("INSERT OR IGNORE INTO EnterpriseSchedule (Id, SiteId, Name) VALUES (1, 1, 'Offices')");
+            this.program.Sql("INSERT OR IGNORE INTO Schedule (Id, SystemId, ScheduleBacnetMne, Label) VALUES (1, 1, '1001SCH1', 'Floor 1'), (2, 1, '1001SCH2', 'Floor 2')");
+            this.program.Sql("DELETE FROM ScheduleTree; INSERT INTO ScheduleTree (ScheduleId, EnterpriseScheduleId, Rate) VALUES (1, 1, 2.5), (2, 1, 4)");
+            int east = (int)this.browser.Post("Admin/BlockManager/", "entId", "1", "blockName", "East wing", "schedules", "[1]")["Id"];
+            int building = (int)this.browser.Post("Admin/BlockManager/", "entId", "1", "blockName", "Building", "schedules", "[2]", "blocks", "[" + east + "]")["Id"];
+            Assert.Equal(501, (int)this.browser.Post("Admin/BlockManager/", "entId", "1", "blockName", "Building", "schedules", "[2]")["errStatus"]);
+
+            JArray blocks = (JArray)this.browser.Json("Admin/BlockManager/?entId=1")["Blocks"];
+            Assert.Equal(2.5, (double)blocks.Single(block => (int)block["Id"] == east)["TotalRate"]);
+            Assert.Equal("East wing", (string)this.browser.Json("Admin/BlockManager/SchedulesForPreview?blockId=" + building)["blockData"]["blocks"][0]["name"]);
+
+            Assert.Equal(507, (int)this.browser.Post("Admin/BlockManager/Update", "siteId", "1", "blockId", east.ToString(), "blockName", "East", "blocks", "[" + building + "]", "schedules", "[1]")["errStatus"]);
+            Assert.Equal(502, (int)this.browser.Post("Admin/BlockManager/Update", "siteId", "1", "blockId", "999", "blockName", "None", "schedules", "[1]")["errStatus"]);
+            Assert.Equal(200, (int)this.browser.Post("Admin/BlockManager/Update", "siteId", "1", "blockId", east.ToString(), "blockName", "East", "schedules", "[1,2]", "updateSchedules", "true")["errStatus"]);
+            JToken contents = this.browser.Json("Admin/BlockManager/Schedules?blockId=" + east)["BlockWithData"];
+            Assert.Equal("East", (string)contents["BlockName"]);
+            Assert.Equal(2, ((JArray)contents["Schedules"]).Count);
+
+            Assert.Equal(200, (int)this.Send(HttpMethod.Delete, "Admin/BlockManager/", "siteId", "1", "blockId", building.ToString())["errStatus"]);
+            Assert.Equal(502, (int)this.browser.Json("Admin/BlockManager/Schedules?blockId=" + building)["errStatus"]);
         }
 
         private JObject Poll(string start, string status)

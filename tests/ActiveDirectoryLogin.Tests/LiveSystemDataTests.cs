@@ -21,7 +21,7 @@ namespace ActiveDirectoryLogin.Tests
             TestDatabase.Create();
             this.job = Path.Combine(Path.GetTempPath(), "rcwebview-job-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(this.job, "pic", "animation"));
-            LiveSystemDataTests.AddSiteSystemAndUser(Path.Combine(this.job, "pic"), (1 << 0) | (1 << 1));
+            LiveSystemDataTests.AddSiteSystemAndUser(Path.Combine(this.job, "pic"), (1 << 0) | (1 << 1) | (1 << 2));
             Directory.CreateDirectory(Path.Combine(TestHttpContext.Folder, "App_Data"));
             File.WriteAllText(Path.Combine(TestHttpContext.Folder, "App_Data", "DeviceService.json"), @"{ ""systems"": [ { ""id"": 1, ""devices"": [ { ""instance"": 1001, ""name"": ""Panel 1"",
                 ""objects"": [ { ""mnemonic"": ""1001AV1"", ""name"": ""Zone temp"", ""properties"": { ""value"": ""21.5"" } } ] } ],
@@ -140,6 +140,30 @@ namespace ActiveDirectoryLogin.Tests
             JToken zone = JObject.Parse(File.ReadAllText(Path.Combine(TestHttpContext.Folder, "App_Data", "DeviceService.json")))["systems"][0]["devices"][0]["objects"][0]["properties"];
             Assert.Equal("23", (string)zone["value"]);
             Assert.True((bool)zone["manual"]);
+        }
+
+        [Fact]
+        public void AfterHoursRequestsAreListedAnsweredAndHidden()
+        {
+            using (IDatabaseAccessor db = new DatabaseAccessProvider().Get())
+            {
+                db.GetTable<EnterpriseSchedule>().InsertOnSubmit(new EnterpriseSchedule { Id = 1, SiteId = 1, Name = "Offices" });
+                db.GetTable<Schedule>().InsertOnSubmit(new Schedule { Id = 1, SystemId = 1, ScheduleBacnetMne = "1001SCH1", Label = "Floor 1" });
+                db.GetTable<Event>().InsertOnSubmit(new Event { Id = 1, EnterpriseScheduleId = 1, Name = "Late meeting" });
+                db.SubmitChanges();
+                db.GetTable<AHACRequest>().InsertOnSubmit(new AHACRequest { EventId = 1, ScheduleId = 1, EnterpriseScheduleId = 1, UserName = "tenant", RequestTime = DateTime.UtcNow });
+                db.SubmitChanges();
+            }
+
+            JToken request = InProcessProgram.Json("operator", "Plant", "/Plant/AHACRequest")["data"][0];
+            Assert.Equal("Late meeting", (string)request["eventName"]);
+            Assert.Equal(0, (int)request["status"]);
+
+            Assert.Equal(200, (int)InProcessProgram.Json("operator", "Plant", "/Plant/AHACRequest", "PUT", "requestIds=1&statusEnum=2&rejectReason=Closed")["errStatus"]);
+            Assert.Equal("Closed", (string)InProcessProgram.Json("operator", "Plant", "/Plant/AHACRequest")["data"][0]["rejectReason"]);
+
+            Assert.Equal(200, (int)InProcessProgram.Json("operator", "Plant", "/Plant/AHACRequestShown", "PUT", "requestId=1&shown=false")["errStatus"]);
+            Assert.Empty(InProcessProgram.Json("operator", "Plant", "/Plant/AHACRequest?filterShown=true")["data"]);
         }
     }
 }

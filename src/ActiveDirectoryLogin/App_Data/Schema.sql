@@ -446,7 +446,8 @@ CREATE TABLE ScheduleTree (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
     ScheduleId INT NOT NULL REFERENCES Schedule (Id),
     EnterpriseScheduleId INT NOT NULL REFERENCES EnterpriseSchedule (Id),
-    ParentId INT
+    ParentId INT,
+    Rate REAL NOT NULL DEFAULT 0
 );
 
 -- Alarm notification rules (area admincontent): which alarms of a site are mailed, when, and to whom.
@@ -624,5 +625,20 @@ CREATE TABLE AHACRequest (
     UserName NVARCHAR(256) COLLATE NOCASE,
     RequestTime DATETIME NOT NULL,
     Status INT NOT NULL DEFAULT 0,
-    Url NVARCHAR(1024)
+    Url NVARCHAR(1024),
+    RejectReason NVARCHAR(1024),
+    Shown BIT NOT NULL DEFAULT 1
+);
+
+-- Live system data (area live): the blocks of enterprise schedules and the blocks inside them.
+CREATE TABLE Block (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    EnterpriseScheduleId INT NOT NULL REFERENCES EnterpriseSchedule (Id),
+    BlockName NVARCHAR(256) NOT NULL COLLATE NOCASE
+);
+
+CREATE TABLE HierarchicalBlockMap (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    ParentBlockId INT NOT NULL REFERENCES Block (Id),
+    ChildBlockId INT REFERENCES Block (Id)
 );

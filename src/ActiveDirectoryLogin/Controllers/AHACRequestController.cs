@@ -1,8 +1,5 @@
 using ActiveDirectoryLogin.Models;
-using Models.API.Response;
 using Newtonsoft.Json.Linq;
-using RCWebViewDBLibrary.DBAccessors;
-using RCWebViewDBLibrary.Utils;
 using Torrinor.WebView.Core.Legacy;
 using Torrinor.WebView.Core.Legacy.EnterpriseSchedules;
 using System;
@@ -76,7 +73,7 @@ namespace ActiveDirectoryLogin.Controllers
             return new FileStreamResult(new MemoryStream(Encoding.UTF8.GetBytes((result).ToString())), "application/json");
         }
 
-        [AcceptVerbs(HttpVerbs.Post), UserPermissionAuthorize(AllPermissions.AHRespond), SiteSystemAccessFilter]
+        [AcceptVerbs(HttpVerbs.Put), UserPermissionAuthorize(AllPermissions.AHRespond), SiteSystemAccessFilter]
         public ActionResult UpdateAHACRequests(int[] requestIds, int statusEnum, string rejectReason)
         {
             var site = EnterpriseSchedulerDBAccessor.SiteFromAHACRequests(requestIds);
@@ -86,7 +83,7 @@ namespace ActiveDirectoryLogin.Controllers
             return new FileStreamResult(new MemoryStream(Encoding.UTF8.GetBytes((result).ToString())), "application/json");
         }
 
-        [AcceptVerbs(HttpVerbs.Post), SiteSystemAccessFilter]
+        [AcceptVerbs(HttpVerbs.Put), SiteSystemAccessFilter]
         public ActionResult UpdateAHACRequestShown(int requestId, bool shown)
         {
             var result = new JObject();

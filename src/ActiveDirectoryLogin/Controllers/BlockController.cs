@@ -5,15 +5,12 @@ using System.Web.Mvc;
 using Newtonsoft.Json.Linq;
 using Torrinor.BusinessDomains.Users;
 using Torrinor.BusinessDomains.Users.Permissions;
-using Torrinor.IndustrialAssets.Proxies;
 using Torrinor.MvcInfrastructure;
 using Torrinor.WebView.Core.Legacy;
 using Torrinor.WebView.Core.Legacy.EnterpriseSchedules;
 using Torrinor.WebView.Core.Legacy.EnterpriseSchedules.Utilities;
 using RCWebViewDBLibrary.Components;
 using RCWebViewDBLibrary.Components.Audit_Log.Logging;
-using RCWebViewDBLibrary.Components.SiteSystemsLibrary;
-using RCWebViewDBLibrary.Components.UserPermissions;
 using RCWebViewDBLibrary.Database_Accessors;
 using RCWebViewDBLibrary.Models;
 using Torrinor.WebView.Core.Legacy.RCWebAppService;
@@ -422,9 +419,7 @@ namespace ActiveDirectoryLogin.Controllers
             JObject response = new JObject();
             if (permissionValidationResult != null)
             {
-                response["errStatus"] = 507;
-                response["errMSG"] = "Block cannot contain itself";
-                return GetFileStreamResult(response);
+                return permissionValidationResult;
             }
 
             AppUrl appUrl = new AppUrl(HttpContext.Request);
@@ -508,7 +503,11 @@ namespace ActiveDirectoryLogin.Controllers
                         }
                     }
                 }
-                response["errStatus"] = 200;
+            }
+            else
+            {
+                response["errStatus"] = 507;
+                response["errMSG"] = "Block cannot contain itself";
             }
             return GetFileStreamResult(response);
         }

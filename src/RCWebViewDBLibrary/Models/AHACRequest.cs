@@ -39,5 +39,17 @@ namespace RCWebViewDBLibrary.Models
         /// </summary>
         [Column]
         public string Url { get; set; }
+
+        /// <summary>
+        /// Why the facility manager rejected the request.
+        /// </summary>
+        [Column]
+        public string RejectReason { get; set; }
+
+        /// <summary>
+        /// Whether the request is shown in the list of requests.
+        /// </summary>
+        [Column]
+        public bool Shown { get; set; } = true;
     }
 }

@@ -52,6 +52,12 @@ namespace RCWebViewDBLibrary.Models
 
         public Table<ScheduleTree> ScheduleTrees => this.GetTable<ScheduleTree>();
 
+        public Table<Block> Blocks => this.GetTable<Block>();
+
+        public Table<HierarchicalBlockMap> HierarchicalBlockMaps => this.GetTable<HierarchicalBlockMap>();
+
+        public Table<ScheduleBlockMap> ScheduleBlockMaps => this.GetTable<ScheduleBlockMap>();
+
         /// <summary>
         /// The database's function that pads every run of digits in the text to the width with
         /// the character ("AI2", 7, '0' gives "AI0000002"), so that names sort by their numbers.

@@ -22,5 +22,11 @@ namespace RCWebViewDBLibrary.Models
         /// </summary>
         [Column]
         public int? ParentId { get; set; }
+
+        /// <summary>
+        /// The cost of an hour of the schedule in the enterprise schedule.
+        /// </summary>
+        [Column]
+        public double Rate { get; set; }
     }
 }

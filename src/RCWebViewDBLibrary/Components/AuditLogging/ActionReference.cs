@@ -330,5 +330,30 @@ namespace RCWebViewDBLibrary.Components.AuditLogging
         /// A notification class was deleted.
         /// </summary>
         NotificationClassDeleted = 116,
+
+        /// <summary>
+        /// A schedule was put into a block.
+        /// </summary>
+        ScheduleAddedToBlock = 94,
+
+        /// <summary>
+        /// A schedule could not be put into a block.
+        /// </summary>
+        ScheduleAddedToBlockError = 95,
+
+        /// <summary>
+        /// A block of an enterprise schedule was changed.
+        /// </summary>
+        BlockUpdated = 96,
+
+        /// <summary>
+        /// A block of an enterprise schedule was changed with errors.
+        /// </summary>
+        BlockUpdatedWithError = 97,
+
+        /// <summary>
+        /// After-hours requests were answered.
+        /// </summary>
+        AHACRequestUpdated = 100,
     }
 }

@@ -125,7 +125,7 @@ namespace RCWebViewDBLibrary.Components.Audit_Log.Logging
         /// <summary>
         /// A builder of the audit log entries of schedules put into and taken out of blocks.
         /// </summary>
-        public Torrinor.WebView.Core.Legacy.EnterpriseSchedules.Logging.IESBlockScheduleUpdateLogBuilder GetESBlockScheduleUpdateLogBuilder(IDatabaseAccessor databaseAccessor)
+        public IESBlockScheduleUpdateLogBuilder GetESBlockScheduleUpdateLogBuilder(IDatabaseAccessor databaseAccessor)
         {
             return new Torrinor.WebView.Core.Legacy.EnterpriseSchedules.Logging.ESBlockScheduleUpdateLogBuilder(databaseAccessor);
         }
@@ -141,7 +141,7 @@ namespace RCWebViewDBLibrary.Components.Audit_Log.Logging
         /// <summary>
         /// A builder of the audit log entries of saves of the events of enterprise schedules.
         /// </summary>
-        public Torrinor.WebView.Core.Legacy.EnterpriseSchedules.Logging.IESLogBuilder GetESLogBuilder(IDatabaseAccessor databaseAccessor)
+        public IESLogBuilder GetESLogBuilder(IDatabaseAccessor databaseAccessor)
         {
             return new Torrinor.WebView.Core.Legacy.EnterpriseSchedules.Logging.ESLogBuilder(databaseAccessor);
         }
@@ -193,6 +193,22 @@ namespace RCWebViewDBLibrary.Components.Audit_Log.Logging
         public INotificationClassesLogBuilder GetNotificationClassesLogBuilder(IDatabaseAccessor databaseAccessor)
         {
             return new NotificationClassesLogBuilder(databaseAccessor);
+        }
+
+        /// <summary>
+        /// A builder of the audit log entries of changes of blocks.
+        /// </summary>
+        public IBlockUpdateLogBuilder GetBlockUpdateLogBuilder(IDatabaseAccessor databaseAccessor)
+        {
+            return new BlockUpdateLogBuilder(databaseAccessor);
+        }
+
+        /// <summary>
+        /// A builder of the audit log entries of the answers to after-hours requests.
+        /// </summary>
+        public IAHACRequestLogBuilder GetAHACRequestLogBuilder(IDatabaseAccessor databaseAccessor)
+        {
+            return new AHACRequestLogBuilder(databaseAccessor);
         }
     }
 }

@@ -181,5 +181,42 @@ namespace Torrinor.WebView.Core.Legacy.EnterpriseSchedules
                 return true;
             }
         }
+
+        /// <summary>
+        /// Puts the schedule into the block and gives it the events made for the block, which are
+        /// then written to its controller.
+        /// </summary>
+        /// <returns>True when put in; false (with the error) when the schedule is unknown.</returns>
+        public bool AddSchedToBlock(int blockId, EnterpriseScheduleTreeNode schedule, out string error, string userName)
+        {
+            error = string.Empty;
+            int scheduleId = schedule == null ? -1 : EnterpriseSchedulerDBAccessor.GetSchedId(schedule.Mnemonic, schedule.SystemId);
+            if (scheduleId == -1)
+            {
+                error = "Schedule does not exist.";
+                return false;
+            }
+
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                if (!databaseAccessor.GetTable<ScheduleBlockMap>().Any(map => map.BlockId == blockId && map.ScheduleId == scheduleId))
+                {
+                    databaseAccessor.GetTable<ScheduleBlockMap>().InsertOnSubmit(new ScheduleBlockMap { BlockId = blockId, ScheduleId = scheduleId });
+                }
+
+                foreach (int eventId in databaseAccessor.GetTable<EventBlockMap>().Where(map => map.BlockId == blockId).Select(map => map.EventId).ToList())
+                {
+                    if (!databaseAccessor.GetTable<ScheduleEvent>().Any(made => made.ScheduleId == scheduleId && made.EventId == eventId))
+                    {
+                        databaseAccessor.GetTable<ScheduleEvent>().InsertOnSubmit(new ScheduleEvent { ScheduleId = scheduleId, EventId = eventId });
+                    }
+                }
+
+                databaseAccessor.SubmitChanges();
+            }
+
+            EnterpriseSchedulerDBAccessor.SetScheduleToPending(scheduleId);
+            return true;
+        }
     }
 }

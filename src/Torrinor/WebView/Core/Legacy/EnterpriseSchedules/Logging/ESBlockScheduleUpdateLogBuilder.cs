@@ -15,6 +15,16 @@ namespace Torrinor.WebView.Core.Legacy.EnterpriseSchedules.Logging
         {
         }
 
+        public void ScheduleAddedToBlock(int systemId, string mnemonic, string changeReason)
+        {
+            this.StartScheduleEntry(ActionReference.ScheduleAddedToBlock, systemId, mnemonic, changeReason).Message = "Schedule added to block";
+        }
+
+        public void ScheduleAddedToBlockError(int systemId, string mnemonic, string error, string changeReason)
+        {
+            this.StartScheduleEntry(ActionReference.ScheduleAddedToBlockError, systemId, mnemonic, changeReason).Message = "Schedule not added to block: " + error;
+        }
+
         public void ScheduleRemovedFromBlock(int systemId, string mnemonic, string changeReason)
         {
             this.StartScheduleEntry(ActionReference.ScheduleRemovedFromBlock, systemId, mnemonic, changeReason).Message = "Schedule removed from block";

@@ -1,7 +1,5 @@
-namespace Torrinor.WebView.Core.Legacy.EnterpriseSchedules.Logging
+namespace RCWebViewDBLibrary.Components.Audit_Log.Logging
 {
-    using RCWebViewDBLibrary.Components.Audit_Log.Logging;
-
     /// <summary>
     /// Builds the audit log entries of changes of the events of enterprise schedules.
     /// </summary>
