@@ -51,6 +51,10 @@ namespace ActiveDirectoryLogin.Tests
             Assert.Equal(200, (int)uploaded["errStatus"]);
             int fileId = (int)uploaded["data"]["id"];
             this.program.Sql(use, fileId, this.siteId);
+            if (builtIn == 1)
+            {
+                Assert.Equal(fileId, (int)this.browser.Json("Admin/Watermark/GetWatermarkForSite?siteId=" + this.siteId)["data"]["id"]);
+            }
 
             JArray files = (JArray)this.browser.Json("Admin/" + gallery + "/GetFilesForGallery?siteId=" + this.siteId)["data"];
             Assert.Equal(builtIn + 1, files.Count);
