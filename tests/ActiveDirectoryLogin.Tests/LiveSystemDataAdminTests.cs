@@ -83,6 +83,13 @@ namespace ActiveDirectoryLogin.Tests
         }
 
         [Fact]
+        public void TheAdministrationLinksListTheSitesAndTheirSystems()
+        {
+            JToken plant = this.browser.Json("Admin/Data/adminlinks.json")["links"]["items"].Single(site => (string)site["name"] == "Plant");
+            Assert.Equal("Boilers", (string)plant["children"][0]["name"]);
+        }
+
+        [Fact]
         public void TheSystemTreeListsTheSystemsAndTheirDevices()
         {
             JArray tree = JArray.Parse(this.browser.Text("Admin/FullSystemTree?userId=1&bacnetOnly=true"));

@@ -2,6 +2,7 @@ namespace ActiveDirectoryLogin.Tests
 {
     using System;
     using System.IO;
+    using System.Linq;
     using System.Text;
     using Newtonsoft.Json.Linq;
     using RCWebViewDBLibrary.Database_Accessors;
@@ -140,6 +141,38 @@ namespace ActiveDirectoryLogin.Tests
             JToken zone = JObject.Parse(File.ReadAllText(Path.Combine(TestHttpContext.Folder, "App_Data", "DeviceService.json")))["systems"][0]["devices"][0]["objects"][0]["properties"];
             Assert.Equal("23", (string)zone["value"]);
             Assert.True((bool)zone["manual"]);
+        }
+
+        [Fact]
+        public void TheUsersNavigationLinksAreBuiltInTheBackgroundAndTheFileInfoDatesThem()
+        {
+            using (IDatabaseAccessor db = new DatabaseAccessProvider().Get())
+            {
+                var tree = new NavigationTree { SiteId = 1, Name = "Main" };
+                db.GetTable<NavigationTree>().InsertOnSubmit(tree);
+                db.SubmitChanges();
+                db.GetTable<NavigationTreeItem>().InsertOnSubmit(new NavigationTreeItem { NavigationTreeId = tree.Id, ItemId = "room", DisplayName = "Boiler room", SystemId = 1 });
+                db.GetTable<NavigationTreeItem>().InsertOnSubmit(new NavigationTreeItem { NavigationTreeId = tree.Id, ItemId = "b1", ParentItemId = "room", DisplayName = "Boiler 1", UrlPath = "/Plant/1/#b1" });
+                db.GetTable<UserSettings>().InsertOnSubmit(new UserSettings { UserId = db.GetTable<Users>().Single(user => user.UserID == "operator").Id, SiteId = 1, NavTree = tree.Id });
+                db.SubmitChanges();
+            }
+
+            JObject started = InProcessProgram.Json("operator", "Plant", "/Plant/1/Data/links.json");
+            Assert.Equal(510, (int)started["errStatus"]);
+            JObject polled = started;
+            for (int attempt = 0; attempt < 50 && (int)polled["errStatus"] == 510; attempt++)
+            {
+                System.Threading.Thread.Sleep(100);
+                polled = InProcessProgram.Json("operator", "Plant", "/Plant/1/links/status?processId=" + (string)started["processId"]);
+            }
+
+            Assert.Equal("Boiler 1", (string)polled["links"]["links"]["items"][0]["children"][0]["name"]);
+            Assert.Equal("/Plant/1/#b1", (string)InProcessProgram.Json("operator", "Plant", "/Plant/1/Data/links.json")["links"]["items"][0]["children"][0]["url"]);
+
+            File.WriteAllText(Path.Combine(this.job, "pic", "plan.svg"), "<svg/>");
+            string fileInfo = InProcessProgram.Send("operator", "Plant", "/Plant/1/Data/fileinfo.xml").Worker.ResponseText;
+            Assert.Contains("<File Name=\"pic/plan.svg\"", fileInfo);
+            Assert.Contains("<File Name=\"links.json\"", fileInfo);
         }
 
         [Fact]

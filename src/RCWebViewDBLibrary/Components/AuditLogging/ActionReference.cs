@@ -299,57 +299,57 @@ namespace RCWebViewDBLibrary.Components.AuditLogging
         /// <summary>
         /// A points report was added.
         /// </summary>
-        PointsReportAdded = 110,
+        PointsReportAdded = 101,
 
         /// <summary>
         /// A points report was changed.
         /// </summary>
-        PointsReportUpdated = 111,
+        PointsReportUpdated = 102,
 
         /// <summary>
         /// A points report was deleted.
         /// </summary>
-        PointsReportDeleted = 112,
+        PointsReportDeleted = 103,
 
         /// <summary>
         /// A point was changed from a points report.
         /// </summary>
-        PointsReportPointChanged = 113,
+        PointsReportPointChanged = 104,
 
         /// <summary>
         /// A notification class was added to a device.
         /// </summary>
-        NotificationClassAdded = 114,
+        NotificationClassAdded = 105,
 
         /// <summary>
         /// A notification class was changed.
         /// </summary>
-        NotificationClassUpdated = 115,
+        NotificationClassUpdated = 106,
 
         /// <summary>
         /// A notification class was deleted.
         /// </summary>
-        NotificationClassDeleted = 116,
+        NotificationClassDeleted = 107,
 
         /// <summary>
         /// A schedule was put into a block.
         /// </summary>
-        ScheduleAddedToBlock = 94,
+        ScheduleAddedToBlock = 74,
 
         /// <summary>
         /// A schedule could not be put into a block.
         /// </summary>
-        ScheduleAddedToBlockError = 95,
+        ScheduleAddedToBlockError = 75,
 
         /// <summary>
         /// A block of an enterprise schedule was changed.
         /// </summary>
-        BlockUpdated = 96,
+        BlockUpdated = 76,
 
         /// <summary>
         /// A block of an enterprise schedule was changed with errors.
         /// </summary>
-        BlockUpdatedWithError = 97,
+        BlockUpdatedWithError = 77,
 
         /// <summary>
         /// After-hours requests were answered.

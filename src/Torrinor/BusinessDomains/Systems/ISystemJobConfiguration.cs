@@ -10,5 +10,15 @@ namespace Torrinor.BusinessDomains.Systems
         /// appended to it (JobDirectory + "bas").
         /// </summary>
         string JobDirectory { get; }
+
+        /// <summary>
+        /// The job's picture folder, ending with a folder separator.
+        /// </summary>
+        string PicFolder { get; }
+
+        /// <summary>
+        /// The job file (config.json) in the job's folder.
+        /// </summary>
+        string JobFilePath { get; }
     }
 }

@@ -55,5 +55,17 @@ namespace Torrinor.BusinessDomains.Users
         /// The schedules of the enterprise schedules the user may change; null without a user.
         /// </summary>
         IUserSchedulePermissions GetSchedulePermissions(IUserIdentity userIdentity);
+
+        /// <summary>
+        /// The navigation tree the user sees in the site of the identity (the user's settings
+        /// there); an empty tree when none is set.
+        /// </summary>
+        /// <param name="userIdentity">
+        /// The user.
+        /// </param>
+        /// <returns>
+        /// The tree.
+        /// </returns>
+        Torrinor.BusinessDomains.NavigationTrees.UsersNavigationTree GetNavigationTree(IUserIdentity userIdentity);
     }
 }

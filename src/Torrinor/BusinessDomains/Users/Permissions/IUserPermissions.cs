@@ -153,6 +153,17 @@ namespace Torrinor.BusinessDomains.Users.Permissions
         bool HasAccessToSitePath(string sitePath);
 
         /// <summary>
+        /// Whether the user may work on the site with the id.
+        /// </summary>
+        /// <param name="siteId">
+        /// The id of the site.
+        /// </param>
+        /// <returns>
+        /// True when permitted.
+        /// </returns>
+        bool HasAccessToSite(int siteId);
+
+        /// <summary>
         /// Whether the user may reach the system.
         /// </summary>
         /// <param name="systemId">

@@ -239,6 +239,20 @@ namespace Torrinor.BusinessDomains.Users.Permissions
         }
 
         /// <summary>
+        /// Users of the Admin site may work on every site, other users on their own site.
+        /// </summary>
+        /// <param name="siteId">
+        /// The id of the site.
+        /// </param>
+        /// <returns>
+        /// True when permitted.
+        /// </returns>
+        public bool HasAccessToSite(int siteId)
+        {
+            return this.sitePath == null || (this.UserId != 0 && this.siteId == siteId);
+        }
+
+        /// <summary>
         /// Whether the user's site has its own help (<c>Site.CustomHelpFile</c>). Users of the
         /// Admin site have none.
         /// </summary>

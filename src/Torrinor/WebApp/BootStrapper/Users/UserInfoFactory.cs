@@ -3,8 +3,10 @@ namespace Torrinor.WebApp.BootStrapper.Users
     using System.Linq;
     using RCWebViewDBLibrary.Database_Accessors;
     using RCWebViewDBLibrary.Models;
+    using Torrinor.BusinessDomains.NavigationTrees;
     using Torrinor.BusinessDomains.Users;
     using Torrinor.BusinessDomains.Users.Permissions;
+    using Torrinor.DataPersistence.NavigationTrees;
     using Torrinor.DataPersistence.Users.Roles;
 
     /// <summary>
@@ -98,6 +100,24 @@ namespace Torrinor.WebApp.BootStrapper.Users
         public IUserSchedulePermissions GetSchedulePermissions(IUserIdentity userIdentity)
         {
             return userIdentity == null ? null : new UserSchedulePermissions(this.databaseAccessorProvider, userIdentity.Id, this.GetPermissions(userIdentity.Id));
+        }
+
+        /// <summary>
+        /// The navigation tree of the user's settings in the site of the identity.
+        /// </summary>
+        /// <param name="userIdentity">
+        /// The user.
+        /// </param>
+        /// <returns>
+        /// The tree; an empty one when none is set.
+        /// </returns>
+        public UsersNavigationTree GetNavigationTree(IUserIdentity userIdentity)
+        {
+            using (IDatabaseAccessor databaseAccessor = this.databaseAccessorProvider.Get())
+            {
+                int treeId = new UserRolesContext(databaseAccessor).GetUserSettings(userIdentity.Id, userIdentity.SiteId())?.NavTree ?? 0;
+                return new UsersNavigationTree(treeId, new CachedTreeFactory(new NavigationTreesQueries(new NavigationTreesDatabaseContextProvider(this.databaseAccessorProvider))));
+            }
         }
 
         public IUserSettings GetUserSettings(IUserIdentity userIdentity)

@@ -2003,6 +2003,47 @@ namespace Torrinor.WebView.Core.Legacy
             }
         }
 
+        /// <summary>
+        /// The administration links of the user (adminlinks.json), read as links.json is:
+        /// <c>{links: {identifier: "id", label: "name", items}, errStatus: 200}</c>, an item per site
+        /// the user may work on, by name, holding its systems the user may reach and, when the user
+        /// administers users, its users.
+        /// </summary>
+        /// <param name="userPermissions">
+        /// The permissions of the user.
+        /// </param>
+        /// <returns>
+        /// The links.
+        /// </returns>
+        public static JToken GetSitesTree(IUserPermissions userPermissions)
+        {
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                var items = new JArray();
+                foreach (Site site in databaseAccessor.GetTable<Site>().OrderBy(site => site.SiteName).ToList().Where(site => userPermissions.HasAccessToSite(site.Id)))
+                {
+                    var children = new JArray(databaseAccessor.GetTable<Systems>().Where(system => system.SiteId == site.Id).OrderBy(system => system.SystemName).ToList()
+                        .Where(system => userPermissions.CanUserAccessSystem(system.Id))
+                        .Select(system => new JObject { ["id"] = "system" + system.Id, ["name"] = system.SystemName, ["type"] = "system", ["systemId"] = system.Id }));
+                    if (userPermissions.UsersAdminPermission())
+                    {
+                        foreach (Users user in databaseAccessor.GetTable<Users>().Where(user => user.SiteId == site.Id).OrderBy(user => user.UserID).ToList())
+                        {
+                            children.Add(new JObject { ["id"] = "user" + user.Id, ["name"] = user.UserID, ["type"] = "user", ["userId"] = user.Id });
+                        }
+                    }
+
+                    items.Add(new JObject { ["id"] = "site" + site.Id, ["name"] = site.SiteName, ["type"] = "site", ["siteId"] = site.Id, ["path"] = site.Path, ["children"] = children });
+                }
+
+                return new JObject
+                {
+                    ["links"] = new JObject { ["identifier"] = "id", ["label"] = "name", ["items"] = items },
+                    ["errStatus"] = 200
+                };
+            }
+        }
+
         private static List<Descriptor> GetDescriptorsForCBAS(int systemId, int device, List<int> objectTypes, bool ofTypes)
         {
             using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
