@@ -260,8 +260,8 @@ namespace ActiveDirectoryLogin.Tests
             int systemId = Convert.ToInt32(this.program.Sql("SELECT MAX(Id) FROM Systems"));
             this.program.Sql("INSERT INTO EnterpriseSchedule (SiteId, Name, DataType, Currency) VALUES (@p0, 'Tenants', 1, 'EUR')", siteId);
             int entId = Convert.ToInt32(this.program.Sql("SELECT MAX(Id) FROM EnterpriseSchedule"));
-            this.program.Sql("INSERT INTO Schedule (SystemId, ScheduleBacnetMne, Label, Rate) VALUES (@p0, '12SCH1', 'Office', 2.5), (@p0, '12SCH9', 'Ghost', 0)", systemId);
-            this.program.Sql("INSERT INTO ScheduleTree (ScheduleId, EnterpriseScheduleId) SELECT Id, @p0 FROM Schedule WHERE SystemId = @p1", entId, systemId);
+            this.program.Sql("INSERT INTO Schedule (SystemId, ScheduleBacnetMne, Label) VALUES (@p0, '12SCH1', 'Office'), (@p0, '12SCH9', 'Ghost')", systemId);
+            this.program.Sql("INSERT INTO ScheduleTree (ScheduleId, EnterpriseScheduleId, Rate) SELECT Id, @p0, CASE Label WHEN 'Office' THEN 2.5 ELSE 0 END FROM Schedule WHERE SystemId = @p1", entId, systemId);
             this.program.WriteDeviceData("{ 'systems': [ { 'id': " + systemId + ", 'devices': [ { 'instance': 12, 'objects': [ { 'mnemonic': '12SCH1', 'name': 'Office hours', 'properties': { 'scheduleDataType': 1 } } ] } ] } ] }");
             return new[] { entId, Convert.ToInt32(this.program.Sql("SELECT Id FROM Schedule WHERE Label = 'Office' AND SystemId = @p0", systemId)), Convert.ToInt32(this.program.Sql("SELECT Id FROM Schedule WHERE Label = 'Ghost' AND SystemId = @p0", systemId)), siteId };
         }
@@ -391,14 +391,14 @@ namespace ActiveDirectoryLogin.Tests
             using (IDatabaseAccessor db = new DatabaseAccessProvider().Get())
             {
                 var enterpriseSchedule = new EnterpriseSchedule { SiteId = 1, Name = "Tenants", Currency = "EUR" };
-                var schedule = new Schedule { SystemId = 1, ScheduleBacnetMne = "12SCH1", Label = "Office", Rate = 3 };
+                var schedule = new Schedule { SystemId = 1, ScheduleBacnetMne = "12SCH1", Label = "Office" };
                 var lateWork = new Event { Name = "Late work", StartDate = "2030-01-07", EndDate = "2030-01-13", RecurrenceType = 1, Days = "1,3", Priority = 16 };
                 db.GetTable<EnterpriseSchedule>().InsertOnSubmit(enterpriseSchedule);
                 db.GetTable<Schedule>().InsertOnSubmit(schedule);
                 db.GetTable<Event>().InsertOnSubmit(lateWork);
                 db.SubmitChanges();
                 lateWork.EnterpriseScheduleId = enterpriseSchedule.Id;
-                db.GetTable<ScheduleTree>().InsertOnSubmit(new ScheduleTree { ScheduleId = schedule.Id, EnterpriseScheduleId = enterpriseSchedule.Id });
+                db.GetTable<ScheduleTree>().InsertOnSubmit(new ScheduleTree { ScheduleId = schedule.Id, EnterpriseScheduleId = enterpriseSchedule.Id, Rate = 3 });
                 db.GetTable<ScheduleEvent>().InsertOnSubmit(new ScheduleEvent { ScheduleId = schedule.Id, EventId = lateWork.Id });
                 db.GetTable<EventTimeValue>().InsertAllOnSubmit(new[] { new EventTimeValue { EventId = lateWork.Id, Time = "17:00", Value = "1" }, new EventTimeValue { EventId = lateWork.Id, Time = "19:30", Value = "0" } });
                 db.SubmitChanges();

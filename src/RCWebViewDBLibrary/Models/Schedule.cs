@@ -25,12 +25,5 @@ namespace RCWebViewDBLibrary.Models
         /// </summary>
         [Column]
         public string Label { get; set; }
-
-        /// <summary>
-        /// What an hour of the schedule's after-hours events costs (in the enterprise schedule's
-        /// currency); 0 when it has no cost.
-        /// </summary>
-        [Column]
-        public double Rate { get; set; }
     }
 }

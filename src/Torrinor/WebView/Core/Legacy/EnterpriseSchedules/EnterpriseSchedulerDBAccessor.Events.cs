@@ -87,7 +87,19 @@ namespace Torrinor.WebView.Core.Legacy.EnterpriseSchedules
         /// </summary>
         public static double GetTotalEnterpriseScheduleRate(int enterpriseScheduleId)
         {
-            return GetTreeSchedules(enterpriseScheduleId).Sum(schedule => schedule.Rate);
+            return GetTreeSchedules(enterpriseScheduleId).Sum(schedule => GetScheduleRate(schedule.Id));
+        }
+
+        /// <summary>
+        /// What an hour of the schedule's after-hours events costs (in the enterprise schedule's
+        /// currency), as its schedule tree row keeps it; 0 when it has no cost.
+        /// </summary>
+        public static double GetScheduleRate(int scheduleId)
+        {
+            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
+            {
+                return databaseAccessor.GetTable<ScheduleTree>().Where(tree => tree.ScheduleId == scheduleId).Select(tree => tree.Rate).FirstOrDefault();
+            }
         }
 
         /// <summary>

@@ -127,7 +127,7 @@ namespace Torrinor.WebView.Core.Legacy.EnterpriseSchedules
                             ["name"] = item.Name,
                             ["date"] = day.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture),
                             ["hours"] = item.HoursOn(),
-                            ["cost"] = item.HoursOn() * schedule.Rate,
+                            ["cost"] = item.HoursOn() * GetScheduleRate(schedule.Id),
                             ["requestedBy"] = request?.UserName
                         });
                     }
@@ -161,7 +161,7 @@ namespace Torrinor.WebView.Core.Legacy.EnterpriseSchedules
                 {
                     ["errStatus"] = (int)StatusCode.Success_200,
                     ["errMSG"] = "Success",
-                    ["schedules"] = new JArray(shown.Select(schedule => new JObject { ["id"] = schedule.Id, ["label"] = schedule.Label, ["mnemonic"] = schedule.ScheduleBacnetMne, ["systemName"] = GeneralDBAccessor.GetSystemName(schedule.SystemId ?? 0), ["rate"] = schedule.Rate })),
+                    ["schedules"] = new JArray(shown.Select(schedule => new JObject { ["id"] = schedule.Id, ["label"] = schedule.Label, ["mnemonic"] = schedule.ScheduleBacnetMne, ["systemName"] = GeneralDBAccessor.GetSystemName(schedule.SystemId ?? 0), ["rate"] = GetScheduleRate(schedule.Id) })),
                     ["enterpriseSchedule"] = enterpriseSchedule == null ? null : new JObject { ["id"] = enterpriseSchedule.Id, ["name"] = enterpriseSchedule.Name, ["currency"] = enterpriseSchedule.Currency },
                     ["template"] = template == null ? null : TemplateJson(template)
                 };
