@@ -10,8 +10,6 @@ namespace RCWebViewDBLibrary.Components
     {
         int StatusCode { get; }
 
-        string ErrorMessage { get; }
-
         /// <summary>
         /// The result as the client gets it ({errMSG, errStatus}).
         /// </summary>

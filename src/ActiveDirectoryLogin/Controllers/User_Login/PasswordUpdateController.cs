@@ -37,7 +37,7 @@ namespace ActiveDirectoryLogin.Controllers.User_Login
                ViewBag.isADGroupUser = new UserAccessor(databaseAccessor).GetUserById(userId).UserType == (1 << 1) ? "true" : "false";
             }
              
-            // The licence object is created through COM from a fixed CLSID; if creation fails, the
+            // The licence object is created from the device service; if creation fails, the
             // exception is caught below and the page still renders without licence details.
             Webview pWeb = new Webview();
 

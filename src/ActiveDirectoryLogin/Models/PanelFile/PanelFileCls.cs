@@ -88,7 +88,6 @@ namespace ActiveDirectoryLogin.Models.PanelFile
         /// </summary>
         public void LoadMetaData()
         {
-            // From https://stackoverflow.com/questions/4025073/activator-createinstance-for-com-type
             RCWebviewServiceLib.PanelFile panelFile = new RCWebviewServiceLib.PanelFile();
             IsGood = panelFile.Open(this.fullpath);
             if (IsGood)

@@ -75,18 +75,6 @@ namespace RCWebViewDBLibrary.Database_Accessors.Change_Approval
                 this.databaseAccessor.SubmitChanges();
             }
         }
-    
-
-        /// <summary>
-        /// The failed confirmations by a second user counted since the approval was given.
-        /// </summary>
-        public int FailedSecondaryApprovalAttempts
-        {
-            get
-            {
-                return this.failedSecondaryApprovalAttemptsAccessor.GetFailedAttempts(this.ApprovalSession);
-            }
-        }
 
         /// <summary>
         /// Whether the user holds an approval that has not expired.

@@ -10,20 +10,6 @@ namespace RCWebViewDBLibrary.Database_Accessors.Change_Approval
     public class FailedSecondaryApprovalAttemptsAccessor
     {
         /// <summary>
-        /// The failed attempts counted for the approval.
-        /// </summary>
-        /// <param name="approvalSession">
-        /// The approval.
-        /// </param>
-        /// <returns>
-        /// The failed attempts.
-        /// </returns>
-        public int GetFailedAttempts(ApprovalSession approvalSession)
-        {
-            return approvalSession.FailedSecondaryApprovalAttempts;
-        }
-
-        /// <summary>
         /// Counts one more failed attempt for the approval.
         /// </summary>
         /// <param name="approvalSession">

@@ -1,7 +1,5 @@
 namespace Torrinor.BusinessDomains.AuditLogging
 {
-    using System.Web;
-
     /// <summary>
     /// Who makes the request that audit log entries are written for, and from where.
     /// </summary>
@@ -16,10 +14,5 @@ namespace Torrinor.BusinessDomains.AuditLogging
         /// The id of the user who makes the request; 0 when there is none.
         /// </summary>
         int UserId { get; }
-
-        /// <summary>
-        /// Takes the user and the IP address of the current request.
-        /// </summary>
-        void InitializeContext(HttpSessionStateBase session, string ipAddress);
     }
 }

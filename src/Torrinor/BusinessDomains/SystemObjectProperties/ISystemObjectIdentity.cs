@@ -5,10 +5,5 @@ namespace Torrinor.BusinessDomains.SystemObjectProperties
     /// </summary>
     public interface ISystemObjectIdentity
     {
-        string Mnemonic { get; }
-
-        int SystemId { get; }
-
-        string UniqueId { get; }
     }
 }

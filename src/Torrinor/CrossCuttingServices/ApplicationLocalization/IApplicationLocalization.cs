@@ -5,9 +5,5 @@ namespace Torrinor.CrossCuttingServices.ApplicationLocalization
     /// </summary>
     public interface IApplicationLocalization
     {
-        /// <summary>
-        /// The supported locale the user prefers.
-        /// </summary>
-        SupportedLocale GetPreferredLocale();
     }
 }

@@ -5,8 +5,5 @@ namespace Torrinor.BusinessDomains.AlarmHistory.Cleanup
     /// </summary>
     public interface ICleanupParameters
     {
-        int PurgeAge { get; }
-
-        int[] Systems { get; }
     }
 }

@@ -7,15 +7,5 @@ namespace Torrinor.BusinessDomains.LiveSystemData.Editing
     public interface ILiveDataEditResult
     {
         LiveDataEditResultCode ResultCode { get; }
-
-        /// <summary>
-        /// What went wrong; null on success.
-        /// </summary>
-        string ErrorMessage { get; }
-
-        /// <summary>
-        /// The object's editable data; null when it could not be read.
-        /// </summary>
-        IEditableObjectData ObjectData { get; }
     }
 }

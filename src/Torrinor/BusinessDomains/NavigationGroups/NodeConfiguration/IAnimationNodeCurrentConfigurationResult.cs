@@ -5,9 +5,5 @@ namespace Torrinor.BusinessDomains.NavigationGroups.NodeConfiguration
     /// </summary>
     public interface IAnimationNodeCurrentConfigurationResult : IConfigurationUpdateResult
     {
-        /// <summary>
-        /// The node's configuration; null when the node is not on the group.
-        /// </summary>
-        INodeConfiguration Configuration { get; }
     }
 }

@@ -5,8 +5,5 @@ namespace Torrinor.BusinessDomains.NavigationGroups.Rendering
     /// </summary>
     public interface IActionLink
     {
-        int? SystemId { get; }
-
-        string Mnemonic { get; }
     }
 }

@@ -7,8 +7,6 @@ namespace Torrinor.BusinessDomains.NavigationGroups.SystemData
     /// </summary>
     public interface INodesObjectUpdate
     {
-        ISystemObjectIdentity ObjectIdentity { get; }
-
         string Reason { get; }
 
         ISystemObjectUpdateValues Values { get; }

@@ -1,15 +1,12 @@
 namespace Torrinor.BusinessDomains.NavigationGroups.SystemData
 {
     using System.Collections.Generic;
-    using Torrinor.BusinessDomains.SystemObjectProperties;
 
     /// <summary>
     /// The priorities (1 to 16) to relinquish in the priority array of the object a node shows.
     /// </summary>
     public interface IRelinquishData
     {
-        ISystemObjectIdentity ObjectIdentity { get; }
-
         string Reason { get; }
 
         ISet<byte> RelinquishedIndexes { get; }

@@ -124,7 +124,7 @@ namespace Torrinor.WebView.Core.Legacy
         /// </summary>
         public static int GetSiteIdBySystem(int systemId)
         {
-            return GeneralDBAccessor.GetSystem(systemId)?.SiteId ?? 0;
+            return GeneralDBAccessor.GetSiteIdBySystem(systemId);
         }
 
         /// <summary>
@@ -471,7 +471,7 @@ namespace Torrinor.WebView.Core.Legacy
         /// </returns>
         public static List<int> GetSystemIdList(int siteId)
         {
-            return LegacyDataAccessor.GetSystemList(siteId).Select(system => system.Id).ToList();
+            return GeneralDBAccessor.GetSystemIdList(siteId);
         }
 
         /// <summary>

@@ -83,11 +83,8 @@ namespace Torrinor.WebView.Core.Legacy.EnterpriseSchedules
         /// </summary>
         public static EnterpriseScheduleTreeNode GetSchedule(int scheduleId)
         {
-            using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
-            {
-                return databaseAccessor.GetTable<Schedule>().Where(schedule => schedule.Id == scheduleId).ToList()
-                    .Select(schedule => new EnterpriseScheduleTreeNode { SystemId = schedule.SystemId ?? 0, Mnemonic = schedule.ScheduleBacnetMne }).FirstOrDefault();
-            }
+            Schedule schedule = GetScheduleById(scheduleId);
+            return schedule == null ? null : new EnterpriseScheduleTreeNode { SystemId = schedule.SystemId ?? 0, Mnemonic = schedule.ScheduleBacnetMne };
         }
 
         /// <summary>

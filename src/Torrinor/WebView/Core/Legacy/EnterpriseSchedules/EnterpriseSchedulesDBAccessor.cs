@@ -41,9 +41,6 @@ namespace Torrinor.WebView.Core.Legacy.EnterpriseSchedules
         }
 
         /// <summary>
-        /// The enterprise schedule whose tree holds the schedule; null when none does.
-        /// </summary>
-        /// <summary>
         /// The schedules of the enterprise schedule's tree as a flat list, each with its parent
         /// ("parentId", null at the root): those visible, or all when none is given.
         /// </summary>
@@ -66,6 +63,9 @@ namespace Torrinor.WebView.Core.Legacy.EnterpriseSchedules
             }
         }
 
+        /// <summary>
+        /// The enterprise schedule whose tree holds the schedule; null when none does.
+        /// </summary>
         public static EnterpriseSchedule GetEnterpriseScheduleByScheduleId(int scheduleId)
         {
             using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
