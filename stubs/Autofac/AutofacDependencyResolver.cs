@@ -52,17 +52,6 @@ namespace Autofac.Integration.Mvc
         }
 
         /// <summary>
-        /// Gets the container the request scopes are started from.
-        /// </summary>
-        public ILifetimeScope ApplicationContainer
-        {
-            get
-            {
-                return this.container;
-            }
-        }
-
-        /// <summary>
         /// Gets the lifetime scope of the current web request, starting it on first use.
         /// </summary>
         public ILifetimeScope RequestLifetimeScope

@@ -17,27 +17,11 @@ namespace Stubs.DescriptorManager
         private readonly Dictionary<string, int> changes = new Dictionary<string, int>();
 
         /// <summary>
-        /// Counts a change of the system's descriptors.
-        /// </summary>
-        public void DescriptorsChanged(int systemId)
-        {
-            this.Count("descriptors/" + systemId);
-        }
-
-        /// <summary>
         /// Counts a change of the system's points reports.
         /// </summary>
         public void PointsReportChanged(int systemId)
         {
             this.Count("pointsReports/" + systemId);
-        }
-
-        /// <summary>
-        /// Counts a request to synchronize the system's job folder.
-        /// </summary>
-        public void UpdateFileSyncFolder(int systemId, bool async)
-        {
-            this.Count("fileSync/" + systemId);
         }
 
         private void Count(string change)

@@ -1,7 +1,7 @@
 // Stand-in for the DescriptorManager service (the service behind the DescriptorManager proxy of
 // src/ActiveDirectoryLogin/DescriptorManager/Reference.cs), which the program tells when the
-// descriptors or points reports of a system changed. This is the service side of its contract:
-// same name, namespace and actions as the proxy's, without the proxy's Task twins. start.sh
+// points reports of a system changed. This is the service side of its contract:
+// same name, namespace and action as the proxy's, for the one operation the program calls. start.sh
 // builds stubs/DescriptorManager/*.cs into a small host program and runs it on 127.0.0.1;
 // Web.config names its address. (These files are compiled into the web assembly too, where nothing uses
 // them.)
@@ -17,21 +17,9 @@ namespace Stubs.DescriptorManager
     public interface IDescriptorManagerContract
     {
         /// <summary>
-        /// The descriptors of the system changed.
-        /// </summary>
-        [OperationContract(IsOneWay = true, Action = "http://tempuri.org/IDescriptorManager/DescriptorsChanged")]
-        void DescriptorsChanged(int systemId);
-
-        /// <summary>
         /// The points reports of the system changed.
         /// </summary>
         [OperationContract(IsOneWay = true, Action = "http://tempuri.org/IDescriptorManager/PointsReportChanged")]
         void PointsReportChanged(int systemId);
-
-        /// <summary>
-        /// The system's job folder is to be synchronized.
-        /// </summary>
-        [OperationContract(IsOneWay = true, Action = "http://tempuri.org/IDescriptorManager/UpdateFileSyncFolder")]
-        void UpdateFileSyncFolder(int systemId, bool async);
     }
 }

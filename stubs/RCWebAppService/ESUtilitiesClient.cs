@@ -36,13 +36,7 @@ namespace Torrinor.WebView.Core.Legacy.RCWebAppService
         /// </param>
         public ESUtilitiesClient(string endpointConfigurationName)
         {
-            this.EndpointConfigurationName = endpointConfigurationName;
         }
-
-        /// <summary>
-        /// Gets the name of the endpoint in the configuration.
-        /// </summary>
-        public string EndpointConfigurationName { get; }
 
         /// <summary>
         /// Whether the service answers: it runs in this process, so it does.

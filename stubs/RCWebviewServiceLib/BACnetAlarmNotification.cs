@@ -3,8 +3,6 @@
 // ("alarmType", "alarmPriority", "faultPriority", "normalPriority", "ackBits", "destinations",
 // "emails") and written back to them (see WebviewNotificationClasses.cs).
 
-using System;
-using System.Linq;
 using Newtonsoft.Json.Linq;
 
 namespace RCWebviewServiceLib
@@ -55,9 +53,7 @@ namespace RCWebviewServiceLib
         /// </summary>
         public bool CheckDescriptor(string name, int systemId)
         {
-            return SimulatedSystems.Read(state => state.FindSystem(systemId)?.Devices
-                .SelectMany(device => device.Objects)
-                .All(item => string.Equals(item.Mnemonic, this.Mne, StringComparison.OrdinalIgnoreCase) || !string.Equals(item.Name, name, StringComparison.OrdinalIgnoreCase)) ?? false);
+            return Webview.IsNameFree(systemId, name, this.Mne);
         }
 
         /// <summary>

@@ -1,6 +1,6 @@
 // Part of the stand-in for the device service (see SimulatedSystems.cs): the whole state of the
 // data file. Its shape, in JSON (names in camel case; all lists may be left out):
-// { "systems": [ { "id": 1, "available": true, "properties": { ... },
+// { "specialBuild": "...", "systems": [ { "id": 1, "available": true, "properties": { ... },
 //     "devices": [ { "instance": 1001, "name": "Panel 1", "deviceType": 0, "properties": { ... },
 //       "objects": [ { "mnemonic": "1001AV1", "name": "Zone temp", "description": "...",
 //                      "properties": { "value": "21.5", "units": "degC", ... } } ] } ],
@@ -19,6 +19,11 @@ namespace RCWebviewServiceLib
     /// </summary>
     public class SimulatedState
     {
+        /// <summary>
+        /// Gets or sets the build of the service.
+        /// </summary>
+        public string SpecialBuild { get; set; }
+
         /// <summary>
         /// Gets the systems, by the id they have in the main database.
         /// </summary>

@@ -7,7 +7,6 @@
 // key, setting or date changes that.
 
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Globalization;
 using Newtonsoft.Json.Linq;
@@ -19,17 +18,6 @@ namespace RCWebviewServiceLib
     /// </summary>
     public partial class Webview : IWebview
     {
-        /// <summary>
-        /// The latest alarm events of user sessions, oldest first, as <see cref="LogAlarmsForUser"/>
-        /// records them.
-        /// </summary>
-        public static readonly ConcurrentQueue<AlarmUserLogEntry> AlarmUserLog = new ConcurrentQueue<AlarmUserLogEntry>();
-
-        /// <summary>
-        /// The number of latest events <see cref="AlarmUserLog"/> keeps.
-        /// </summary>
-        private const int AlarmUserLogSize = 1000;
-
         /// <summary>
         /// There is no licence: no customer, no licensed systems, and an expiry day that has long
         /// passed (<see cref="DateTime.MinValue"/>).
@@ -51,8 +39,8 @@ namespace RCWebviewServiceLib
         }
 
         /// <summary>
-        /// Records the alarm event of the user's session on the system in the log that all
-        /// instances share (<see cref="AlarmUserLog"/>).
+        /// Takes the alarm event of the user's session on the system: the simulated service keeps
+        /// no log of its own that anything reads.
         /// </summary>
         /// <param name="userName">
         /// The user's login name.
@@ -68,12 +56,6 @@ namespace RCWebviewServiceLib
         /// </param>
         public void LogAlarmsForUser(string userName, int systemId, string sessionId, int alarmCheck)
         {
-            Webview.AlarmUserLog.Enqueue(new AlarmUserLogEntry(DateTime.UtcNow, userName, systemId, sessionId, alarmCheck));
-
-            // Only the latest events are kept, as alarm polls record one each.
-            while (Webview.AlarmUserLog.Count > Webview.AlarmUserLogSize && Webview.AlarmUserLog.TryDequeue(out _))
-            {
-            }
         }
 
         /// <summary>

@@ -22,11 +22,11 @@ namespace RCWebviewServiceLib
         private static readonly ConcurrentDictionary<string, HashSet<int>> ShownAlarms = new ConcurrentDictionary<string, HashSet<int>>();
 
         /// <summary>
-        /// The build of the service: the stand-in's assembly version.
+        /// The build of the service: the state's "specialBuild"; empty when it has none.
         /// </summary>
         public string GetSpecialBuild()
         {
-            return "Stand-in " + typeof(Webview).Assembly.GetName().Version;
+            return SimulatedSystems.Read(state => state.SpecialBuild) ?? string.Empty;
         }
 
         /// <summary>

@@ -3,21 +3,15 @@
 // if it were SQL Server. The T-SQL that LINQ to SQL emits is rewritten by TSqlRewriter.
 
 using System.Data.Common;
-using Mono.Data.Sqlite;
 
 namespace Stubs.SqlServer
 {
     /// <summary>
     /// The provider factory of the SQL Server stand-in, registered under the invariant name
-    /// <see cref="InvariantName"/> in the DbProviderFactories section of the configuration.
+    /// "Stubs.SqlServer" in the DbProviderFactories section of the configuration.
     /// </summary>
     public sealed class SqlServerStandInFactory : DbProviderFactory
     {
-        /// <summary>
-        /// The invariant name the factory is registered under.
-        /// </summary>
-        public const string InvariantName = "Stubs.SqlServer";
-
         /// <summary>
         /// The single instance, as DbProviderFactories requires.
         /// </summary>
@@ -33,30 +27,6 @@ namespace Stubs.SqlServer
         public override DbConnection CreateConnection()
         {
             return new SqlServerStandInConnection();
-        }
-
-        /// <summary>
-        /// Creates a command without a connection.
-        /// </summary>
-        public override DbCommand CreateCommand()
-        {
-            return new SqlServerStandInCommand();
-        }
-
-        /// <summary>
-        /// Creates a parameter.
-        /// </summary>
-        public override DbParameter CreateParameter()
-        {
-            return new SqliteParameter();
-        }
-
-        /// <summary>
-        /// Creates a builder for SQLite connection strings (<c>Data Source=...</c>).
-        /// </summary>
-        public override DbConnectionStringBuilder CreateConnectionStringBuilder()
-        {
-            return new SqliteConnectionStringBuilder();
         }
     }
 }

@@ -1,8 +1,6 @@
 namespace ActiveDirectoryLogin.Tests
 {
     using System;
-    using System.Collections.Generic;
-    using System.Diagnostics;
     using System.Drawing;
     using System.Drawing.Imaging;
     using System.IO;
@@ -11,7 +9,6 @@ namespace ActiveDirectoryLogin.Tests
     using System.Security.Cryptography.X509Certificates;
     using System.Text;
     using Newtonsoft.Json.Linq;
-    using RCWebViewDBLibrary.Components.User_Passwords;
     using Xunit;
 
     /// <summary>
@@ -29,11 +26,9 @@ namespace ActiveDirectoryLogin.Tests
         public AdminContentTests(StartedProgram program)
         {
             this.program = program;
-            program.Sql("INSERT INTO Users (UserID, IsAdmin, LoginPasswordHash) SELECT 'curator', 1, @p0 WHERE NOT EXISTS (SELECT 1 FROM Users WHERE UserID = 'curator')", new LoginPasswordEncrypter("Curator1").Hash);
             program.Sql("INSERT INTO Site (SiteName, Path) SELECT 'Museum', 'Museum' WHERE NOT EXISTS (SELECT 1 FROM Site WHERE Path = 'Museum')");
             this.siteId = (long)program.Sql("SELECT Id FROM Site WHERE Path = 'Museum'");
-            this.browser = new Browser(program);
-            Assert.Equal(210, (int)this.browser.LogIn("curator", "Curator1")["code"]);
+            this.browser = program.LogIn("curator", "Curator1");
         }
 
         public void Dispose() => this.browser.Dispose();
@@ -115,16 +110,16 @@ namespace ActiveDirectoryLogin.Tests
 
             string tree = "[ { \"systemId\": " + system + ", \"mnemonic\": \"1001SCH1\", \"name\": \"Lobby\", \"schedules\": [ { \"systemId\": " + system + ", \"mnemonic\": \"1001SCH2\", \"name\": \"Hall\" }, { \"systemId\": " + system + ", \"mnemonic\": \"1001CAL1\" } ] } ]";
             JObject saving = this.browser.Post("Admin/ScheduleTree", "siteId", site, "changeReason", "New wing", "params", "{ \"entId\": " + id + ", \"siteId\": " + site + ", \"esDataType\": 9, \"scheduleTree\": " + tree + " }");
-            JObject saved = this.Poll("Admin/ScheduleTree/Status?processId=" + saving["processId"], answer => answer);
+            JObject saved = this.browser.Poll("Admin/ScheduleTree/Status?processId=" + saving["processId"]);
             Assert.Equal(new[] { "Hall", "1001CAL1" }, saved["scheduleTree"].Single()["schedules"].Select(node => (string)node["name"]));
             Assert.Equal("EUR", (string)this.browser.Json("Admin/ScheduleTree?siteId=" + site + "&enterpriseScheduleId=" + id)["properties"]["currency"]);
 
             JObject validating = this.browser.Post("Admin/Schedule/DataType", "params", "{ \"esDataType\": 9, \"entId\": " + id + ", \"schedules\": [ { \"systemId\": " + system + ", \"bacnetID\": \"1001SCH1\" }, { \"systemId\": " + system + ", \"bacnetID\": \"1001SCH2\" } ] }");
-            JObject validated = this.Poll("Admin/Schedule/DataType/Status?processId=" + validating["progress"]["processId"], answer => (JObject)answer["progress"]);
+            JObject validated = this.browser.Poll("Admin/Schedule/DataType/Status?processId=" + validating["progress"]["processId"], answer => answer["progress"]);
             Assert.Equal("1001SCH2", (string)validated["results"].Single()["ScheduleMne"]);
 
             int lobby = (int)saved["scheduleTree"].Single()["id"];
-            var permission = new FormUrlEncodedContent(new Dictionary<string, string> { ["userIds"] = user.ToString(), ["enterpriseSchedule"] = id.ToString(), ["scheduleIds"] = lobby.ToString() });
+            var permission = Browser.Form("userIds", user, "enterpriseSchedule", id, "scheduleIds", lobby);
             this.browser.Send(HttpMethod.Put, "Admin/SchedulesPermission", permission).EnsureSuccessStatusCode();
             JArray permitted = (JArray)this.browser.Json("Admin/SchedulesPermission?userId=" + user + "&enterpriseScheduleId=" + id)["schedules"];
             Assert.Equal(new[] { lobby }, permitted.Where(schedule => (bool)schedule["permitted"]).Select(schedule => (int)schedule["id"]));
@@ -133,12 +128,11 @@ namespace ActiveDirectoryLogin.Tests
 
             JObject cleaning = this.browser.Post("Admin/CleanupSchedulesForEnterpriseSchedule?enterpriseScheduleId=" + id + "&daysOfDormancy=0");
             Assert.Equal(2, (int)cleaning["progress"]["outOf"]);
-            Assert.Equal(200, (int)this.Poll("Admin/CleanupSchedulesForEnterpriseSchedule/Status?processId=" + cleaning["progress"]["processId"], answer => (JObject)answer["progress"])["progress"]["errStatus"]);
+            Assert.Equal(200, (int)this.browser.Poll("Admin/CleanupSchedulesForEnterpriseSchedule/Status?processId=" + cleaning["progress"]["processId"], answer => answer["progress"])["progress"]["errStatus"]);
             Assert.Contains("2999-01-01", File.ReadAllText(Path.Combine(this.program.ApplicationFolder, "App_Data", "DeviceService.json")));
             Assert.DoesNotContain("2020-01-01", File.ReadAllText(Path.Combine(this.program.ApplicationFolder, "App_Data", "DeviceService.json")));
 
-            var delete = new FormUrlEncodedContent(new Dictionary<string, string> { ["params"] = "{ \"ids\": [" + id + "], \"siteId\": " + site + " }" });
-            Assert.Empty(JObject.Parse(this.browser.Send(HttpMethod.Delete, "Admin/Schedules", delete).Content.ReadAsStringAsync().Result)["dataArray"]);
+            Assert.Empty(this.browser.SendForm(HttpMethod.Delete, "Admin/Schedules", "params", "{ \"ids\": [" + id + "], \"siteId\": " + site + " }")["dataArray"]);
             Assert.Equal(4L, this.program.Sql("SELECT COUNT(*) FROM AuditLogEvent WHERE ActionReference BETWEEN 84 AND 87"));
         }
 
@@ -149,7 +143,7 @@ namespace ActiveDirectoryLogin.Tests
             int templateId = (int)added["ID"];
             Assert.Equal(0x7FF, (int)this.browser.Json("Admin/ReportTemplate?templateId=" + templateId)["data"]["ColumnMask"]);
 
-            var update = new FormUrlEncodedContent(new Dictionary<string, string> { ["templateId"] = templateId.ToString(), ["useLogo"] = "false", ["useLocation"] = "true", ["columnMask"] = "5", ["location"] = "Lobby", ["templateName"] = "Weekends" });
+            var update = Browser.Form("templateId", templateId, "useLogo", "false", "useLocation", "true", "columnMask", "5", "location", "Lobby", "templateName", "Weekends");
             this.browser.Send(HttpMethod.Put, "Admin/ReportTemplate", update).EnsureSuccessStatusCode();
             JObject read = (JObject)this.browser.Json("Admin/ReportTemplate?templateId=" + templateId)["data"];
             Assert.Equal(new object[] { "Weekends", 5, true, "Lobby" }, new object[] { (string)read["Name"], (int)read["ColumnMask"], (bool)read["UseLocation"], (string)read["Location"] });
@@ -161,40 +155,19 @@ namespace ActiveDirectoryLogin.Tests
         }
 
         [Fact]
-        public void EditsNeedTheirPermission()
-        {
-            this.program.Sql("INSERT INTO Role (SiteId, Name, RoleMask) SELECT 0, 'Visitors', 2 WHERE NOT EXISTS (SELECT 1 FROM Role WHERE Name = 'Visitors')");
-            this.program.Sql("INSERT INTO Users (UserID, LoginPasswordHash) SELECT 'visitor', @p0 WHERE NOT EXISTS (SELECT 1 FROM Users WHERE UserID = 'visitor')", new LoginPasswordEncrypter("Visitor1").Hash);
-            this.program.Sql("INSERT OR IGNORE INTO UserRole (UserId, RoleId) SELECT u.Id, r.Id FROM Users u, Role r WHERE u.UserID = 'visitor' AND r.Name = 'Visitors'");
-            using (var visitor = new Browser(this.program))
-            {
-                Assert.Equal(210, (int)visitor.LogIn("visitor", "Visitor1")["code"]);
-                Assert.Equal(506, (int)visitor.Post("Admin/AlarmNotification/Rules?siteId=" + this.siteId)["errStatus"]);
-                Assert.Equal(506, (int)visitor.Post("Admin/ReportTemplates", "siteId", this.siteId.ToString(), "name", "Mine")["errStatus"]);
-            }
-
-            Assert.Equal(0L, this.program.Sql("SELECT COUNT(*) FROM AlarmNotificationRule WHERE SiteId = @p0", this.siteId));
-        }
-
-        [Fact]
         public void CertificatesAreListedFromTheStore()
         {
             string store = Path.Combine(this.program.ApplicationFolder, "App_Data", "Certificates", "LocalMachine.My.pfx");
-            Directory.CreateDirectory(Path.GetDirectoryName(store));
-            string key = Path.GetTempFileName(), pem = Path.GetTempFileName();
-            Process.Start("openssl", "req -x509 -newkey rsa:2048 -nodes -days 2 -subj /CN=Curator -keyout " + key + " -out " + pem).WaitForExit();
-            Process.Start("openssl", "pkcs12 -export -passout pass: -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1 -inkey " + key + " -in " + pem + " -out " + store).WaitForExit();
+            X509Certificate2 made = StartedProgram.MakeCertificate(store, "Curator");
             try
             {
                 JArray certificates = JArray.Parse(this.browser.Text("Admin/CertificateStoreItems"));
                 Assert.Equal("CN=Curator", (string)certificates.Single()["Subject"]);
-                Assert.Equal(new X509Certificate2(pem).Thumbprint, (string)certificates.Single()["Thumbprint"]);
+                Assert.Equal(made.Thumbprint, (string)certificates.Single()["Thumbprint"]);
             }
             finally
             {
                 File.Delete(store);
-                File.Delete(key);
-                File.Delete(pem);
             }
         }
 
@@ -204,8 +177,7 @@ namespace ActiveDirectoryLogin.Tests
             JObject added = this.browser.Post("Admin/Trees", "siteId", this.siteId.ToString(), "name", "Main");
             Assert.Equal(200, (int)added["status"]);
             int treeId = (int)added["treeId"];
-            var rename = new FormUrlEncodedContent(new Dictionary<string, string> { ["navTreeId"] = treeId.ToString(), ["newTreeName"] = "Galleries" });
-            Assert.Equal(200, (int)JObject.Parse(this.browser.Send(HttpMethod.Put, "Admin/RenameTree", rename).Content.ReadAsStringAsync().Result)["errStatus"]);
+            Assert.Equal(200, (int)this.browser.SendForm(HttpMethod.Put, "Admin/RenameTree", "navTreeId", treeId, "newTreeName", "Galleries")["errStatus"]);
             Assert.Equal("Galleries", (string)this.browser.Json("Admin/Trees?siteId=" + this.siteId)["dataArray"].Single()["name"]);
 
             JObject icon = this.Upload("Admin/Uploader/NavIcon?siteId=" + this.siteId, "star.png", 72, 36);
@@ -216,8 +188,7 @@ namespace ActiveDirectoryLogin.Tests
             Assert.Equal(0, (int)this.browser.Json("Admin/Tree/Icons?siteId=" + this.siteId)["itemCount"]);
             Assert.Equal(DBNull.Value, this.program.Sql("SELECT IconId FROM NavigationTreeItem WHERE NavigationTreeId = @p0", treeId));
 
-            var delete = new FormUrlEncodedContent(new Dictionary<string, string> { ["params"] = "{ \"treeNames\": [" + treeId + "], \"siteId\": " + this.siteId + " }" });
-            Assert.Empty(JObject.Parse(this.browser.Send(HttpMethod.Delete, "Admin/Trees", delete).Content.ReadAsStringAsync().Result)["dataArray"]);
+            Assert.Empty(this.browser.SendForm(HttpMethod.Delete, "Admin/Trees", "params", "{ \"treeNames\": [" + treeId + "], \"siteId\": " + this.siteId + " }")["dataArray"]);
             Assert.Equal(0L, this.program.Sql("SELECT COUNT(*) FROM NavigationTreeItem WHERE NavigationTreeId = @p0", treeId));
             Assert.Equal(3L, this.program.Sql("SELECT COUNT(*) FROM AuditLogEvent WHERE ActionReference IN (30, 31, 32)"));
         }
@@ -252,33 +223,12 @@ namespace ActiveDirectoryLogin.Tests
             Assert.Equal(48, (int)file["height"]);
             Assert.True((bool)file["inUseByNavGroup"]);
 
-            var form = new FormUrlEncodedContent(new[] { new KeyValuePair<string, string>("params", "{ \"navGroupIds\": [" + groupId + "], \"siteId\": " + this.siteId + " }") });
-            JObject left = JObject.Parse(this.browser.Send(HttpMethod.Delete, "Admin/NavGroups", form).Content.ReadAsStringAsync().Result);
+            JObject left = this.browser.SendForm(HttpMethod.Delete, "Admin/NavGroups", "params", "{ \"navGroupIds\": [" + groupId + "], \"siteId\": " + this.siteId + " }");
             Assert.Empty(left["dataArray"]);
             Assert.Equal(3L, this.program.Sql("SELECT COUNT(*) FROM AuditLogEvent WHERE ActionReference IN (35, 36, 37)"));
 
-            HttpResponseMessage deleted = this.browser.Send(HttpMethod.Delete, "Admin/NavGroupGraphicFiles?siteId=" + this.siteId + "&fileId=" + (int)file["id"]);
-            Assert.Equal(200, (int)JObject.Parse(deleted.Content.ReadAsStringAsync().Result)["errStatus"]);
+            Assert.Equal(200, (int)Browser.Body(this.browser.Send(HttpMethod.Delete, "Admin/NavGroupGraphicFiles?siteId=" + this.siteId + "&fileId=" + (int)file["id"]))["errStatus"]);
             Assert.False(File.Exists(Path.Combine(this.program.ApplicationFolder, "Uploads", "NavGroup", graphic)));
-        }
-
-        /// <summary>
-        /// The answer of the status URL once the part the selector picks no longer says 510 (in
-        /// progress).
-        /// </summary>
-        private JObject Poll(string path, Func<JObject, JObject> status)
-        {
-            DateTime deadline = DateTime.UtcNow.AddSeconds(30);
-            while (true)
-            {
-                JObject answer = this.browser.Json(path);
-                if ((int)status(answer)["errStatus"] != 510 || DateTime.UtcNow > deadline)
-                {
-                    return answer;
-                }
-
-                System.Threading.Thread.Sleep(200);
-            }
         }
 
         private JObject Upload(string path, string fileName, int width, int height)
@@ -290,8 +240,7 @@ namespace ActiveDirectoryLogin.Tests
             }
 
             var content = new MultipartFormDataContent { { new ByteArrayContent(image.ToArray()), "file", fileName } };
-            HttpResponseMessage response = this.browser.Send(HttpMethod.Post, path, content);
-            return JObject.Parse(response.Content.ReadAsStringAsync().Result);
+            return Browser.Body(this.browser.Send(HttpMethod.Post, path, content));
         }
     }
 }

@@ -9,11 +9,10 @@ namespace ActiveDirectoryLogin.Tests
     using System.Net;
     using System.Net.Http;
     using System.Net.Sockets;
-    using System.Threading;
     using System.Threading.Tasks;
     using Newtonsoft.Json.Linq;
-    using RCWebViewDBLibrary.Components.User_Passwords;
     using Xunit;
+    using static ActiveDirectoryLogin.Tests.Browser;
 
     /// <summary>
     /// Sites and systems administered by an administrator of the started program.
@@ -53,7 +52,6 @@ namespace ActiveDirectoryLogin.Tests
         public AdminSitesTests(StartedProgram program)
         {
             this.program = program;
-            program.Sql("INSERT INTO Users (UserID, IsAdmin, LoginPasswordHash) SELECT 'mayor', 1, @p0 WHERE NOT EXISTS (SELECT 1 FROM Users WHERE UserID = 'mayor')", new LoginPasswordEncrypter("Mayor1").Hash);
         }
 
         [Fact]
@@ -85,7 +83,7 @@ namespace ActiveDirectoryLogin.Tests
         [Fact]
         public void ABannerImageIsUploadedScaledListedAndDeleted()
         {
-            int site = this.NewSite("Quay");
+            int site = this.program.NewSite("Quay");
             using (Browser browser = this.LogIn())
             using (var image = new Bitmap(120, 30))
             using (var stream = new MemoryStream())
@@ -111,7 +109,7 @@ namespace ActiveDirectoryLogin.Tests
         [Fact]
         public void TheSmtpSettingsAreTestedAgainstTheServer()
         {
-            int site = this.NewSite("Pier");
+            int site = this.program.NewSite("Pier");
             var server = new TcpListener(IPAddress.Loopback, 0);
             server.Start();
             int port = ((IPEndPoint)server.LocalEndpoint).Port;
@@ -130,7 +128,7 @@ namespace ActiveDirectoryLogin.Tests
         [Fact]
         public void ASystemIsAddedReachedUpdatedListedAndDeleted()
         {
-            int site = this.NewSite("Wharf");
+            int site = this.program.NewSite("Wharf");
             using (Browser browser = this.LogIn())
             {
                 JObject added = Poll(browser, "Admin/Systems/Status", browser.Post("Admin/Systems", "siteId", site.ToString(), "systemSettings", "{\"name\":\"Cranes\",\"jobDirectory\":\"/jobs/cranes/\",\"advanced\":{\"pollRate\":5}}"));
@@ -205,28 +203,7 @@ namespace ActiveDirectoryLogin.Tests
             return lines;
         }
 
-        private static JObject Poll(Browser browser, string statusPath, JObject started)
-        {
-            for (int i = 0; i < 100; i++)
-            {
-                JObject status = browser.Json(statusPath + "?processId=" + (string)started["processId"]);
-                if ((int)status["errStatus"] != 510)
-                {
-                    return status;
-                }
-
-                Thread.Sleep(200);
-            }
-
-            throw new TimeoutException("The task did not end.");
-        }
-
-        private static JObject Body(HttpResponseMessage response) => JObject.Parse(response.Content.ReadAsStringAsync().Result);
-
-        private static FormUrlEncodedContent Form(params object[] pairs)
-        {
-            return new FormUrlEncodedContent(Enumerable.Range(0, pairs.Length / 2).Select(i => new KeyValuePair<string, string>((string)pairs[2 * i], Convert.ToString(pairs[2 * i + 1]))));
-        }
+        private static JObject Poll(Browser browser, string statusPath, JObject started) => browser.Poll(statusPath + "?processId=" + (string)started["processId"]);
 
         private HttpStatusCode Visit(string path)
         {
@@ -236,17 +213,6 @@ namespace ActiveDirectoryLogin.Tests
             }
         }
 
-        private int NewSite(string path)
-        {
-            this.program.Sql("INSERT INTO Site (SiteName, Path) VALUES (@p0, @p0)", path);
-            return Convert.ToInt32(this.program.Sql("SELECT Id FROM Site WHERE Path = @p0", path));
-        }
-
-        private Browser LogIn()
-        {
-            var browser = new Browser(this.program);
-            Assert.Equal(210, (int)browser.LogIn("mayor", "Mayor1")["code"]);
-            return browser;
-        }
+        private Browser LogIn() => this.program.LogIn("mayor", "Mayor1");
     }
 }

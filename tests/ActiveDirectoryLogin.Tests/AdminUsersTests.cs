@@ -1,14 +1,12 @@
 namespace ActiveDirectoryLogin.Tests
 {
     using System;
-    using System.Collections.Generic;
     using System.Globalization;
     using System.Linq;
     using System.Net.Http;
-    using System.Threading;
     using Newtonsoft.Json.Linq;
-    using RCWebViewDBLibrary.Components.User_Passwords;
     using Xunit;
+    using static ActiveDirectoryLogin.Tests.Browser;
 
     /// <summary>
     /// Users and roles administered by an administrator of the started program.
@@ -21,13 +19,12 @@ namespace ActiveDirectoryLogin.Tests
         public AdminUsersTests(StartedProgram program)
         {
             this.program = program;
-            program.Sql("INSERT INTO Users (UserID, IsAdmin, LoginPasswordHash) SELECT 'warden', 1, @p0 WHERE NOT EXISTS (SELECT 1 FROM Users WHERE UserID = 'warden')", new LoginPasswordEncrypter("Warden1").Hash);
         }
 
         [Fact]
         public void AUserIsAddedReadEditedGivenSystemsAndDeleted()
         {
-            int site = this.NewSite("Works", "Press", "Oven");
+            int site = this.program.NewSite("Works", "Press", "Oven");
             int press = Convert.ToInt32(this.program.Sql("SELECT Id FROM Systems WHERE SystemName = 'Press'"));
             using (Browser browser = this.LogIn())
             {
@@ -79,7 +76,7 @@ namespace ActiveDirectoryLogin.Tests
         [Fact]
         public void UsersAreListedInRangesSortedAndSearched()
         {
-            int site = this.NewSite("Yard");
+            int site = this.program.NewSite("Yard");
             foreach (string name in new[] { "crane2", "crane10", "crane1", "hoist" })
             {
                 this.program.Sql("INSERT INTO Users (UserID, Name, SiteId) VALUES (@p0, @p0, @p1)", name, site);
@@ -100,7 +97,7 @@ namespace ActiveDirectoryLogin.Tests
         [Fact]
         public void RolesAreAddedUpdatedAndDeletedButNeverLeaveTheSiteWithoutAUserAdministrator()
         {
-            int site = this.NewSite("Dock");
+            int site = this.program.NewSite("Dock");
             using (Browser browser = this.LogIn())
             {
                 Assert.Equal(200, (int)browser.Json("Admin/Role/CheckName?siteId=" + site + "&roleName=Stevedores")["errStatus"]);
@@ -133,47 +130,11 @@ namespace ActiveDirectoryLogin.Tests
         {
             browser.RequestKey();
             var user = new JObject { ["siteId"] = site, ["username"] = name, ["name"] = name.ToUpperInvariant(), ["password"] = browser.Encrypt(password), ["approvalPassword"] = browser.Encrypt("Approve1"), ["loginInfo"] = new JObject() };
-            string process = (string)browser.Post("Admin/Users", "params", user.ToString())["processId"];
-            for (int i = 0; i < 100; i++)
-            {
-                JObject status = browser.Json("Admin/Users/Status?processId=" + process);
-                if ((int)status["errStatus"] != 510)
-                {
-                    return status;
-                }
-
-                Thread.Sleep(200);
-            }
-
-            throw new TimeoutException("The user was not added.");
+            return browser.Poll("Admin/Users/Status?processId=" + (string)browser.Post("Admin/Users", "params", user.ToString())["processId"]);
         }
 
         private static string[] UserIds(Browser browser, string path) => JArray.Parse(browser.Text(path)).Select(user => (string)user["UserId"]).ToArray();
 
-        private static JObject Body(HttpResponseMessage response) => JObject.Parse(response.Content.ReadAsStringAsync().Result);
-
-        private static FormUrlEncodedContent Form(params object[] pairs)
-        {
-            return new FormUrlEncodedContent(Enumerable.Range(0, pairs.Length / 2).Select(i => new KeyValuePair<string, string>((string)pairs[2 * i], Convert.ToString(pairs[2 * i + 1], CultureInfo.InvariantCulture))));
-        }
-
-        private int NewSite(string path, params string[] systems)
-        {
-            this.program.Sql("INSERT INTO Site (SiteName, Path) VALUES (@p0, @p0)", path);
-            int site = Convert.ToInt32(this.program.Sql("SELECT Id FROM Site WHERE Path = @p0", path));
-            foreach (string system in systems)
-            {
-                this.program.Sql("INSERT INTO Systems (SiteId, SystemName) VALUES (@p0, @p1)", site, system);
-            }
-
-            return site;
-        }
-
-        private Browser LogIn()
-        {
-            var browser = new Browser(this.program);
-            Assert.Equal(210, (int)browser.LogIn("warden", "Warden1")["code"]);
-            return browser;
-        }
+        private Browser LogIn() => this.program.LogIn("warden", "Warden1");
     }
 }

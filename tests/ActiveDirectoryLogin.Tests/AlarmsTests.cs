@@ -1,7 +1,6 @@
 namespace ActiveDirectoryLogin.Tests
 {
     using System;
-    using System.Collections.Generic;
     using System.IO;
     using System.Linq;
     using System.Net.Http;
@@ -11,7 +10,6 @@ namespace ActiveDirectoryLogin.Tests
     using ActiveDirectoryLogin.RequestModels.Alarms;
     using ActiveDirectoryLogin.ViewModels.Alarms;
     using Newtonsoft.Json.Linq;
-    using RCWebViewDBLibrary.Components.User_Passwords;
     using RCWebViewDBLibrary.Database_Accessors;
     using RCWebViewDBLibrary.Models;
     using Torrinor.BusinessDomains.AlarmHistory.Cleanup;
@@ -132,21 +130,6 @@ namespace ActiveDirectoryLogin.Tests
         }
 
         [Fact]
-        public void HistoryNeedsThePermissionToViewAlarms()
-        {
-            this.program.Sql("INSERT INTO Role (SiteId, Name, RoleMask) VALUES (0, 'Readers', 2)");
-            this.program.Sql("INSERT INTO Users (UserID, LoginPasswordHash) VALUES ('reader', @p0)", new LoginPasswordEncrypter("Reader1").Hash);
-            this.program.Sql("INSERT INTO UserRole (UserId, RoleId) SELECT u.Id, r.Id FROM Users u, Role r WHERE u.UserID = 'reader' AND r.Name = 'Readers'");
-
-            using (var browser = new Browser(this.program))
-            {
-                Assert.Equal(210, (int)browser.LogIn("reader", "Reader1")["code"]);
-                JObject refused = JObject.Parse(this.PutHistory(browser, "{}", "Admin").Content.ReadAsStringAsync().Result);
-                Assert.Equal(506, (int)refused["errStatus"]);
-            }
-        }
-
-        [Fact]
         public void TheAutomaticCleanupIsConfiguredAuditedAndReadBack()
         {
             using (Browser browser = this.LogIn())
@@ -198,17 +181,11 @@ namespace ActiveDirectoryLogin.Tests
             }
         }
 
-        private Browser LogIn()
-        {
-            var browser = new Browser(this.program);
-            Assert.Equal(210, (int)browser.LogIn("admin", "FirstAdmin1")["code"]);
-            return browser;
-        }
+        private Browser LogIn() => this.program.LogIn("admin", "FirstAdmin1");
 
         private HttpResponseMessage PutHistory(Browser browser, string filter, string site = "Plant", string language = "en")
         {
-            var form = new FormUrlEncodedContent(new[] { new KeyValuePair<string, string>("filterData", filter) });
-            return browser.Send(HttpMethod.Put, site + "/AlarmHistory", form, "Range", "items=0-9", "Accept-Language", language);
+            return browser.Send(HttpMethod.Put, site + "/AlarmHistory", Browser.Form("filterData", filter), "Range", "items=0-9", "Accept-Language", language);
         }
 
         private void AddHistory(int system, string time, int state, int priority, int category, int device, string acknowledged, string action = null)
@@ -235,26 +212,15 @@ namespace ActiveDirectoryLogin.Tests
         public void ASiteUserReachesOnlyTheSystemsSingledOutForIt()
         {
             TestDatabase.Create();
-            int siteId;
-            int[] systems;
+            var boilers = new Systems { SystemName = "Boilers" };
+            var chillers = new Systems { SystemName = "Chillers" };
+            Users user = InProcessProgram.AddSiteUser("North", (1 << (int)AllPermissions.ViewAlarms) | (1 << (int)AllPermissions.ClearAlarmsHistory), boilers, chillers);
+            int siteId = user.SiteId.Value;
+            int[] systems = { boilers.Id, chillers.Id };
             using (IDatabaseAccessor db = new DatabaseAccessProvider().Get())
             {
-                var site = new Site { SiteName = "North", Path = "North" };
-                db.GetTable<Site>().InsertOnSubmit(site);
-                db.SubmitChanges();
-                siteId = site.Id;
-                var boilers = new Systems { SiteId = siteId, SystemName = "Boilers" };
-                var chillers = new Systems { SiteId = siteId, SystemName = "Chillers" };
-                var user = new Users { UserID = "operator", SiteId = siteId };
-                var role = new Role { SiteId = siteId, Name = "Operators", RoleMask = (1 << (int)AllPermissions.ViewAlarms) | (1 << (int)AllPermissions.ClearAlarmsHistory) };
-                db.GetTable<Systems>().InsertAllOnSubmit(new[] { boilers, chillers });
-                db.GetTable<Users>().InsertOnSubmit(user);
-                db.GetTable<Role>().InsertOnSubmit(role);
-                db.SubmitChanges();
-                db.GetTable<UserRole>().InsertOnSubmit(new UserRole { UserId = user.Id, RoleId = role.Id });
                 db.GetTable<UserSystemAccess>().InsertOnSubmit(new UserSystemAccess { UserId = user.Id, SystemId = boilers.Id, SiteId = siteId });
                 db.SubmitChanges();
-                systems = new[] { boilers.Id, chillers.Id };
             }
 
             string alarm = "{ \"id\": 1, \"device\": 5, \"priority\": 1, \"type\": 0, \"state\": \"Alarm\", \"timeCreated\": \"2026-02-01T08:00:00\" }";

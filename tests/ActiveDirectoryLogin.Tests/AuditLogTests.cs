@@ -2,7 +2,6 @@ namespace ActiveDirectoryLogin.Tests
 {
     using System;
     using System.Collections.Generic;
-    using System.Diagnostics;
     using System.IO;
     using System.IO.Packaging;
     using System.Linq;
@@ -16,6 +15,7 @@ namespace ActiveDirectoryLogin.Tests
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;
     using Xunit;
+    using static ActiveDirectoryLogin.Tests.Browser;
 
     /// <summary>
     /// The audit log through the started program, from an Admin session: the site "Plant" signs
@@ -178,11 +178,6 @@ namespace ActiveDirectoryLogin.Tests
             return browser.Send(HttpMethod.Put, "Plant/AuditLog/", Form("filterData", JsonConvert.SerializeObject(filter)), "Range", range);
         }
 
-        private static HttpContent Form(params string[] form)
-        {
-            return new FormUrlEncodedContent(Enumerable.Range(0, form.Length / 2).Select(i => new KeyValuePair<string, string>(form[2 * i], form[(2 * i) + 1])));
-        }
-
         private static IEnumerable<string> Details(Browser browser, object filter)
         {
             string text = Load(browser, filter).Content.ReadAsStringAsync().Result;
@@ -227,7 +222,7 @@ namespace ActiveDirectoryLogin.Tests
                     File.Move(this.storeFile, this.storeFile + ".before-tests");
                 }
 
-                this.Certificate = MakeCertificate(this.storeFile);
+                this.Certificate = StartedProgram.MakeCertificate(this.storeFile, "AuditLogTests");
                 this.Program.Sql("UPDATE Users SET ForcePasswordReset = 0");
                 this.Program.Sql("INSERT INTO Site (SiteName, Path) VALUES ('Plant', 'Plant'), ('Mill', 'Mill')");
                 this.Program.Sql("INSERT INTO SiteCertificate (SiteId, Thumbprint) SELECT Id, @p0 FROM Site WHERE Path = 'Plant'", this.Certificate.Thumbprint);
@@ -241,12 +236,7 @@ namespace ActiveDirectoryLogin.Tests
 
             public int PlantId => 1;
 
-            public Browser LogIn()
-            {
-                var browser = new Browser(this.Program);
-                Assert.Equal(210, (int)browser.LogIn("admin", "FirstAdmin1")["code"]);
-                return browser;
-            }
+            public Browser LogIn() => this.Program.LogIn("admin", "FirstAdmin1");
 
             public int AddSystem(string name)
             {
@@ -260,32 +250,6 @@ namespace ActiveDirectoryLogin.Tests
                 if (File.Exists(this.storeFile + ".before-tests"))
                 {
                     File.Move(this.storeFile + ".before-tests", this.storeFile);
-                }
-            }
-
-            /// <summary>
-            /// A self-signed RSA certificate with its private key, made with openssl, written as
-            /// the store's file (PKCS#12 without password).
-            /// </summary>
-            private static X509Certificate2 MakeCertificate(string file)
-            {
-                Directory.CreateDirectory(Path.GetDirectoryName(file));
-                string key = Path.GetTempFileName();
-                string certificate = Path.GetTempFileName();
-                Run("req -x509 -newkey rsa:2048 -nodes -days 2 -subj /CN=AuditLogTests -keyout " + key + " -out " + certificate);
-                Run("pkcs12 -export -passout pass: -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1 -inkey " + key + " -in " + certificate + " -out " + file);
-                File.Delete(key);
-                File.Delete(certificate);
-                return new X509Certificate2(File.ReadAllBytes(file), string.Empty);
-            }
-
-            private static void Run(string arguments)
-            {
-                using (Process openssl = Process.Start(new ProcessStartInfo("openssl", arguments) { UseShellExecute = false, RedirectStandardError = true }))
-                {
-                    openssl.StandardError.ReadToEnd();
-                    openssl.WaitForExit();
-                    Assert.Equal(0, openssl.ExitCode);
                 }
             }
         }

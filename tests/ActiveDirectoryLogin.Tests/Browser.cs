@@ -2,10 +2,12 @@ namespace ActiveDirectoryLogin.Tests
 {
     using System;
     using System.Collections.Generic;
+    using System.Globalization;
     using System.Linq;
     using System.Net.Http;
     using System.Security.Cryptography;
     using System.Text;
+    using System.Threading;
     using Newtonsoft.Json.Linq;
 
     /// <summary>
@@ -41,17 +43,39 @@ namespace ActiveDirectoryLogin.Tests
             }
         }
 
-        public JObject Post(string path, params string[] form)
-        {
-            var pairs = new List<KeyValuePair<string, string>>();
-            for (int i = 0; i + 1 < form.Length; i += 2)
-            {
-                pairs.Add(new KeyValuePair<string, string>(form[i], form[i + 1]));
-            }
+        public JObject Post(string path, params string[] form) => this.SendForm(HttpMethod.Post, path, form);
 
-            var request = new HttpRequestMessage(HttpMethod.Post, path) { Content = new FormUrlEncodedContent(pairs) };
-            request.Headers.Add("Origin", this.program.Address.GetLeftPart(UriPartial.Authority));
-            return JObject.Parse(this.client.SendAsync(request).Result.Content.ReadAsStringAsync().Result);
+        /// <summary>
+        /// The JSON answer of a same-origin request with the form given as name, value, ...
+        /// </summary>
+        public JObject SendForm(HttpMethod method, string path, params object[] form) => Body(this.Send(method, path, Form(form)));
+
+        /// <summary>
+        /// The answer of a background operation's status URL once the part that the selector picks
+        /// (all of it without one) no longer says 510 (in progress), or after thirty seconds.
+        /// </summary>
+        public JObject Poll(string path, Func<JObject, JToken> part = null)
+        {
+            for (int attempt = 0; ; attempt++)
+            {
+                JObject answer = this.Json(path);
+                if ((int)(part?.Invoke(answer) ?? answer)["errStatus"] != 510 || attempt == 150)
+                {
+                    return answer;
+                }
+
+                Thread.Sleep(200);
+            }
+        }
+
+        public static JObject Body(HttpResponseMessage response) => JObject.Parse(response.Content.ReadAsStringAsync().Result);
+
+        /// <summary>
+        /// A form of the pairs given as name, value, ...
+        /// </summary>
+        public static FormUrlEncodedContent Form(params object[] pairs)
+        {
+            return new FormUrlEncodedContent(Enumerable.Range(0, pairs.Length / 2).Select(i => new KeyValuePair<string, string>((string)pairs[2 * i], Convert.ToString(pairs[(2 * i) + 1], CultureInfo.InvariantCulture))));
         }
 
         /// <summary>

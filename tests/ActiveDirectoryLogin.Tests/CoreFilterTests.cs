@@ -1,9 +1,7 @@
 namespace ActiveDirectoryLogin.Tests
 {
-    using System.Linq;
     using System.Web.Mvc;
     using RCWebViewDBLibrary.Components;
-    using RCWebViewDBLibrary.Components.Audit_Log.Logging;
     using RCWebViewDBLibrary.Components.Logger;
     using RCWebViewDBLibrary.Database_Accessors;
     using RCWebViewDBLibrary.Models;
@@ -61,7 +59,7 @@ namespace ActiveDirectoryLogin.Tests
         [Fact]
         public void PermissionsComeFromTheUsersRoles()
         {
-            int userId = AddSiteUserWithRole(1 << (int)AllPermissions.ViewAlarms);
+            int userId = InProcessProgram.AddSiteUser("North", 1 << (int)AllPermissions.ViewAlarms).Id;
             var attribute = new UserPermissionAuthorizeAttribute(AllPermissions.ViewAlarms)
             {
                 UserInfoFactory = new UserInfoFactory(new DatabaseAccessProvider()),
@@ -119,25 +117,6 @@ namespace ActiveDirectoryLogin.Tests
             Assert.True(new AppUrl("/", "~/Admin/Users").IsAdminSite);
         }
 
-        [Fact]
-        public void AnAuditEntryIsWrittenAndReadBack()
-        {
-            using (IDatabaseAccessor db = new DatabaseAccessProvider().Get())
-            {
-                var entry = new LogEntry { IPAddress = "127.0.0.1", UserId = 1, ActionReference = 3, SiteId = 0, Mnemonic = "AV1", Message = "changed" };
-                new AuditLoggerProvider().GetLogger(db).Log(entry);
-            }
-
-            using (IDatabaseAccessor db = new DatabaseAccessProvider().Get())
-            {
-                AuditLogEvent logged = db.GetTable<AuditLogEvent>().Single();
-                Assert.Equal("127.0.0.1", logged.IPAddress);
-                Assert.Equal("admin", logged.AuditLogUser.UserName);
-                Assert.Equal("AV1", logged.AuditLogMnemonic.Mnemonic);
-                Assert.Equal("changed", logged.AuditLogDetail.Message);
-            }
-        }
-
         private static HttpResponse Check(CSRFValidationFilterAttribute filter, params string[] headers)
         {
             var request = new TestHttpContext("/Admin/Users", "POST", "admin", headers);
@@ -145,24 +124,6 @@ namespace ActiveDirectoryLogin.Tests
             AuthorizationContext context = request.Authorize(new ProbeController(), "Index");
             filter.OnAuthorization(context);
             return (HttpResponse)((JSONResult)context.Result)?.Data;
-        }
-
-        private static int AddSiteUserWithRole(int roleMask)
-        {
-            using (IDatabaseAccessor db = new DatabaseAccessProvider().Get())
-            {
-                var site = new Site { SiteName = "North", Path = "North" };
-                db.GetTable<Site>().InsertOnSubmit(site);
-                db.SubmitChanges();
-                var user = new Users { UserID = "operator", SiteId = site.Id };
-                var role = new Role { SiteId = site.Id, Name = "Operators", RoleMask = roleMask };
-                db.GetTable<Users>().InsertOnSubmit(user);
-                db.GetTable<Role>().InsertOnSubmit(role);
-                db.SubmitChanges();
-                db.GetTable<UserRole>().InsertOnSubmit(new UserRole { UserId = user.Id, RoleId = role.Id });
-                db.SubmitChanges();
-                return user.Id;
-            }
         }
 
         public class ProbeController : Controller

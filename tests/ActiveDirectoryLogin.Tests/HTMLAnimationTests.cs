@@ -7,7 +7,6 @@ namespace ActiveDirectoryLogin.Tests
     using System.Net.Http;
     using System.Text;
     using Newtonsoft.Json.Linq;
-    using RCWebViewDBLibrary.Components.User_Passwords;
     using Xunit;
 
     /// <summary>
@@ -22,7 +21,6 @@ namespace ActiveDirectoryLogin.Tests
         public HTMLAnimationTests(StartedProgram program)
         {
             this.program = program;
-            program.Sql("INSERT INTO Users (UserID, IsAdmin, LoginPasswordHash) SELECT 'animator', 1, @p0 WHERE NOT EXISTS (SELECT 1 FROM Users WHERE UserID = 'animator')", new LoginPasswordEncrypter("Animator1").Hash);
         }
 
         [Fact]
@@ -31,9 +29,8 @@ namespace ActiveDirectoryLogin.Tests
             string folder = Path.Combine(this.program.ApplicationFolder, "Uploads", "Animations", "door");
             try
             {
-                using (var browser = new Browser(this.program))
+                using (Browser browser = this.program.LogIn("animator", "Animator1"))
                 {
-                    Assert.Equal(210, (int)browser.LogIn("animator", "Animator1")["code"]);
                     string stored = Upload(browser, "Admin/HTMLAnimation", "door.rca", Package());
                     Assert.Equal(new[] { "DialogConfig.json", "door.js", "index.html" }, JArray.Parse(stored).Select(name => (string)name).OrderBy(name => name));
 

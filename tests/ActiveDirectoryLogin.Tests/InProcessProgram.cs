@@ -7,6 +7,8 @@ namespace ActiveDirectoryLogin.Tests
     using System.Web.Routing;
     using Autofac;
     using Newtonsoft.Json.Linq;
+    using RCWebViewDBLibrary.Database_Accessors;
+    using RCWebViewDBLibrary.Models;
     using Torrinor.WebApp.AppStart;
     using Torrinor.WebApp.MVCInfrastructure;
     using Torrinor.WebView.Core.Legacy;
@@ -36,6 +38,34 @@ namespace ActiveDirectoryLogin.Tests
             }
 
             MvcApplication.RegisterRoutes(RouteTable.Routes);
+        }
+
+        /// <summary>
+        /// Adds the site (its name is its path) with the systems, and its user "operator" with the
+        /// role "Operators" of the permission bits; returns the user.
+        /// </summary>
+        public static Users AddSiteUser(string sitePath, int roleMask, params Systems[] systems)
+        {
+            using (IDatabaseAccessor db = new DatabaseAccessProvider().Get())
+            {
+                var site = new Site { SiteName = sitePath, Path = sitePath };
+                db.GetTable<Site>().InsertOnSubmit(site);
+                db.SubmitChanges();
+                var user = new Users { UserID = "operator", SiteId = site.Id };
+                var role = new Role { SiteId = site.Id, Name = "Operators", RoleMask = roleMask };
+                foreach (Systems system in systems)
+                {
+                    system.SiteId = site.Id;
+                }
+
+                db.GetTable<Systems>().InsertAllOnSubmit(systems);
+                db.GetTable<Users>().InsertOnSubmit(user);
+                db.GetTable<Role>().InsertOnSubmit(role);
+                db.SubmitChanges();
+                db.GetTable<UserRole>().InsertOnSubmit(new UserRole { UserId = user.Id, RoleId = role.Id });
+                db.SubmitChanges();
+                return user;
+            }
         }
 
         /// <summary>

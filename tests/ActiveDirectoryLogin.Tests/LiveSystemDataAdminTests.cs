@@ -1,14 +1,11 @@
 namespace ActiveDirectoryLogin.Tests
 {
     using System;
-    using System.Collections.Generic;
     using System.IO;
     using System.Linq;
     using System.Net;
     using System.Net.Http;
-    using System.Threading;
     using Newtonsoft.Json.Linq;
-    using RCWebViewDBLibrary.Components.User_Passwords;
     using Xunit;
 
     /// <summary>
@@ -29,7 +26,6 @@ namespace ActiveDirectoryLogin.Tests
             this.job = Path.Combine(Path.GetTempPath(), "rcwebview-job-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(this.job, "pic"));
             File.WriteAllText(Path.Combine(this.job, "config.json"), "{ \"controllers\": [ { \"device\": 1001, \"name\": \"Panel 1\" } ] }");
-            program.Sql("INSERT INTO Users (UserID, IsAdmin, LoginPasswordHash) SELECT 'livedata', 1, @p0 WHERE NOT EXISTS (SELECT 1 FROM Users WHERE UserID = 'livedata')", new LoginPasswordEncrypter("Livedata1").Hash);
             program.Sql("INSERT OR IGNORE INTO Site (Id, SiteName, Path) VALUES (1, 'Plant', 'Plant')");
             program.Sql("INSERT OR REPLACE INTO Systems (Id, SiteId, SystemName, ImagesPath, Protocol) VALUES (1, 1, 'Boilers', @p0, 1)", Path.Combine(this.job, "pic"));
             program.Sql("DELETE FROM Descriptor");
@@ -39,8 +35,7 @@ namespace ActiveDirectoryLogin.Tests
                 { ""mnemonic"": ""1001AV1"", ""name"": ""Zone temp"", ""properties"": { ""value"": ""21.5"" } },
                 { ""mnemonic"": ""1001NOT-CLS1"", ""name"": ""Critical"", ""properties"": { ""alarmPriority"": 1 } },
                 { ""mnemonic"": ""1001BO2"", ""name"": ""Pump"", ""properties"": { ""value"": ""0"", ""relinquishDefault"": ""0"", ""priorityArray"": [null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null] } } ] } ] } ] }");
-            this.browser = new Browser(program);
-            Assert.Equal(210, (int)this.browser.LogIn("livedata", "Livedata1")["code"]);
+            this.browser = program.LogIn("livedata", "Livedata1");
         }
 
         public void Dispose()
@@ -132,11 +127,11 @@ namespace ActiveDirectoryLogin.Tests
             Assert.Equal("WV_PLACEHOLDER", (string)reports[0]["Name"]);
             Assert.Equal("Boiler points", (string)reports[1]["Name"]);
 
-            Assert.Equal(200, (int)this.Send(HttpMethod.Put, "Admin/PointReports/Update", "systemId", "1", "reports", "[{\"Mnemonic\":\"PRP2\",\"Name\":\"Pumps\",\"Security\":0}]")["errStatus"]);
-            Assert.Equal(514, (int)this.Send(HttpMethod.Put, "Admin/PointReports/Update", "systemId", "1", "reports", "[{\"Mnemonic\":\"PRP9\",\"Name\":\"None\"}]")["errStatus"]);
+            Assert.Equal(200, (int)this.browser.SendForm(HttpMethod.Put, "Admin/PointReports/Update", "systemId", "1", "reports", "[{\"Mnemonic\":\"PRP2\",\"Name\":\"Pumps\",\"Security\":0}]")["errStatus"]);
+            Assert.Equal(514, (int)this.browser.SendForm(HttpMethod.Put, "Admin/PointReports/Update", "systemId", "1", "reports", "[{\"Mnemonic\":\"PRP9\",\"Name\":\"None\"}]")["errStatus"]);
             Assert.Equal("Pumps", (string)this.browser.Json("Admin/PointReports/Read?systemId=1")["data"][1]["Name"]);
 
-            Assert.Equal(200, (int)this.Send(HttpMethod.Delete, "Admin/PointReports/Delete", "systemId", "1", "instances", "PRP2")["errStatus"]);
+            Assert.Equal(200, (int)this.browser.SendForm(HttpMethod.Delete, "Admin/PointReports/Delete", "systemId", "1", "instances", "PRP2")["errStatus"]);
             Assert.Empty(this.browser.Json("Admin/PointReports/Read?systemId=1")["data"]);
         }
 
@@ -144,14 +139,14 @@ namespace ActiveDirectoryLogin.Tests
         public void APointsReportsPointsAreAddedReadChangedAndRemoved()
         {
             this.browser.Post("Admin/PointReports/Create", "systemId", "1", "name", "Boiler points", "mne", "PRP1");
-            Assert.Equal(200, (int)this.Send(HttpMethod.Put, "Admin/PointsReport/Update", "SystemId", "1", "Mnemonic", "PRP1", "ReportName", "Boiler points", "PointsMnemonics", "1001AV1", "PointsMnemonics", "1001BO2", "columnShow", "{}")["errStatus"]);
+            Assert.Equal(200, (int)this.browser.SendForm(HttpMethod.Put, "Admin/PointsReport/Update", "SystemId", "1", "Mnemonic", "PRP1", "ReportName", "Boiler points", "PointsMnemonics", "1001AV1", "PointsMnemonics", "1001BO2", "columnShow", "{}")["errStatus"]);
             Assert.Equal(2, (int)this.browser.Json("Admin/PointsReport/?systemId=1&mne=PRP1")["data"]["pointCount"]);
             JArray data = (JArray)this.browser.Json("Admin/PointsReport/GetData?systemId=1&mne=PRP1")["data"];
             Assert.Equal("21.5", (string)data[0]["value"]["value"]);
             Assert.Equal(0, (int)data[1]["value"]["value"]);
 
             string pump = "[{\"mne\":\"1001BO2\",\"value\":{\"type\":\"binary\",\"value\":1},\"description\":\"\",\"autoManual\":1,\"changeMask\":6}]";
-            JObject saving = this.Send(HttpMethod.Put, "Admin/PointsReport/", "systemId", "1", "siteId", "1", "mne", "PRP1", "points", pump);
+            JObject saving = this.browser.SendForm(HttpMethod.Put, "Admin/PointsReport/", "systemId", "1", "siteId", "1", "mne", "PRP1", "points", pump);
             Assert.Equal(510, (int)saving["errStatus"]);
             JObject saved = this.browser.Json("Admin/PointsReport/Status?systemId=1&mne=PRP1&processId=" + (string)saving["data"]["processId"]);
             Assert.Equal(200, (int)saved["errStatus"]);
@@ -159,7 +154,7 @@ namespace ActiveDirectoryLogin.Tests
             Assert.Equal(1, (int)changed["value"]["value"]);
             Assert.Equal(8, (int)changed["priority"]);
 
-            Assert.Equal(200, (int)this.Send(HttpMethod.Delete, "Admin/PointsReport", "SystemId", "1", "Mnemonic", "PRP1", "ReportName", "Boiler points", "PointsPositions", "1")["errStatus"]);
+            Assert.Equal(200, (int)this.browser.SendForm(HttpMethod.Delete, "Admin/PointsReport", "SystemId", "1", "Mnemonic", "PRP1", "ReportName", "Boiler points", "PointsPositions", "1")["errStatus"]);
             Assert.Equal("1001BO2", (string)this.browser.Json("Admin/PointsReport/?systemId=1&mne=PRP1")["data"]["pointList"][0]["mne"]);
         }
 
@@ -167,8 +162,8 @@ namespace ActiveDirectoryLogin.Tests
         public void PanelFilesAreBackedUpListedAndRestored()
         {
             this.program.Sql("UPDATE Systems SET ImagesPath = @p0 WHERE Id = 1", this.job + "\\pic");
-            JObject backup = this.Send(HttpMethod.Put, "Admin/PanelFile/backup", "userId", "1", "systemId", "1", "needsBundling", "false", "devices", "1001", "filename", "boiler");
-            Assert.Equal(200, (int)this.PollUntilDone("Admin/PanelFile/backup/status?systemId=1&userId=1&processId=" + (string)backup["processId"])["errStatus"]);
+            JObject backup = this.browser.SendForm(HttpMethod.Put, "Admin/PanelFile/backup", "userId", "1", "systemId", "1", "needsBundling", "false", "devices", "1001", "filename", "boiler");
+            Assert.Equal(200, (int)this.browser.Poll("Admin/PanelFile/backup/status?systemId=1&userId=1&processId=" + (string)backup["processId"])["errStatus"]);
             Assert.True(File.Exists(Path.Combine(this.job, "pan", "boiler.pan")));
 
             JObject files = this.browser.Json("Admin/PanelFile?systemId=1");
@@ -177,8 +172,8 @@ namespace ActiveDirectoryLogin.Tests
 
             string data = Path.Combine(this.program.ApplicationFolder, "App_Data", "DeviceService.json");
             File.WriteAllText(data, File.ReadAllText(data).Replace("21.5", "30"));
-            JObject restore = this.Send(HttpMethod.Put, "Admin/PanelFile/restore", "userId", "1", "systemId", "1", "devices", "1001");
-            Assert.Equal(200, (int)this.PollUntilDone("Admin/PanelFile/restore/status?systemId=1&userId=1&processId=" + (string)restore["processId"])["errStatus"]);
+            JObject restore = this.browser.SendForm(HttpMethod.Put, "Admin/PanelFile/restore", "userId", "1", "systemId", "1", "devices", "1001");
+            Assert.Equal(200, (int)this.browser.Poll("Admin/PanelFile/restore/status?systemId=1&userId=1&processId=" + (string)restore["processId"])["errStatus"]);
             Assert.Contains("21.5", File.ReadAllText(data));
             Assert.Equal("restore", (string)this.browser.Json("Admin/PanelFile/Log?systemId=1")["type"]);
         }
@@ -192,13 +187,13 @@ namespace ActiveDirectoryLogin.Tests
             Assert.Equal(200, (int)added["errStatus"]);
             Assert.Equal("1001NOT-CLS4", (string)added["notificationClass"]["mne"]);
 
-            JObject update = this.Send(HttpMethod.Put, "Admin/NotificationClass", "systemId", "1", "mne", "1001NOT-CLSS", "data", "[{\"mne\":\"1001NOT-CLS1\",\"name\":\"Critical alarms\",\"alarmPriority\":{\"toAlarmPriority\":3}}]");
-            Assert.Equal(200, (int)this.PollUntilDone("Admin/NotificationClass/status?processId=" + (string)update["processId"])["errStatus"]);
+            JObject update = this.browser.SendForm(HttpMethod.Put, "Admin/NotificationClass", "systemId", "1", "mne", "1001NOT-CLSS", "data", "[{\"mne\":\"1001NOT-CLS1\",\"name\":\"Critical alarms\",\"alarmPriority\":{\"toAlarmPriority\":3}}]");
+            Assert.Equal(200, (int)this.browser.Poll("Admin/NotificationClass/status?processId=" + (string)update["processId"])["errStatus"]);
             JToken critical = this.browser.Json("Admin/NotificationClass?systemId=1&mne=1001NOT-CLSS")["data"]["data"][0];
             Assert.Equal("Critical alarms", (string)critical["name"]);
             Assert.Equal(3, (int)critical["alarmPriority"]["toAlarmPriority"]);
 
-            Assert.Equal(200, (int)this.Send(HttpMethod.Delete, "Admin/NotificationClass", "systemId", "1", "mne", "1001NOT-CLS4")["errStatus"]);
+            Assert.Equal(200, (int)this.browser.SendForm(HttpMethod.Delete, "Admin/NotificationClass", "systemId", "1", "mne", "1001NOT-CLS4")["errStatus"]);
             Assert.Single(this.browser.Json("Admin/NotificationClass?systemId=1&mne=1001NOT-CLSS")["data"]["data"]);
         }
 
@@ -223,7 +218,7 @@ namespace ActiveDirectoryLogin.Tests
             Assert.Equal("East", (string)contents["BlockName"]);
             Assert.Equal(2, ((JArray)contents["Schedules"]).Count);
 
-            Assert.Equal(200, (int)this.Send(HttpMethod.Delete, "Admin/BlockManager/", "siteId", "1", "blockId", building.ToString())["errStatus"]);
+            Assert.Equal(200, (int)this.browser.SendForm(HttpMethod.Delete, "Admin/BlockManager/", "siteId", "1", "blockId", building.ToString())["errStatus"]);
             Assert.Equal(502, (int)this.browser.Json("Admin/BlockManager/Schedules?blockId=" + building)["errStatus"]);
         }
 
@@ -231,32 +226,9 @@ namespace ActiveDirectoryLogin.Tests
         {
             JObject started = this.browser.Json(start);
             Assert.Equal(510, (int)started["errStatus"]);
-            JObject polled = this.PollUntilDone(status + "?processId=" + (string)started["processId"]);
+            JObject polled = this.browser.Poll(status + "?processId=" + (string)started["processId"]);
             Assert.Equal(200, (int)polled["errStatus"]);
             return polled;
-        }
-
-        private JObject PollUntilDone(string status)
-        {
-            JObject polled = this.browser.Json(status);
-            for (int attempt = 0; attempt < 50 && (int)polled["errStatus"] == 510; attempt++)
-            {
-                Thread.Sleep(200);
-                polled = this.browser.Json(status);
-            }
-
-            return polled;
-        }
-
-        private JObject Send(HttpMethod method, string path, params string[] form)
-        {
-            var pairs = new List<KeyValuePair<string, string>>();
-            for (int i = 0; i + 1 < form.Length; i += 2)
-            {
-                pairs.Add(new KeyValuePair<string, string>(form[i], form[i + 1]));
-            }
-
-            return JObject.Parse(this.browser.Send(method, path, new FormUrlEncodedContent(pairs)).Content.ReadAsStringAsync().Result);
         }
 
         private JObject BACnet(int service, params byte[] request)

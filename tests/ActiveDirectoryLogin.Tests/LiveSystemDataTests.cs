@@ -22,34 +22,12 @@ namespace ActiveDirectoryLogin.Tests
             TestDatabase.Create();
             this.job = Path.Combine(Path.GetTempPath(), "rcwebview-job-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(this.job, "pic", "animation"));
-            LiveSystemDataTests.AddSiteSystemAndUser(Path.Combine(this.job, "pic"), (1 << 0) | (1 << 1) | (1 << 2));
+            InProcessProgram.AddSiteUser("Plant", (1 << 0) | (1 << 1) | (1 << 2), new Systems { SystemName = "Boilers", ImagesPath = Path.Combine(this.job, "pic"), Protocol = 1 });
             Directory.CreateDirectory(Path.Combine(TestHttpContext.Folder, "App_Data"));
             File.WriteAllText(Path.Combine(TestHttpContext.Folder, "App_Data", "DeviceService.json"), @"{ ""systems"": [ { ""id"": 1, ""devices"": [ { ""instance"": 1001, ""name"": ""Panel 1"",
                 ""objects"": [ { ""mnemonic"": ""1001AV1"", ""name"": ""Zone temp"", ""properties"": { ""value"": ""21.5"" } } ] } ],
                 ""alarms"": [ { ""id"": 7, ""device"": 1001, ""source"": ""1001AV1"", ""sourceName"": ""Zone temp"", ""priority"": 2, ""state"": ""Alarm"", ""message"": ""High"" } ] } ] }");
             InProcessProgram.Start();
-        }
-
-        /// <summary>
-        /// Adds the site Plant, its system Boilers (id 1) with its pictures in the folder, and its
-        /// user "operator" with a role of the permission bits.
-        /// </summary>
-        private static void AddSiteSystemAndUser(string picFolder, int roleMask)
-        {
-            using (IDatabaseAccessor db = new DatabaseAccessProvider().Get())
-            {
-                var site = new Site { SiteName = "Plant", Path = "Plant" };
-                db.GetTable<Site>().InsertOnSubmit(site);
-                db.SubmitChanges();
-                var user = new Users { UserID = "operator", SiteId = site.Id };
-                var role = new Role { SiteId = site.Id, Name = "Operators", RoleMask = roleMask };
-                db.GetTable<Systems>().InsertOnSubmit(new Systems { SiteId = site.Id, SystemName = "Boilers", ImagesPath = picFolder, Protocol = 1 });
-                db.GetTable<Users>().InsertOnSubmit(user);
-                db.GetTable<Role>().InsertOnSubmit(role);
-                db.SubmitChanges();
-                db.GetTable<UserRole>().InsertOnSubmit(new UserRole { UserId = user.Id, RoleId = role.Id });
-                db.SubmitChanges();
-            }
         }
 
         [Fact]

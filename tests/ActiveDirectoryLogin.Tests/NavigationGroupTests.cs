@@ -1,7 +1,6 @@
 namespace ActiveDirectoryLogin.Tests
 {
     using System;
-    using System.Collections.Generic;
     using System.Drawing;
     using System.Drawing.Imaging;
     using System.Globalization;
@@ -11,7 +10,6 @@ namespace ActiveDirectoryLogin.Tests
     using System.Threading;
     using System.Web.Mvc;
     using Newtonsoft.Json.Linq;
-    using RCWebViewDBLibrary.Components.User_Passwords;
     using RCWebViewDBLibrary.Database_Accessors;
     using RCWebViewDBLibrary.Models;
     using Torrinor.MvcInfrastructure;
@@ -36,14 +34,12 @@ namespace ActiveDirectoryLogin.Tests
         public NavigationGroupTests(StartedProgram program)
         {
             this.program = program;
-            program.Sql("INSERT INTO Users (UserID, IsAdmin, LoginPasswordHash) SELECT 'grouper', 1, @p0 WHERE NOT EXISTS (SELECT 1 FROM Users WHERE UserID = 'grouper')", new LoginPasswordEncrypter("Grouper1").Hash);
             program.Sql("INSERT INTO Site (SiteName, Path) SELECT 'North', 'North' WHERE NOT EXISTS (SELECT 1 FROM Site WHERE Path = 'North')");
             program.Sql("INSERT INTO Systems (Id, SiteId, SystemName) SELECT 1, Id, 'Boilers' FROM Site WHERE Path = 'North' AND NOT EXISTS (SELECT 1 FROM Systems WHERE Id = 1)");
             this.groupId = new Random().Next(100000);
             program.Sql("INSERT INTO NavigationGroup (Id, SiteId, Name, Guid, GraphicFile, FontSize) SELECT @p0, Id, 'Plant room', @p1, @p2, 14 FROM Site WHERE Path = 'North'", this.groupId, "guid-" + this.groupId, "bg" + this.groupId + ".png");
             program.WriteDeviceData("{ \"systems\": [ { \"id\": 1, \"devices\": [ { \"instance\": 1001, \"objects\": [ { \"mnemonic\": \"1001AV1\", \"name\": \"Zone temp\", \"properties\": { \"value\": \"21.5\", \"units\": \"degC\", \"relinquishDefault\": \"20\", \"priorityArray\": [null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, \"21.5\"] } } ] } ] } ] }");
-            this.browser = new Browser(program);
-            Assert.Equal(210, (int)this.browser.LogIn("grouper", "Grouper1")["code"]);
+            this.browser = program.LogIn("grouper", "Grouper1");
         }
 
         private string Group => "Admin/NavigationGroup/" + this.groupId;
@@ -83,9 +79,9 @@ namespace ActiveDirectoryLogin.Tests
             Assert.Equal(0, (int)added["resultCode"]);
             long first = (long)added["newNodeIds"][0], second = (long)added["newNodeIds"][1];
 
-            JObject updated = this.Send(HttpMethod.Put, this.Group + "/TextNodeConfiguration", "data", "[ { \"nodeId\": " + first + ", \"updatedProperties\": { \"positioningLeft\": 12.5 }, \"nodeFont\": { \"colour\": \"rgb(255, 0, 0)\" }, \"linkedObject\": " + Point + " } ]");
+            JObject updated = this.browser.SendForm(HttpMethod.Put, this.Group + "/TextNodeConfiguration", "data", "[ { \"nodeId\": " + first + ", \"updatedProperties\": { \"positioningLeft\": 12.5 }, \"nodeFont\": { \"colour\": \"rgb(255, 0, 0)\" }, \"linkedObject\": " + Point + " } ]");
             Assert.Equal(0, (int)updated["resultCode"]);
-            Assert.Equal(0, (int)this.Send(HttpMethod.Delete, this.Group, "nodeIds", second.ToString())["resultCode"]);
+            Assert.Equal(0, (int)this.browser.SendForm(HttpMethod.Delete, this.Group, "nodeIds", second.ToString())["resultCode"]);
 
             JObject configuration = this.browser.Json(this.Group + "/" + first)["configuration"] as JObject;
             Assert.Equal(12.5, (double)configuration["positioningLeft"]);
@@ -103,7 +99,7 @@ namespace ActiveDirectoryLogin.Tests
 
             JObject all = this.browser.Json("Admin/NavigationGroupRenderData/" + this.groupId);
             Assert.Equal(new[] { "21.5 degC", "Pump" }, all["nodes"].Select(node => (string)node["displayText"]));
-            this.Send(HttpMethod.Put, this.Group + "/TextNodeConfiguration", "data", "[ { \"nodeId\": " + first + ", \"updatedProperties\": { \"hintText\": \"Zone\" } } ]");
+            this.browser.SendForm(HttpMethod.Put, this.Group + "/TextNodeConfiguration", "data", "[ { \"nodeId\": " + first + ", \"updatedProperties\": { \"hintText\": \"Zone\" } } ]");
 
             JObject changed = this.browser.Json("Admin/NavigationGroupUpdatedRenderData/" + this.groupId + "?rangeStart=" + Uri.EscapeDataString((string)all["lastUpdated"]));
             Assert.Equal(first, (long)changed["nodes"].Single()["nodeId"]);
@@ -121,11 +117,11 @@ namespace ActiveDirectoryLogin.Tests
             Assert.Equal("21.5", (string)rendering["nodes"][0]["gelData"][0]["value"]);
             Assert.Equal("1001AV1", (string)rendering["nodes"][0]["clickDestinationMap"]["0"]["Mnemonic"]);
 
-            Assert.Equal(0, (int)this.Send(HttpMethod.Put, path, "data", "[ { \"nodeId\": " + node + ", \"updatedProperties\": { \"aspectLocked\": true } } ]")["resultCode"]);
+            Assert.Equal(0, (int)this.browser.SendForm(HttpMethod.Put, path, "data", "[ { \"nodeId\": " + node + ", \"updatedProperties\": { \"aspectLocked\": true } } ]")["resultCode"]);
             JObject configuration = this.browser.Json(path + node)["configuration"] as JObject;
             Assert.True((bool)configuration["aspectLocked"]);
             Assert.Equal("fast", (string)configuration["attributes"]["speed"]);
-            Assert.Equal(0, (int)this.Send(HttpMethod.Delete, path, "nodeIds", node.ToString())["resultCode"]);
+            Assert.Equal(0, (int)this.browser.SendForm(HttpMethod.Delete, path, "nodeIds", node.ToString())["resultCode"]);
             Assert.Equal(1, (int)this.browser.Json(path + node)["resultCode"]);
         }
 
@@ -149,12 +145,6 @@ namespace ActiveDirectoryLogin.Tests
         public void Dispose()
         {
             this.browser.Dispose();
-        }
-
-        private JObject Send(HttpMethod method, string path, string name, string value)
-        {
-            var form = new FormUrlEncodedContent(new[] { new KeyValuePair<string, string>(name, value) });
-            return JObject.Parse(this.browser.Send(method, path, form).Content.ReadAsStringAsync().Result);
         }
     }
 

@@ -6,8 +6,8 @@ namespace ActiveDirectoryLogin.Tests
     using System.Net.Http;
     using System.Text;
     using Newtonsoft.Json.Linq;
-    using RCWebViewDBLibrary.Components.User_Passwords;
     using Xunit;
+    using static ActiveDirectoryLogin.Tests.Browser;
 
     /// <summary>
     /// Navigation trees browsed and edited through tree builder sessions, by an administrator of
@@ -21,7 +21,6 @@ namespace ActiveDirectoryLogin.Tests
         public NavigationTreeTests(StartedProgram program)
         {
             this.program = program;
-            program.Sql("INSERT INTO Users (UserID, IsAdmin, LoginPasswordHash) SELECT 'arborist', 1, @p0 WHERE NOT EXISTS (SELECT 1 FROM Users WHERE UserID = 'arborist')", new LoginPasswordEncrypter("Arborist1").Hash);
             program.Sql("INSERT OR IGNORE INTO Site (SiteName, Path) VALUES ('Grove', 'Grove')");
         }
 
@@ -105,11 +104,6 @@ namespace ActiveDirectoryLogin.Tests
             }
         }
 
-        private static JObject Body(HttpResponseMessage response)
-        {
-            return JObject.Parse(response.Content.ReadAsStringAsync().Result);
-        }
-
         private static string StartSession(Browser browser, int treeId)
         {
             return (string)browser.Json("Admin/NavigationTree/" + treeId + "/treeBuilderGuid")["guid"];
@@ -122,8 +116,7 @@ namespace ActiveDirectoryLogin.Tests
 
         private static string Edit(Browser browser, HttpMethod method, string path, object data)
         {
-            var form = new FormUrlEncodedContent(new Dictionary<string, string> { ["data"] = JToken.FromObject(data).ToString() });
-            HttpResponseMessage response = browser.Send(method, "Admin/NavigationTree/" + path, form);
+            HttpResponseMessage response = browser.Send(method, "Admin/NavigationTree/" + path, Form("data", JToken.FromObject(data).ToString()));
             string text = response.Content.ReadAsStringAsync().Result;
             Assert.True(response.IsSuccessStatusCode, text);
             return text;
@@ -135,11 +128,6 @@ namespace ActiveDirectoryLogin.Tests
             this.program.Sql("WITH RECURSIVE n(i) AS (SELECT 0 UNION ALL SELECT i + 1 FROM n WHERE i + 1 < @p1) INSERT INTO NavigationTreeItem (NavigationTreeId, ItemId, Position, DisplayName) SELECT @p0, 'item' || i, i, 'Item ' || i FROM n", treeId, items);
         }
 
-        private Browser LogIn()
-        {
-            var browser = new Browser(this.program);
-            Assert.Equal(210, (int)browser.LogIn("arborist", "Arborist1")["code"]);
-            return browser;
-        }
+        private Browser LogIn() => this.program.LogIn("arborist", "Arborist1");
     }
 }

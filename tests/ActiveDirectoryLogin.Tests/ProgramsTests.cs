@@ -8,7 +8,6 @@ namespace ActiveDirectoryLogin.Tests
     using System.Text;
     using Mono.Data.Sqlite;
     using Newtonsoft.Json.Linq;
-    using RCWebViewDBLibrary.Components.User_Passwords;
     using Xunit;
 
     /// <summary>
@@ -25,7 +24,6 @@ namespace ActiveDirectoryLogin.Tests
         public ProgramsTests(StartedProgram program)
         {
             this.program = program;
-            program.Sql("INSERT INTO Users (UserID, IsAdmin, LoginPasswordHash) SELECT 'engineer', 1, @p0 WHERE NOT EXISTS (SELECT 1 FROM Users WHERE UserID = 'engineer')", new LoginPasswordEncrypter("Engineer1").Hash);
         }
 
         public void Dispose()
@@ -42,9 +40,8 @@ namespace ActiveDirectoryLogin.Tests
             int systemId = this.ArchivedSystem("ArchivePlant", "CREATE TABLE [12CT1] (ID INTEGER PRIMARY KEY AUTOINCREMENT, Timestamp DATETIME, [12AI1] REAL, [12AI2] REAL, TimeChange INT, LogStatus VARBINARY);"
                 + "INSERT INTO [12CT1] (Timestamp, [12AI1], [12AI2]) VALUES ('2024-03-01 10:00:00', 20.5, 1), ('2024-03-01 10:15:00', 21, 0), ('2024-03-01 10:30:00', 21.5, 1);"
                 + "INSERT INTO Config_RCP (PanelID, ObjectID, Active, Version, TLName, Point1, Point2, Descriptor1, Descriptor2, Units1, Units2, LastUpdate) VALUES ('12', 'CT1', 1, '3', 'Boiler', '12AI1', '12AI2', 'Supply', 'Return', 62, 62, '2024-03-01 10:30:00');");
-            using (var browser = new Browser(this.program))
+            using (var browser = this.LogIn())
             {
-                Assert.Equal(210, (int)browser.LogIn("engineer", "Engineer1")["code"]);
                 Assert.Equal("3", browser.Text("Admin/RCArchive/GetTotalRecords?strMne=12CT1&systemId=" + systemId));
                 Assert.Equal("-1", browser.Text("Admin/RCArchive/GetTotalRecords?strMne=12CT9&systemId=" + systemId));
 
@@ -69,28 +66,27 @@ namespace ActiveDirectoryLogin.Tests
                 + "{ 'mnemonic': '12AI1', 'name': 'Supply' }, { 'mnemonic': '12AI2', 'name': 'Return' }, "
                 + "{ 'mnemonic': '12MTL1', 'name': 'Boiler trend', 'properties': { 'points': [ '12AI1' ], 'interval': '00:15:00', 'enable': true } } ] } ] } ] }");
             string system = "&systemId=" + systemId;
-            using (var browser = new Browser(this.program))
+            using (var browser = this.LogIn())
             {
-                Assert.Equal(210, (int)browser.LogIn("engineer", "Engineer1")["code"]);
                 JObject list = browser.Json("Admin/GetTrendLogs?mne=12MTLS" + system);
                 JToken boiler = list["data"]["data"].Single();
                 Assert.Equal("Boiler trend", (string)boiler["name"]);
                 Assert.Equal("12AI1", (string)boiler["points"][0]["mne"]);
                 Assert.Equal(new[] { 2024, 2, 4 }, new[] { "y", "m", "dom" }.Select(part => (int)boiler["lastSample"]["date"][part]));
 
-                JObject added = Send(browser, HttpMethod.Post, "Admin/Trendlogs/", "siteId", "0", "systemId", systemId.ToString(), "mne", "12MTL", "name", "Chiller trend");
+                JObject added = browser.SendForm(HttpMethod.Post, "Admin/Trendlogs/", "siteId", "0", "systemId", systemId.ToString(), "mne", "12MTL", "name", "Chiller trend");
                 Assert.Equal("12MTL2", (string)added["data"]["mne"]);
-                Assert.Equal(522, (int)Send(browser, HttpMethod.Post, "Admin/Trendlogs/", "siteId", "0", "systemId", systemId.ToString(), "mne", "12MTL", "name", "Chiller trend")["errStatus"]);
+                Assert.Equal(522, (int)browser.SendForm(HttpMethod.Post, "Admin/Trendlogs/", "siteId", "0", "systemId", systemId.ToString(), "mne", "12MTL", "name", "Chiller trend")["errStatus"]);
 
                 var change = new JObject { ["12MTL2"] = new JObject { ["name"] = "Chiller trend", ["points"] = new JArray(new JObject { ["mne"] = "12AI1" }, new JObject { ["mne"] = "12AI2" }), ["interval"] = "00:05:00", ["length"] = "100" }.ToString() };
-                JObject updated = Send(browser, HttpMethod.Put, "Admin/Trendlogs/", "siteId", "0", "systemId", systemId.ToString(), "instanceData", change.ToString());
+                JObject updated = browser.SendForm(HttpMethod.Put, "Admin/Trendlogs/", "siteId", "0", "systemId", systemId.ToString(), "instanceData", change.ToString());
                 Assert.Equal(new[] { "12MTL2" }, updated["successful"].Select(mne => (string)mne));
                 JToken chiller = browser.Json("Admin/GetTrendLogs?mne=12MTL2&specificTrend=true" + system)["data"]["trend"];
                 Assert.Equal(new[] { "12AI1", "12AI2" }, chiller["points"].Select(point => (string)point["mne"]));
                 Assert.Equal("00:05:00", (string)chiller["interval"]);
                 Assert.Equal(100, (int)chiller["length"]);
 
-                JObject deleted = Send(browser, HttpMethod.Delete, "Admin/Trendlogs/", "siteId", "0", "systemId", systemId.ToString(), "instances", "12MTL2", "instances", "12MTL7");
+                JObject deleted = browser.SendForm(HttpMethod.Delete, "Admin/Trendlogs/", "siteId", "0", "systemId", systemId.ToString(), "instances", "12MTL2", "instances", "12MTL7");
                 Assert.Equal(new[] { "12MTL2" }, deleted["successful"].Select(mne => (string)mne));
                 Assert.Equal(512, (int)deleted["errors"]["12MTL7"]["errStatus"]);
                 Assert.Equal(new[] { "12MTL1" }, browser.Json("Admin/GetTrendLogs?mne=12MTLS" + system)["data"]["data"].Select(trendlog => (string)trendlog["mne"]));
@@ -108,10 +104,10 @@ namespace ActiveDirectoryLogin.Tests
                 Assert.Equal("Boiler logic", (string)worksheet["data"].Single()["name"]);
                 Assert.Equal(48, (int)worksheet["data"].Single()["size"]);
 
-                Assert.Equal(200, (int)Send(browser, HttpMethod.Post, "Admin/ProgramsWorksheet?device=12&siteId=0&instance=-1&name=Chiller%20logic" + system)["errStatus"]);
+                Assert.Equal(200, (int)browser.SendForm(HttpMethod.Post, "Admin/ProgramsWorksheet?device=12&siteId=0&instance=-1&name=Chiller%20logic" + system)["errStatus"]);
                 string update = new JArray(new JObject { ["mne"] = "12PRG2", ["name"] = "Chiller logic", ["description"] = "Runs the chiller", ["run"] = true, ["autoManual"] = 1 }).ToString();
-                JObject pending = Send(browser, HttpMethod.Put, "Admin/ProgramsWorksheet?device=12&siteId=0" + system, "programs", update);
-                Assert.Equal(200, (int)Poll(browser, "Admin/ProgramsWorksheet/status?processId=" + pending["processId"])["errStatus"]);
+                JObject pending = browser.SendForm(HttpMethod.Put, "Admin/ProgramsWorksheet?device=12&siteId=0" + system, "programs", update);
+                Assert.Equal(200, (int)browser.Poll("Admin/ProgramsWorksheet/status?processId=" + pending["processId"])["errStatus"]);
 
                 JToken chiller = browser.Json("Admin/ProgramsWorksheet?device=12" + system)["data"].Single(program => (string)program["mne"] == "12PRG2");
                 Assert.Equal("Runs the chiller", (string)chiller["description"]);
@@ -130,21 +126,21 @@ namespace ActiveDirectoryLogin.Tests
                 Assert.Equal("21.5", (string)code["inlineValues"]["12AI1"]["value"]["value"]);
                 Assert.Equal("1", (string)code["inlineValues"]["X"]["value"]["value"]);
 
-                JObject sent = Send(browser, HttpMethod.Put, "Admin/Program?device=12&instance=1&siteId=0" + system, "programLines", "10 12BO1 = 1", "programLines", "20 GOTO 10");
-                Assert.Equal("Success 26 bytes", (string)Poll(browser, "Admin/Program/status?processId=" + sent["processId"])["errMSG"]);
+                JObject sent = browser.SendForm(HttpMethod.Put, "Admin/Program?device=12&instance=1&siteId=0" + system, "programLines", "10 12BO1 = 1", "programLines", "20 GOTO 10");
+                Assert.Equal("Success 26 bytes", (string)browser.Poll("Admin/Program/status?processId=" + sent["processId"])["errMSG"]);
                 Assert.Equal("20 GOTO 10", (string)browser.Json("Admin/Program?device=12&instance=1&descriptors=false" + system)["programLines"][1]);
 
-                JObject wrong = Send(browser, HttpMethod.Put, "Admin/Program?device=12&instance=1&siteId=0" + system, "programLines", "10 GOTO 99");
-                JObject compiled = Poll(browser, "Admin/Program/status?processId=" + wrong["processId"]);
+                JObject wrong = browser.SendForm(HttpMethod.Put, "Admin/Program?device=12&instance=1&siteId=0" + system, "programLines", "10 GOTO 99");
+                JObject compiled = browser.Poll("Admin/Program/status?processId=" + wrong["processId"]);
                 Assert.Equal(515, (int)compiled["errStatus"]);
                 Assert.Equal("Line 1: there is no line 99 to go to.", (string)compiled["compilerMsgs"].Single());
 
-                JObject multiple = Send(browser, HttpMethod.Put, "Admin/SendMultipleProgram?device=12&instance=1&siteId=0" + system, "programLines", "10 END", "devices", "13", "devices", "14");
-                JObject sentToDevices = Poll(browser, "Admin/SendMultipleProgram/status?processId=" + multiple["processId"]);
+                JObject multiple = browser.SendForm(HttpMethod.Put, "Admin/SendMultipleProgram?device=12&instance=1&siteId=0" + system, "programLines", "10 END", "devices", "13", "devices", "14");
+                JObject sentToDevices = browser.Poll("Admin/SendMultipleProgram/status?processId=" + multiple["processId"]);
                 Assert.Equal(new[] { 200, 508 }, sentToDevices["devices"].Select(device => (int)device["errStatus"]));
                 Assert.Equal("10 END", (string)browser.Json("Admin/Program?device=13&instance=1&descriptors=false" + system)["programLines"].Single());
 
-                JObject renumbered = Send(browser, HttpMethod.Put, "Admin/RenumberProgram?" + system, "programLines", "5 GOTO 7", "programLines", "7 END");
+                JObject renumbered = browser.SendForm(HttpMethod.Put, "Admin/RenumberProgram?" + system, "programLines", "5 GOTO 7", "programLines", "7 END");
                 Assert.Equal(new[] { "10 GOTO 20", "20 END" }, renumbered["programLines"].Select(line => (string)line));
 
                 Assert.Equal(508, (int)browser.Json("Admin/Program?device=12&instance=9&descriptors=false" + system)["errStatus"]);
@@ -157,25 +153,25 @@ namespace ActiveDirectoryLogin.Tests
             string jobFolder = Path.Combine(Path.GetTempPath(), "rcwebview-job-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(jobFolder, "bas"));
             int systemId = this.ProgramSystem("EditorPlant", Path.Combine(jobFolder, "pictures"));
-            string user = "&systemId=" + systemId + "&userId=" + this.program.Sql("SELECT Id FROM Users WHERE UserID = 'engineer'");
             this.program.Sql("INSERT INTO Descriptor (SystemId, SystemName, Mne, Name, ObjectType, BACnetDeviceNumber) VALUES (@p0, 'Archived', '12PRG1', 'Boiler logic', 29, 12)", systemId);
             using (var browser = this.LogIn())
             {
-                JObject watched = Send(browser, HttpMethod.Put, "Admin/ProgramWatchList?programMnemonic=12PRG1&pointMnemonic=12BO1" + user);
+                string user = "&systemId=" + systemId + "&userId=" + this.program.Sql("SELECT Id FROM Users WHERE UserID = 'engineer'");
+                JObject watched = browser.SendForm(HttpMethod.Put, "Admin/ProgramWatchList?programMnemonic=12PRG1&pointMnemonic=12BO1" + user);
                 Assert.Equal(1, (int)watched["watches"].Single(watch => (string)watch["mne"] == "12BO1")["value"]["value"]);
                 Assert.Equal(new[] { "X", "12BO1" }, browser.Json("Admin/ProgramWatches?programMnemonic=12PRG1" + user)["watches"].Select(watch => (string)watch["mne"]));
-                Assert.Equal(new[] { "X" }, Send(browser, HttpMethod.Delete, "Admin/ProgramWatchList?programMnemonic=12PRG1&pointMnemonics=12BO1" + user)["watches"].Select(watch => (string)watch["mne"]));
+                Assert.Equal(new[] { "X" }, browser.SendForm(HttpMethod.Delete, "Admin/ProgramWatchList?programMnemonic=12PRG1&pointMnemonics=12BO1" + user)["watches"].Select(watch => (string)watch["mne"]));
 
                 JObject options = (JObject)browser.Json("Admin/ProgramPreferences?" + user)["userOptions"];
                 Assert.Equal(12, (int)options["fontSize"]);
                 options["fontSize"] = 14;
                 options["bold"] = true;
                 options["colours"]["background"] = "#202020";
-                Assert.Equal(200, (int)Send(browser, HttpMethod.Put, "Admin/ProgramPreferences?" + user, "userOptions", options.ToString())["errStatus"]);
+                Assert.Equal(200, (int)browser.SendForm(HttpMethod.Put, "Admin/ProgramPreferences?" + user, "userOptions", options.ToString())["errStatus"]);
                 JObject saved = (JObject)browser.Json("Admin/ProgramPreferences?" + user)["userOptions"];
                 Assert.Equal(new object[] { 14, true, "#202020" }, new object[] { (int)saved["fontSize"], (bool)saved["bold"], (string)saved["colours"]["background"] });
 
-                Assert.Equal(200, (int)Send(browser, HttpMethod.Put, "Admin/ProgramFile?fileName=boiler.bas" + user, "programLines", "10 END")["errStatus"]);
+                Assert.Equal(200, (int)browser.SendForm(HttpMethod.Put, "Admin/ProgramFile?fileName=boiler.bas" + user, "programLines", "10 END")["errStatus"]);
                 Assert.Equal("10 END", (string)browser.Json("Admin/ProgramFile?filePath=" + Uri.EscapeDataString(Path.Combine(jobFolder, "bas", "boiler.bas")))["programLines"].Single());
 
                 HttpResponseMessage found = browser.Get("Admin/Program/objects?rangeLow=0&rangeHigh=9&siteId=0&searchParam=boiler&objectTypes=%5B%22Programs%22%5D&systems=" + Uri.EscapeDataString("[{\"sysId\":" + systemId + "}]"));
@@ -195,7 +191,7 @@ namespace ActiveDirectoryLogin.Tests
             {
                 var lateWork = new JObject { ["eventId"] = "t1", ["action"] = "new", ["name"] = "Late work", ["start"] = "2030-01-07", ["end"] = "2030-01-08", ["rp"] = new JObject { ["type"] = 0 },
                     ["tvs"] = new JObject { ["list"] = new JArray(new JObject { ["time"] = "18:00", ["value"] = "1" }, new JObject { ["time"] = "22:00", ["value"] = "0" }) }, ["schedules"] = new JArray(ids[1], ids[2]) };
-                JObject saved = Send(browser, HttpMethod.Post, "Admin/EnterpriseSchedules/" + entId + "?siteId=0&reason=Tenant", "postData", new JObject { ["id"] = ids[1], ["isBlockGroup"] = false, ["events"] = new JArray(lateWork) }.ToString());
+                JObject saved = browser.SendForm(HttpMethod.Post, "Admin/EnterpriseSchedules/" + entId + "?siteId=0&reason=Tenant", "postData", new JObject { ["id"] = ids[1], ["isBlockGroup"] = false, ["events"] = new JArray(lateWork) }.ToString());
                 int eventId = (int)saved["newEventIds"].Single();
 
                 JArray queue = null;
@@ -208,7 +204,7 @@ namespace ActiveDirectoryLogin.Tests
                 Assert.Equal(new[] { "Ghost:508", "Office:200" }, queue.Select(entry => entry["label"] + ":" + entry["status"]));
                 Assert.Equal(2, (int)browser.Json("Admin/ESQueue/TotalCount?" + site)["totalCount"]);
                 Assert.Contains("\"eventId\": " + eventId, File.ReadAllText(Path.Combine(this.program.ApplicationFolder, "App_Data", "DeviceService.json")));
-                HttpResponseMessage export = browser.Send(HttpMethod.Post, "Admin/ESQueue/Export", new FormUrlEncodedContent(new[] { new System.Collections.Generic.KeyValuePair<string, string>("siteId", ids[3].ToString()) }));
+                HttpResponseMessage export = browser.Send(HttpMethod.Post, "Admin/ESQueue/Export", Browser.Form("siteId", ids[3]));
                 Assert.Equal("\uFEFFSchedule,Status,Details\r\nGhost,508,1: 31\r\nOffice,200,\r\n", Encoding.UTF8.GetString(export.Content.ReadAsByteArrayAsync().Result).Replace("\n", "\r\n").Replace("\r\r", "\r"));
                 Assert.True(browser.Send(HttpMethod.Put, "Admin/ESQueue/RetrySchedules?" + site).IsSuccessStatusCode);
 
@@ -216,7 +212,7 @@ namespace ActiveDirectoryLogin.Tests
                 Assert.Equal("Late work", (string)schedule["events"].Single()["name"]);
                 var overlapping = new JObject { ["eventId"] = "t2", ["start"] = "2030-01-08", ["end"] = "2030-01-08", ["rp"] = new JObject { ["type"] = 0 },
                     ["tvs"] = new JObject { ["list"] = new JArray(new JObject { ["time"] = "19:00", ["value"] = "1" }, new JObject { ["time"] = "20:00", ["value"] = "0" }) }, ["schedules"] = new JArray(ids[1]) };
-                JObject validated = Send(browser, HttpMethod.Post, "Admin/EnterpriseSchedules/OverlappingEvents/" + entId, "postData", new JObject { ["id"] = ids[1], ["isBlockGroup"] = false, ["events"] = new JArray(overlapping) }.ToString());
+                JObject validated = browser.SendForm(HttpMethod.Post, "Admin/EnterpriseSchedules/OverlappingEvents/" + entId, "postData", new JObject { ["id"] = ids[1], ["isBlockGroup"] = false, ["events"] = new JArray(overlapping) }.ToString());
                 Assert.Equal(519, (int)validated["status"]);
 
                 JObject table = browser.Json("Admin/TenantReportTable?scheduleId=" + office + "&periodStart=01/01/2030&periodEnd=31/01/2030&showFutureEvents=true");
@@ -225,12 +221,7 @@ namespace ActiveDirectoryLogin.Tests
             }
         }
 
-        private Browser LogIn()
-        {
-            var browser = new Browser(this.program);
-            Assert.Equal(210, (int)browser.LogIn("engineer", "Engineer1")["code"]);
-            return browser;
-        }
+        private Browser LogIn() => this.program.LogIn("engineer", "Engineer1");
 
         /// <summary>
         /// A system of a new site whose device 12 holds a program and points; device 13 is empty.
@@ -267,30 +258,6 @@ namespace ActiveDirectoryLogin.Tests
         }
 
         /// <summary>
-        /// The status of a background operation once it is no longer in progress (510).
-        /// </summary>
-        private static JObject Poll(Browser browser, string path)
-        {
-            for (int attempt = 0; ; attempt++)
-            {
-                JObject status = browser.Json(path);
-                if ((int)status["errStatus"] != 510 || attempt == 50)
-                {
-                    return status;
-                }
-
-                System.Threading.Thread.Sleep(200);
-            }
-        }
-
-        private static JObject Send(Browser browser, HttpMethod method, string path, params string[] form)
-        {
-            var pairs = Enumerable.Range(0, form.Length / 2).Select(i => new System.Collections.Generic.KeyValuePair<string, string>(form[2 * i], form[(2 * i) + 1]));
-            string text = browser.Send(method, path, new FormUrlEncodedContent(pairs)).Content.ReadAsStringAsync().Result;
-            return JObject.Parse(text);
-        }
-
-        /// <summary>
         /// A system of a new site whose archive database is the file made from the archive schema
         /// and the SQL given.
         /// </summary>
@@ -299,22 +266,30 @@ namespace ActiveDirectoryLogin.Tests
             string folder = Path.Combine(this.program.ApplicationFolder, "App_Data", "Archives");
             Directory.CreateDirectory(folder);
             this.archiveFile = Path.Combine(folder, archive + ".db");
-            using (var connection = new SqliteConnection("Data Source=" + this.archiveFile))
-            {
-                connection.Open();
-                using (SqliteCommand command = connection.CreateCommand())
-                {
-                    command.CommandText = File.ReadAllText(Path.Combine(this.program.ApplicationFolder, "App_Data", "ArchiveSchema.sql")) + sql;
-                    command.ExecuteNonQuery();
-                }
-            }
+            CreateArchive(this.archiveFile, Path.Combine(this.program.ApplicationFolder, "App_Data", "ArchiveSchema.sql"), sql);
 
             this.program.Sql("INSERT INTO Site (SiteName, Path) VALUES (@p0, @p0)", archive);
             this.program.Sql("INSERT INTO Systems (SiteId, SystemName, ArchiveEnabled, ArchiveServerName, ArchiveName, ArchiveUser, ArchiveUserPwd) SELECT Id, 'Archived', 1, 'archives', @p0, @p1, @p2 FROM Site WHERE Path = @p0", archive, Protect("reader"), Protect("Reader1"));
             return Convert.ToInt32(this.program.Sql("SELECT MAX(Id) FROM Systems"));
         }
 
-        private static string Protect(string text)
+        /// <summary>
+        /// Makes the archive database file from the archive schema and the SQL given.
+        /// </summary>
+        internal static void CreateArchive(string file, string schema, string sql)
+        {
+            using (var connection = new SqliteConnection("Data Source=" + file))
+            {
+                connection.Open();
+                using (SqliteCommand command = connection.CreateCommand())
+                {
+                    command.CommandText = File.ReadAllText(schema) + sql;
+                    command.ExecuteNonQuery();
+                }
+            }
+        }
+
+        internal static string Protect(string text)
         {
             return Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(text), null, DataProtectionScope.LocalMachine));
         }
@@ -326,9 +301,6 @@ namespace ActiveDirectoryLogin.Tests
     using System;
     using System.IO;
     using System.Linq;
-    using System.Security.Cryptography;
-    using System.Text;
-    using Mono.Data.Sqlite;
     using Newtonsoft.Json.Linq;
     using RCWebViewDBLibrary.Database_Accessors;
     using RCWebViewDBLibrary.Models;
@@ -344,34 +316,13 @@ namespace ActiveDirectoryLogin.Tests
         {
             string folder = Path.Combine(Path.GetDirectoryName(TestDatabase.Create()), "Archives");
             Directory.CreateDirectory(folder);
-            using (var connection = new SqliteConnection("Data Source=" + Path.Combine(folder, "PlantArchive.db")))
-            {
-                connection.Open();
-                using (SqliteCommand command = connection.CreateCommand())
-                {
-                    command.CommandText = File.ReadAllText(Path.Combine(TestHttpContext.Folder, "ArchiveSchema.sql"))
-                        + "CREATE TABLE [12RT1] (ID INTEGER PRIMARY KEY AUTOINCREMENT, Timestamp DATETIME, [12BO1] NVARCHAR(16), TimeChange INT, StatusFlags VARBINARY);"
-                        + "INSERT INTO [12RT1] (Timestamp, [12BO1]) VALUES ('2024-03-01 08:00:00', 'On'), ('2024-03-01 17:00:00', 'Off'), ('2024-03-02 08:00:00', 'On');"
-                        + "INSERT INTO Config_RCP (PanelID, ObjectID, Active, Version, TLName, Point1, LastUpdate) VALUES ('12', 'RT1', 1, '3', 'Pump runtime', '12BO1', '2024-03-02 08:00:00');";
-                    command.ExecuteNonQuery();
-                }
-            }
-
-            using (IDatabaseAccessor db = new DatabaseAccessProvider().Get())
-            {
-                var site = new Site { SiteName = "Plant", Path = "Plant" };
-                db.GetTable<Site>().InsertOnSubmit(site);
-                db.SubmitChanges();
-                var user = new Users { UserID = "operator", SiteId = site.Id };
-                var role = new Role { SiteId = site.Id, Name = "Operators", RoleMask = 3 };
-                db.GetTable<Systems>().InsertOnSubmit(new Systems { SiteId = site.Id, SystemName = "Boilers", ArchiveEnabled = true, ArchiveServerName = "archives", ArchiveName = "PlantArchive", ArchiveUser = Protect("reader"), ArchiveUserPwd = Protect("Reader1") });
-                db.GetTable<Users>().InsertOnSubmit(user);
-                db.GetTable<Role>().InsertOnSubmit(role);
-                db.SubmitChanges();
-                db.GetTable<UserRole>().InsertOnSubmit(new UserRole { UserId = user.Id, RoleId = role.Id });
-                db.SubmitChanges();
-            }
-
+            ProgramsTests.CreateArchive(
+                Path.Combine(folder, "PlantArchive.db"),
+                Path.Combine(TestHttpContext.Folder, "ArchiveSchema.sql"),
+                "CREATE TABLE [12RT1] (ID INTEGER PRIMARY KEY AUTOINCREMENT, Timestamp DATETIME, [12BO1] NVARCHAR(16), TimeChange INT, StatusFlags VARBINARY);"
+                + "INSERT INTO [12RT1] (Timestamp, [12BO1]) VALUES ('2024-03-01 08:00:00', 'On'), ('2024-03-01 17:00:00', 'Off'), ('2024-03-02 08:00:00', 'On');"
+                + "INSERT INTO Config_RCP (PanelID, ObjectID, Active, Version, TLName, Point1, LastUpdate) VALUES ('12', 'RT1', 1, '3', 'Pump runtime', '12BO1', '2024-03-02 08:00:00');");
+            InProcessProgram.AddSiteUser("Plant", 3, new Systems { SystemName = "Boilers", ArchiveEnabled = true, ArchiveServerName = "archives", ArchiveName = "PlantArchive", ArchiveUser = ProgramsTests.Protect("reader"), ArchiveUserPwd = ProgramsTests.Protect("Reader1") });
             InProcessProgram.Start();
         }
 
@@ -408,11 +359,6 @@ namespace ActiveDirectoryLogin.Tests
             JToken office = report["enterpriseSchedules"].Single()["schedules"].Single();
             Assert.Equal(new object[] { "Office", 5.0, 15.0 }, new object[] { (string)office["label"], (double)office["hours"], (double)office["cost"] });
             Assert.Equal(200, (int)InProcessProgram.Json("operator", "Plant", "/Plant/FacilityManagerGeneral")["errStatus"]);
-        }
-
-        private static string Protect(string text)
-        {
-            return Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(text), null, DataProtectionScope.LocalMachine));
         }
     }
 }

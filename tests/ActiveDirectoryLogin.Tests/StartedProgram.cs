@@ -5,8 +5,10 @@ namespace ActiveDirectoryLogin.Tests
     using System.IO;
     using System.Net;
     using System.Net.Http;
+    using System.Security.Cryptography.X509Certificates;
     using System.Threading;
     using Mono.Data.Sqlite;
+    using RCWebViewDBLibrary.Components.User_Passwords;
     using Xunit;
 
     /// <summary>
@@ -80,6 +82,49 @@ namespace ActiveDirectoryLogin.Tests
         }
 
         /// <summary>
+        /// A browser with the session of the Admin site's administrator of the name, who is added
+        /// with the password when the database does not hold the user yet.
+        /// </summary>
+        public Browser LogIn(string userName, string password)
+        {
+            this.Sql("INSERT INTO Users (UserID, IsAdmin, LoginPasswordHash) SELECT @p0, 1, @p1 WHERE NOT EXISTS (SELECT 1 FROM Users WHERE UserID = @p0)", userName, new LoginPasswordEncrypter(password).Hash);
+            var browser = new Browser(this);
+            Assert.Equal(210, (int)browser.LogIn(userName, password)["code"]);
+            return browser;
+        }
+
+        /// <summary>
+        /// Adds the site (its name is its path) with the systems; returns its id.
+        /// </summary>
+        public int NewSite(string path, params string[] systems)
+        {
+            this.Sql("INSERT INTO Site (SiteName, Path) VALUES (@p0, @p0)", path);
+            int site = Convert.ToInt32(this.Sql("SELECT Id FROM Site WHERE Path = @p0", path));
+            foreach (string system in systems)
+            {
+                this.Sql("INSERT INTO Systems (SiteId, SystemName) VALUES (@p0, @p1)", site, system);
+            }
+
+            return site;
+        }
+
+        /// <summary>
+        /// A self-signed RSA certificate of the subject with its private key, made with openssl,
+        /// written to the file as PKCS#12 without password (a certificate store's file).
+        /// </summary>
+        public static X509Certificate2 MakeCertificate(string file, string subject)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            string key = Path.GetTempFileName();
+            string certificate = Path.GetTempFileName();
+            RunOpenssl("req -x509 -newkey rsa:2048 -nodes -days 2 -subj /CN=" + subject + " -keyout " + key + " -out " + certificate);
+            RunOpenssl("pkcs12 -export -passout pass: -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1 -inkey " + key + " -in " + certificate + " -out " + file);
+            File.Delete(key);
+            File.Delete(certificate);
+            return new X509Certificate2(File.ReadAllBytes(file), string.Empty);
+        }
+
+        /// <summary>
         /// A client with its own cookies (its own session) that does not follow redirects.
         /// </summary>
         public HttpClient NewClient()
@@ -116,6 +161,16 @@ namespace ActiveDirectoryLogin.Tests
             }
 
             return folder;
+        }
+
+        private static void RunOpenssl(string arguments)
+        {
+            using (Process openssl = Process.Start(new ProcessStartInfo("openssl", arguments) { UseShellExecute = false, RedirectStandardError = true }))
+            {
+                openssl.StandardError.ReadToEnd();
+                openssl.WaitForExit();
+                Assert.Equal(0, openssl.ExitCode);
+            }
         }
 
         private void Start()
