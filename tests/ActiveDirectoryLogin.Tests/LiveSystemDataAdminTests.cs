@@ -204,11 +204,12 @@ namespace ActiveDirectoryLogin.Tests
             this.program.Sql("INSERT OR IGNORE INTO Schedule (Id, SystemId, ScheduleBacnetMne, Label) VALUES (1, 1, '1001SCH1', 'Floor 1'), (2, 1, '1001SCH2', 'Floor 2')");
             this.program.Sql("DELETE FROM ScheduleTree; INSERT INTO ScheduleTree (ScheduleId, EnterpriseScheduleId, Rate) VALUES (1, 1, 2.5), (2, 1, 4)");
             int east = (int)this.browser.Post("Admin/BlockManager/", "entId", "1", "blockName", "East wing", "schedules", "[1]")["Id"];
-            int building = (int)this.browser.Post("Admin/BlockManager/", "entId", "1", "blockName", "Building", "schedules", "[2]", "blocks", "[" + east + "]")["Id"];
+            int west = (int)this.browser.Post("Admin/BlockManager/", "entId", "1", "blockName", "West wing", "schedules", "[2]")["Id"];
+            int building = (int)this.browser.Post("Admin/BlockManager/", "entId", "1", "blockName", "Building", "blocks", "[" + east + "," + west + "]")["Id"];
             Assert.Equal(501, (int)this.browser.Post("Admin/BlockManager/", "entId", "1", "blockName", "Building", "schedules", "[2]")["errStatus"]);
 
             JArray blocks = (JArray)this.browser.Json("Admin/BlockManager/?entId=1")["Blocks"];
-            Assert.Equal(2.5, (double)blocks.Single(block => (int)block["Id"] == east)["TotalRate"]);
+            Assert.Equal(6.5, (double)blocks.Single(block => (int)block["Id"] == building)["TotalRate"]);
             Assert.Equal("East wing", (string)this.browser.Json("Admin/BlockManager/SchedulesForPreview?blockId=" + building)["blockData"]["blocks"][0]["name"]);
 
             Assert.Equal(507, (int)this.browser.Post("Admin/BlockManager/Update", "siteId", "1", "blockId", east.ToString(), "blockName", "East", "blocks", "[" + building + "]", "schedules", "[1]")["errStatus"]);
@@ -218,8 +219,19 @@ namespace ActiveDirectoryLogin.Tests
             Assert.Equal("East", (string)contents["BlockName"]);
             Assert.Equal(2, ((JArray)contents["Schedules"]).Count);
 
-            Assert.Equal(200, (int)this.browser.SendForm(HttpMethod.Delete, "Admin/BlockManager/", "siteId", "1", "blockId", building.ToString())["errStatus"]);
+            var holiday = new JObject { ["eventId"] = "t1", ["action"] = "new", ["name"] = "Holiday", ["start"] = "2030-01-01", ["end"] = "2030-01-01", ["rp"] = new JObject { ["type"] = 0 },
+                ["tvs"] = new JObject { ["list"] = new JArray(new JObject { ["time"] = "00:00", ["value"] = "0" }) }, ["schedules"] = new JArray(1, 2) };
+            this.browser.SendForm(HttpMethod.Post, "Admin/EnterpriseSchedules/1?siteId=1&reason=Closed", "postData", new JObject { ["id"] = building, ["isBlockGroup"] = true, ["events"] = new JArray(holiday) }.ToString());
+            string westSchedule = "Admin/Schedule/1?blockId=2&viewRange=" + Uri.EscapeDataString("{\"start\": 1893456000, \"end\": 1896134400}");
+            for (int attempt = 0; attempt < 50 && !this.browser.Json(westSchedule)["events"].Any(); attempt++)
+            {
+                System.Threading.Thread.Sleep(200);
+            }
+
+            Assert.Equal("Holiday", (string)this.browser.Json(westSchedule)["events"].Single()["name"]);
+            Assert.Equal(200, (int)this.browser.SendForm(HttpMethod.Delete, "Admin/BlockManager/", "siteId", "1", "blockId", building.ToString(), "deleteEvents", "true")["errStatus"]);
             Assert.Equal(502, (int)this.browser.Json("Admin/BlockManager/Schedules?blockId=" + building)["errStatus"]);
+            Assert.Empty(this.browser.Json(westSchedule)["events"]);
         }
 
         private JObject Poll(string start, string status)

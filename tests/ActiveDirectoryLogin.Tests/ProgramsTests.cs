@@ -194,19 +194,30 @@ namespace ActiveDirectoryLogin.Tests
                 JObject saved = browser.SendForm(HttpMethod.Post, "Admin/EnterpriseSchedules/" + entId + "?siteId=0&reason=Tenant", "postData", new JObject { ["id"] = ids[1], ["isBlockGroup"] = false, ["events"] = new JArray(lateWork) }.ToString());
                 int eventId = (int)saved["newEventIds"].Single();
 
-                JArray queue = null;
-                for (int attempt = 0; attempt < 50 && (queue == null || queue.Count < 2 || queue.Any(entry => (int)entry["status"] == 202)); attempt++)
+                string[] Queue(string[] settled)
                 {
-                    System.Threading.Thread.Sleep(200);
-                    queue = JArray.Parse(browser.Text("Admin/ESQueue/GetQueue?count=10&" + site));
+                    string[] queue = null;
+                    for (int attempt = 0; attempt < 50 && (queue == null || !queue.SequenceEqual(settled)); attempt++)
+                    {
+                        System.Threading.Thread.Sleep(200);
+                        queue = JArray.Parse(browser.Text("Admin/ESQueue/GetQueue?count=10&" + site)).Select(entry => entry["label"] + ":" + entry["status"]).ToArray();
+                    }
+
+                    return queue;
                 }
 
-                Assert.Equal(new[] { "Ghost:508", "Office:200" }, queue.Select(entry => entry["label"] + ":" + entry["status"]));
+                Assert.Equal(new[] { "Ghost:508", "Office:200" }, Queue(new[] { "Ghost:508", "Office:200" }));
                 Assert.Equal(2, (int)browser.Json("Admin/ESQueue/TotalCount?" + site)["totalCount"]);
-                Assert.Contains("\"eventId\": " + eventId, File.ReadAllText(Path.Combine(this.program.ApplicationFolder, "App_Data", "DeviceService.json")));
+                string deviceData = Path.Combine(this.program.ApplicationFolder, "App_Data", "DeviceService.json");
+                Assert.Contains("\"eventId\": " + eventId, File.ReadAllText(deviceData));
                 HttpResponseMessage export = browser.Send(HttpMethod.Post, "Admin/ESQueue/Export", Browser.Form("siteId", ids[3]));
                 Assert.Equal("\uFEFFSchedule,Status,Details\r\nGhost,508,1: 31\r\nOffice,200,\r\n", Encoding.UTF8.GetString(export.Content.ReadAsByteArrayAsync().Result).Replace("\n", "\r\n").Replace("\r\r", "\r"));
+                JObject devices = JObject.Parse(File.ReadAllText(deviceData));
+                ((JArray)devices.SelectToken("systems[0].devices[0].objects")).Add(new JObject { ["mnemonic"] = "12SCH9", ["name"] = "Ghost hours", ["properties"] = new JObject { ["scheduleDataType"] = 1 } });
+                this.program.WriteDeviceData(devices.ToString());
                 Assert.True(browser.Send(HttpMethod.Put, "Admin/ESQueue/RetrySchedules?" + site).IsSuccessStatusCode);
+                Assert.Equal(new[] { "Ghost:200", "Office:200" }, Queue(new[] { "Ghost:200", "Office:200" }));
+                Assert.Equal(eventId, (int)JObject.Parse(File.ReadAllText(deviceData)).SelectToken("$..objects[?(@.mnemonic == '12SCH9')].properties.exceptionSchedule[0].eventId"));
 
                 JObject schedule = browser.Json("Admin/Schedule/" + entId + "?blockId=" + office + "&viewRange=" + Uri.EscapeDataString("{\"start\": 1893456000, \"end\": 1896134400}"));
                 Assert.Equal("Late work", (string)schedule["events"].Single()["name"]);
@@ -241,7 +252,7 @@ namespace ActiveDirectoryLogin.Tests
 
         /// <summary>
         /// An enterprise schedule of a new site over the schedules Office (12SCH1, 2.5 an hour)
-        /// and Ghost (12SCH9, not on the device); ids: the enterprise schedule, Office, Ghost, site.
+        /// and Ghost (12SCH9, not on the device yet); ids: the enterprise schedule, Office, Ghost, site.
         /// </summary>
         private int[] EnterpriseSchedule(string site)
         {

@@ -114,13 +114,26 @@ namespace Torrinor.WebView.Core.Legacy.EnterpriseSchedules
         }
 
         /// <summary>
-        /// The schedules in the block.
+        /// The schedules in the block and in every block under it, each once.
         /// </summary>
         public static HashSet<int> GetUniqueSchedulesInBlock(int blockId)
         {
             using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
             {
-                return new HashSet<int>(databaseAccessor.GetTable<ScheduleBlockMap>().Where(map => map.BlockId == blockId).Select(map => map.ScheduleId));
+                var schedules = new HashSet<int>();
+                var seen = new HashSet<int>();
+                var waiting = new Queue<int>(new[] { blockId });
+                while (waiting.Count > 0)
+                {
+                    int block = waiting.Dequeue();
+                    if (seen.Add(block))
+                    {
+                        schedules.UnionWith(databaseAccessor.GetTable<ScheduleBlockMap>().Where(map => map.BlockId == block).Select(map => map.ScheduleId));
+                        databaseAccessor.GetTable<HierarchicalBlockMap>().Where(map => map.ParentBlockId == block && map.ChildBlockId != null).Select(map => map.ChildBlockId.Value).ToList().ForEach(waiting.Enqueue);
+                    }
+                }
+
+                return schedules;
             }
         }
 

@@ -202,8 +202,8 @@ namespace Torrinor.WebView.Core.Legacy.EnterpriseSchedules
         }
 
         /// <summary>
-        /// Puts the event on the schedule (or with Delete takes it off), once its controller is
-        /// reached; an event without a priority takes the schedule's lowest free one.
+        /// Puts the event on the schedule (or with Delete takes it off), whether its controller
+        /// is reached or not; an event without a priority takes the schedule's lowest free one.
         /// </summary>
         /// <returns>
         /// False, with the error, when the schedule's controller cannot be reached.
@@ -211,12 +211,6 @@ namespace Torrinor.WebView.Core.Legacy.EnterpriseSchedules
         public bool UpdateSchedule(JToken singleEvent, Schedule schedule, int sourceSchedule, ACTION_EVENT action, ref string error, ref string errorDetails, string userName)
         {
             int eventId = (int)singleEvent["eventId"];
-            if (!new Webview().GetScheduleDataType(schedule.SystemId ?? 0, schedule.ScheduleBacnetMne, out int dataType, out string reason))
-            {
-                error = errorDetails = reason;
-                return false;
-            }
-
             using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
             {
                 var scheduleEvents = databaseAccessor.GetTable<ScheduleEvent>();
@@ -238,6 +232,12 @@ namespace Torrinor.WebView.Core.Legacy.EnterpriseSchedules
                 }
 
                 databaseAccessor.SubmitChanges();
+            }
+
+            if (!new Webview().GetScheduleDataType(schedule.SystemId ?? 0, schedule.ScheduleBacnetMne, out int dataType, out string reason))
+            {
+                error = errorDetails = reason;
+                return false;
             }
 
             return true;

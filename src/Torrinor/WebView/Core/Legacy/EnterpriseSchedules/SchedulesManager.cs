@@ -160,7 +160,8 @@ namespace Torrinor.WebView.Core.Legacy.EnterpriseSchedules
         }
 
         /// <summary>
-        /// Takes the schedule out of the block.
+        /// Takes the schedule out of the block and the events made for the block off it, which
+        /// are then written to its controller.
         /// </summary>
         /// <returns>True when taken out; false (with the error) when the schedule is unknown.</returns>
         public bool RemoveSchedFromBlock(int blockId, EnterpriseScheduleTreeNode schedule, out string error)
@@ -177,6 +178,8 @@ namespace Torrinor.WebView.Core.Legacy.EnterpriseSchedules
             {
                 var maps = databaseAccessor.GetTable<ScheduleBlockMap>();
                 maps.DeleteAllOnSubmit(maps.Where(map => map.BlockId == blockId && map.ScheduleId == scheduleId));
+                var blockEvents = databaseAccessor.GetTable<EventBlockMap>().Where(map => map.BlockId == blockId).Select(map => map.EventId);
+                databaseAccessor.GetTable<ScheduleEvent>().DeleteAllOnSubmit(databaseAccessor.GetTable<ScheduleEvent>().Where(made => made.ScheduleId == scheduleId && blockEvents.Contains(made.EventId)));
                 databaseAccessor.SubmitChanges();
                 return true;
             }
