@@ -1,6 +1,14 @@
 namespace ActiveDirectoryLogin.Tests
 {
+    using System;
+    using System.IO;
     using System.Net;
+    using System.Net.Http;
+    using System.Security.Cryptography;
+    using System.Security.Cryptography.X509Certificates;
+    using System.Security.Cryptography.Xml;
+    using System.Text;
+    using System.Xml;
     using Newtonsoft.Json.Linq;
     using RCWebViewDBLibrary.Components.User_Passwords;
     using Xunit;
@@ -108,6 +116,90 @@ namespace ActiveDirectoryLogin.Tests
             {
                 Assert.Equal(505, (int)browser.LogIn("miller", "Miller1", "Mill")["code"]);
             }
+        }
+
+        [Fact]
+        public void ASignedSamlResponseOpensASession()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "idp-" + Guid.NewGuid().ToString("N") + ".pfx");
+            X509Certificate2 identityProvider = StartedProgram.MakeCertificate(file, "idp");
+            File.Delete(file);
+            int site = this.program.NewSite("Forge");
+            this.program.Sql("UPDATE Site SET IdentityProvider = 'https://idp.example/sso', CertificateThumbprint = @p1 WHERE Id = @p0", site, identityProvider.Thumbprint);
+            this.program.Sql("INSERT INTO Users (UserID, SiteId) VALUES ('smith', @p0), ('jones', @p0)", site);
+
+            // The identity provider's certificate in the store the SAML login reads (Mono's LocalMachine\My).
+            var published = new X509Certificate2(identityProvider.RawData);
+            var store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
+            store.Open(OpenFlags.ReadWrite);
+            store.Add(published);
+            try
+            {
+                this.program.Restart();
+                string signed = SignedSamlResponse(identityProvider, "smith");
+                using (var browser = new Browser(this.program))
+                {
+                    Assert.Contains("name=\"SAMLResponse\"", browser.Text("Forge/SAML2/SSO/DoPost"));
+
+                    var tampered = browser.Send(HttpMethod.Post, "Forge/LoginService", Browser.Form("SAMLResponse", Convert.ToBase64String(Encoding.UTF8.GetBytes(signed.Replace(">smith<", ">jones<")))));
+                    Assert.Equal(HttpStatusCode.Found, tampered.StatusCode);
+                    Assert.EndsWith("/Forge/Login", tampered.Headers.Location.ToString());
+                    Assert.Equal(HttpStatusCode.Found, browser.Get("Forge/").StatusCode);
+
+                    var login = browser.Send(HttpMethod.Post, "Forge/LoginService", Browser.Form("SAMLResponse", Convert.ToBase64String(Encoding.UTF8.GetBytes(signed))));
+                    Assert.Equal(HttpStatusCode.OK, login.StatusCode);
+                    Assert.Equal(HttpStatusCode.OK, browser.Get("Forge/").StatusCode);
+                }
+            }
+            finally
+            {
+                store.Remove(published);
+                store.Close();
+            }
+        }
+
+        /// <summary>
+        /// A SAML 2.0 Response for the user with one Assertion, as an identity provider signs it:
+        /// an enveloped ds:Signature over the Response's ID with exclusive c14n.
+        /// </summary>
+        private static string SignedSamlResponse(X509Certificate2 certificate, string userName)
+        {
+            string notBefore = DateTime.UtcNow.AddMinutes(-5).ToString("yyyy-MM-ddTHH:mm:ssZ");
+            string notOnOrAfter = DateTime.UtcNow.AddMinutes(10).ToString("yyyy-MM-ddTHH:mm:ssZ");
+            var document = new XmlDocument { PreserveWhitespace = true };
+            document.LoadXml(
+                "<samlp:Response xmlns:samlp=\"urn:oasis:names:tc:SAML:2.0:protocol\" xmlns:saml=\"urn:oasis:names:tc:SAML:2.0:assertion\" ID=\"_response\" Version=\"2.0\" IssueInstant=\"" + notBefore + "\">"
+                + "<saml:Issuer>https://idp.example/</saml:Issuer>"
+                + "<samlp:Status><samlp:StatusCode Value=\"urn:oasis:names:tc:SAML:2.0:status:Success\"/></samlp:Status>"
+                + "<saml:Assertion ID=\"_assertion\" Version=\"2.0\" IssueInstant=\"" + notBefore + "\"><saml:Issuer>https://idp.example/</saml:Issuer>"
+                + "<saml:Subject><saml:NameID>" + userName + "</saml:NameID></saml:Subject>"
+                + "<saml:Conditions NotBefore=\"" + notBefore + "\" NotOnOrAfter=\"" + notOnOrAfter + "\"/></saml:Assertion></samlp:Response>");
+
+            RSA key = certificate.GetRSAPrivateKey();
+            var signedXml = new SignedXml(document) { SigningKey = key };
+            signedXml.SignedInfo.CanonicalizationMethod = SignedXml.XmlDsigExcC14NTransformUrl;
+            signedXml.SignedInfo.SignatureMethod = SignedXml.XmlDsigRSASHA256Url;
+            var reference = new Reference("#_response") { DigestMethod = SignedXml.XmlDsigSHA256Url };
+            reference.AddTransform(new XmlDsigEnvelopedSignatureTransform());
+            reference.AddTransform(new XmlDsigExcC14NTransform());
+            signedXml.AddReference(reference);
+            signedXml.ComputeSignature();
+
+            // SignedXml writes the signature without a prefix: with the ds: prefix its SignedInfo is signed again.
+            var signature = (XmlElement)document.ImportNode(signedXml.GetXml(), true);
+            foreach (XmlElement element in signature.SelectNodes("descendant-or-self::*"))
+            {
+                element.Prefix = "ds";
+            }
+
+            document.DocumentElement.InsertAfter(signature, document.DocumentElement.FirstChild);
+            var signedInfo = new XmlDocument { PreserveWhitespace = true };
+            signedInfo.LoadXml(signature.FirstChild.OuterXml);
+            var canonical = new XmlDsigExcC14NTransform();
+            canonical.LoadInput(signedInfo);
+            byte[] hash = canonical.GetDigestedOutput(SHA256.Create());
+            signature["ds:SignatureValue"].InnerText = Convert.ToBase64String(key.SignHash(hash, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1));
+            return document.OuterXml;
         }
     }
 }
