@@ -18,8 +18,9 @@ namespace ActiveDirectoryLogin.Tests
     using static ActiveDirectoryLogin.Tests.Browser;
 
     /// <summary>
-    /// The audit log through the started program, from an Admin session: the site "Plant" signs
-    /// with a test certificate made for these tests; the site "Mill" enforces change approval.
+    /// The audit log through the started program, from an Admin session: the site "Plant", added
+    /// through the admin site, signs with the certificate the program made for it; the site "Mill"
+    /// enforces change approval.
     /// </summary>
     public class AuditLogTests : IClassFixture<AuditLogTests.Fixture>
     {
@@ -86,6 +87,8 @@ namespace ActiveDirectoryLogin.Tests
                 int systemId = this.fixture.AddSystem("Verified");
                 Put(browser, "Plant/PointChangedAuditEntry", new { systemId, mnemonic = "3AV1", pointName = "Setpoint", change = 21, value = "20" });
                 int id = (int)JArray.Parse(Load(browser, new { system = "Verified" }).Content.ReadAsStringAsync().Result).Single()["Id"];
+                string thumbprint = (string)this.fixture.Program.Sql("SELECT Thumbprint FROM SiteCertificate WHERE SiteId = @p0", this.fixture.PlantId);
+                Assert.Contains(thumbprint, JArray.Parse(browser.Text("Admin/CertificateStoreItems")).Select(certificate => (string)certificate["Thumbprint"]));
 
                 Assert.Equal("true", browser.Text("Admin/AuditLog/Verify?id=" + id));
                 this.fixture.Program.Sql("UPDATE AuditLogEvent SET IPAddress = '10.0.0.9' WHERE Id = @p0", id);
@@ -206,26 +209,22 @@ namespace ActiveDirectoryLogin.Tests
         }
 
         /// <summary>
-        /// The started program with the sites, an administrator who may log in with the first
-        /// password, and the test certificate in the certificate store's file.
+        /// The started program with the sites and an administrator who may log in with the first
+        /// password; the certificate store's file holds only the certificate made for "Plant".
         /// </summary>
         public sealed class Fixture : IDisposable
         {
-            private readonly string storeFile;
-
             public Fixture()
             {
                 this.Program = new StartedProgram();
-                this.storeFile = Path.Combine(this.Program.ApplicationFolder, "App_Data", "Certificates", "LocalMachine.My.pfx");
-                if (File.Exists(this.storeFile))
+                this.Program.Sql("UPDATE Users SET ForcePasswordReset = 0");
+                using (Browser browser = this.LogIn())
                 {
-                    File.Move(this.storeFile, this.storeFile + ".before-tests");
+                    Assert.Equal(200, (int)browser.Post("Admin/Sites", "params", "{\"name\":\"Plant\",\"urlName\":\"Plant\",\"baseUrl\":\"\"}")["errStatus"]);
                 }
 
-                this.Certificate = StartedProgram.MakeCertificate(this.storeFile, "AuditLogTests");
-                this.Program.Sql("UPDATE Users SET ForcePasswordReset = 0");
-                this.Program.Sql("INSERT INTO Site (SiteName, Path) VALUES ('Plant', 'Plant'), ('Mill', 'Mill')");
-                this.Program.Sql("INSERT INTO SiteCertificate (SiteId, Thumbprint) SELECT Id, @p0 FROM Site WHERE Path = 'Plant'", this.Certificate.Thumbprint);
+                this.Certificate = new X509Certificate2(File.ReadAllBytes(Path.Combine(this.Program.ApplicationFolder, "App_Data", "Certificates", "LocalMachine.My.pfx")), string.Empty);
+                this.Program.Sql("INSERT INTO Site (SiteName, Path) VALUES ('Mill', 'Mill')");
                 this.Program.Sql("INSERT INTO SecurityOption (SiteId, EnforceChangeApproval) SELECT Id, 1 FROM Site WHERE Path = 'Mill'");
                 this.Program.Restart();
             }
@@ -246,11 +245,6 @@ namespace ActiveDirectoryLogin.Tests
             public void Dispose()
             {
                 this.Program.Dispose();
-                File.Delete(this.storeFile);
-                if (File.Exists(this.storeFile + ".before-tests"))
-                {
-                    File.Move(this.storeFile + ".before-tests", this.storeFile);
-                }
             }
         }
     }

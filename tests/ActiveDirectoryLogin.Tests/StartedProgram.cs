@@ -13,14 +13,15 @@ namespace ActiveDirectoryLogin.Tests
 
     /// <summary>
     /// The program started as a user starts it (the README's start command) on a free port, over
-    /// a fresh database and no device-service data file; the developer's own files are put back
-    /// afterwards.
+    /// a fresh database, no device-service data file and an empty certificate store; the
+    /// developer's own files are put back afterwards.
     /// </summary>
     public sealed class StartedProgram : IDisposable
     {
         private readonly string root;
         private readonly string database;
         private readonly string deviceData;
+        private readonly string certificateStore;
         private readonly string runDirectory;
         private Process process;
 
@@ -29,8 +30,9 @@ namespace ActiveDirectoryLogin.Tests
             this.root = FindRoot();
             this.database = Path.Combine(this.root, "src", "ActiveDirectoryLogin", "App_Data", "RCWebView.db");
             this.deviceData = Path.Combine(this.root, "src", "ActiveDirectoryLogin", "App_Data", "DeviceService.json");
+            this.certificateStore = Path.Combine(this.root, "src", "ActiveDirectoryLogin", "App_Data", "Certificates", "LocalMachine.My.pfx");
             this.runDirectory = Path.Combine(Path.GetTempPath(), "rcwebview-run-" + Guid.NewGuid().ToString("N"));
-            foreach (string file in new[] { this.database, this.deviceData })
+            foreach (string file in new[] { this.database, this.deviceData, this.certificateStore })
             {
                 if (File.Exists(file))
                 {
@@ -142,7 +144,7 @@ namespace ActiveDirectoryLogin.Tests
         public void Dispose()
         {
             this.Stop();
-            foreach (string file in new[] { this.database, this.deviceData })
+            foreach (string file in new[] { this.database, this.deviceData, this.certificateStore })
             {
                 File.Delete(file);
                 if (File.Exists(file + ".before-tests"))

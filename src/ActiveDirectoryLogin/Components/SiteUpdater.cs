@@ -2,10 +2,17 @@ namespace ActiveDirectoryLogin.Components
 {
     using System;
     using System.Collections.Generic;
+    using System.IO;
     using System.Linq;
-    using System.Runtime.CompilerServices;
-    using System.Security.Cryptography;
     using System.Security.Cryptography.X509Certificates;
+    using Org.BouncyCastle.Asn1.X509;
+    using Org.BouncyCastle.Crypto;
+    using Org.BouncyCastle.Crypto.Generators;
+    using Org.BouncyCastle.Crypto.Operators;
+    using Org.BouncyCastle.Math;
+    using Org.BouncyCastle.Pkcs;
+    using Org.BouncyCastle.Security;
+    using Org.BouncyCastle.X509;
     using RCWebViewDBLibrary.Components.Audit_Log.Logging;
     using RCWebViewDBLibrary.Database_Accessors;
     using RCWebViewDBLibrary.Models;
@@ -60,22 +67,12 @@ namespace ActiveDirectoryLogin.Components
         /// <summary>
         /// Gives the site a new self-signed certificate that its audit log entries are signed
         /// with, kept in the machine's certificate store (LocalMachine\My) and named in the site's
-        /// SiteCertificate row. Where the platform cannot make certificates (Mono) the site stays
-        /// without one and its entries unsigned.
+        /// SiteCertificate row.
         /// </summary>
         public void NewSiteCertificate()
         {
             Site site = this.databaseAccessor.GetTable<Site>().FirstOrDefault(row => row.Id == this.siteId);
-            X509Certificate2 certificate;
-            try
-            {
-                certificate = SiteUpdater.CreateCertificate("CN=" + site.SiteName);
-            }
-            catch (Exception exception) when (exception is PlatformNotSupportedException || exception is TypeLoadException)
-            {
-                return;
-            }
-
+            X509Certificate2 certificate = SiteUpdater.CreateCertificate("CN=" + site.SiteName);
             CertificateUtilities.InstallCertificate(certificate, StoreName.My, StoreLocation.LocalMachine);
             this.databaseAccessor.GetTable<SiteCertificate>().DeleteAllOnSubmit(this.databaseAccessor.GetTable<SiteCertificate>().Where(row => row.SiteId == this.siteId));
             this.databaseAccessor.GetTable<SiteCertificate>().InsertOnSubmit(new SiteCertificate { SiteId = this.siteId, Thumbprint = certificate.Thumbprint });
@@ -191,19 +188,32 @@ namespace ActiveDirectoryLogin.Components
         }
 
         /// <summary>
-        /// A new self-signed certificate with its private key kept by the machine; Mono lacks
-        /// the types it takes (TypeLoadException when the method is compiled).
+        /// A new self-signed certificate of the subject (RSA 2048, SHA-256) with its private key
+        /// kept by the machine, made with BouncyCastle (Mono lacks CertificateRequest).
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static X509Certificate2 CreateCertificate(string subject)
         {
-            using (RSA key = RSA.Create(2048))
+            var random = new SecureRandom();
+            var keyGenerator = new RsaKeyPairGenerator();
+            keyGenerator.Init(new KeyGenerationParameters(random, 2048));
+            AsymmetricCipherKeyPair key = keyGenerator.GenerateKeyPair();
+
+            var name = new X509Name(subject);
+            var generator = new X509V3CertificateGenerator();
+            generator.SetSerialNumber(new BigInteger(64, random));
+            generator.SetIssuerDN(name);
+            generator.SetSubjectDN(name);
+            generator.SetNotBefore(DateTime.UtcNow.AddDays(-1));
+            generator.SetNotAfter(DateTime.UtcNow.AddYears(10));
+            generator.SetPublicKey(key.Public);
+            var created = new X509CertificateEntry(generator.Generate(new Asn1SignatureFactory("SHA256WithRSA", key.Private, random)));
+
+            Pkcs12Store pfx = new Pkcs12StoreBuilder().Build();
+            pfx.SetKeyEntry(subject, new AsymmetricKeyEntry(key.Private), new[] { created });
+            using (var stream = new MemoryStream())
             {
-                var request = new CertificateRequest(subject, key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
-                using (X509Certificate2 created = request.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddYears(10)))
-                {
-                    return new X509Certificate2(created.Export(X509ContentType.Pfx), (string)null, X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.PersistKeySet);
-                }
+                pfx.Save(stream, new char[0], random);
+                return new X509Certificate2(stream.ToArray(), (string)null, X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.PersistKeySet);
             }
         }
 

@@ -1,6 +1,7 @@
 namespace RCWebViewDBLibrary.Utilities
 {
     using System.Security.Cryptography.X509Certificates;
+    using RCWebViewDBLibrary.Components.WindowsCertificates;
 
     /// <summary>
     /// Work with the certificate stores of the machine.
@@ -8,7 +9,8 @@ namespace RCWebViewDBLibrary.Utilities
     public static class CertificateUtilities
     {
         /// <summary>
-        /// Adds the certificate to the store; a certificate already there is kept.
+        /// Adds the certificate, with its private key, to the store that
+        /// WindowsCertificateStoreReader reads; a certificate already there is kept.
         /// </summary>
         /// <param name="certificate">
         /// The certificate.
@@ -21,15 +23,9 @@ namespace RCWebViewDBLibrary.Utilities
         /// </param>
         public static void InstallCertificate(X509Certificate2 certificate, StoreName storeName, StoreLocation storeLocation)
         {
-            X509Store store = new X509Store(storeName, storeLocation);
-            try
+            using (var store = new WindowsCertificateStoreReader(storeName, storeLocation))
             {
-                store.Open(OpenFlags.ReadWrite);
                 store.Add(certificate);
-            }
-            finally
-            {
-                store.Close();
             }
         }
     }
