@@ -71,24 +71,27 @@ namespace Torrinor.WebView.Core.Legacy.EnterpriseSchedules
         {
             using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
             {
-                var seen = new HashSet<int>();
-                var waiting = new Queue<int>(blocks ?? new int[0]);
-                while (waiting.Count > 0)
-                {
-                    int block = waiting.Dequeue();
-                    if (block == blockId)
-                    {
-                        return true;
-                    }
-
-                    if (seen.Add(block))
-                    {
-                        databaseAccessor.GetTable<HierarchicalBlockMap>().Where(map => map.ParentBlockId == block && map.ChildBlockId != null).Select(map => map.ChildBlockId.Value).ToList().ForEach(waiting.Enqueue);
-                    }
-                }
-
-                return false;
+                return GetBlocksWithin(databaseAccessor, blocks ?? new int[0]).Contains(blockId);
             }
+        }
+
+        /// <summary>
+        /// The blocks and every block under them, each once.
+        /// </summary>
+        private static HashSet<int> GetBlocksWithin(IDatabaseAccessor databaseAccessor, IEnumerable<int> blocks)
+        {
+            var seen = new HashSet<int>();
+            var waiting = new Queue<int>(blocks);
+            while (waiting.Count > 0)
+            {
+                int block = waiting.Dequeue();
+                if (seen.Add(block))
+                {
+                    databaseAccessor.GetTable<HierarchicalBlockMap>().Where(map => map.ParentBlockId == block && map.ChildBlockId != null).Select(map => map.ChildBlockId.Value).ToList().ForEach(waiting.Enqueue);
+                }
+            }
+
+            return seen;
         }
 
         /// <summary>

@@ -120,20 +120,8 @@ namespace Torrinor.WebView.Core.Legacy.EnterpriseSchedules
         {
             using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
             {
-                var schedules = new HashSet<int>();
-                var seen = new HashSet<int>();
-                var waiting = new Queue<int>(new[] { blockId });
-                while (waiting.Count > 0)
-                {
-                    int block = waiting.Dequeue();
-                    if (seen.Add(block))
-                    {
-                        schedules.UnionWith(databaseAccessor.GetTable<ScheduleBlockMap>().Where(map => map.BlockId == block).Select(map => map.ScheduleId));
-                        databaseAccessor.GetTable<HierarchicalBlockMap>().Where(map => map.ParentBlockId == block && map.ChildBlockId != null).Select(map => map.ChildBlockId.Value).ToList().ForEach(waiting.Enqueue);
-                    }
-                }
-
-                return schedules;
+                int[] blocks = GetBlocksWithin(databaseAccessor, new[] { blockId }).ToArray();
+                return new HashSet<int>(databaseAccessor.GetTable<ScheduleBlockMap>().Where(map => blocks.Contains(map.BlockId)).Select(map => map.ScheduleId));
             }
         }
 
