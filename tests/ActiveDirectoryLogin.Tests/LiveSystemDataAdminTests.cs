@@ -34,7 +34,8 @@ namespace ActiveDirectoryLogin.Tests
             program.WriteDeviceData(@"{ ""systems"": [ { ""id"": 1, ""properties"": { ""customUnits"": ""kPa,ppm"" }, ""devices"": [ { ""instance"": 1001, ""name"": ""Panel 1"", ""properties"": { ""model"": ""Model 7"" }, ""objects"": [
                 { ""mnemonic"": ""1001AV1"", ""name"": ""Zone temp"", ""properties"": { ""value"": ""21.5"" } },
                 { ""mnemonic"": ""1001NOT-CLS1"", ""name"": ""Critical"", ""properties"": { ""alarmPriority"": 1 } },
-                { ""mnemonic"": ""1001BO2"", ""name"": ""Pump"", ""properties"": { ""value"": ""0"", ""relinquishDefault"": ""0"", ""priorityArray"": [null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null] } } ] } ] } ] }");
+                { ""mnemonic"": ""1001BO2"", ""name"": ""Pump"", ""properties"": { ""value"": ""0"", ""relinquishDefault"": ""0"", ""priorityArray"": [null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null] } },
+                { ""mnemonic"": ""1001SCH1"", ""name"": ""Floor 1"" }, { ""mnemonic"": ""1001SCH2"", ""name"": ""Floor 2"" } ] } ] } ] }");
             this.browser = program.LogIn("livedata", "Livedata1");
         }
 
@@ -229,6 +230,14 @@ namespace ActiveDirectoryLogin.Tests
             }
 
             Assert.Equal("Holiday", (string)this.browser.Json(westSchedule)["events"].Single()["name"]);
+            string deviceData = Path.Combine(this.program.ApplicationFolder, "App_Data", "DeviceService.json");
+            for (int attempt = 0; attempt < 50 && File.ReadAllText(deviceData).Split(new[] { "\"Holiday\"" }, StringSplitOptions.None).Length < 3; attempt++)
+            {
+                System.Threading.Thread.Sleep(200);
+            }
+
+            JObject devices = JObject.Parse(File.ReadAllText(deviceData));
+            Assert.All(new[] { "1001SCH1", "1001SCH2" }, mne => Assert.Equal("Holiday", (string)devices.SelectToken("$..objects[?(@.mnemonic == '" + mne + "')].properties.exceptionSchedule[0].name")));
             Assert.Equal(200, (int)this.browser.SendForm(HttpMethod.Delete, "Admin/BlockManager/", "siteId", "1", "blockId", building.ToString(), "deleteEvents", "true")["errStatus"]);
             Assert.Equal(502, (int)this.browser.Json("Admin/BlockManager/Schedules?blockId=" + building)["errStatus"]);
             Assert.Empty(this.browser.Json(westSchedule)["events"]);

@@ -608,7 +608,7 @@ CREATE TABLE AutoNetworkBackupPreference (
 );
 
 -- Enterprise schedules (area programs): the blocks an event was made for, and the after-hours
--- requests that events of a schedule make.
+-- requests that events of a schedule or of a block make.
 CREATE TABLE EventBlockMap (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
     EventId INT NOT NULL REFERENCES Event (Id),
@@ -618,7 +618,7 @@ CREATE TABLE EventBlockMap (
 CREATE TABLE AHACRequest (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
     EventId INT NOT NULL REFERENCES Event (Id),
-    ScheduleId INT NOT NULL REFERENCES Schedule (Id),
+    ScheduleId INT NOT NULL,
     EnterpriseScheduleId INT NOT NULL,
     UserId INT,
     UserName NVARCHAR(256) COLLATE NOCASE,
