@@ -17,6 +17,8 @@ namespace ActiveDirectoryLogin
 
         private bool opened;
 
+        private readonly object reopenLock = new object();
+
         /// <summary>
         /// Identifies this worker to the app pool service. A new id is created on every reopen.
         /// </summary>
@@ -131,17 +133,25 @@ namespace ActiveDirectoryLogin
 
         private void ReOpen()
         {
-            try
+            lock (this.reopenLock)
             {
-                // Stops the old timer before Open creates a new client, id and timer.
-                this.checkRouteReload.Dispose();
-                this.processId = Guid.NewGuid().ToString();
-                this.opened = false;
-                this.Open();
-            }
-            catch (Exception)
-            {
-                // No communication channel is possible
+                try
+                {
+                    // Stops the old timer once Open has created a new client, id and timer; if Open
+                    // fails, the old timer keeps ticking so a later tick retries.
+                    Timer oldTimer = this.checkRouteReload;
+                    this.processId = Guid.NewGuid().ToString();
+                    this.opened = false;
+                    this.Open();
+                    if (this.opened)
+                    {
+                        oldTimer.Dispose();
+                    }
+                }
+                catch (Exception)
+                {
+                    // No communication channel is possible
+                }
             }
         }
     }
