@@ -196,10 +196,10 @@ namespace ActiveDirectoryLogin.App_Start
         private void SetExceptionResponse(ExceptionContext exceptionContext, ActionResult result, HttpStatusCode statusCode)
         {
             exceptionContext.Result = result;
+            exceptionContext.HttpContext.Response.Clear();
             exceptionContext.HttpContext.Response.StatusCode = (int)statusCode;
             exceptionContext.ExceptionHandled = true;
 
-            exceptionContext.HttpContext.Response.Clear();
             // Keeps IIS from replacing the JSON body with its own error page.
             exceptionContext.HttpContext.Response.TrySkipIisCustomErrors = true;
         }
@@ -251,10 +251,13 @@ namespace ActiveDirectoryLogin.App_Start
             string jsonFileName = string.Empty;
             try
             {
-                string jsonFilePath = System.IO.Path.ChangeExtension(System.IO.Path.GetTempFileName(), ".JSON");
-                System.IO.StreamWriter sw = new System.IO.StreamWriter(jsonFilePath);
-                sw.Write(serializedError);
-                sw.Close();
+                string tempFilePath = System.IO.Path.GetTempFileName();
+                string jsonFilePath = System.IO.Path.ChangeExtension(tempFilePath, ".JSON");
+                using (System.IO.StreamWriter sw = new System.IO.StreamWriter(jsonFilePath))
+                {
+                    sw.Write(serializedError);
+                }
+                System.IO.File.Delete(tempFilePath);
 
                 jsonFileName = jsonFilePath;
             }
