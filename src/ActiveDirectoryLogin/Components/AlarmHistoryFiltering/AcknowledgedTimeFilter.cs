@@ -14,11 +14,12 @@ namespace ActiveDirectoryLogin.Components.AlarmHistoryFiltering
         {}
 
         /// <summary>
-        /// The bound is the date at midnight, so the comparison ignores any time-of-day.
+        /// The bound is midnight after the end date, so any time-of-day on that date is included.
         /// </summary>
         protected override void AddEndDatePredicate(DateTime endDate)
         {
-            Predicated.Add(p => p.AcknowledgedTime <= endDate.Date);
+            DateTime nextDay = endDate.Date.AddDays(1);
+            Predicated.Add(p => p.AcknowledgedTime < nextDay);
         }
 
         protected override void AddStartDatePredicate(DateTime startDate)
