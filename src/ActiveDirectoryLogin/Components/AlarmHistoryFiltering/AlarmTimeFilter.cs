@@ -14,11 +14,12 @@ namespace ActiveDirectoryLogin.Components.AlarmHistoryFiltering
         { }
 
         /// <summary>
-        /// The bound is midnight of the given date.
+        /// The bound is the end of the given date.
         /// </summary>
         protected override void AddEndDatePredicate(DateTime endDate)
         {
-            Predicated.Add(p => p.AlarmTime <= endDate.Date);
+            DateTime nextDay = endDate.Date.AddDays(1);
+            Predicated.Add(p => p.AlarmTime < nextDay);
         }
 
         protected override void AddStartDatePredicate(DateTime startDate)
