@@ -109,6 +109,7 @@ namespace ActiveDirectoryLogin.Tests
             this.AddHistory(1, "2025-12-01 08:00:00", 0, 1, 0, 1001, null);
             this.AddHistory(1, "2026-01-25 08:00:00", 2, 1, 0, 1001, null);
             this.AddHistory(2, "2026-01-12 08:00:00", 0, 1, 0, 1001, null);
+            this.AddHistory(1, "2026-01-05 08:00:00", 0, 7, 0, 1001, null);
             string filter = "{\"dateType\":\"time\",\"startDate\":\"2026-01-01\",\"endDate\":\"2026-02-01\",\"state\":[\"alarm\",\"ack\"],\"priority\":[1],\"context\":{\"system\":1,\"deviceId\":1001},\"sortExpression\":\"+time\"}";
 
             using (Browser browser = this.LogIn())
@@ -126,6 +127,10 @@ namespace ActiveDirectoryLogin.Tests
                 // Sorted by the priorities' names in the browser's language: "Precaución" (1, "Warning") before "Prioridad2".
                 string byPriority = "{\"systems\":[1],\"dateType\":\"time\",\"startDate\":\"2026-01-15\",\"endDate\":\"2026-01-16\",\"sortExpression\":\"+priority\"}";
                 Assert.Equal(new[] { 1, 2 }, JArray.Parse(this.PutHistory(browser, byPriority, "Plant", "es").Content.ReadAsStringAsync().Result).Select(row => (int)row["priority"]).ToArray());
+
+                // The end date's whole day is in the range; a priority the site has no entry for sorts as no name.
+                string oneDay = "{\"systems\":[1],\"dateType\":\"time\",\"startDate\":\"2026-01-05\",\"endDate\":\"2026-01-05\",\"sortExpression\":\"+priority\"}";
+                Assert.Equal(new[] { 7 }, JArray.Parse(this.PutHistory(browser, oneDay).Content.ReadAsStringAsync().Result).Select(row => (int)row["priority"]).ToArray());
             }
         }
 

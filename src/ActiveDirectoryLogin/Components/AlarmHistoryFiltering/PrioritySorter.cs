@@ -110,11 +110,21 @@ namespace ActiveDirectoryLogin.Components.AlarmHistoryFiltering
             {
                 if (alarmHistoryItem.Priority == 0 && alarmHistoryItem.Category != null)
                 {
-                    returnString = translationMap[defaultPriorityMap[alarmHistoryItem.Category.Value]];
+                    int defaultPriority;
+                    string defaultName;
+                    if (defaultPriorityMap.TryGetValue(alarmHistoryItem.Category.Value, out defaultPriority)
+                        && translationMap.TryGetValue(defaultPriority, out defaultName))
+                    {
+                        returnString = defaultName;
+                    }
                 }
                 else
                 {
-                    returnString = translationMap[alarmHistoryItem.Priority.Value];
+                    string priorityName;
+                    if (translationMap.TryGetValue(alarmHistoryItem.Priority.Value, out priorityName))
+                    {
+                        returnString = priorityName;
+                    }
                 }
             }
 
