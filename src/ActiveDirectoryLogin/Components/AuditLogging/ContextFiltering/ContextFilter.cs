@@ -176,12 +176,13 @@ namespace ActiveDirectoryLogin.Components.AuditLogging.ContextFiltering
                 // the loop ends once the list is empty.
                 do
                 {
-                    // A new list is assigned on every pass, so each Where lambda holds its own
+                    // Each pass keeps its batch in a loop-local variable, so each Where lambda holds its own
                     // batch and later batches do not overwrite earlier ones.
                     mnemonicIdsChunk = mnemonicIds.Take(MaxMnemonicBunch).ToList();
+                    var batchIds = mnemonicIdsChunk;
                     mnemonicIds.RemoveRange(0,mnemonicIdsChunk.Count);
                     mnemonicQueryBunches.Add(
-                        logEntries.Where(logEntry => mnemonicIdsChunk.Contains(logEntry.MnemonicId)));
+                        logEntries.Where(logEntry => batchIds.Contains(logEntry.MnemonicId)));
 
                 } while (mnemonicIds.Count > 0);
 
