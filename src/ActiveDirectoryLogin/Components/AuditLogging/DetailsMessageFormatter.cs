@@ -35,7 +35,7 @@ namespace ActiveDirectoryLogin.Components.AuditLogging
 				}
 				else
 				{
-					referenceMessage += storedDetails.Message;
+					referenceMessage += localizedMessage;
 				}
 			}
 			return referenceMessage;
