@@ -47,7 +47,7 @@ namespace ActiveDirectoryLogin.Components.AuditLogging
 
         private string ReplaceCommas(string columnData)
         {
-            return columnData.Replace(',', CommaLookALike);
+            return columnData.Replace(',', CommaLookALike).Replace("\r\n", " ").Replace('\r', ' ').Replace('\n', ' ');
         }
 
         private string SanitizeInputForCSV(string columnData)
