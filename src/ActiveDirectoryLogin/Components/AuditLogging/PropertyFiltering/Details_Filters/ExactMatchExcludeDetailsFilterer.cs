@@ -22,7 +22,7 @@ namespace ActiveDirectoryLogin.Components.AuditLogging.PropertyFiltering.Details
 
         protected override IQueryable<AuditLogDetail> ApplySpecialCase() {
             return DatabaseAccessor.GetTable<AuditLogDetail>()
-                .Where(logDetails => logDetails.DefinedReference != (int)specialCaseMatch && logDetails.Message != specialCaseMessagePart);
+                .Where(logDetails => logDetails.DefinedReference == (int)specialCaseMatch && logDetails.Message != specialCaseMessagePart);
         }
 
         protected override IQueryable<AuditLogDetail> ApplyUndefinedSearch() {
