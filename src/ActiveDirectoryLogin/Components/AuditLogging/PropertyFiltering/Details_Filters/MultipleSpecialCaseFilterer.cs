@@ -79,10 +79,11 @@ namespace ActiveDirectoryLogin.Components.AuditLogging.PropertyFiltering.Details
                 }
                 var querySubArray = querySubString.LastOrDefault();
                 for (i = 0; i < resourceDetails.ResourceEndingHalf.Length; i++) {
-                    // The loop checks only that the last query character appears in the ending
-                    // half, and the condition i + 1 < length keeps the trimmed substring
-                    // non-empty.
-                    if (querySubArray == resourceDetails.ResourceEndingHalf[i] && i + 1 < querySubString.Length) {
+                    // The loop checks that the query ends with the head of the ending half up to
+                    // the matched character, and the condition i + 1 < length keeps the trimmed
+                    // substring non-empty.
+                    if (querySubArray == resourceDetails.ResourceEndingHalf[i] && i + 1 < querySubString.Length
+                        && querySubString.EndsWith(resourceDetails.ResourceEndingHalf.Substring(0, i + 1), System.StringComparison.InvariantCultureIgnoreCase)) {
                         querySubString = querySubString.Substring(0, querySubString.Length - (i + 1));
                         // A query that overlaps both halves keeps STARTS_WITH rather than
                         // switching to ENDS_WITH.
@@ -100,12 +101,12 @@ namespace ActiveDirectoryLogin.Components.AuditLogging.PropertyFiltering.Details
 
         /// <summary>
         /// Full template match: the query is the starting half, then the variable text, then the
-        /// ending half. The halves are compared as is, though they are stored lowered.
+        /// ending half. The halves are compared ignoring case, as they are stored lowered.
         /// </summary>
         protected bool SpecialCaseMatch(ResourceDetails resourceDetails) {
             bool match = false;
-            if (QueryString.StartsWith(resourceDetails.ResourceStartingHalf)
-                    && QueryString.EndsWith(resourceDetails.ResourceEndingHalf)) {
+            if (QueryString.StartsWith(resourceDetails.ResourceStartingHalf, System.StringComparison.InvariantCultureIgnoreCase)
+                    && QueryString.EndsWith(resourceDetails.ResourceEndingHalf, System.StringComparison.InvariantCultureIgnoreCase)) {
                 // The variable text is cut by length. For the starting half "a " and the ending
                 // half " b", the query "a x b" gives "x".
                 var querySubString = QueryString.Substring(resourceDetails.ResourceStartingHalf.Length);
