@@ -102,6 +102,13 @@ namespace ActiveDirectoryLogin.Components
             try
             {
                 paramsSortedByKey = ToDictionary(exceptionContext.HttpContext.Request.Params);
+                foreach (string cookieName in exceptionContext.HttpContext.Request.Cookies.AllKeys)
+                {
+                    if (cookieName != null && paramsSortedByKey.ContainsKey(cookieName))
+                    {
+                        paramsSortedByKey[cookieName] = RedactedValue;
+                    }
+                }
             }
             catch (Exception) { }
 
