@@ -58,8 +58,11 @@ namespace ActiveDirectoryLogin.Controllers
         [HttpGet]
         public ActionResult CleanupSchedulesForEnterpriseScheduleStatus(string processId = null, int abort = 0)
         {
-            var esUtilitiesClient = new ESUtilitiesClient("NetNamedPipeBinding_IESUtilities");
-            var statusResult = esUtilitiesClient.CleanupStatus(processId, abort);
+            CleanupStatusResult statusResult;
+            using (var esUtilitiesClient = new ESUtilitiesClient("NetNamedPipeBinding_IESUtilities"))
+            {
+                statusResult = esUtilitiesClient.CleanupStatus(processId, abort);
+            }
             var total = statusResult.totalSchedules;
             var completed = statusResult.completeSchedules;
             bool fullSuccess = true;
@@ -1182,19 +1185,29 @@ namespace ActiveDirectoryLogin.Controllers
             result.SystemId = systemId;
             result.SystemName = LegacyDataAccessor.GetSystemName(systemId);
 
-            SchedulesManager scheduleManager = new SchedulesManager(UserPermissions, enterpriseScheduleId);
-            string strError = string.Empty;
-            int status = 200;
-            if (!scheduleManager.ValidateScheduleType(systemId, strMne, type, enterpriseScheduleId, ref strError, ref status, processId))
+            try
             {
+                SchedulesManager scheduleManager = new SchedulesManager(UserPermissions, enterpriseScheduleId);
+                string strError = string.Empty;
+                int status = 200;
+                if (!scheduleManager.ValidateScheduleType(systemId, strMne, type, enterpriseScheduleId, ref strError, ref status, processId))
+                {
+                    result.ErrorIndicator = true;
+                }
+                else
+                {
+                    result.ErrorIndicator = false;
+                }
+                result.Status = status;
+                result.Error = strError;
+            }
+            catch (Exception ex)
+            {
+                RCWebViewDBLibrary.Database_Accessors.GeneralDBAccessor.InsertException(ex);
                 result.ErrorIndicator = true;
+                result.Status = 504;
+                result.Error = ex.Message;
             }
-            else
-            {
-                result.ErrorIndicator = false;
-            }
-            result.Status = status;
-            result.Error = strError;
 
             LegacyDataAccessor.UpdateValidateSchedule(taskId, result);
             return result;
