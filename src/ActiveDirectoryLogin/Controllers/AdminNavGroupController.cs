@@ -94,7 +94,7 @@ namespace ActiveDirectoryLogin.Controllers
 
                         // Listeners are told about the removal only after the database delete
                         // succeeded and was audited.
-                        notifyNavigationGroupEvents.DeleteNavGroup(id);
+                        notifyNavigationGroupEvents?.DeleteNavGroup(id);
                 }
             }
 
