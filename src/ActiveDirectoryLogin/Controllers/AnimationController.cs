@@ -74,9 +74,15 @@ namespace ActiveDirectoryLogin.Controllers
             AsyncManager.OutstandingOperations.Increment();
             System.Threading.Tasks.Task.Factory.StartNew(() =>
             {
-                ActionResult action = LoadFile(file);
-                AsyncManager.Parameters["action"] = action;
-                AsyncManager.OutstandingOperations.Decrement();
+                try
+                {
+                    ActionResult action = LoadFile(file);
+                    AsyncManager.Parameters["action"] = action;
+                }
+                finally
+                {
+                    AsyncManager.OutstandingOperations.Decrement();
+                }
             });
         }
 
