@@ -87,11 +87,12 @@ namespace ActiveDirectoryLogin.Controllers
         {
             HttpCookie authCookie = null;
 
+            FormsAuthentication.Initialize();
             FormsAuthenticationTicket authTicket = new FormsAuthenticationTicket(
                 version: 0,
                 name: userName,
                 issueDate: DateTime.Now,
-                expiration: DateTime.MaxValue, // don't expire
+                expiration: DateTime.Now.Add(FormsAuthentication.Timeout), // configured forms timeout
                 isPersistent: false,
                 userData: string.Empty);
 
