@@ -270,7 +270,15 @@ namespace ActiveDirectoryLogin.Controllers
             JObject jobject = new JObject();
             try
             {
-                string[] source = System.IO.File.ReadAllLines(filePath);
+                // The file must lie in the program folder of a system the user may access.
+                string fullPath = Path.GetFullPath(filePath);
+                if (!GeneralDBAccessor.GetAllSystems().Any(system => base.UserPermissions.CanUserAccessSystem(system.Id)
+                    && new SystemJobConfiguration(system.ImagesPath).JobDirectory.Length > 0
+                    && fullPath.StartsWith(Path.GetFullPath(new SystemJobConfiguration(system.ImagesPath).JobDirectory + "bas/"), StringComparison.OrdinalIgnoreCase)))
+                {
+                    return this.CreateResult(504, "Invalid file name.", null);
+                }
+                string[] source = System.IO.File.ReadAllLines(fullPath);
                 jobject["programLines"] = JArray.FromObject(source);
                 jobject["errStatus"] = 200;
                 jobject["errMSG"] = "Success";
