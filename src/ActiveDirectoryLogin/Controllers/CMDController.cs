@@ -666,7 +666,7 @@ namespace ActiveDirectoryLogin.Controllers
 
                 var system = LegacyDataAccessor.GetSystem(AppUrl.SystemIdToInt.Value);
 
-                if (system != null)
+                if (system != null && UserPermissions.CanUserAccessSystem(system.Id) && UserPermissions.CanViewAlarms())
                 {
                     var webViewService = new Webview();
                     popup = webViewService.GetPopupAlarms(system.Id, CurrentUser.UserName, Session.SessionID, false);
@@ -828,7 +828,7 @@ namespace ActiveDirectoryLogin.Controllers
 
             var system = LegacyDataAccessor.GetSystem(systemId);
 
-            if (system != null)
+            if (system != null && UserPermissions.CanUserAccessSystem(system.Id))
             {
                 try
                 {
