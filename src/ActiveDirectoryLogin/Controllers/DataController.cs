@@ -105,7 +105,7 @@ namespace ActiveDirectoryLogin.Controllers
                 // create links read for async call
                 LegacyDataAccessor.CreateAsynStatus(ref linkResults, processId, "");
 
-                Task.Run(() => FileFromJob(processId, linkResults[0].TaskId));
+                await FileFromJob(processId, linkResults[0].TaskId);
 
                 responseJSON["errStatus"] = 510;
                 responseJSON["errMSG"] = "In progress";
@@ -233,9 +233,15 @@ namespace ActiveDirectoryLogin.Controllers
             {
                 Task.Factory.StartNew(() =>
                 {
-                    ActionResult actionResult = GenerateFileinfo();
-                    AsyncManager.Parameters["action"] = actionResult;
-                    AsyncManager.OutstandingOperations.Decrement();
+                    try
+                    {
+                        ActionResult actionResult = GenerateFileinfo();
+                        AsyncManager.Parameters["action"] = actionResult;
+                    }
+                    finally
+                    {
+                        AsyncManager.OutstandingOperations.Decrement();
+                    }
                 });
             }
             else if (file.IndexOf(AdminLinksJSON, 0, StringComparison.InvariantCultureIgnoreCase) >= 0)
