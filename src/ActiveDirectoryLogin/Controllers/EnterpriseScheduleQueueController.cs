@@ -93,7 +93,17 @@ namespace ActiveDirectoryLogin.Controllers
 
             try
             {
-                Task.Run(() => this.PerformRetrySchedules(siteId));
+                Task.Run(() =>
+                {
+                    try
+                    {
+                        this.PerformRetrySchedules(siteId);
+                    }
+                    catch (Exception retryException)
+                    {
+                        GeneralDBAccessor.InsertException(retryException);
+                    }
+                });
             }
             catch (Exception exception)
             {
@@ -208,6 +218,17 @@ namespace ActiveDirectoryLogin.Controllers
             return bacnetErrorClass + ": " + bacnetErrorCode;
         }
 
+        private static string EscapeCsvField(object value)
+        {
+            string text = value?.ToString() ?? string.Empty;
+            if (text.IndexOfAny(new[] { ',', '"', '\r', '\n' }) < 0)
+            {
+                return text;
+            }
+
+            return "\"" + text.Replace("\"", "\"\"") + "\"";
+        }
+
         private string GetExportData(int siteId, JObject translationsMapObject)
         {
             IEnumerable<EnterpriseScheduleQueueItem> queueEntries = this.GetAllQueueData(siteId);
@@ -232,7 +253,7 @@ namespace ActiveDirectoryLogin.Controllers
                 statusCode = queueEntry.Status.ToString();
                 bacnetError = queueEntry.Status == 508 ? queueEntry.BacnetError.ToString() : string.Empty;
 
-                builder.AppendLine($"{queueEntry.Label},{statusCode},{bacnetError}");
+                builder.AppendLine($"{EscapeCsvField(queueEntry.Label)},{EscapeCsvField(statusCode)},{EscapeCsvField(bacnetError)}");
             }
 
             return builder.ToString();
@@ -246,7 +267,7 @@ namespace ActiveDirectoryLogin.Controllers
 
             // Header
             JToken headersStrings = translationsMapObject["headersStrings"];
-            builder.AppendLine($"{headersStrings["schedule"].Value<string>()},{headersStrings["status"].Value<string>()},{headersStrings["details"].Value<string>()}");
+            builder.AppendLine($"{EscapeCsvField(headersStrings["schedule"].Value<string>())},{EscapeCsvField(headersStrings["status"].Value<string>())},{EscapeCsvField(headersStrings["details"].Value<string>())}");
 
             // Values
             foreach (EnterpriseScheduleQueueItem queueEntry in queueEntries)
@@ -265,7 +286,7 @@ namespace ActiveDirectoryLogin.Controllers
                     bacnetError = string.Empty;
                 }
 
-                builder.AppendLine($"{queueEntry.Label},{statusCode},{bacnetError}");
+                builder.AppendLine($"{EscapeCsvField(queueEntry.Label)},{EscapeCsvField(statusCode)},{EscapeCsvField(bacnetError)}");
             }
 
             return builder.ToString();
