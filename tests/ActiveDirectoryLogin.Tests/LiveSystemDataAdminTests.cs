@@ -222,7 +222,7 @@ namespace ActiveDirectoryLogin.Tests
 
             var holiday = new JObject { ["eventId"] = "t1", ["action"] = "new", ["name"] = "Holiday", ["start"] = "2030-01-01", ["end"] = "2030-01-01", ["rp"] = new JObject { ["type"] = 0 },
                 ["tvs"] = new JObject { ["list"] = new JArray(new JObject { ["time"] = "00:00", ["value"] = "0" }) }, ["schedules"] = new JArray(1, 2) };
-            this.browser.SendForm(HttpMethod.Post, "Admin/EnterpriseSchedules/1?siteId=1&reason=Closed", "postData", new JObject { ["id"] = building, ["isBlockGroup"] = true, ["events"] = new JArray(holiday) }.ToString());
+            holiday["eventId"] = this.browser.SendForm(HttpMethod.Post, "Admin/EnterpriseSchedules/1?siteId=1&reason=Closed", "postData", new JObject { ["id"] = building, ["isBlockGroup"] = true, ["events"] = new JArray(holiday) }.ToString())["newEventIds"][0];
             string westSchedule = "Admin/Schedule/1?blockId=2&viewRange=" + Uri.EscapeDataString("{\"start\": 1893456000, \"end\": 1896134400}");
             for (int attempt = 0; attempt < 50 && !this.browser.Json(westSchedule)["events"].Any(); attempt++)
             {
@@ -238,6 +238,18 @@ namespace ActiveDirectoryLogin.Tests
 
             JObject devices = JObject.Parse(File.ReadAllText(deviceData));
             Assert.All(new[] { "1001SCH1", "1001SCH2" }, mne => Assert.Equal("Holiday", (string)devices.SelectToken("$..objects[?(@.mnemonic == '" + mne + "')].properties.exceptionSchedule[0].name")));
+
+            // A save that makes no new event, such as renaming this one, reaches the controllers too.
+            holiday["action"] = "update";
+            holiday["name"] = "Closure";
+            this.browser.SendForm(HttpMethod.Post, "Admin/EnterpriseSchedules/1?siteId=1&reason=Renamed", "postData", new JObject { ["id"] = building, ["isBlockGroup"] = true, ["events"] = new JArray(holiday) }.ToString());
+            for (int attempt = 0; attempt < 50 && File.ReadAllText(deviceData).Split(new[] { "\"Closure\"" }, StringSplitOptions.None).Length < 3; attempt++)
+            {
+                System.Threading.Thread.Sleep(200);
+            }
+
+            devices = JObject.Parse(File.ReadAllText(deviceData));
+            Assert.All(new[] { "1001SCH1", "1001SCH2" }, mne => Assert.Equal("Closure", (string)devices.SelectToken("$..objects[?(@.mnemonic == '" + mne + "')].properties.exceptionSchedule[0].name")));
             Assert.Equal(200, (int)this.browser.SendForm(HttpMethod.Delete, "Admin/BlockManager/", "siteId", "1", "blockId", building.ToString(), "deleteEvents", "true")["errStatus"]);
             Assert.Equal(502, (int)this.browser.Json("Admin/BlockManager/Schedules?blockId=" + building)["errStatus"]);
             Assert.Empty(this.browser.Json(westSchedule)["events"]);

@@ -688,7 +688,10 @@ namespace ActiveDirectoryLogin.Controllers
                 {
                     var blockId = (Int32)fullRequest["id"];
                     var blockGroupSchedules = EnterpriseSchedulerDBAccessor.GetUniqueSchedulesInBlock(blockId);
-                    blockGroupSchedules.UnionWith(EnterpriseSchedulerDBAccessor.GetSchedulesWithEvent(newEventIds.First()));
+                    if (newEventIds.Any())
+                    {
+                        blockGroupSchedules.UnionWith(EnterpriseSchedulerDBAccessor.GetSchedulesWithEvent(newEventIds.First()));
+                    }
                     ScheduleIDs = blockGroupSchedules.ToList();
                     legacyBlockId = new Int32[] { blockId };
                 }
