@@ -93,13 +93,13 @@ namespace ActiveDirectoryLogin.Controllers
 
                     if (handleErrorInfo?.Exception != null)
                     {
-                        // When there is an inner exception, the whole inner exception object is
-                        // serialized; otherwise only the outer message string is sent.
+                        // When there is an inner exception, only the inner message string is
+                        // sent; otherwise only the outer message string is sent.
                         if (handleErrorInfo.Exception.InnerException != null)
                         {
                             jsonResult = new
                             {
-                                exception = handleErrorInfo.Exception.InnerException
+                                exception = handleErrorInfo.Exception.InnerException.Message
                             };
                         }
                         else
@@ -215,7 +215,7 @@ namespace ActiveDirectoryLogin.Controllers
             else
             {
                 // With no path given, the site and system of the current request are used.
-                result = GetRedirectToSiteOrSystem(AppUrl.SitePath, AppUrl.SystemId);
+                result = GetRedirectToSiteOrSystem(AppUrl?.SitePath, AppUrl?.SystemId);
             }
             return result;
         }
