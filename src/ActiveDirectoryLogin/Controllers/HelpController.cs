@@ -43,11 +43,11 @@ namespace ActiveDirectoryLogin.Controllers
                     if (siteURL.Equals("Admin", StringComparison.OrdinalIgnoreCase))
                         using (client.OpenRead("http://help.example/RCWV-Admin/Default.htm"))
                         {
-                            return false;
+                            return true;
                         }
                     using (client.OpenRead("http://help.example/RCWV-User/Default.htm"))
                     {
-                        return false;
+                        return true;
                     }
                 }
             }
