@@ -200,14 +200,16 @@ namespace ActiveDirectoryLogin.Controllers
             // the default stays null.
             if (appUrl.SiteId != null && appUrl.SiteId > 0)
             {
-                var db = new RCWebViewDBLibrary.Database_Accessors.DatabaseAccessProvider().Get();
-                UserListItem user = GetCurrentUserSettings(db, userId, appUrl.SiteId.Value);
-                // A home system id of zero or less means none is set, so no default is offered and
-                // the session name is left unchanged.
-                if (user.HomeGroupDetails.SystemId > 0)
+                using (var db = new RCWebViewDBLibrary.Database_Accessors.DatabaseAccessProvider().Get())
                 {
-                    defaultSystemId = user.HomeGroupDetails.SystemId;
-                    Session["SystemName"] = defaultSystemId.ToString();
+                    UserListItem user = GetCurrentUserSettings(db, userId, appUrl.SiteId.Value);
+                    // A home system id of zero or less means none is set, so no default is offered and
+                    // the session name is left unchanged.
+                    if (user.HomeGroupDetails.SystemId > 0)
+                    {
+                        defaultSystemId = user.HomeGroupDetails.SystemId;
+                        Session["SystemName"] = defaultSystemId.ToString();
+                    }
                 }
             }
             string systemId = string.Empty;
