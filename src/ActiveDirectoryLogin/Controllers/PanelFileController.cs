@@ -264,7 +264,7 @@ namespace ActiveDirectoryLogin.Controllers
 
             foreach (var file in filenames)
             {
-                if (panelFilePaths.Contains(file.Filename))
+                if (panelFilePaths.Contains(file.Filename, StringComparer.OrdinalIgnoreCase))
                 {
                     overwritten = true;
                     break;
