@@ -64,10 +64,23 @@ namespace ActiveDirectoryLogin.Controllers
 		public ActionResult AddAuditEntries(string auditEntries, int systemId, string changeReason = "", bool reportWasUpdated = false,
 			string mnemonic = "", string name = "")
 		{
+			if (!this.UserPermissions.CanUserAccessSystem(systemId))
+			{
+				return GetSystemNotFoundErrorResult();
+			}
+
 			var auditArray = JArray.Parse(auditEntries);
 
 			if (reportWasUpdated && !mnemonic.Equals(string.Empty) && !name.Equals(string.Empty))
 			{
+				if (!UserPermissions.PermissionEnabled((long)AllPermissions.CanCreateReports))
+				{
+					return CreateResult(NoAccessLevelPermissionCode, "Cannot modify reports", null);
+				}
+
+				ActionResult accessResult;
+				if (!CheckAccessLevelPermission(Path.Combine(this.systemJobConfigurationFactory.GetJobConfiguration(systemId).JobDirectory, "dat"), mnemonic, out accessResult)) { return accessResult; }
+
 				LogReportUpdated(CurrentUser.Id, systemId, mnemonic, name);
 			}
 
@@ -142,6 +155,7 @@ namespace ActiveDirectoryLogin.Controllers
 
 			ActionResult result;
 			if (!CheckAccessLevelPermission(reportsFolder, update.Mnemonic, out result)) { return result; }
+			update.ReportName = new PointsReportSummaryXml(reportsFolder, false).GetReportByMnemonic(update.Mnemonic).Name;
 
 			using (var reportXml = new PointsReportXml(reportsFolder, update.ReportName))
 			{
@@ -229,6 +243,7 @@ namespace ActiveDirectoryLogin.Controllers
 
 			ActionResult result;
 			if (!CheckAccessLevelPermission(reportsFolder, update.Mnemonic, out result)) { return result; }
+			update.ReportName = new PointsReportSummaryXml(reportsFolder, false).GetReportByMnemonic(update.Mnemonic).Name;
 
 			using (var reportXml = new PointsReportXml(reportsFolder, update.ReportName))
 			{
