@@ -762,7 +762,7 @@ namespace ActiveDirectoryLogin.Controllers
                     }
 
                     // Check if points are set from data; if not, clear and set to default
-                    if (!json["points"].IsNullOrEmpty() || (json["points"].Type == JTokenType.Array && !json["points"].HasValues))
+                    if (!json["points"].IsNullOrEmpty() || (json["points"]?.Type == JTokenType.Array && !json["points"].HasValues))
                     {
                         RCWebviewServiceLib.BACnetObjectCollection objs = new RCWebviewServiceLib.BACnetObjectCollection();
                         foreach (var pt in (JArray)json["points"])
@@ -954,7 +954,7 @@ namespace ActiveDirectoryLogin.Controllers
                     }
 
                     // Check if points are set from data; if not, clear and set to default
-                    if (!json["points"].IsNullOrEmpty() || (json["points"].Type == JTokenType.Array && !json["points"].HasValues))
+                    if (!json["points"].IsNullOrEmpty() || (json["points"]?.Type == JTokenType.Array && !json["points"].HasValues))
                     {
                         RCWebviewServiceLib.BACnetObjectCollection objs = new RCWebviewServiceLib.BACnetObjectCollection();
                         foreach (var pt in (JArray)json["points"])
