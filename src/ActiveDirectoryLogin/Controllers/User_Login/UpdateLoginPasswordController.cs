@@ -97,7 +97,7 @@ namespace ActiveDirectoryLogin.Controllers.User_Login
                     AuditLogPasswordUpdate(databaseAccessor, userId, accountManager.SiteId);
                     if (createSession)
                     {
-                        response["data"] = CreateSession(userId, username, passwords.LoginPassword);
+                        response["data"] = CreateSession(userId, username, passwords.NewPassword);
                     }
                 }
                 else if (accountManager.ErrorResult.StatusCode == 509 || accountManager.ErrorResult.StatusCode == 507)
