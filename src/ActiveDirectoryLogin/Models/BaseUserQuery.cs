@@ -15,11 +15,9 @@ namespace ActiveDirectoryLogin.Models
             : base(siteId, start, end, filter)
         {
             InitSortOrder();
-            FilterByAllSystems = false;
-            FilterSystemsAssigned = false;
             OrderByDate = false;
 
-            string sortPattern = @"sort\(([\\s\+\-])(.+)\)";
+            string sortPattern = @"sort\(([\s\+\-])(.+)\)";
             Match sortMatch = Regex.Match(sortCriteria, sortPattern);
 
             if (sortMatch.Success && sortMatch.Groups.Count == 3)
@@ -42,7 +40,7 @@ namespace ActiveDirectoryLogin.Models
             if (systems.Length == 0)
             {
                 FilterByAllSystems = true;
-                GetAllSystemsSearch(assignedSystemdList, contains, body);
+                GetAllSystemsSearch(assignedSystemdList, contains, ref body);
             }
             else
             {
@@ -97,7 +95,7 @@ namespace ActiveDirectoryLogin.Models
             BuildSystemAssignedPredicate(systems, assignedSystemdList, param);
         }
 
-        private void GetAllSystemsSearch(Expression systemsAssignedList, dynamic method, Expression body)
+        private void GetAllSystemsSearch(Expression systemsAssignedList, dynamic method, ref Expression body)
         {
             FilterByAllSystems = true;
             List<Systems> systems = LegacyDataAccessor.GetSystemList(LegacyDataAccessor.GetSitePath(SiteId));
@@ -105,7 +103,7 @@ namespace ActiveDirectoryLogin.Models
 
             foreach (Systems sys in systems)
             {
-                Expression id = Expression.Constant(sys.Id.ToString(), typeof(string));
+                Expression id = Expression.Constant(sys.Id, typeof(int));
                 dynamic call = Expression.Call(systemsAssignedList, method, id);
 
                 if (allSystems == null)
