@@ -173,6 +173,8 @@ namespace ActiveDirectoryLogin.Tests
 
                 Assert.Equal(200, (int)browser.SendForm(HttpMethod.Put, "Admin/ProgramFile?fileName=boiler.bas" + user, "programLines", "10 END")["errStatus"]);
                 Assert.Equal("10 END", (string)browser.Json("Admin/ProgramFile?filePath=" + Uri.EscapeDataString(Path.Combine(jobFolder, "bas", "boiler.bas")))["programLines"].Single());
+                JArray files = JArray.Parse(browser.Get("Admin/FileService?search=*.bas&systemId=" + systemId).Content.ReadAsStringAsync().Result);
+                Assert.Equal((string)files.Single(file => (bool)file["root"])["id"], (string)files.Single(file => (string)file["name"] == "boiler.bas")["parent"]);
 
                 HttpResponseMessage found = browser.Get("Admin/Program/objects?rangeLow=0&rangeHigh=9&siteId=0&searchParam=boiler&objectTypes=%5B%22Programs%22%5D&systems=" + Uri.EscapeDataString("[{\"sysId\":" + systemId + "}]"));
                 Assert.Equal("12PRG1", (string)JObject.Parse(found.Content.ReadAsStringAsync().Result)["dataArray"].Single()["pointMnemonic"]);

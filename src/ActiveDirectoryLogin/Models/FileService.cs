@@ -26,7 +26,7 @@ namespace ActiveDirectoryLogin.Models
                     rootItem["id"] = Guid.NewGuid().ToString("N");
                     rootItem["parent"] = null;
 
-                    string parentId = Guid.NewGuid().ToString("N");
+                    string parentId = (string)rootItem["id"];
                     GetChildren(path, search, parentId, ref rootNode);
                 }
                 else
