@@ -22,8 +22,8 @@ namespace ActiveDirectoryLogin.Models.RCArchive
 
         /// <summary>
         /// Fills the model from the point's details and every row of rs. Any exception, including a
-        /// null runtimeInfo or a failed move, is swallowed, so a caller can get a partly filled
-        /// object and Error stays unset.
+        /// null runtimeInfo or a failed move, is caught and its message stored in Error, so a caller
+        /// can tell a partly filled object apart.
         /// </summary>
         public RuntimeData(Recordset rs, RuntimeInfo runtimeInfo)
         {
@@ -55,7 +55,7 @@ namespace ActiveDirectoryLogin.Models.RCArchive
                 // A, B, C come out as C, B, A.
                 Records.Reverse();
             }
-            catch (Exception) { }
+            catch (Exception ex) { Error = ex.Message; }
         }
 
         [DataMember]
