@@ -72,7 +72,7 @@ namespace ActiveDirectoryLogin.Models
 
                 if (userDbEntries != null)
                 {
-                    var query = userItems.AsQueryable();
+                    var query = userItems.OrderBy(item => item.Id).AsQueryable();
 
                     if (End == -1)
                     {
