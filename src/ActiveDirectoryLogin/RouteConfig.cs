@@ -1427,7 +1427,7 @@ namespace ActiveDirectoryLogin {
                                     "Admin");
             }
 
-            return RouteHelper.GetIndexRouteName("Index", indexAlias);
+            return indexAlias;
         }
 
         /// <summary>
@@ -2833,10 +2833,9 @@ namespace ActiveDirectoryLogin {
                 );
 			 
                 // Maps the bare prefix without its trailing separator, so "Site1/" also answers as
-                // "Site1". The prefix must be non-empty. With the default empty urlPrefix,
-                // Substring(0, -1) throws. The catch below then logs it, and every route after
-                // this one in the method stays unregistered, including GetPermittedSystems, the
-                // trend logs and the approval-session routes.
+                // "Site1". It is skipped when the prefix is empty, since there is then no bare
+                // prefix to map.
+                if (!String.IsNullOrEmpty(prefix))
                 routes.MapRoute(
                 GetRouteName("Mnemonic"),
                 prefix.Substring(0, prefix.Length - 1),            
