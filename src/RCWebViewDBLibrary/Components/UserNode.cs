@@ -257,9 +257,9 @@ namespace RCWebViewDBLibrary.Components
             {
                 // With system redirect on, the home group is the system group mnemonic. Otherwise
                 // it is the nav group.
-                result = this.userItem.LoginInfo.RedirectSystem == true
+                result = this.userItem?.LoginInfo.RedirectSystem == true
                     ? this.userItem.LoginInfo.SystemGroupMnemonic
-                    : this.userItem.LoginInfo.NavGroup;
+                    : this.userItem?.LoginInfo.NavGroup;
             }
             else
             {
@@ -285,7 +285,7 @@ namespace RCWebViewDBLibrary.Components
             string result;
             if (!this.IsAdmin)
             {
-                result = this.userItem.LoginInfo.MyControlGroupMnemonic;
+                result = this.userItem?.LoginInfo.MyControlGroupMnemonic;
             }
             else
             {
@@ -303,7 +303,7 @@ namespace RCWebViewDBLibrary.Components
 
             if (!this.IsAdmin)
             {
-                result = this.userItem.LoginInfo.MyControlSystemRedirect;
+                result = this.userItem?.LoginInfo.MyControlSystemRedirect;
             }
             else
             {
@@ -330,7 +330,7 @@ namespace RCWebViewDBLibrary.Components
 
             if (!this.IsAdmin)
             {
-                result = this.userItem.LoginInfo.NavTree;
+                result = this.userItem?.LoginInfo.NavTree;
             }
             else
             {
@@ -358,7 +358,7 @@ namespace RCWebViewDBLibrary.Components
 
             if (!this.IsAdmin)
             {
-                result = this.userItem.LoginInfo.SystemRedirect;
+                result = this.userItem?.LoginInfo.SystemRedirect;
             }
             else
             {
@@ -385,7 +385,7 @@ namespace RCWebViewDBLibrary.Components
             bool? result;
             if (!this.IsAdmin)
             {
-                result = this.userItem.LoginInfo.RedirectSystem ?? false;
+                result = this.userItem?.LoginInfo.RedirectSystem ?? false;
             }
             else
             {
