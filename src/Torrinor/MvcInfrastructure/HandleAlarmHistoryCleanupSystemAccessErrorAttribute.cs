@@ -11,6 +11,7 @@ namespace Torrinor.MvcInfrastructure
             if (filterContext.Exception is SystemAccessException)
             {
                 filterContext.Result = new JSONResult(new CannotAccessSystemError());
+                filterContext.ExceptionHandled = true;
                 // Forces HTTP 200 so clients read the error from the JSON body. Other exception
                 // types are left untouched here.
                 filterContext.HttpContext.Response.StatusCode = (int)HttpStatusCode.OK;
