@@ -35,7 +35,7 @@ namespace Torrinor.MvcInfrastructure
                     return true;
                 }
 
-                var isSourceModified = false;
+                var isSourceModified = true;
                 var incomingData = string.Empty;
 
                 if (request.Headers["If-None-Match"] != null)
