@@ -18,7 +18,6 @@ namespace Torrinor.MvcInfrastructure
         private readonly ISet<AllPermissions> requestedPermissions;
         private readonly int statusCode;
         private bool requiresSinglePermission;
-        private IUserPermissions userPermissions;
 
         public UserPermissionAuthorizeAttribute(params AllPermissions[] requestedPermissions)
         {
@@ -66,7 +65,7 @@ namespace Torrinor.MvcInfrastructure
 
             var identity = UserInfoProvider.GetCurrentUser();
 
-            userPermissions = UserInfoFactory.GetPermissions(identity);
+            var userPermissions = UserInfoFactory.GetPermissions(identity);
 
             // A user whose permissions cannot be resolved is denied.
             if (userPermissions == null)
