@@ -47,7 +47,7 @@ namespace Torrinor.WebApp.NavigationTrees
         }
         
         [HttpPut]
-        [AllowAnonymous]
+        [Authorize]
         public async Task<ActionResult> DiscardChanges(string sessionId, CancellationToken token)
         {
             return await Task.Run(() =>
@@ -59,7 +59,7 @@ namespace Torrinor.WebApp.NavigationTrees
         }
 
         [HttpPost]
-        [AllowAnonymous]
+        [Authorize]
         public async Task<ActionResult> InsertTreeItems(string treeGuid, [System.Web.Http.FromBody] string data, CancellationToken token)
         {
             try
@@ -80,7 +80,7 @@ namespace Torrinor.WebApp.NavigationTrees
         }
 
         [HttpPut]
-        [AllowAnonymous]
+        [Authorize]
         public async Task<ActionResult> MoveTreeItems(string treeGuid, [System.Web.Http.FromBody] string data, CancellationToken token)
         {
             try
@@ -101,7 +101,7 @@ namespace Torrinor.WebApp.NavigationTrees
         }
 
         [HttpPost]
-        [AllowAnonymous]
+        [Authorize]
         public async Task<ActionResult> RemoveTreeItems(string treeGuid, [System.Web.Http.FromBody] string data, CancellationToken token)
         {
             try
@@ -122,7 +122,7 @@ namespace Torrinor.WebApp.NavigationTrees
         }
 
         [HttpPut]
-        [AllowAnonymous]
+        [Authorize]
         public async Task<ActionResult> SaveChanges(int treeId, string sessionId, CancellationToken token)
         {
             InitializeAuditContext();
@@ -139,7 +139,7 @@ namespace Torrinor.WebApp.NavigationTrees
         }
 
         [HttpPut]
-        [AllowAnonymous]
+        [Authorize]
         public async Task<ActionResult> UpdateItem(string treeGuid, [System.Web.Http.FromBody] TreeItemData requestData, CancellationToken token)
         {
             await treeBuildingServiceClientFactory.Get().UpdateTreeItem(treeGuid, requestData);
