@@ -3,8 +3,8 @@ namespace ActiveDirectoryLogin.Components.AlarmHistoryFiltering
 	using RCWebViewDBLibrary.Models;
 	using System;
 	/// <summary>
-	/// Compares the reset time against the calendar date only, so the end bound is midnight of the
-	/// end day and later times that day are excluded.
+	/// Limits entries by the date on which they were reset; the end bound is midnight after the end
+	/// date, so any time-of-day on that date is included.
 	/// </summary>
 	internal class ResetTimeFilter : DateTimeFilter
 	{
@@ -14,7 +14,8 @@ namespace ActiveDirectoryLogin.Components.AlarmHistoryFiltering
 
 		protected override void AddEndDatePredicate(DateTime endDate)
 		{
-			base.Predicated.Add(p => p.ResetTime <= endDate.Date);
+			DateTime nextDay = endDate.Date.AddDays(1);
+			base.Predicated.Add(p => p.ResetTime < nextDay);
 		}
 
 		protected override void AddStartDatePredicate(DateTime startDate)
