@@ -336,7 +336,7 @@ namespace ActiveDirectoryLogin.Controllers
                     control["roleMask"] = (int) control["roleMask"] | 256 | 512;
                 }
                 control["roleMask"] = (int)control["roleMask"] | 2048;
-                control["roleMask"] = (int)control["roleMask"] | 4194304;  // [STO-29] Control Review
+                control["roleMask"] = (int)control["roleMask"] | 4194304;  // Control Review
 
                 string decryptedPassword = null, decryptedOldPassword = null;
                 if (password != null)
@@ -497,7 +497,7 @@ namespace ActiveDirectoryLogin.Controllers
                     userInfo["roleMask"] = (int) userInfo["roleMask"] | 256 | 512;
                 }
                 userInfo["roleMask"] = (int) userInfo["roleMask"] | 2048;
-                userInfo["roleMask"] = (int)userInfo["roleMask"] | 4194304; // [STO-29] Control Review
+                userInfo["roleMask"] = (int)userInfo["roleMask"] | 4194304; // Control Review
 
                 string decryptedPassword = null, decryptedOldPassword = null;
 
