@@ -76,23 +76,23 @@ namespace ActiveDirectoryLogin.Controllers
                 if (actionResult == null)
                 {
                     Webview webview = new Webview();
-                    JArray jArray = new JArray();
-                    foreach (int num in instances)
+                    JArray failedInstances = new JArray();
+                    foreach (int instance in instances)
                     {
-                        string text;
-                        string text2 = string.Format("{0}{1}{2}", new object[] { device, "PRG", num });
-                        if (webview.DeleteObject(systemId, text2, out text))
+                        string deletedName;
+                        string programMnemonic = string.Format("{0}{1}{2}", new object[] { device, "PRG", instance });
+                        if (webview.DeleteObject(systemId, programMnemonic, out deletedName))
                         {
                             DescriptorsAccess descriptorsAccess = new DescriptorsAccess(systemId);
-                            descriptorsAccess.DeleteDescriptor(text2);
-                            this.LogProgramDeleted(systemId, text2, text, changeReason);
+                            descriptorsAccess.DeleteDescriptor(programMnemonic);
+                            this.LogProgramDeleted(systemId, programMnemonic, deletedName, changeReason);
                         }
                         else
                         {
-                            jArray.Add(num);
+                            failedInstances.Add(instance);
                         }
                     }
-                    actionResult = this.CreateResult(jArray);
+                    actionResult = this.CreateResult(failedInstances);
                 }
             }
             catch (Exception exception)
@@ -109,20 +109,20 @@ namespace ActiveDirectoryLogin.Controllers
             ActionResult actionResult = new EmptyResult();
             try
             {
-                int num = 200;
-                string text = "Success";
-                string text2 = (string.IsNullOrEmpty(mne) ? string.Format("{0}{1}{2}", new object[] { device, "PRG", instance }) : mne);
+                int status = 200;
+                string errorMessage = "Success";
+                string programMnemonic = (string.IsNullOrEmpty(mne) ? string.Format("{0}{1}{2}", new object[] { device, "PRG", instance }) : mne);
                 if (clearTrace)
                 {
                     Webview webview = new Webview();
-                    num = (webview.ClearCBASTrace(systemId, text2, out text) ? 200 : 508);
+                    status = (webview.ClearCBASTrace(systemId, programMnemonic, out errorMessage) ? 200 : 508);
                 }
-                if (num != 508)
+                if (status != 508)
                 {
                     if (GeneralDBAccessor.CheckForSystem(systemId))
                     {
-                        string text3 = string.Format("{0}_{1}_{2}", systemId, base.CurrentUser.Id, text2);
-                        JObject jobject = JObject.FromObject(this.FetchCBASProgram(systemId, text2, descriptors, text3, base.CurrentUser.Id, inlineValues, forceReload));
+                        string watchListId = string.Format("{0}_{1}_{2}", systemId, base.CurrentUser.Id, programMnemonic);
+                        JObject jobject = JObject.FromObject(this.FetchCBASProgram(systemId, programMnemonic, descriptors, watchListId, base.CurrentUser.Id, inlineValues, forceReload));
                         actionResult = new FileStreamResult(new MemoryStream(Encoding.UTF8.GetBytes(jobject.ToString())), "application/json");
                     }
                     else
@@ -132,7 +132,7 @@ namespace ActiveDirectoryLogin.Controllers
                 }
                 else
                 {
-                    actionResult = this.CreateResult(num, text, null);
+                    actionResult = this.CreateResult(status, errorMessage, null);
                 }
             }
             catch (Exception exception)
@@ -180,7 +180,7 @@ namespace ActiveDirectoryLogin.Controllers
             try
             {
                 JObject jobject = new JObject();
-                List<Task> list = new List<Task>();
+                List<Task> descriptorTasks = new List<Task>();
                 JObject inputs = new JObject();
                 JObject rcpInputs = new JObject();
                 JObject outputs = new JObject();
@@ -202,26 +202,26 @@ namespace ActiveDirectoryLogin.Controllers
                                                                   .Concat(new List<int> { 26, 24, 25, 36, 23 })
                                                                   .ToList();
                 //Input
-                list.Add(Task.Run(() => inputs = LegacyDataAccessor.GetDescriptorMapForCBAS(systemId, deviceId, BACnetEnums.DescriptorInputTypes)));
-                list.Add(Task.Run(() => rcpInputs = LegacyDataAccessor.GetDescriptorMapForCBAS(systemId, deviceId, new List<int> { 26 })));
+                descriptorTasks.Add(Task.Run(() => inputs = LegacyDataAccessor.GetDescriptorMapForCBAS(systemId, deviceId, BACnetEnums.DescriptorInputTypes)));
+                descriptorTasks.Add(Task.Run(() => rcpInputs = LegacyDataAccessor.GetDescriptorMapForCBAS(systemId, deviceId, new List<int> { 26 })));
                 //Output
-                list.Add(Task.Run(() => outputs = LegacyDataAccessor.GetDescriptorMapForCBAS(systemId, deviceId, BACnetEnums.DescriptorOutputTypes)));
-                list.Add(Task.Run(() => rcpOutputs = LegacyDataAccessor.GetDescriptorMapForCBAS(systemId, deviceId, new List<int> { 24 })));
+                descriptorTasks.Add(Task.Run(() => outputs = LegacyDataAccessor.GetDescriptorMapForCBAS(systemId, deviceId, BACnetEnums.DescriptorOutputTypes)));
+                descriptorTasks.Add(Task.Run(() => rcpOutputs = LegacyDataAccessor.GetDescriptorMapForCBAS(systemId, deviceId, new List<int> { 24 })));
                 //Value
-                list.Add(Task.Run(() => values = LegacyDataAccessor.GetDescriptorMapForCBAS(systemId, deviceId, BACnetEnums.DescriptorValueTypes)));
-                list.Add(Task.Run(() => rcpValues = LegacyDataAccessor.GetDescriptorMapForCBAS(systemId, deviceId, new List<int> { 25 })));
+                descriptorTasks.Add(Task.Run(() => values = LegacyDataAccessor.GetDescriptorMapForCBAS(systemId, deviceId, BACnetEnums.DescriptorValueTypes)));
+                descriptorTasks.Add(Task.Run(() => rcpValues = LegacyDataAccessor.GetDescriptorMapForCBAS(systemId, deviceId, new List<int> { 25 })));
                 //schedule
-                list.Add(Task.Run(() => schedules = LegacyDataAccessor.GetDescriptorMapForCBAS(systemId, deviceId, BACnetEnums.DescriptorScheduleTypes.Concat(new List<int> { 22 }).ToList())));
+                descriptorTasks.Add(Task.Run(() => schedules = LegacyDataAccessor.GetDescriptorMapForCBAS(systemId, deviceId, BACnetEnums.DescriptorScheduleTypes.Concat(new List<int> { 22 }).ToList())));
                 //loop
-                list.Add(Task.Run(() => loops = LegacyDataAccessor.GetDescriptorMapForCBAS(systemId, deviceId, BACnetEnums.DescriptorLoopTypes)));
+                descriptorTasks.Add(Task.Run(() => loops = LegacyDataAccessor.GetDescriptorMapForCBAS(systemId, deviceId, BACnetEnums.DescriptorLoopTypes)));
                 //array
-                list.Add(Task.Run(() => arrays = LegacyDataAccessor.GetDescriptorMapForCBAS(systemId, deviceId, BACnetEnums.DescriptorArrayTypes.Concat(new List<int> { 36 }).ToList())));
+                descriptorTasks.Add(Task.Run(() => arrays = LegacyDataAccessor.GetDescriptorMapForCBAS(systemId, deviceId, BACnetEnums.DescriptorArrayTypes.Concat(new List<int> { 36 }).ToList())));
                 //calendar
-                list.Add(Task.Run(() => calendars = LegacyDataAccessor.GetDescriptorMapForCBAS(systemId, deviceId, BACnetEnums.DescriptorCalendarTypes.Concat(new List<int> { 23 }).ToList())));
+                descriptorTasks.Add(Task.Run(() => calendars = LegacyDataAccessor.GetDescriptorMapForCBAS(systemId, deviceId, BACnetEnums.DescriptorCalendarTypes.Concat(new List<int> { 23 }).ToList())));
                 //others
-                list.Add(Task.Run(() => others = LegacyDataAccessor.GetDescriptorMapForCBAS(systemId, deviceId, combinedDescriptorTypes, false)));
-                list.Add(Task.Run(() => descriptorToMnemonicMap = LegacyDataAccessor.GetDescriptorMnemonicMapForCBAS(systemId, deviceId, contextMenuDescriptorTypes)));
-                Task.WaitAll(list.ToArray());
+                descriptorTasks.Add(Task.Run(() => others = LegacyDataAccessor.GetDescriptorMapForCBAS(systemId, deviceId, combinedDescriptorTypes, false)));
+                descriptorTasks.Add(Task.Run(() => descriptorToMnemonicMap = LegacyDataAccessor.GetDescriptorMnemonicMapForCBAS(systemId, deviceId, contextMenuDescriptorTypes)));
+                Task.WaitAll(descriptorTasks.ToArray());
                 jobject["inputDescriptors"] = inputs;
                 jobject["rcpInputDescriptors"] = rcpInputs;
                 jobject["outputDescriptors"] = outputs;
@@ -252,8 +252,8 @@ namespace ActiveDirectoryLogin.Controllers
             try
             {
                 int systemTemplateProp = 528;
-                JArray jArray = JArray.FromObject(new SystemTree(base.WidgetTypeProxy, base.UserPermissions).GetSystemTree(systemId, false, systemTemplateProp));
-                actionResult = new FileStreamResult(new MemoryStream(Encoding.UTF8.GetBytes(jArray.ToString())), "application/json");
+                JArray systemTree = JArray.FromObject(new SystemTree(base.WidgetTypeProxy, base.UserPermissions).GetSystemTree(systemId, false, systemTemplateProp));
+                actionResult = new FileStreamResult(new MemoryStream(Encoding.UTF8.GetBytes(systemTree.ToString())), "application/json");
             }
             catch (Exception exception)
             {
@@ -278,8 +278,8 @@ namespace ActiveDirectoryLogin.Controllers
                 {
                     return this.CreateResult(504, "Invalid file name.", null);
                 }
-                string[] source = System.IO.File.ReadAllLines(fullPath);
-                jobject["programLines"] = JArray.FromObject(source);
+                string[] programLines = System.IO.File.ReadAllLines(fullPath);
+                jobject["programLines"] = JArray.FromObject(programLines);
                 jobject["errStatus"] = 200;
                 jobject["errMSG"] = "Success";
                 actionResult = new FileStreamResult(new MemoryStream(Encoding.UTF8.GetBytes(jobject.ToString())), "application/json");
@@ -301,10 +301,10 @@ namespace ActiveDirectoryLogin.Controllers
                 UserProgramPreferences userProgramPreferences = null;
                 int errorStatus = 200;
                 string errorMessage = "Success";
-                ProgramPreference userProgramPreferences2 = GeneralDBAccessor.GetUserProgramPreferences(userId);
-                if (userProgramPreferences2 != null)
+                ProgramPreference storedPreferences = GeneralDBAccessor.GetUserProgramPreferences(userId);
+                if (storedPreferences != null)
                 {
-                    userProgramPreferences = new UserProgramPreferences(userProgramPreferences2);
+                    userProgramPreferences = new UserProgramPreferences(storedPreferences);
                 }
                 else
                 {
@@ -482,13 +482,13 @@ namespace ActiveDirectoryLogin.Controllers
                     {
                         string processID = Guid.NewGuid().ToString();
                         string mne = string.Format("{0}{1}{2}", device, "PRG", instance);
-                        List<WorksheetOperationResult> list = new List<WorksheetOperationResult>
+                        List<WorksheetOperationResult> operations = new List<WorksheetOperationResult>
                         {
                             new WorksheetOperationResult(mne, systemId)
                         };
-                        LegacyDataAccessor.CreateAsynStatus(ref list, processID, changeReason);
+                        LegacyDataAccessor.CreateAsynStatus(ref operations, processID, changeReason);
                         programLines = programLines.Select(programLine => this.Server.UrlDecode(programLine)).ToArray();
-                        Task<WorksheetOperationResult>[] array = list.Select(
+                        Task<WorksheetOperationResult>[] saveTasks = operations.Select(
                                         delegate (WorksheetOperationResult notificationResult)
                                         {
                                             return this.SaveCBASProgramTask(systemId, mne, programLines, processID, notificationResult.TaskId);
@@ -526,16 +526,16 @@ namespace ActiveDirectoryLogin.Controllers
                     if (worksheetOperations.Status == 510)
                     {
                         Match match = Regex.Match(worksheetOperations.Error, @"(\(\d+ bytes\))", RegexOptions.IgnoreCase);
-                        string text = string.Empty;
+                        string writeSize = string.Empty;
                         if (match != Match.Empty)
                         {
-                            text = match.Groups[1].Value;
+                            writeSize = match.Groups[1].Value;
                         }
                         CBASCode cbAScode = webview.GetCBASCode(worksheetOperations.SystemId, worksheetOperations.WorksheetMne, processId);
-                        text = cbAScode.WriteSize.ToString();
+                        writeSize = cbAScode.WriteSize.ToString();
                         if (cbAScode.State == PointWSState.PointWSState_Loading || (int)cbAScode.State == 0)
                         {
-                            actionResult = this.CreateResult(ErrorStatusCBAS.Success, "Success " + text + " bytes", "");
+                            actionResult = this.CreateResult(ErrorStatusCBAS.Success, "Success " + writeSize + " bytes", "");
                             this.LogUpdateDescriptors(worksheetOperations.Descriptors, worksheetOperations.SystemId, worksheetOperations.ChangeReason);
                             finished = true;
                         }
@@ -606,22 +606,22 @@ namespace ActiveDirectoryLogin.Controllers
                     {
                         devices = devices.Distinct().ToArray();
                         string processId = Guid.NewGuid().ToString();
-                        string text = string.Format("{0}{1}{2}", device, "PRG", instance);
-                        JArray jarray = new JArray();
-                        foreach (int num in devices)
+                        string programMnemonic = string.Format("{0}{1}{2}", device, "PRG", instance);
+                        JArray targetDevices = new JArray();
+                        foreach (int deviceNumber in devices)
                         {
-                            string text2 = string.Format("{0}{1}{2}", num, "PRG", instance);
-                            JObject jobject = new JObject
+                            string targetMnemonic = string.Format("{0}{1}{2}", deviceNumber, "PRG", instance);
+                            JObject targetDevice = new JObject
                             {
-                                ["mne"] = text2,
-                                ["device"] = num
+                                ["mne"] = targetMnemonic,
+                                ["device"] = deviceNumber
                             };
-                            jarray.Add(jobject);
+                            targetDevices.Add(targetDevice);
                         }
-                        CBASSendMultipleResult cbassendMultipleResult = new CBASSendMultipleResult(text, systemId, jarray, processId);
+                        CBASSendMultipleResult cbassendMultipleResult = new CBASSendMultipleResult(programMnemonic, systemId, targetDevices, processId);
                         cbassendMultipleResult.CreateAsyncStatus(cbassendMultipleResult.ProgramMnemonic, changeReason);
                         programLines = programLines.Select(programLine => this.Server.UrlDecode(programLine)).ToArray();
-                        this.SendMultiple(systemId, text, programLines, cbassendMultipleResult, processId);
+                        this.SendMultiple(systemId, programMnemonic, programLines, cbassendMultipleResult, processId);
                         actionResult = this.CreateResult(ErrorStatusCBAS.Pending, "In progress", processId);
                     }
                     else
@@ -648,31 +648,31 @@ namespace ActiveDirectoryLogin.Controllers
                 {
                     LegacyDataAccessor.AbortAsyncStatus(processId);
                 }
-                bool flag = false;
+                bool finished = false;
                 Webview webview = new Webview();
                 CBASSendMultipleResult sendProgramMultipleTask = LegacyDataAccessor.GetSendProgramMultipleTask(processId);
                 if (sendProgramMultipleTask != null)
                 {
-                    long num = webview.GetSystemTime(sendProgramMultipleTask.SystemId);
-                    num *= 1000L;
+                    long systemTime = webview.GetSystemTime(sendProgramMultipleTask.SystemId);
+                    systemTime *= 1000L;
                     if (sendProgramMultipleTask.Status == 510)
                     {
                         sendProgramMultipleTask.OutOf = sendProgramMultipleTask.Devices.Count;
                         sendProgramMultipleTask.Completed = 0;
-                        bool flag2 = false;
-                        int num2 = 510;
-                        string text = "Save in progress";
+                        bool failed = false;
+                        int failureStatus = 510;
+                        string failureMessage = "Save in progress";
                         SMStatusCollection smstatusCollection = new SMStatusCollection();
                         foreach (CBASSendMultipleResult.CProgramStorage programStorage in sendProgramMultipleTask.Devices)
                         {
                             if (!sendProgramMultipleTask.OperationComplete(programStorage.Mne))
                             {
-                                SendMultipleStatus val = new SendMultipleStatus
+                                SendMultipleStatus pendingStatus = new SendMultipleStatus
                                 {
                                     Mne = programStorage.Mne,
                                     processId = processId
                                 };
-                                smstatusCollection.Add(val);
+                                smstatusCollection.Add(pendingStatus);
                             }
                         }
                         SMStatusCollection smStatuses = webview.GetCBASProgramMultipleStatus(sendProgramMultipleTask.SystemId, sendProgramMultipleTask.ProgramMnemonic, smstatusCollection);
@@ -684,39 +684,39 @@ namespace ActiveDirectoryLogin.Controllers
                             string deviceName = GeneralDBAccessor.GetDeviceName(sendProgramMultipleTask.SystemId, iDevice);
                             if (singleStatus.State == PointWSState.PointWSState_Loading || (int)singleStatus.State == 0)
                             {
-                                sendProgramMultipleTask.UpdateOperationStatus(singleStatus.Mne, deviceName, "Success", 200, num, iDevice, iDevice.ToString(), null);
+                                sendProgramMultipleTask.UpdateOperationStatus(singleStatus.Mne, deviceName, "Success", 200, systemTime, iDevice, iDevice.ToString(), null);
                                 this.LogSendMultipleSuccessful(sendProgramMultipleTask.SystemId, singleStatus.Mne, sendProgramMultipleTask.ChangeReason);
                             }
                             else if (singleStatus.State == PointWSState.PointWSState_Saving)
                             {
-                                sendProgramMultipleTask.UpdateOperationStatus(singleStatus.Mne, deviceName, "Save in progress", 510, num, iDevice, iDevice.ToString(), null);
+                                sendProgramMultipleTask.UpdateOperationStatus(singleStatus.Mne, deviceName, "Save in progress", 510, systemTime, iDevice, iDevice.ToString(), null);
                             }
                             else if (singleStatus.State == PointWSState.PointWSState_Error)
                             {
-                                sendProgramMultipleTask.UpdateOperationStatus(singleStatus.Mne, deviceName, singleStatus.ErrorCodes, 508, num, iDevice, iDevice.ToString(), null);
-                                flag2 = true;
-                                num2 = 508;
-                                text = singleStatus.ErrorCodes;
+                                sendProgramMultipleTask.UpdateOperationStatus(singleStatus.Mne, deviceName, singleStatus.ErrorCodes, 508, systemTime, iDevice, iDevice.ToString(), null);
+                                failed = true;
+                                failureStatus = 508;
+                                failureMessage = singleStatus.ErrorCodes;
                                 this.LogSendMultipleFailed(sendProgramMultipleTask.SystemId, singleStatus.Mne, singleStatus.Error, sendProgramMultipleTask.ChangeReason);
                             }
                             else
                             {
-                                sendProgramMultipleTask.UpdateOperationStatus(singleStatus.Mne, deviceName, "Save failed", 512, num, iDevice, iDevice.ToString(), null);
+                                sendProgramMultipleTask.UpdateOperationStatus(singleStatus.Mne, deviceName, "Save failed", 512, systemTime, iDevice, iDevice.ToString(), null);
                                 sendProgramMultipleTask.Completed++;
-                                flag2 = true;
-                                num2 = 512;
-                                text = "Save failed";
+                                failed = true;
+                                failureStatus = 512;
+                                failureMessage = "Save failed";
                                 this.LogSendMultipleFailed(sendProgramMultipleTask.SystemId, singleStatus.Mne, singleStatus.Error, sendProgramMultipleTask.ChangeReason);
                             }
                         }
                         sendProgramMultipleTask.Completed = sendProgramMultipleTask.TotalCompletedOperations();
                         if (sendProgramMultipleTask.Completed == sendProgramMultipleTask.OutOf)
                         {
-                            flag = true;
-                            if (flag2)
+                            finished = true;
+                            if (failed)
                             {
-                                sendProgramMultipleTask.Status = num2;
-                                sendProgramMultipleTask.Error = text;
+                                sendProgramMultipleTask.Status = failureStatus;
+                                sendProgramMultipleTask.Error = failureMessage;
                             }
                             else
                             {
@@ -727,13 +727,13 @@ namespace ActiveDirectoryLogin.Controllers
                     }
                     else if (sendProgramMultipleTask.Status == 515)
                     {
-                        flag = true;
+                        finished = true;
                     }
                     else
                     {
-                        flag = true;
+                        finished = true;
                     }
-                    if (flag)
+                    if (finished)
                     {
                         LegacyDataAccessor.DeleteAsyncStatus(processId, null);
                     }
@@ -766,10 +766,10 @@ namespace ActiveDirectoryLogin.Controllers
             try
             {
                 int errorStatus = 200;
-                string text = string.Empty;
+                string errorMessage = string.Empty;
                 UserProgramPreferences userProgramPreferences = JsonConvert.DeserializeObject<UserProgramPreferences>(userOptions);
-                userProgramPreferences.SetProgramPreferences(userId, out errorStatus, out text);
-                jobject["errMSG"] = text;
+                userProgramPreferences.SetProgramPreferences(userId, out errorStatus, out errorMessage);
+                jobject["errMSG"] = errorMessage;
                 jobject["errStatus"] = errorStatus;
             }
             catch (Exception exception)
@@ -792,12 +792,12 @@ namespace ActiveDirectoryLogin.Controllers
                 {
                     string processID = Guid.NewGuid().ToString();
                     string mne = string.Format("{0}{1}", device, "PRGS");
-                    List<WorksheetOperationResult> list = new List<WorksheetOperationResult>
+                    List<WorksheetOperationResult> operations = new List<WorksheetOperationResult>
                     {
                         new WorksheetOperationResult(mne, systemId)
                     };
-                    LegacyDataAccessor.CreateAsynStatus(ref list, processID, changeReason);
-                    Task<WorksheetOperationResult>[] array = list.Select(
+                    LegacyDataAccessor.CreateAsynStatus(ref operations, processID, changeReason);
+                    Task<WorksheetOperationResult>[] saveTasks = operations.Select(
                     delegate (WorksheetOperationResult notificationResult)
                     {
                         return this.SaveCBASWorksheetTask(systemId, mne, programs, processID, notificationResult.TaskId);
@@ -888,20 +888,20 @@ namespace ActiveDirectoryLogin.Controllers
 
         protected override JArray BuildSkips(ConcurrentBag<CBASProgram> objectData)
         {
-            JArray jarray = new JArray();
-            int num = 0;
-            int num2 = 0;
+            JArray programs = new JArray();
+            int instance = 0;
+            int previousInstance = 0;
             foreach (CBASProgram cbasprogram in objectData.OrderBy(prgObj => prgObj.Instance))
             {
-                num = cbasprogram.Instance;
-                if (num - num2 > 1)
+                instance = cbasprogram.Instance;
+                if (instance - previousInstance > 1)
                 {
-                    this.AddPlaceholderObject(jarray, num);
+                    this.AddPlaceholderObject(programs, instance);
                 }
-                num2 = num;
-                jarray.Add(JObject.FromObject(cbasprogram));
+                previousInstance = instance;
+                programs.Add(JObject.FromObject(cbasprogram));
             }
-            return jarray;
+            return programs;
         }
 
         protected override ActionResult CreateResult(int status, string error, dynamic data = null)
@@ -985,8 +985,8 @@ namespace ActiveDirectoryLogin.Controllers
                     IStringEncoding stringEncoding = new StringEncoding(databaseAccessor, systemId);
                     useLegacyEncoding = stringEncoding.UseLegacyEncoding();
                 }
-                int num = ((instance != -1) ? instance : 4194303);
-                string mne = string.Format("{0}{1}{2}", device, "PRG", num);
+                int objectInstance = ((instance != -1) ? instance : 4194303);
+                string mne = string.Format("{0}{1}{2}", device, "PRG", objectInstance);
                 CBASProgs cbasprogsClass = new CBASProgs
                 {
                     UseLegacyEncoding = useLegacyEncoding
@@ -1003,27 +1003,27 @@ namespace ActiveDirectoryLogin.Controllers
                 bool isBACnetOnly = bacnetDevice.IsBACnetOnly;
                 if (deviceType != 23 && deviceType != 34)
                 {
-                    string empty = string.Empty;
+                    string createdMnemonic = string.Empty;
                     if (name.Length > 32)
                     {
                         responseObject.ErrorStatus = 520;
                         responseObject.ErrorMessage = "Invalid program name (exceeds maximum length of 32 characters).";
                         return responseObject;
                     }
-                    if (webview.CreateObject(systemId, mne, name, out empty))
+                    if (webview.CreateObject(systemId, mne, name, out createdMnemonic))
                     {
                         DescriptorsAccess descriptorsAccess = new DescriptorsAccess(systemId);
-                        descriptorsAccess.AddDescriptor(empty, name, true, null);
+                        descriptorsAccess.AddDescriptor(createdMnemonic, name, true, null);
                         if (!isBACnetOnly)
                         {
                             DevicesAccess devicesAccess = new DevicesAccess(systemId, device);
-                            int instance2 = this.GetInstance(empty);
-                            string text2 = string.Format("{0}{1}{2}", devicesAccess.RCPMne, "PRG", instance2);
-                            descriptorsAccess.AddDescriptor(text2, name, false, null);
+                            int createdInstance = this.GetInstance(createdMnemonic);
+                            string rcpMnemonic = string.Format("{0}{1}{2}", devicesAccess.RCPMne, "PRG", createdInstance);
+                            descriptorsAccess.AddDescriptor(rcpMnemonic, name, false, null);
                         }
                         responseObject.ErrorStatus = 200;
                         responseObject.ErrorMessage = "Successful add.";
-                        this.LogProgramAdded(systemId, empty, name, changeReason);
+                        this.LogProgramAdded(systemId, createdMnemonic, name, changeReason);
                     }
                     else
                     {
@@ -1033,31 +1033,31 @@ namespace ActiveDirectoryLogin.Controllers
                 }
                 else
                 {
-                    string mne2 = string.Format("{0}{1}", device, "PRGS");
-                    CBASProgs cbasprogs = webview.GetCBASProgsSynchronously(systemId, mne2, string.Empty, false);
+                    string worksheetMnemonic = string.Format("{0}{1}", device, "PRGS");
+                    CBASProgs cbasprogs = webview.GetCBASProgsSynchronously(systemId, worksheetMnemonic, string.Empty, false);
                     if (cbasprogs.IsGood)
                     {
                         string guid = Guid.NewGuid().ToString();
                         cbasprogs.Guid = guid;
-                        int num2 = this.FindEmptyProgram(cbasprogs, instance);
-                        if (num2 > 0)
+                        int freeInstance = this.FindEmptyProgram(cbasprogs, instance);
+                        if (freeInstance > 0)
                         {
                             CBASProg cbasprog = new CBASProg
                             {
                                 UseLegacyEncoding = useLegacyEncoding
                             };
-                            string text3 = string.Format("{0}{1}{2}", device, "PRG", num2);
-                            cbasprog.Mne = text3;
+                            string programMnemonic = string.Format("{0}{1}{2}", device, "PRG", freeInstance);
+                            cbasprog.Mne = programMnemonic;
                             cbasprog.Name = name;
                             CBASProgCollection cbasprograms = cbasprogs.CBASPrograms;
                             cbasprograms.Add(cbasprog);
                             cbasprogs.CBASPrograms = cbasprograms;
-                            webview.SetCBASProgs(systemId, mne2, cbasprogs);
-                            DescriptorsAccess descriptorsAccess2 = new DescriptorsAccess(systemId);
-                            descriptorsAccess2.AddDescriptor(text3, name, true, null);
+                            webview.SetCBASProgs(systemId, worksheetMnemonic, cbasprogs);
+                            DescriptorsAccess worksheetDescriptorsAccess = new DescriptorsAccess(systemId);
+                            worksheetDescriptorsAccess.AddDescriptor(programMnemonic, name, true, null);
                             responseObject.ErrorStatus = 200;
                             responseObject.ErrorMessage = "Success";
-                            this.LogProgramAdded(systemId, text3, name, changeReason);
+                            this.LogProgramAdded(systemId, programMnemonic, name, changeReason);
                         }
                         else
                         {
@@ -1183,38 +1183,38 @@ namespace ActiveDirectoryLogin.Controllers
 
         private int FindEmptyProgram(CBASProgs cbas, int instance)
         {
-            int num = 0;
+            int emptyInstance = 0;
             CBASProgCollection cbasprograms = cbas.CBASPrograms;
-            int num2 = cbasprograms.Count;
+            int programCount = cbasprograms.Count;
             if (instance == -1)
             {
-                for (int i = 1; i <= num2; i++)
+                for (int i = 1; i <= programCount; i++)
                 {
                     CBASProg cbasprog = cbasprograms[i];
                     if (string.IsNullOrEmpty(cbasprog.Name) && cbasprog.Size == 0)
                     {
-                        num = i;
+                        emptyInstance = i;
                         break;
                     }
                 }
-                if (num == 0 && num2 < 4)
+                if (emptyInstance == 0 && programCount < 4)
                 {
-                    num = num2 + 1;
+                    emptyInstance = programCount + 1;
                 }
             }
-            else if (instance <= num2 && instance > 0)
+            else if (instance <= programCount && instance > 0)
             {
-                CBASProg cbasprog2 = cbasprograms[instance];
-                if (string.IsNullOrEmpty(cbasprog2.Name) && cbasprog2.Size == 0)
+                CBASProg requestedProgram = cbasprograms[instance];
+                if (string.IsNullOrEmpty(requestedProgram.Name) && requestedProgram.Size == 0)
                 {
-                    num = instance;
+                    emptyInstance = instance;
                 }
             }
             else if (instance <= 4 && instance > 0)
             {
-                num = instance;
+                emptyInstance = instance;
             }
-            return num;
+            return emptyInstance;
         }
 
         private BaseController.ResponseObject GetCBASWorksheetResponse(int systemId, string mne, bool forceReload = false)
@@ -1239,16 +1239,16 @@ namespace ActiveDirectoryLogin.Controllers
                 {
                     CBASProgCollection cbasprograms = cbasprogs.CBASPrograms;
                     int count = cbasprograms.Count;
-                    ConcurrentBag<CBASProgram> concurrentBag = new ConcurrentBag<CBASProgram>();
+                    ConcurrentBag<CBASProgram> programs = new ConcurrentBag<CBASProgram>();
                     for (int i = 1; i <= count; i++)
                     {
                         DescriptorsAccess descriptorsAccess = new DescriptorsAccess(systemId);
                         CBASProg cbasprog = cbasprograms[i];
                         if (!(cbasprog.Name == string.Empty) || cbasprog.Size != 0)
                         {
-                            string text = cbasprog.Name;
-                            string mne2 = cbasprog.Mne;
-                            text = text.UTF8ToUnicode();
+                            string programName = cbasprog.Name;
+                            string programMnemonic = cbasprog.Mne;
+                            programName = programName.UTF8ToUnicode();
                             CBASProgram cbasprogram = new CBASProgram
                             {
                                 Instance = this.GetInstance(cbasprog.Mne),
@@ -1265,33 +1265,33 @@ namespace ActiveDirectoryLogin.Controllers
                             };
                             if (cbasprogs.FirstLoad)
                             {
-                                descriptorsAccess.AddDescriptor(mne2, text, !cbasprog.IsRCPProgram, null);
+                                descriptorsAccess.AddDescriptor(programMnemonic, programName, !cbasprog.IsRCPProgram, null);
                                 if (cbasprog.IsRCPProgram)
                                 {
-                                    string text2 = string.Format("{0}{1}{2}", cbasprogs.device, "PRG", cbasprogram.Instance);
-                                    descriptorsAccess.AddDescriptor(text2, text, true, null);
+                                    string bacnetMnemonic = string.Format("{0}{1}{2}", cbasprogs.device, "PRG", cbasprogram.Instance);
+                                    descriptorsAccess.AddDescriptor(bacnetMnemonic, programName, true, null);
                                 }
                             }
-                            concurrentBag.Add(cbasprogram);
+                            programs.Add(cbasprogram);
                         }
                     }
-                    uint num = 0U;
-                    double num2 = 0.0;
-                    uint num3 = 0U;
-                    double num4 = 0.0;
+                    uint dbBytesRemaining = 0U;
+                    double dbPercentRemaining = 0.0;
+                    uint cbasBytesRemaining = 0U;
+                    double cbasPercentRemaining = 0.0;
                     if (cbasprogs.DBMemTotal > 0U)
                     {
-                        num = cbasprogs.DBMemTotal - cbasprogs.DBMemUsed;
-                        num2 = (double)num / cbasprogs.DBMemTotal * 100.0;
+                        dbBytesRemaining = cbasprogs.DBMemTotal - cbasprogs.DBMemUsed;
+                        dbPercentRemaining = (double)dbBytesRemaining / cbasprogs.DBMemTotal * 100.0;
                     }
-                    result.ResponseData["dbBytesRemaining"] = num;
-                    result.ResponseData["dbPercentRemaining"] = Math.Round(num2, 0);
+                    result.ResponseData["dbBytesRemaining"] = dbBytesRemaining;
+                    result.ResponseData["dbPercentRemaining"] = Math.Round(dbPercentRemaining, 0);
                     if (cbasprogs.CBASMemTotal > 0U)
                     {
-                        num3 = cbasprogs.CBASMemTotal - cbasprogs.CBASMemUsed;
-                        num4 = (double)num3 / cbasprogs.CBASMemTotal * 100.0;
-                        result.ResponseData["cbasBytesRemaining"] = num3;
-                        result.ResponseData["cbasPercentRemaining"] = Math.Round(num4, 0);
+                        cbasBytesRemaining = cbasprogs.CBASMemTotal - cbasprogs.CBASMemUsed;
+                        cbasPercentRemaining = (double)cbasBytesRemaining / cbasprogs.CBASMemTotal * 100.0;
+                        result.ResponseData["cbasBytesRemaining"] = cbasBytesRemaining;
+                        result.ResponseData["cbasPercentRemaining"] = Math.Round(cbasPercentRemaining, 0);
                     }
                     else
                     {
@@ -1300,7 +1300,7 @@ namespace ActiveDirectoryLogin.Controllers
                     }
                     result.ResponseData["initialLoad"] = cbasprogs.FirstLoad;
                     result.ResponseData["worksheetState"] = (int)cbasprogs.State;
-                    result.ResponseData["data"] = this.BuildSkips(concurrentBag);
+                    result.ResponseData["data"] = this.BuildSkips(programs);
                     result.ErrorStatus = 200;
                     result.ErrorMessage = "Success";
                 }
@@ -1423,7 +1423,7 @@ namespace ActiveDirectoryLogin.Controllers
                 if (cbAScode.IsGood)
                 {
                     cbAScode.Guid = processId;
-                    List<string> list = new List<string>();
+                    List<string> compilerErrors = new List<string>();
                     bool useLegacyEncoding = true;
                     using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
                     {
@@ -1431,14 +1431,14 @@ namespace ActiveDirectoryLogin.Controllers
                         useLegacyEncoding = stringEncoding.UseLegacyEncoding();
                     }
                     CBASProgramLines cbasprogramLines = new CBASProgramLines();
-                    foreach (string text in programLines)
+                    foreach (string programLine in programLines)
                     {
-                        string text2 = text;
+                        string encodedLine = programLine;
                         if (!useLegacyEncoding)
                         {
-                            text2 = text2.UnicodeToUTF8();
+                            encodedLine = encodedLine.UnicodeToUTF8();
                         }
-                        cbasprogramLines.Add(text2);
+                        cbasprogramLines.Add(encodedLine);
                     }
                     cbAScode.ProgramCode = cbasprogramLines;
                     if (!cbAScode.CompileDecompileError)
@@ -1446,14 +1446,14 @@ namespace ActiveDirectoryLogin.Controllers
                         int writeSize = cbAScode.Size;
                         webview.SetCBASCode(systemId, mnemonic, cbAScode);
                         Descriptor descriptor = GeneralDBAccessor.GetDescriptor(systemId, mnemonic);
-                        string text3 = (descriptor != null) ? descriptor.Name : string.Empty;
+                        string descriptorName = (descriptor != null) ? descriptor.Name : string.Empty;
                         worksheetOperationResult.Status = 510;
                         worksheetOperationResult.Error = string.Format("In progress ({0} bytes)", writeSize);
                         worksheetOperationResult.Descriptors = new Dictionary<string, WorksheetOperationResult.DescriptorObject>
                         {
                             {
                                 mnemonic,
-                                new WorksheetOperationResult.DescriptorObject(text3, true)
+                                new WorksheetOperationResult.DescriptorObject(descriptorName, true)
                             }
                         };
                     }
@@ -1461,9 +1461,9 @@ namespace ActiveDirectoryLogin.Controllers
                     {
                         for (int i = 1; i <= cbAScode.Messages.Count; i++)
                         {
-                            list.Add(cbAScode.Messages[i]);
+                            compilerErrors.Add(cbAScode.Messages[i]);
                         }
-                        worksheetOperationResult.CompilerErrors = list;
+                        worksheetOperationResult.CompilerErrors = compilerErrors;
                         worksheetOperationResult.Status = 515;
                         worksheetOperationResult.Error = "Compiler errors.";
                     }
@@ -1497,7 +1497,7 @@ namespace ActiveDirectoryLogin.Controllers
                 GeneralDBAccessor.ExceptionIfAsyncStatusAborted(processId);
                 Webview webview = new Webview();
                 CBASProgs cbasprogsSynchronously = webview.GetCBASProgsSynchronously(systemId, mne, string.Empty, false);
-                JArray jarray = JArray.Parse(programs);
+                JArray submittedPrograms = JArray.Parse(programs);
                 bool useLegacyEncoding = true;
                 using (IDatabaseAccessor databaseAccessor = new DatabaseAccessProvider().Get())
                 {
@@ -1506,65 +1506,65 @@ namespace ActiveDirectoryLogin.Controllers
                 }
                 if (cbasprogsSynchronously.FirstLoad)
                 {
-                    Dictionary<string, WorksheetOperationResult.DescriptorObject> dictionary = new Dictionary<string, WorksheetOperationResult.DescriptorObject>();
+                    Dictionary<string, WorksheetOperationResult.DescriptorObject> descriptors = new Dictionary<string, WorksheetOperationResult.DescriptorObject>();
                     CBASProgCollection cbasprograms = cbasprogsSynchronously.CBASPrograms;
                     int count = cbasprograms.Count;
-                    bool flag = false;
-                    foreach (JObject jobject in jarray)
+                    bool descriptorPredefined = false;
+                    foreach (JObject submittedProgram in submittedPrograms)
                     {
-                        flag = false;
+                        descriptorPredefined = false;
                         int i = 1;
-                        while (i <= count && !flag)
+                        while (i <= count && !descriptorPredefined)
                         {
                             CBASProg cbasprog = cbasprograms[i];
                             cbasprog.UseLegacyEncoding = useLegacyEncoding;
-                            string mne2 = cbasprog.Mne;
-                            if (mne2.Equals((string)jobject["mne"], StringComparison.InvariantCultureIgnoreCase))
+                            string programMnemonic = cbasprog.Mne;
+                            if (programMnemonic.Equals((string)submittedProgram["mne"], StringComparison.InvariantCultureIgnoreCase))
                             {
-                                string text = (string)jobject["name"];
-                                if (text != cbasprog.Mne && text != cbasprog.Name)
+                                string programName = (string)submittedProgram["name"];
+                                if (programName != cbasprog.Mne && programName != cbasprog.Name)
                                 {
-                                    if (cbasprogsSynchronously.CheckDescriptor(text, systemId))
+                                    if (cbasprogsSynchronously.CheckDescriptor(programName, systemId))
                                     {
-                                        cbasprog.Name = text;
+                                        cbasprog.Name = programName;
                                     }
                                     else
                                     {
-                                        flag = true;
+                                        descriptorPredefined = true;
                                         break;
                                     }
                                 }
-                                cbasprog.Description = (string)jobject["description"];
-                                cbasprog.ProgramState = ((bool)jobject["run"]) ? 1 : 0;
-                                cbasprog.Manual = ((int)jobject["autoManual"] == 1);
+                                cbasprog.Description = (string)submittedProgram["description"];
+                                cbasprog.ProgramState = ((bool)submittedProgram["run"]) ? 1 : 0;
+                                cbasprog.Manual = ((int)submittedProgram["autoManual"] == 1);
                                 if (cbasprog.IsRCPProgram)
                                 {
-                                    cbasprog.Timer = ((jobject["timer"] != null) ? ((bool)jobject["timer"]) : cbasprog.Timer);
-                                    cbasprog.Time = ((jobject["time"] != null) ? ((string)jobject["time"]) : cbasprog.Time);
-                                    cbasprog.TimeRemaining = ((jobject["timeRemaining"] != null) ? ((string)jobject["timeRemaining"]) : cbasprog.TimeRemaining);
+                                    cbasprog.Timer = ((submittedProgram["timer"] != null) ? ((bool)submittedProgram["timer"]) : cbasprog.Timer);
+                                    cbasprog.Time = ((submittedProgram["time"] != null) ? ((string)submittedProgram["time"]) : cbasprog.Time);
+                                    cbasprog.TimeRemaining = ((submittedProgram["timeRemaining"] != null) ? ((string)submittedProgram["timeRemaining"]) : cbasprog.TimeRemaining);
                                 }
-                                dictionary.Add(mne2, new WorksheetOperationResult.DescriptorObject(text, !cbasprog.IsRCPProgram));
+                                descriptors.Add(programMnemonic, new WorksheetOperationResult.DescriptorObject(programName, !cbasprog.IsRCPProgram));
                                 if (cbasprog.IsRCPProgram)
                                 {
                                     DevicesAccess devicesAccess = new DevicesAccess(systemId, (int)cbasprogsSynchronously.device);
-                                    int instance = this.GetInstance(mne2);
+                                    int instance = this.GetInstance(programMnemonic);
                                     string key = string.Format("{0}{1}{2}", cbasprogsSynchronously.device, "PRG", instance);
-                                    dictionary.Add(key, new WorksheetOperationResult.DescriptorObject(text, true));
+                                    descriptors.Add(key, new WorksheetOperationResult.DescriptorObject(programName, true));
                                 }
                             }
                             i++;
                         }
-                        if (flag)
+                        if (descriptorPredefined)
                         {
                             break;
                         }
                     }
-                    if (!flag)
+                    if (!descriptorPredefined)
                     {
                         cbasprogsSynchronously.CBASPrograms = cbasprograms;
                         cbasprogsSynchronously.Guid = processId;
                         webview.SetCBASProgs(systemId, mne, cbasprogsSynchronously);
-                        worksheetOperationResult.Descriptors = dictionary;
+                        worksheetOperationResult.Descriptors = descriptors;
                         worksheetOperationResult.Status = 510;
                         worksheetOperationResult.Error = "In progress";
                     }
@@ -1605,11 +1605,11 @@ namespace ActiveDirectoryLogin.Controllers
                 if (cbAScode.IsGood)
                 {
                     cbAScode.Guid = processId;
-                    List<string> list = new List<string>();
+                    List<string> compilerMessages = new List<string>();
                     CBASProgramLines cbasprogramLines = new CBASProgramLines();
-                    foreach (string text in programLines)
+                    foreach (string programLine in programLines)
                     {
-                        cbasprogramLines.Add(text);
+                        cbasprogramLines.Add(programLine);
                     }
                     cbAScode.ProgramCode = cbasprogramLines;
                     if (!cbAScode.CompileDecompileError)
@@ -1617,12 +1617,12 @@ namespace ActiveDirectoryLogin.Controllers
                         SMStatusCollection smstatusCollection = new SMStatusCollection();
                         foreach (CBASSendMultipleResult.CProgramStorage cprogramStorage in sendMultipleResult.Devices)
                         {
-                            SendMultipleStatus val = new SendMultipleStatus
+                            SendMultipleStatus deviceStatus = new SendMultipleStatus
                             {
                                 Mne = cprogramStorage.Mne,
                                 processId = processId
                             };
-                            smstatusCollection.Add(val);
+                            smstatusCollection.Add(deviceStatus);
                         }
                         webview.SetCBASCodeMultiple(systemId, strMne, cbAScode, smstatusCollection);
                         sendMultipleResult.Status = 510;
@@ -1632,9 +1632,9 @@ namespace ActiveDirectoryLogin.Controllers
                     {
                         for (int i = 1; i <= cbAScode.Messages.Count; i++)
                         {
-                            list.Add(cbAScode.Messages[i]);
+                            compilerMessages.Add(cbAScode.Messages[i]);
                         }
-                        sendMultipleResult.CompilerMsgs = list;
+                        sendMultipleResult.CompilerMsgs = compilerMessages;
                         sendMultipleResult.Status = 515;
                         sendMultipleResult.Error = "Compiler errors.";
                     }
