@@ -272,9 +272,9 @@ namespace ActiveDirectoryLogin.Controllers
             {
                 // The file must lie in the program folder of a system the user may access.
                 string fullPath = Path.GetFullPath(filePath);
-                if (!GeneralDBAccessor.GetAllSystems().Any(system => base.UserPermissions.CanUserAccessSystem(system.Id)
-                    && new SystemJobConfiguration(system.ImagesPath).JobDirectory.Length > 0
-                    && fullPath.StartsWith(Path.GetFullPath(new SystemJobConfiguration(system.ImagesPath).JobDirectory + "bas/"), StringComparison.OrdinalIgnoreCase)))
+                if (!GeneralDBAccessor.GetAllSystems().Where(system => base.UserPermissions.CanUserAccessSystem(system.Id))
+                    .Select(system => new SystemJobConfiguration(system.ImagesPath).JobDirectory)
+                    .Any(jobDirectory => jobDirectory.Length > 0 && fullPath.StartsWith(Path.GetFullPath(jobDirectory + "bas/"), StringComparison.OrdinalIgnoreCase)))
                 {
                     return this.CreateResult(504, "Invalid file name.", null);
                 }
