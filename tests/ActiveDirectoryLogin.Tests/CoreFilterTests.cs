@@ -81,6 +81,10 @@ namespace ActiveDirectoryLogin.Tests
             var response = Assert.IsType<HttpResponse>(Assert.IsType<JSONResult>(customContext.Result).Data);
             Assert.Equal(512, response.StatusCode);
             Assert.Equal("No trendlog rights", response.Message);
+
+            // A role, read by its id on the admin site, takes an administrator.
+            InProcessProgram.Start();
+            Assert.Equal(506, (int)InProcessProgram.Json("operator", "North", "/Admin/Role?id=1")["errStatus"]);
         }
 
         [Fact]

@@ -194,6 +194,11 @@ namespace ActiveDirectoryLogin.Tests
             Assert.Equal("Critical alarms", (string)critical["name"]);
             Assert.Equal(3, (int)critical["alarmPriority"]["toAlarmPriority"]);
 
+            update = this.browser.SendForm(HttpMethod.Put, "Admin/NotificationClass", "systemId", "1", "mne", "1001NOT-CLSS", "data", "[{\"mne\":\"1001NOT-CLS1\",\"alarmPriority\":{\"toAlarmPriority\":4}}]");
+            Assert.Equal(200, (int)this.browser.Poll("Admin/NotificationClass/status?processId=" + (string)update["processId"])["errStatus"]);
+            critical = this.browser.Json("Admin/NotificationClass?systemId=1&mne=1001NOT-CLSS")["data"]["data"][0];
+            Assert.Equal(new object[] { "Critical alarms", 4 }, new object[] { (string)critical["name"], (int)critical["alarmPriority"]["toAlarmPriority"] });
+
             Assert.Equal(200, (int)this.browser.SendForm(HttpMethod.Delete, "Admin/NotificationClass", "systemId", "1", "mne", "1001NOT-CLS4")["errStatus"]);
             Assert.Single(this.browser.Json("Admin/NotificationClass?systemId=1&mne=1001NOT-CLSS")["data"]["data"]);
         }

@@ -53,6 +53,9 @@ namespace ActiveDirectoryLogin.Tests
             Assert.Equal(200, save.Worker.Status);
 
             Assert.Equal("pump 2 serviced", InProcessProgram.Send("operator", "Plant", "/Plant/1/job/notes.txt").Worker.ResponseText);
+
+            // Without its group file the dynamic colours fail, and the request still completes.
+            Assert.Equal(string.Empty, InProcessProgram.Send("operator", "Plant", "/Plant/1/job/dynamicColours.json").Worker.ResponseText);
         }
 
         [Fact]
@@ -82,16 +85,24 @@ namespace ActiveDirectoryLogin.Tests
                 db.SubmitChanges();
             }
 
-            JObject started = InProcessProgram.Json("operator", "Plant", "/Plant/1/job/devices.json");
-            Assert.Equal(510, (int)started["errStatus"]);
-            JObject polled = started;
-            for (int attempt = 0; attempt < 50 && (int)polled["errStatus"] == 510; attempt++)
+            JObject Polled(JObject started)
             {
-                System.Threading.Thread.Sleep(100);
-                polled = InProcessProgram.Json("operator", "Plant", "/Plant/1/devicename/status?processId=" + (string)started["processId"]);
+                JObject polled = started;
+                for (int attempt = 0; attempt < 50 && (int)polled["errStatus"] == 510; attempt++)
+                {
+                    System.Threading.Thread.Sleep(100);
+                    polled = InProcessProgram.Json("operator", "Plant", "/Plant/1/devicename/status?processId=" + (string)started["processId"]);
+                }
+
+                return polled;
             }
 
-            Assert.Equal("Panel 1", (string)polled["systems"]["systems"][0]["devices"][0]["name"]);
+            JObject system = InProcessProgram.Json("operator", "Plant", "/Plant/1/job/devices.json");
+            Assert.Equal(510, (int)system["errStatus"]);
+            Assert.Equal("Panel 1", (string)Polled(system)["systems"]["systems"][0]["devices"][0]["name"]);
+
+            // A site-wide page has no system id: the device names of all the site's systems.
+            Assert.Contains("Panel 1", Polled(InProcessProgram.Json("operator", "Plant", "/Plant/job/devices.json")).ToString());
         }
 
         [Fact]

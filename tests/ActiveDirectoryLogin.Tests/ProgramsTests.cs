@@ -39,7 +39,7 @@ namespace ActiveDirectoryLogin.Tests
         {
             int systemId = this.ArchivedSystem("ArchivePlant", "CREATE TABLE [12CT1] (ID INTEGER PRIMARY KEY AUTOINCREMENT, Timestamp DATETIME, [12AI1] REAL, [12AI2] REAL, TimeChange INT, LogStatus VARBINARY);"
                 + "INSERT INTO [12CT1] (Timestamp, [12AI1], [12AI2]) VALUES ('2024-03-01 10:00:00', 20.5, 1), ('2024-03-01 10:15:00', 21, 0), ('2024-03-01 10:30:00', 21.5, 1);"
-                + "INSERT INTO Config_RCP (PanelID, ObjectID, Active, Version, TLName, Point1, Point2, Descriptor1, Descriptor2, Units1, Units2, LastUpdate) VALUES ('12', 'CT1', 1, '3', 'Boiler', '12AI1', '12AI2', 'Supply', 'Return', 62, 62, '2024-03-01 10:30:00');");
+                + "INSERT INTO Config_RCP (PanelID, ObjectID, Active, Version, TLName, Point1, Point2, Point3, Descriptor1, Descriptor2, Units1, Units2, LastUpdate) VALUES ('12', 'CT1', 1, '3', 'Boiler', '12AI1', '12AI2', '   ', 'Supply', 'Return', 62, 62, '2024-03-01 10:30:00');");
             using (var browser = this.LogIn())
             {
                 Assert.Equal("3", browser.Text("Admin/RCArchive/GetTotalRecords?strMne=12CT1&systemId=" + systemId));
@@ -372,6 +372,30 @@ namespace ActiveDirectoryLogin.Tests
             JToken office = report["enterpriseSchedules"].Single()["schedules"].Single();
             Assert.Equal(new object[] { "Office", 5.0, 15.0 }, new object[] { (string)office["label"], (double)office["hours"], (double)office["cost"] });
             Assert.Equal(200, (int)InProcessProgram.Json("operator", "Plant", "/Plant/FacilityManagerGeneral")["errStatus"]);
+        }
+
+        [Fact]
+        public void AUserGivenSomeSchedulesSeesOnlyThoseOfTheTree()
+        {
+            int enterpriseScheduleId;
+            using (IDatabaseAccessor db = new DatabaseAccessProvider().Get())
+            {
+                var enterpriseSchedule = new EnterpriseSchedule { SiteId = 1, Name = "Tenants" };
+                var office = new Schedule { SystemId = 1, ScheduleBacnetMne = "12SCH1", Label = "Office" };
+                var shop = new Schedule { SystemId = 1, ScheduleBacnetMne = "12SCH2", Label = "Shop" };
+                db.GetTable<EnterpriseSchedule>().InsertOnSubmit(enterpriseSchedule);
+                db.GetTable<Schedule>().InsertAllOnSubmit(new[] { office, shop });
+                db.SubmitChanges();
+                enterpriseScheduleId = enterpriseSchedule.Id;
+                db.GetTable<ScheduleTree>().InsertAllOnSubmit(new[] { office, shop }.Select(schedule => new ScheduleTree { ScheduleId = schedule.Id, EnterpriseScheduleId = enterpriseSchedule.Id }));
+                db.GetTable<UserSchedulePermission>().InsertOnSubmit(new UserSchedulePermission { UserId = db.GetTable<Users>().Single(user => user.UserID == "operator").Id, ScheduleId = shop.Id });
+                // The whole tree as the job data cache holds it.
+                db.GetTable<JobData>().InsertOnSubmit(new JobData { Id = enterpriseSchedule.Id, DataType = 11, Data = "{ \"scheduleData\": [ { \"mnemonic\": \"12SCH1\" }, { \"mnemonic\": \"12SCH2\" } ] }", UpdateTime = DateTime.UtcNow });
+                db.SubmitChanges();
+            }
+
+            JObject tree = InProcessProgram.Json("operator", "Plant", "/Plant/EnterpriseSchedules/GetFlatScheduleTree?ignoreRestrictions=true&enterpriseId=" + enterpriseScheduleId);
+            Assert.Equal(new[] { "12SCH2" }, tree["scheduleData"].Select(schedule => (string)schedule["mnemonic"]));
         }
     }
 }

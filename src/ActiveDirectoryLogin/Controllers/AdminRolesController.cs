@@ -203,6 +203,7 @@ namespace ActiveDirectoryLogin.Controllers
         /// <param name="id">The ID of the role to be returned.</param>
         /// <returns>JSON object containing the role's properties and property "errStatus" and property "errMSG"</returns>
         [HttpGet]
+        [SiteSystemAccessFilter]
         public ActionResult SiteRole(int id)
         {
             return this.GetRole(id, 200);

@@ -126,7 +126,7 @@ namespace ActiveDirectoryLogin.Controllers
             try
             {
                 ISet<int> visibleSchedules = UserInfoFactory.GetSchedulePermissions(this.CurrentUser).GetPermittedSchedules(enterpriseId);
-                var schedTreeRequired = (ignoreRestrictions || !visibleSchedules.Any());
+                var schedTreeRequired = ((ignoreRestrictions && UserPermissions.EntSchedAdminPermission()) || !visibleSchedules.Any());
 
                 if (schedTreeRequired)
                 {

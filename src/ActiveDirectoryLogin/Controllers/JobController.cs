@@ -201,9 +201,9 @@ namespace ActiveDirectoryLogin.Controllers
             // if we are on the admin site, then there is no site id
             int siteId = !AppUrl.IsAdminSite ? (int)AppUrl.SiteId : CurrentUser.SiteIdentity.Id;
 
-            // A missing system id becomes -1. Only 0 is treated as "all systems in the site" by
-            // ReadCachedDeviceNames and GetDeviceNames, so -1 is looked up as a single system.
-            int systemId = AppUrl.SystemIdToInt ?? -1;
+            // A missing system id becomes 0, which ReadCachedDeviceNames and GetDeviceNames treat
+            // as "all systems in the site".
+            int systemId = AppUrl.SystemIdToInt ?? 0;
 
             // On a cache hit, jsonData already holds the wrapped {errStatus, systems} document
             // built by ReadCachedDeviceNames.
@@ -627,16 +627,21 @@ namespace ActiveDirectoryLogin.Controllers
         {
             // The asynchronous MVC pattern: the request stays open until the count falls back to
             // zero. LoadFileCompleted then receives Parameters["action"], matched to its argument
-            // name. If Decrement is skipped, for example because LoadFile throws, the request
-            // never completes.
+            // name. Decrement runs even when LoadFile throws, so the request always completes.
             AsyncManager.OutstandingOperations.Increment();
             Task.Factory.StartNew(() =>
             {
-                // This runs on a thread-pool thread, while LoadFile and the handlers it calls
-                // still read Request, AppUrl and CurrentUser.
-                ActionResult actionResult = LoadFile(file, systemId);
-                AsyncManager.Parameters["action"] = actionResult;
-                AsyncManager.OutstandingOperations.Decrement();
+                try
+                {
+                    // This runs on a thread-pool thread, while LoadFile and the handlers it calls
+                    // still read Request, AppUrl and CurrentUser.
+                    ActionResult actionResult = LoadFile(file, systemId);
+                    AsyncManager.Parameters["action"] = actionResult;
+                }
+                finally
+                {
+                    AsyncManager.OutstandingOperations.Decrement();
+                }
             });
         }
 

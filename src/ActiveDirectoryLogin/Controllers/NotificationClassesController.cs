@@ -188,8 +188,9 @@ namespace ActiveDirectoryLogin.Controllers
                     }
                     else
                     {
+                        // A task still in progress (510) has not written its outcome yet.
                         result = CreateResult((ErrorNotificationClass)task.Status, task.Error, processId);
-                        complete = true;
+                        complete = task.Status != (int)ErrorNotificationClass.ErrorNotificationClass_OperationInProgress;
                     }
                     // Every final outcome removes the async status record, so a later poll with
                     // the same id finds no task and reports a user cancel.
@@ -686,9 +687,10 @@ namespace ActiveDirectoryLogin.Controllers
                         if (not != null)
                         {
                             not.UseLegacyEncoding = useLegacyEncoding;
-                            var nname = ((bool)(jo["name"].IsNullOrEmpty())) ? string.Empty : (string)jo["name"];
-                            // A name equal to the mnemonic or to the current name is left alone,
-                            // so only a real rename is checked against predefined descriptors.
+                            var nname = ((bool)(jo["name"].IsNullOrEmpty())) ? not.Name : (string)jo["name"];
+                            // A missing name, or one equal to the mnemonic or to the current name,
+                            // is left alone, so only a real rename is checked against predefined
+                            // descriptors.
                             if (nname != not.Mne && nname != not.Name)
                             {
                                 if (not.CheckDescriptor(nname, systemId))

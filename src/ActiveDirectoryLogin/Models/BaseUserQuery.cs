@@ -130,7 +130,7 @@ namespace ActiveDirectoryLogin.Models
             string searchPattern = @"(.+)\=\~+(.+)\~+";
             Match searchMatch = Regex.Match(filter, searchPattern);
 
-            if (searchMatch.Groups.Count > 1)
+            if (searchMatch.Success)
             {
                 GetSearchCriteria(searchMatch);
             }

@@ -371,7 +371,7 @@ namespace ActiveDirectoryLogin.Models.RCArchive {
                         else if (rs.Fields[index].Name.IndexOf("Point", StringComparison.InvariantCultureIgnoreCase) == 0) {
                             // Empty point columns are left out, so Points.Count is the number of
                             // points actually set. GetPagedTLData relies on that count.
-                            if (Convert.ToString(rs.Fields[index].Value.ToString()).Length > 0) {
+                            if (Convert.ToString(rs.Fields[index].Value.ToString().Trim()).Length > 0) {
                                 info.Points.Add(rs.Fields[index].Value.ToString().Trim());
                             }
                         }

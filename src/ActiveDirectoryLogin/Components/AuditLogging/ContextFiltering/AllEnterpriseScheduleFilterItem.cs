@@ -40,13 +40,12 @@ namespace ActiveDirectoryLogin.Components.AuditLogging.ContextFiltering
             // if the user was the admin user OR there are no permitted schedules, then we need to fetch the whole list of mnemonics
             if (filterItems.Count == 0)
             {
-                // The first join key ignores the tree row and compares the constant siteId, so
-                // every tree row pairs with every enterprise schedule of this site; the result can
-                // repeat the same schedule many times.
+                // Each tree row pairs with its own enterprise schedule, and only this site's
+                // enterprise schedules are kept.
                 filterItems =
                     databaseAccessor.GetTable<ScheduleTree>().Join(
-                        databaseAccessor.GetTable<EnterpriseSchedule>(),
-                        scheduleFromTree => siteId, enterpriseSchedule => enterpriseSchedule.SiteId,
+                        databaseAccessor.GetTable<EnterpriseSchedule>().Where(enterpriseSchedule => enterpriseSchedule.SiteId == siteId),
+                        scheduleFromTree => scheduleFromTree.EnterpriseScheduleId, enterpriseSchedule => enterpriseSchedule.Id,
                         (scheduleFromTree, enterpriseSchedule) => new {scheduleFromTree, enterpriseSchedule}).Join
                         (databaseAccessor.GetTable<Schedule>(),
                             hold => hold.scheduleFromTree.ScheduleId, schedule => schedule.Id,
