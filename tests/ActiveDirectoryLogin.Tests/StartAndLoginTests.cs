@@ -136,7 +136,8 @@ namespace ActiveDirectoryLogin.Tests
             try
             {
                 this.program.Restart();
-                string signed = SignedSamlResponse(identityProvider, "smith");
+                string forge = this.program.Address + "Forge/";
+                string signed = SignedSamlResponse(identityProvider, "smith", " Destination=\"" + forge + "LoginService\"", "<saml:AudienceRestriction><saml:Audience>" + forge + "</saml:Audience></saml:AudienceRestriction>");
                 using (var browser = new Browser(this.program))
                 {
                     Assert.Contains("name=\"SAMLResponse\"", browser.Text("Forge/SAML2/SSO/DoPost"));
@@ -146,9 +147,22 @@ namespace ActiveDirectoryLogin.Tests
                     Assert.EndsWith("/Forge/Login", tampered.Headers.Location.ToString());
                     Assert.Equal(HttpStatusCode.Found, browser.Get("Forge/").StatusCode);
 
+                    // Meant for another service provider, or answering a request this browser did not send.
+                    foreach (string other in new[] { SignedSamlResponse(identityProvider, "smith", conditions: "<saml:AudienceRestriction><saml:Audience>https://other.example/</saml:Audience></saml:AudienceRestriction>"), SignedSamlResponse(identityProvider, "smith", " InResponseTo=\"_unsent\"") })
+                    {
+                        Assert.EndsWith("/Forge/Login", browser.Send(HttpMethod.Post, "Forge/LoginService", Browser.Form("SAMLResponse", Convert.ToBase64String(Encoding.UTF8.GetBytes(other)))).Headers.Location?.ToString());
+                    }
+
                     var login = browser.Send(HttpMethod.Post, "Forge/LoginService", Browser.Form("SAMLResponse", Convert.ToBase64String(Encoding.UTF8.GetBytes(signed))));
                     Assert.Equal(HttpStatusCode.OK, login.StatusCode);
                     Assert.Equal(HttpStatusCode.OK, browser.Get("Forge/").StatusCode);
+                }
+
+                using (var replaying = new Browser(this.program))
+                {
+                    var replayed = replaying.Send(HttpMethod.Post, "Forge/LoginService", Browser.Form("SAMLResponse", Convert.ToBase64String(Encoding.UTF8.GetBytes(signed))));
+                    Assert.Equal(HttpStatusCode.Found, replayed.StatusCode);
+                    Assert.EndsWith("/Forge/Login", replayed.Headers.Location.ToString());
                 }
             }
             finally
@@ -160,20 +174,21 @@ namespace ActiveDirectoryLogin.Tests
 
         /// <summary>
         /// A SAML 2.0 Response for the user with one Assertion, as an identity provider signs it:
-        /// an enveloped ds:Signature over the Response's ID with exclusive c14n.
+        /// an enveloped ds:Signature over the Response's ID with exclusive c14n. The Response gets the
+        /// extra attributes, the Conditions the extra content, and the Assertion a fresh ID.
         /// </summary>
-        private static string SignedSamlResponse(X509Certificate2 certificate, string userName)
+        private static string SignedSamlResponse(X509Certificate2 certificate, string userName, string responseAttributes = "", string conditions = "")
         {
             string notBefore = DateTime.UtcNow.AddMinutes(-5).ToString("yyyy-MM-ddTHH:mm:ssZ");
             string notOnOrAfter = DateTime.UtcNow.AddMinutes(10).ToString("yyyy-MM-ddTHH:mm:ssZ");
             var document = new XmlDocument { PreserveWhitespace = true };
             document.LoadXml(
-                "<samlp:Response xmlns:samlp=\"urn:oasis:names:tc:SAML:2.0:protocol\" xmlns:saml=\"urn:oasis:names:tc:SAML:2.0:assertion\" ID=\"_response\" Version=\"2.0\" IssueInstant=\"" + notBefore + "\">"
+                "<samlp:Response xmlns:samlp=\"urn:oasis:names:tc:SAML:2.0:protocol\" xmlns:saml=\"urn:oasis:names:tc:SAML:2.0:assertion\" ID=\"_response\" Version=\"2.0\" IssueInstant=\"" + notBefore + "\"" + responseAttributes + ">"
                 + "<saml:Issuer>https://idp.example/</saml:Issuer>"
                 + "<samlp:Status><samlp:StatusCode Value=\"urn:oasis:names:tc:SAML:2.0:status:Success\"/></samlp:Status>"
-                + "<saml:Assertion ID=\"_assertion\" Version=\"2.0\" IssueInstant=\"" + notBefore + "\"><saml:Issuer>https://idp.example/</saml:Issuer>"
+                + "<saml:Assertion ID=\"_" + Guid.NewGuid().ToString("N") + "\" Version=\"2.0\" IssueInstant=\"" + notBefore + "\"><saml:Issuer>https://idp.example/</saml:Issuer>"
                 + "<saml:Subject><saml:NameID>" + userName + "</saml:NameID></saml:Subject>"
-                + "<saml:Conditions NotBefore=\"" + notBefore + "\" NotOnOrAfter=\"" + notOnOrAfter + "\"/></saml:Assertion></samlp:Response>");
+                + "<saml:Conditions NotBefore=\"" + notBefore + "\" NotOnOrAfter=\"" + notOnOrAfter + "\">" + conditions + "</saml:Conditions></saml:Assertion></samlp:Response>");
 
             RSA key = certificate.GetRSAPrivateKey();
             var signedXml = new SignedXml(document) { SigningKey = key };

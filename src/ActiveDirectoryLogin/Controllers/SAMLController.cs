@@ -115,7 +115,7 @@ namespace ActiveDirectoryLogin.Controllers
             bool testMode = false;
             ActionResult result = new EmptyResult();
 
-            using (StreamWriter sw = new StreamWriter(Server.MapPath("~/SamlLog.txt"), true))
+            using (StreamWriter sw = new StreamWriter(new FileStream(Server.MapPath("~/SamlLog.txt"), FileMode.Append, FileAccess.Write, FileShare.ReadWrite)))
             {
                 sw.WriteLine("");
                 sw.WriteLine("===========================");
@@ -171,7 +171,11 @@ namespace ActiveDirectoryLogin.Controllers
                                         ((earliest <= now) && (now < latest)))
                                     {
                                         sw.WriteLine("> Within time range.");
-                                        if (assertion.Subject.Items.Length > 0)
+                                        if (!Models.SAMLManager.IsForThisServiceProviderOnce(samlResponse, assertion, Request.Cookies["SamlRequestId"]?.Value, HttpContext.Request.Url.AbsoluteUri))
+                                        {
+                                            sw.WriteLine("> FAIL: Response is not meant for this service provider, or its assertion was already used.");
+                                        }
+                                        else if (assertion.Subject.Items.Length > 0)
                                         {
                                             userName = ((NameId)assertion.Subject.Items[0]).Value.Trim().ToString();
                                             sw.WriteLine("> User to login: " + userName);
@@ -303,12 +307,15 @@ namespace ActiveDirectoryLogin.Controllers
 
             if (appUrl.SiteId != null && appUrl.SiteId > 0)
             {
-                UserListItem userListItem = this.GetCurrentUserSettings(new DatabaseAccessProvider().Get(), userId, (int)appUrl.SiteId);
-
-                if (userListItem.HomeGroupDetails.SystemId > 0)
+                using (var databaseAccessor = new DatabaseAccessProvider().Get())
                 {
-                    homeGroupSystemId = userListItem.HomeGroupDetails.SystemId;
-                    Session["SystemName"] = homeGroupSystemId.ToString();
+                    UserListItem userListItem = this.GetCurrentUserSettings(databaseAccessor, userId, (int)appUrl.SiteId);
+
+                    if (userListItem.HomeGroupDetails.SystemId > 0)
+                    {
+                        homeGroupSystemId = userListItem.HomeGroupDetails.SystemId;
+                        Session["SystemName"] = homeGroupSystemId.ToString();
+                    }
                 }
             }
 

@@ -14,6 +14,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
+using System.Runtime.Caching;
 using System.Security.Cryptography.X509Certificates;
 using System.Security.Cryptography.Xml;
 using System.Text;
@@ -171,6 +172,28 @@ namespace ActiveDirectoryLogin.Models {
          return newResponse;
       }
 
+      /// <summary>
+      /// True when the response is meant for this service provider at the posted URL and its
+      /// assertion was not accepted before. InResponseTo must name the request id this browser
+      /// was given, Destination and every Recipient must be the posted URL, and every audience
+      /// restriction must list the site's base URL; each is checked only when present, so an
+      /// unsolicited response is accepted. The assertion's ID is then remembered until its
+      /// NotOnOrAfter, and an assertion without ID is refused.
+      /// </summary>
+      public static bool IsForThisServiceProviderOnce( Response response, Assertion assertion, string requestId, string postedUrl ) {
+         string entityId = postedUrl.Split( new string[] { "LoginService" }, StringSplitOptions.None )[ 0 ];
+         if (( response.InResponseTo != null && response.InResponseTo != requestId ) ||
+             ( response.Destination != null && response.Destination != postedUrl ) ||
+             ( assertion.Conditions.AudienceRestrictions != null && !Array.TrueForAll( assertion.Conditions.AudienceRestrictions, restriction => restriction.Audience != null && Array.IndexOf( restriction.Audience, entityId ) >= 0 )) ||
+             ( assertion.Subject.SubjectConfirmations != null && !Array.TrueForAll( assertion.Subject.SubjectConfirmations, confirmation => confirmation.SubjectConfirmationData?.Recipient == null || confirmation.SubjectConfirmationData.Recipient == postedUrl )) ||
+             string.IsNullOrEmpty( assertion.Id )) {
+            return false;
+         }
+
+         // Add returns false when the ID is already there, so a replayed assertion is refused.
+         return MemoryCache.Default.Add( "SamlAssertion:" + assertion.Id, assertion.Id, new DateTimeOffset( assertion.Conditions.NotOnOrAfter.Value ));
+      }
+
       public string ConvertToXmlString( AuthnRequest authRequest ) {
          string message = string.Empty;
          XmlSerializerNamespaces ns = new XmlSerializerNamespaces();
@@ -234,7 +257,7 @@ namespace ActiveDirectoryLogin.Models {
          void AbortAction() {
          }
 
-         using ( StreamWriter mappingFile = new StreamWriter( HttpContext.Current.Server.MapPath( "~/SamlMappingLog.txt" ), true )) {
+         using ( StreamWriter mappingFile = new StreamWriter( new FileStream( HttpContext.Current.Server.MapPath( "~/SamlMappingLog.txt" ), FileMode.Append, FileAccess.Write, FileShare.ReadWrite ))) {
             try {
                #region Find Attribute
                mappingFile.WriteLine( string.Empty );
@@ -321,7 +344,7 @@ namespace ActiveDirectoryLogin.Models {
          // without spaces.
          certificateThumbprint = certificateThumbprint.Replace( " ", string.Empty );
 
-         using ( StreamWriter mappingFile = new StreamWriter( HttpContext.Current.Server.MapPath( "~/SamlSignatureLog.txt" ), true )) {
+         using ( StreamWriter mappingFile = new StreamWriter( new FileStream( HttpContext.Current.Server.MapPath( "~/SamlSignatureLog.txt" ), FileMode.Append, FileAccess.Write, FileShare.ReadWrite ))) {
             try {
                #region Find Certificate
 

@@ -34,5 +34,11 @@ namespace SAML2.Schema.Core
         /// </summary>
         [XmlElement("AttributeStatement", typeof(AttributeStatement))]
         public StatementAbstract[] Items { get; set; }
+
+        /// <summary>
+        /// Gets or sets the identifier of the assertion.
+        /// </summary>
+        [XmlAttribute("ID")]
+        public string Id { get; set; }
     }
 }

@@ -10,7 +10,8 @@ using System.Xml.Serialization;
 namespace SAML2.Schema.Core
 {
     /// <summary>
-    /// The conditions of an assertion: the time window in which it holds.
+    /// The conditions of an assertion: the time window in which it holds and the audiences it is
+    /// meant for.
     /// </summary>
     [Serializable]
     [XmlType(Namespace = "urn:oasis:names:tc:SAML:2.0:assertion")]
@@ -29,6 +30,12 @@ namespace SAML2.Schema.Core
         /// </summary>
         [XmlIgnore]
         public DateTime? NotOnOrAfter { get; set; }
+
+        /// <summary>
+        /// Gets or sets the audience restrictions; null when there are none.
+        /// </summary>
+        [XmlElement("AudienceRestriction")]
+        public AudienceRestriction[] AudienceRestrictions { get; set; }
 
         /// <summary>
         /// Gets or sets <see cref="NotBefore"/> as written in the document (xs:dateTime).

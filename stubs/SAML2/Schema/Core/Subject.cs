@@ -22,5 +22,12 @@ namespace SAML2.Schema.Core
         /// </summary>
         [XmlElement("NameID", typeof(NameId))]
         public object[] Items { get; set; }
+
+        /// <summary>
+        /// Gets or sets how the subject is confirmed (its SubjectConfirmation elements); null when
+        /// it has none.
+        /// </summary>
+        [XmlElement("SubjectConfirmation")]
+        public SubjectConfirmation[] SubjectConfirmations { get; set; }
     }
 }

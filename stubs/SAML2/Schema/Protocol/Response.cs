@@ -29,5 +29,18 @@ namespace SAML2.Schema.Protocol
         /// </summary>
         [XmlElement("Assertion", typeof(Assertion), Namespace = "urn:oasis:names:tc:SAML:2.0:assertion")]
         public object[] Items { get; set; }
+
+        /// <summary>
+        /// Gets or sets the id of the request this responds to; null when the response is
+        /// unsolicited.
+        /// </summary>
+        [XmlAttribute("InResponseTo")]
+        public string InResponseTo { get; set; }
+
+        /// <summary>
+        /// Gets or sets the URL the response was sent to; null when not given.
+        /// </summary>
+        [XmlAttribute("Destination")]
+        public string Destination { get; set; }
     }
 }

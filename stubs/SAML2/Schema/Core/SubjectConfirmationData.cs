@@ -1,0 +1,25 @@
+// Stand-in for the SAML2 NuGet package (SAML2.dll), which is not served here: its XmlSerializer
+// classes of the SAML 2.0 assertion schema (namespace urn:oasis:names:tc:SAML:2.0:assertion),
+// with only the members that SAMLController and SAMLManager use. Elements and attributes not
+// listed here are skipped when a document is read.
+
+using System;
+using System.Xml.Serialization;
+
+namespace SAML2.Schema.Core
+{
+    /// <summary>
+    /// The data of a subject confirmation.
+    /// </summary>
+    [Serializable]
+    [XmlType(Namespace = "urn:oasis:names:tc:SAML:2.0:assertion")]
+    [XmlRoot("SubjectConfirmationData", Namespace = "urn:oasis:names:tc:SAML:2.0:assertion", IsNullable = false)]
+    public class SubjectConfirmationData
+    {
+        /// <summary>
+        /// Gets or sets the URL the assertion may be presented to; null when not given.
+        /// </summary>
+        [XmlAttribute("Recipient")]
+        public string Recipient { get; set; }
+    }
+}
